@@ -1,0 +1,61 @@
+using Sagede.Shared.Data.Sql.Expressions;
+using Sagede.Shared.Data.Sql.Query;
+using Sagede.Shared.SData;
+using Sagede.Shared.SData.Interception;
+using Sagede.Shared.SData.Schema;
+using System.Collections.Generic;
+using System.Text;
+using System.Xml.Serialization;
+
+namespace VelbeRo.OL.SData.SageCRMBasisBelegService.Definitions
+{
+    /// <summary>
+    /// Read-only lookup of the sales document types that can start a document chain.
+    /// </summary>
+    public class InitialBelegartenVKResource : VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.AbstractGenericResource, VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.IResourceDataSource
+    {
+
+        public InitialBelegartenVKResource() : base("InitialBelegartenVK", "InitialBelegartenVK", true)
+        {
+            CanPost = false;
+            CanPut = false;
+            CanSearch = true;
+            CanPageIndex = true;
+            CanPageNext = true;
+            CanPagePrevious = true;
+        }
+        public Dictionary<string, VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.ParentToChildFields> ChildResourcesParentToChildFields
+        {
+            get
+            {
+                return new Dictionary<string, VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.ParentToChildFields>();
+            }
+        }
+        public bool IsMandantInDependedTan
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public string ResourceDataSourceQueryOrTable
+        {
+            get
+            {
+                StringBuilder sb = new StringBuilder();
+                sb.Append("(Select BelArt.* ");
+                // IstInitialBeleg = -1 marks an initial document type, because the flag is stored
+                // as -1 for true, not 1.
+                sb.Append("from KHKVKBelegarten BelArt With(Readuncommitted) Where IstInitialBeleg = -1)");
+                return sb.ToString();
+            }
+        }
+
+    }
+
+
+
+
+
+}

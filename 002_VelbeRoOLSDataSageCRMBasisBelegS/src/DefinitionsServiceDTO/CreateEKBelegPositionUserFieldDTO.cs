@@ -1,0 +1,61 @@
+using System.Linq;
+using Sagede.Shared.SData.Schema;
+using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper;
+using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Attributes;
+
+namespace VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsServiceDTO
+{
+    /// <summary>
+    /// The attribute ties these user fields to the KHKEKBelegePositionen table.
+    /// </summary>
+    [UserFieldsSource(SourceTablename = "KHKEKBelegePositionen")]
+    public class CreateEKBelegPositionUserFieldDTO : AbstractServiceResourceDTO
+    {
+        private ResourceDefinitionCollection _resourceDefinitions;
+        public CreateEKBelegPositionUserFieldDTO() : base("CreateEKBelegPositionUserField", "CreateEKBelegPositionUserFields", true)
+        {
+        }
+
+        /// <summary>
+        /// Defaults come only from the definition whose name is "CreateEKBelegPositionUserField".
+        /// If the collection is null or empty, or no definition has that name, the element is left
+        /// with no user-field values at all.
+        /// </summary>
+        public CreateEKBelegPositionUserFieldDTO(ResourceDefinitionCollection ResourceDefinitions) : base("CreateEKBelegPositionUserField", "CreateEKBelegPositionUserFields", true)
+        {
+            _resourceDefinitions = ResourceDefinitions;
+
+            if (_resourceDefinitions != null && _resourceDefinitions.Any())
+            {
+                ResourceDefinition resDef = null;
+                if (_resourceDefinitions.TryGetByName(Name, out resDef))
+                {
+                    foreach (PropertyDefinition propDef in resDef.Properties)
+                    {
+                        // When a definition lists the same property name twice, the later
+                        // DefaultValue wins.
+                        this[propDef.Name] = propDef.DefaultValue;
+                    }
+                }
+            }
+        }
+
+        public CreateEKBelegPositionUserFieldDTO(Sagede.Core.Data.IDataContainerElement DataContainer) : base(DataContainer)
+        {
+            CanPost = true;
+            HasTemplate = true;
+        }
+
+        public CreateEKBelegPositionUserFieldDTO(string name, string pluralName) : base(name, pluralName, true)
+        {
+            CanPost = true;
+            HasTemplate = true;
+        }
+
+        public CreateEKBelegPositionUserFieldDTO(string name, string pluralName, bool createList) : base(name, pluralName, createList)
+        {
+            CanPost = true;
+            HasTemplate = true;
+        }
+    }
+}

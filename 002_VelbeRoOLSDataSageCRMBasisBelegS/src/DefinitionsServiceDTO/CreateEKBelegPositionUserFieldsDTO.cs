@@ -1,0 +1,17 @@
+using System.Web;
+using Sagede.Core.Data;
+using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper;
+using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Attributes;
+
+namespace VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsServiceDTO
+{
+    /// <summary>
+    /// The container for the purchase-line user fields that hang off CreateBelegPositionDTO.
+    /// </summary>
+    public class CreateEKBelegPositionUserFieldsDTO : DataContainerSet<CreateEKBelegPositionUserFieldDTO>
+    {
+        public CreateEKBelegPositionUserFieldsDTO()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Web;
+using Sagede.Core.Data;
+using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper;
+using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Attributes;
+
+namespace VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsServiceDTO
+{
+    /// <summary>
+    /// The container for the sales-document header user fields.
+    /// </summary>
+    public class CreateVKBelegUserFieldsDTO : DataContainerSet<CreateVKBelegUserFieldDTO>
+    {
+        public CreateVKBelegUserFieldsDTO()
+        {
+        }
+    }
+}

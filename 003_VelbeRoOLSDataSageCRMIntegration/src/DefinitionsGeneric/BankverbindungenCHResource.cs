@@ -1,0 +1,158 @@
+namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGeneric
+{
+	using System;
+	using System.Collections.Generic;
+	using VelbeRo.OL.SData.Shared;
+	using Sagede.OfficeLine.Data.Devices.Main.DevicesRecordSets;
+	using Sagede.Shared.ServiceModel.Data;
+	using Sagede.Shared.Core.Contracts;
+	using Sagede.Shared.Core.Configurations;
+	using Sagede.OfficeLine.Data.Service.SDataRecordSets;
+	using Sagede.Shared.Core.Service.Main;
+	using Sagede.Shared.Data.Provider.MsSql.Enumerator;
+	using Sagede.OfficeLine.Data.Entities.Main;
+	using Sagede.OfficeLine.Data.Main.Constants;
+	using Sagede.Shared.Data;
+	using Sagede.Shared.Data.Columns;
+	using Sagede.Shared.Data.Conditions;
+	using Sagede.Shared.Data.Queries;
+	using Sagede.Shared.Data.Stores;
+	using System.Text;
+	using Sagede.Shared.SData.Context;
+	using Sagede.Shared.SData.Contracts;
+	using Sagede.Shared.SData.Interfaces;
+	using Sagede.Shared.SData.Schema;
+	using Sagede.Shared.SData.Service;
+	using Sagede.Shared.SData.Service.Query;
+	using Sagede.Shared.SData.Service.Schema;
+	using Sagede.Shared.SData.Utils;
+	using System.Linq;
+
+	/// <summary>
+	/// Writable bank-detail resource for KHKBankverbindungenCH, with post and put. CanDelete is not
+	/// set here.
+	/// </summary>
+	public class BankverbindungenCHResource : AbstractGenericResource
+	{
+		public BankverbindungenCHResource()
+			: base("BankverbindungenCH", "BankverbindungenCH", true)
+		{
+			this.CanPost = true;
+			this.CanPut = true;
+			this.CanSearch = true;
+
+			// Paging is enabled so the table can be read in pages.
+			this.CanPageIndex = true;
+			this.CanPageNext = true;
+			this.CanPagePrevious = true;
+		}
+
+		/// <summary>
+		/// Mandant cannot be written, is part of the unique key and is declared ManyToOne.
+		/// </summary>
+		public PropertyDefinition Mandant
+		{
+			get 
+			{
+				return new PropertyDefinition()
+				{
+					Name  = "Mandant",
+					Type = BasicType.BasicInt16Type,
+					IsReadOnly = true,
+					IsMandatory = true,
+					IsUniqueKey = true,
+					CanGet = true,
+					IsNillable = false,
+					CanFilter = true,
+					CanGroup = true,
+					CanSort = true,
+					Relationship = Relationship.ManyToOne,
+				};
+			}
+		}
+		/// <summary>
+		/// Adresse can be set on post and forms part of the unique key together with Mandant.
+		/// </summary>
+		public PropertyDefinition Adresse
+		{
+			get 
+			{
+				return new PropertyDefinition()
+				{
+					Name  = "Adresse",
+					Type = BasicType.BasicInt32Type,
+					CanPost=true,
+					IsMandatory = true,
+					IsUniqueKey = true,
+					CanGet = true,
+					IsNillable = false,
+					CanFilter = true,
+					CanGroup = true,
+					CanSort = true,
+					Relationship = Relationship.ManyToOne,
+				};
+			}
+		}
+		/// <summary>
+		/// This value is computed in the data source query and is never written.
+		/// </summary>
+		[VelbeRo.OL.SData.Shared.Attributes.QueryComputedColumnAttribute]
+		public PropertyDefinition SYS_CHANGE_VERSION
+		{
+			get 
+			{
+				return new PropertyDefinition()
+				{
+					Name  = "SYS_CHANGE_VERSION",
+					Label = "SYS_CHANGE_VERSION",
+					CanPut=false,
+					CanPost=false,
+					CanGet = true,
+					Type = BasicType.BasicInt32Type,
+					TypeName=BasicType.BasicInt32Type.Name,
+					IsReadOnly=true,
+				};
+			}
+		}
+		
+		/// <summary>
+		/// An empty map means this resource has no child resources.
+		/// </summary>
+		public Dictionary<string, ParentToChildFields> ChildResourcesParentToChildFields
+		{
+			get 
+			{
+				return new Dictionary<string, ParentToChildFields>();
+			}
+		}
+
+		public bool IsMandantInDependentTan
+		{
+			get 
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// The source is a parenthesised derived table, so filters and paging can be applied around
+		/// it.
+		/// </summary>
+		public string ResourceDataSourceQueryOrTable
+		{
+			get
+			{
+				var Template = new StringBuilder();
+				Template.Append("(Select Bankv.*, ");
+				// All changes since version 0 are read. Untracked rows report 0.
+				Template.Append("ISNULL((Select C.SYS_CHANGE_VERSION from CHANGETABLE(CHANGES dbo.KHKBankverbindungenCH, 0) C ");
+				// Change rows are matched on ID and Mandant, so these must remain the tracked key
+				// of the table.
+				Template.Append("where C.ID = Bankv.ID and C.Mandant = Bankv.Mandant ),0) as SYS_CHANGE_VERSION ");
+				Template.Append(" from KHKBankverbindungenCH Bankv )");
+
+				return Template.ToString();
+			}
+		}
+	}
+}

@@ -1,0 +1,156 @@
+using System;
+using Sagede.OfficeLine.Data;
+using Sagede.OfficeLine.Engine;
+using Sagede.Core.Tools;
+using System.Text;
+using VelbeRo.OL.SData.Shared.InternalLogger;
+
+namespace VelbeRo.OL.SData.Shared.OfficeLine
+{
+    /// <summary>
+    /// Business related table propoerty ancilliary functions
+    /// </summary>
+    public static class OlDataTableHelper
+    {
+        /// <summary>
+        ///  Read SQL default value parsed as .net type
+        /// </summary>
+        /// <param name="mandant">Mandant</param>
+        /// <param name="tableName">table name</param>
+        /// <param name="columnName">column name</param>
+        /// <param name="expectedType">expected .NET type</param>
+        /// <returns>SQL Type or NULL of no sutable SQL-Type conversion exists</returns>
+        public static object GetSqlDefaultValueParsed(Mandant mandant, string tableName, string columnName, Type expectedType)
+        {
+            // Returns the column default converted to expectedType, the type's default for
+            // non-nullable columns without a usable default, or null.
+            var sbSql = new StringBuilder();
+            object sqlObj = null;
+            try
+            {
+                sbSql.Append("SELECT TABLE_NAME, COLUMN_NAME, COLUMN_DEFAULT, DOMAIN_NAME, IS_NULLABLE ");
+                sbSql.Append("FROM INFORMATION_SCHEMA.COLUMNS  ");
+                sbSql.AppendFormat("Where TABLE_NAME='{0}' and COLUMN_NAME='{1}' ", tableName?.Replace("'", "''"), columnName?.Replace("'", "''"));
+
+
+                //
+                // Execute on Table based basis:
+                //
+                IGenericCommand objComm = mandant.MainDevice.GenericConnection.CreateSqlStringCommand();
+                objComm.Behaviour = GenericCommandBehaviour.SequentialAccess;
+                objComm.CommandText = sbSql.ToString();
+
+                using (var sqlReader = objComm.ExecuteReader((GenericReaderBehaviour.DisposeCommand)))
+                {
+                    if (sqlReader.Read())
+                    {
+                        // All brackets are removed, e.g. "((0))" gives "0"; a null COLUMN_DEFAULT
+                        // may fail here.
+                        string val_COLUMN_DEFAULT = sqlReader.GetString("COLUMN_DEFAULT").Replace("(", "").Replace(")", "");
+                        if (val_COLUMN_DEFAULT.Left(1) == "'" && val_COLUMN_DEFAULT.Right(1) == "'")
+                        {
+                            // Quoted defaults are kept as text with every quote removed, whatever
+                            // expectedType is.
+                            sqlObj = val_COLUMN_DEFAULT.Replace("'", "");
+                        }
+                        else
+                        {
+                            if (val_COLUMN_DEFAULT.ToLower() != "null" && !string.IsNullOrWhiteSpace(val_COLUMN_DEFAULT))
+                            {
+                                //
+                                // Guid, ...
+                                //
+                                if (expectedType == typeof(Guid))
+                                {
+                                    // Guid defaults are functions rather than values, so an empty
+                                    // string stands in for them.
+                                    sqlObj = "";
+                                }
+                                else
+                                {
+                                    // Uses the current culture and throws if the text does not
+                                    // convert.
+                                    sqlObj = Convert.ChangeType(val_COLUMN_DEFAULT, expectedType);
+                                }
+                            }
+
+                            //
+                            // SDATA uses no datatype in table definition REQUEST/RESPONSE, so the default value must
+                            // be allocated anyway:
+                            //
+                            if (sqlObj == null)
+                            {
+                                string val_IS_NULLABLE = sqlReader.GetString("IS_NULLABLE").Replace('"'.ToString(), "");
+                                if (val_IS_NULLABLE.ToLower() == "no")
+                                {
+                                    sqlObj = GetDefaultValue(expectedType);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+
+            return sqlObj;
+        }
+
+        /// <summary>
+        /// Gives the zero value of a value type, e.g. 0 or false, and null for reference types.
+        /// </summary>
+        private static object GetDefaultValue(Type t)
+        {
+            if (t.IsValueType)
+            {
+                return Activator.CreateInstance(t);
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Check column for OL boolean type ....
+        /// </summary>
+        /// <param name="mandant">Mandant</param>
+        /// <param name="tableName">tablename</param>
+        /// <param name="columnName">columnname</param>
+        /// <param name="sourceType">current datatype</param>
+        /// <returns>datatype depending on KHKBoolean</returns>
+        public static Type CheckColumnForKhkBooleanType(Mandant mandant, string tableName, string columnName, Type sourceType)
+        {
+            var sbSql = new StringBuilder();
+            Type retType = sourceType;
+
+            //
+            // Check for smallint and KHKBoolean properties:
+            //
+            sbSql.Append("SELECT TABLE_NAME, COLUMN_NAME, COLUMN_DEFAULT, DATA_TYPE, DOMAIN_NAME, IS_NULLABLE ");
+            sbSql.Append("FROM INFORMATION_SCHEMA.COLUMNS  ");
+            sbSql.AppendFormat("Where TABLE_NAME='{0}' and COLUMN_NAME='{1}' ", tableName?.Replace("'", "''"), columnName?.Replace("'", "''"));
+
+            IGenericCommand objComm1 = mandant.MainDevice.GenericConnection.CreateSqlStringCommand();
+            objComm1.Behaviour = GenericCommandBehaviour.SequentialAccess;
+            objComm1.CommandText = sbSql.ToString();
+
+            using (var sqlReader1 = objComm1.ExecuteReader((GenericReaderBehaviour.DisposeCommand)))
+            {
+                if (sqlReader1.Read())
+                {
+                    string val_DATATYPE = sqlReader1.GetString("DATA_TYPE").ToLower();
+                    string val_DOMAINNAME = sqlReader1.GetValue("DOMAIN_NAME").ToString().ToLower();
+                    // Only smallint columns in the KHKBoolean domain are treated as bool;
+                    // everything else keeps sourceType.
+                    if (val_DATATYPE == "smallint" && val_DOMAINNAME == "khkboolean")
+                    {
+                        retType = typeof(bool);
+                    }
+                }
+            }
+
+            return retType;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace VelbeRo.OL.SData.Shared.Visitor
+{
+    public class SdataQueryItemsList : List<SdataQueryItem>
+    {
+    }
+}

@@ -1,0 +1,144 @@
+namespace VelbeRo.OL.SData.SolriNix.Definitions
+{
+    #region Using-Direktiven
+
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Text;
+
+    using VelbeRo.OL.SData.SolriNix;
+    using VelbeRo.OL.SData.SolriNix.Definitions;
+    using VelbeRo.OL.SData.SolriNix.Helper;
+
+    using Sagede.OfficeLine.Data;
+    using Sagede.OfficeLine.Data.Entities.Main;
+    using Sagede.OfficeLine.Data.Entities.Main.Catalog;
+    using Sagede.OfficeLine.Shared.Security;
+    using Sagede.Shared.Data.Service.Filter;
+    using Sagede.Shared.SData.Extensions;
+    using Sagede.Shared.SData.Schema;
+
+    #endregion
+
+    /// <summary>
+    /// Class GrundlagenProjektgruppeResource. </summary>
+    /// <remarks>
+    /// Version: 1.0.0.0
+    /// Datum: 13.04.2012
+    /// </remarks>
+    public class GrundlagenProjektgruppeResource : AbstractGenericResource, IResourceDataSource
+    {
+        /// <summary>
+        /// Initialisiert eine neue Instanz der <see cref="GrundlagenProjektgruppeResource" />-Klasse. </summary>
+        public GrundlagenProjektgruppeResource()
+            : base("GrundlagenProjektgruppe", "GrundlagenProjektgruppe", true)
+        {
+            // Post and put are enabled for project groups.
+            this.CanPost = true;
+            this.CanPut = true;
+            this.CanSearch = true;
+            this.CanPageIndex = true;
+            this.CanPageNext = true;
+            this.CanPagePrevious = true;
+        }
+
+        /// <summary>
+        /// Typ. </summary>
+        [PropertyDefinitionOverrideDataresourceParts(
+            IsMandatory = true,
+            IsNillable = false,
+            DefaultValue = "40044")]
+        public PropertyDefinition Typ
+        {
+            // Only the attributes count. The default Typ of 40044 must stay in step with the
+            // filter literal in the query.
+            get
+            {
+                // Der Rückgabewert ist nicht von belang.
+                return new PropertyDefinition();
+            }
+        }
+
+        /// <summary>
+        /// Bezeichnung. </summary>
+        [PropertyDefinitionOverrideDataresourceParts(IsMandatory = true, IsNillable = false)]
+        public PropertyDefinition Bezeichnung
+        {
+            get
+            {
+                // Der Rückgabewert ist nicht von belang.
+                return new PropertyDefinition();
+            }
+        }
+
+        /// <summary>
+        /// SYS_CHANGE_VERSION. </summary>
+        [QueryComputedColumn]
+        public PropertyDefinition SYS_CHANGE_VERSION
+        {
+             get
+             {
+                 // This computed column mirrors the query alias. It is read-only and never taken
+                 // from post or put.
+                 return new PropertyDefinition()
+                {
+                    Name = "SYS_CHANGE_VERSION",
+                    Label = "SYS_CHANGE_VERSION",
+                    CanPut = false,
+                    CanPost = false,
+                    CanGet = true,
+                    Type = BasicType.BasicInt32Type,
+                    TypeName = BasicType.BasicInt32Type.Name,
+                    IsReadOnly = true
+                   };
+             }
+        }
+
+        /// <summary>
+        /// Gets an enumeration of all ParentToChildelations.</summary>
+        public Dictionary<string, ParentToChildFields> ChildResourcesParentToChildFields
+        {
+             get
+             {
+                // The dictionary is empty because no child resources are declared.
+                return new Dictionary<string, ParentToChildFields>()
+                {
+                             };
+             }
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the resource is independent of the mandant.</summary>
+        public bool IsMandantInDependedTAN
+        {
+             get
+             {
+                // Returning false scopes rows per Mandant.
+                return false;
+             }
+        }
+
+        /// <summary>
+        /// Gets the resource data source query or table. </summary>
+        public string ResourceDataSourceQueryOrTable
+        {
+            get
+            {
+                var returnQuery = new StringBuilder();
+                returnQuery.Append("(Select Grp.*, ");
+                // The query needs change tracking on KHKGruppen. Base version 0 means all tracked
+                // changes are visible.
+                returnQuery.Append("ISNULL((Select C.SYS_CHANGE_VERSION from CHANGETABLE(CHANGES dbo.KHKGruppen, 0) C ");
+                // The full key match gives each row only its own version. ISNULL maps "never
+                // tracked" to 0.
+                returnQuery.Append("where C.Mandant = Grp.Mandant and C.Typ = Grp.Typ and c.Gruppe = Grp.Gruppe),0) as SYS_CHANGE_VERSION ");
+                // Readuncommitted avoids waiting on writers but can read uncommitted data. The
+                // literal 40044 must equal the Typ default.
+                returnQuery.Append("from KHKGruppen Grp With(Readuncommitted) Where Grp.Typ='40044'");
+                // The parentheses let the text stand in for a table name.
+                returnQuery.Append(")");
+                return returnQuery.ToString();
+            }
+        }
+    }
+}

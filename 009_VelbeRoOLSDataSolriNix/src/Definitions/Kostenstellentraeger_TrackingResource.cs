@@ -1,0 +1,107 @@
+using System;
+using System.ComponentModel.Composition;
+using Sagede.Shared.Core;
+using Sagede.Shared.SData.Schema;
+using System.Collections.Generic;
+using Sagede.Shared.Data.Common;
+using VelbeRo.OL.SData.SolriNix.Helper;
+using System.Text;
+using Sagede.Shared.Data.Common.Filter;
+
+
+namespace VelbeRo.OL.SData.SolriNix.Definitions
+{
+	/// <summary>
+	/// Read-only change feed for KHKKostenstellen, meaning cost centres. It returns the rows
+	/// changed after the client's LAST_SYNCHRONIZATION_VERSION.
+	/// </summary>
+	public class Kostenstellentraeger_TrackingResource : VelbeRo.OL.SData.SolriNix.Helper.AbstractGenericResourceTracking,VelbeRo.OL.SData.SolriNix.Helper.IResourceDataSource
+	{		
+
+		public Kostenstellentraeger_TrackingResource() :
+			base("Kostenstellentraeger_Tracking","Kostenstellentraeger_Tracking",true)
+		{
+			this.CanPost = false;
+			this.CanPut = false;
+			this.CanSearch = true;		
+			
+			this.CanPageIndex = true;
+			this.CanPageNext = true;
+			this.CanPagePrevious = true;		
+		
+		}
+
+		
+		
+		/// <summary>
+		/// The name must match the $[LAST_SYNCHRONIZATION_VERSION] placeholder in the query. It is
+		/// Int64 because change-tracking versions are bigint.
+		/// </summary>
+		public PropertyDefinition LAST_SYNCHRONIZATION_VERSION
+		{
+			get
+			{
+				return new Sagede.Shared.SData.Schema.PropertyDefinition()
+					{
+                        Name = "LAST_SYNCHRONIZATION_VERSION",
+                        Label = "LAST_SYNCHRONIZATION_VERSION",
+						Type = BasicType.BasicInt64Type,						
+						IsReadOnly = true, 
+						IsMandatory = true, 
+						IsUniqueKey = true, 
+						CanGet = true,
+						IsNillable = false,
+						CanFilter = true,
+						CanGroup = true,
+						CanSort = true
+					};
+            }
+		}	
+
+
+		#region IResourceDataSource Member	
+		public Dictionary<String, VelbeRo.OL.SData.SolriNix.Helper.ParentToChildFields> ChildResourcesParentToChildFields
+		{
+			get	
+			{
+				Dictionary<String, VelbeRo.OL.SData.SolriNix.Helper.ParentToChildFields> Result = 
+					new Dictionary<string, VelbeRo.OL.SData.SolriNix.Helper.ParentToChildFields>();
+				
+
+				return Result;
+			}
+		}
+
+		public Boolean IsMandantInDependedTAN
+		{
+			get	
+			{
+				Boolean Result = false;
+						
+
+				return Result;
+			}
+		}
+
+		public string ResourceDataSourceQueryOrTable
+		{
+			get
+			{
+				StringBuilder Result = new StringBuilder();
+
+				// Mandant and KstStelle come from the change table, which keeps deleted cost
+				// centres identifiable after TTable.* has come back as NULL.
+				Result.Append(@"Select C.SYS_CHANGE_VERSION, c.SYS_CHANGE_CREATION_VERSION, C.SYS_CHANGE_OPERATION, C.Mandant as SYS_CHANGE_Mandant, C.KstStelle as SYS_CHANGE_KstStelle, TTable.* ");
+				Result.Append(@"from CHANGETABLE(CHANGES dbo.KHKKostenstellen, $[LAST_SYNCHRONIZATION_VERSION] ) as C ");
+				// This must stay a LEFT JOIN. An inner join would silently lose deletions.
+				Result.Append(@"Left JOIN KHKKostenstellen TTable ");
+				Result.Append(@"ON C.Mandant = TTable.Mandant and C.KstStelle = TTable.KstStelle ");
+
+
+				return Result.ToString();
+			}
+		}
+		#endregion
+	}
+	
+}

@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using garvitra.dev.SData.OLSageCRMIntegration.Helper;
+using System.Text;
+using Sagede.Shared.SData.Schema;
+
+namespace garvitra.dev.SData.OLSageCRMIntegration.Definitions
+{
+
+    /// <summary>
+    /// Incremental feed of KHKArtikelStueckliste changes since the client's last synchronization
+    /// version.
+    /// </summary>
+    public class ArtikelStueckliste_TrackingResource : AbstractGenericResourceTracking, IResourceDataSource
+    {
+
+        public ArtikelStueckliste_TrackingResource()
+            : base("ArtikelStueckliste_Tracking", "ArtikelStueckliste_Tracking", true)
+        {
+
+            CanPost = true;
+            CanPut = true;
+            CanSearch = true;
+            CanPageIndex = true;
+            CanPageNext = true;
+            CanPagePrevious = true;
+        }
+
+		#region IResourceDefinition Members
+
+		/// <summary>
+		/// Supplies the $[LAST_SYNCHRONIZATION_VERSION] placeholder value; the names must stay in
+		/// sync.
+		/// </summary>
+		public PropertyDefinition LAST_SYNCHRONIZATION_VERSION { get { return new PropertyDefinition { Name = "LAST_SYNCHRONIZATION_VERSION", Label = "LAST_SYNCHRONIZATION_VERSION", Type = BasicType.BasicInt64Type, IsReadOnly = true, IsMandatory = true, IsUniqueKey = true, CanGet = true, IsNillable = false, CanFilter = true, CanGroup = true, CanSort = true }; } }
+		
+
+        /// <summary>
+        /// Parent Child Resources.
+        /// </summary>
+        /// <value>Childresourcesparenttochildfields as a Dictionary`2&lt;String,ParentToChildFields&gt;.</value>
+        public Dictionary<string, ParentToChildFields> ChildResourcesParentToChildFields
+        {
+            get
+            {
+
+                return new Dictionary<string, ParentToChildFields>
+                    {
+                        
+                        
+                    };
+
+                
+            }
+        }
+        #endregion
+
+        #region IResourceDataSource Member
+
+        /// <summary>
+        /// Table or Query that should be returned by the resource
+        /// </summary>
+        /// <value>Resourcedatasourcequeryortable as a String.</value>
+        public string ResourceDataSourceQueryOrTable
+        {
+            get
+            {
+                StringBuilder sqlslect = new StringBuilder();
+
+                
+
+                sqlslect.Append("Select C.SYS_CHANGE_VERSION, c.SYS_CHANGE_CREATION_VERSION, C.SYS_CHANGE_OPERATION, ");
+                // The four key columns come from the change table, so deleted lines remain
+                // identifiable when the TTable columns are NULL.
+                sqlslect.Append("C.Mandant as SYS_CHANGE_Mandant, C.Stueckliste as SYS_CHANGE_Stueckliste, ");
+                sqlslect.Append("C.Element as SYS_CHANGE_Element, ");
+                sqlslect.Append("C.AuspraegungID as SYS_CHANGE_AuspraegungID, ");
+                sqlslect.Append("TTable.* ");
+                sqlslect.Append("from CHANGETABLE(CHANGES dbo.KHKArtikelStueckliste, $[LAST_SYNCHRONIZATION_VERSION] ) as C ");
+                // A left join keeps deletes; it matches on the full four-part key, so each change
+                // maps to at most one row.
+                sqlslect.Append("Left JOIN KHKArtikelStueckliste TTable ");
+                sqlslect.Append("ON C.Mandant = TTable.Mandant and C.Stueckliste = TTable.Stueckliste ");
+                sqlslect.Append("and C.Element = TTable.Element ");
+                sqlslect.Append("and C.AuspraegungID = TTable.AuspraegungID ");
+
+                return sqlslect.ToString();
+            }
+        }
+
+        #endregion
+
+    }
+}

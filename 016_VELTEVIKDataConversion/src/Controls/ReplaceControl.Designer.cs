@@ -1,0 +1,324 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using VELTEVIK.DataConversion.Properties;
+
+namespace VELTEVIK.DataConversion.Controls
+{
+    partial class ReplaceControl
+    {
+        /// <summary> 
+        /// Required designer variable.
+        /// </summary>
+        private IContainer components = null;
+
+        /// <summary> 
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if ((disposing) && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Component Designer generated code
+
+        /// <summary> 
+        /// Required method for Designer support - do not modify 
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ReplaceControl));
+            this.tableLayoutPanel5 = new System.Windows.Forms.TableLayoutPanel();
+            this.label3 = new System.Windows.Forms.Label();
+            this.firstValue = new System.Windows.Forms.TextBox();
+            this.label2 = new System.Windows.Forms.Label();
+            this.secondValue = new System.Windows.Forms.TextBox();
+            this.addColumn = new System.Windows.Forms.Button();
+            this.addAllColumns = new System.Windows.Forms.Button();
+            this.tb_name = new System.Windows.Forms.TextBox();
+            this.tableLayoutPanel6 = new System.Windows.Forms.TableLayoutPanel();
+            this.mappedValuesList = new System.Windows.Forms.ListView();
+            this.columnHeader2 = new System.Windows.Forms.ColumnHeader();
+            this.columnHeader3 = new System.Windows.Forms.ColumnHeader();
+            this.tableLayoutPanel7 = new System.Windows.Forms.TableLayoutPanel();
+            this.bt_addMapping = new System.Windows.Forms.Button();
+            this.bt_removeMapping = new System.Windows.Forms.Button();
+            this.removeAllColumns = new System.Windows.Forms.Button();
+            this.cb_inputs = new System.Windows.Forms.ComboBox();
+            this.tableLayoutPanel2 = new System.Windows.Forms.TableLayoutPanel();
+            this.label1 = new System.Windows.Forms.Label();
+            this.label4 = new System.Windows.Forms.Label();
+            this.tableLayoutPanel1 = new System.Windows.Forms.TableLayoutPanel();
+            this.tableLayoutPanel3 = new System.Windows.Forms.TableLayoutPanel();
+            this.selectedColumnList = new System.Windows.Forms.ListView();
+            this.columnHeader1 = new System.Windows.Forms.ColumnHeader();
+            this.tableLayoutPanel4 = new System.Windows.Forms.TableLayoutPanel();
+            this.removeColumn = new System.Windows.Forms.Button();
+            this.groupBox1 = new System.Windows.Forms.GroupBox();
+            this.tableLayoutPanel5.SuspendLayout();
+            this.tableLayoutPanel6.SuspendLayout();
+            this.tableLayoutPanel7.SuspendLayout();
+            this.tableLayoutPanel2.SuspendLayout();
+            this.tableLayoutPanel1.SuspendLayout();
+            this.tableLayoutPanel3.SuspendLayout();
+            this.tableLayoutPanel4.SuspendLayout();
+            this.groupBox1.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // tableLayoutPanel5
+            // 
+            resources.ApplyResources(this.tableLayoutPanel5, "tableLayoutPanel5");
+            this.tableLayoutPanel5.Controls.Add(this.label3, 0, 0);
+            this.tableLayoutPanel5.Controls.Add(this.firstValue, 0, 0);
+            this.tableLayoutPanel5.Controls.Add(this.label2, 0, 0);
+            this.tableLayoutPanel5.Controls.Add(this.secondValue, 3, 0);
+            this.tableLayoutPanel5.Name = "tableLayoutPanel5";
+            // 
+            // label3
+            // 
+            resources.ApplyResources(this.label3, "label3");
+            this.label3.Name = "label3";
+            // 
+            // firstValue
+            // 
+            resources.ApplyResources(this.firstValue, "firstValue");
+            this.firstValue.Name = "firstValue";
+            // 
+            // label2
+            // 
+            resources.ApplyResources(this.label2, "label2");
+            this.label2.Name = "label2";
+            // 
+            // secondValue
+            // 
+            resources.ApplyResources(this.secondValue, "secondValue");
+            this.secondValue.Name = "secondValue";
+            // 
+            // addColumn
+            // 
+            resources.ApplyResources(this.addColumn, "addColumn");
+            this.addColumn.Image = global::VELTEVIK.DataConversion.Properties.Resources.add1_22;
+            this.addColumn.Name = "addColumn";
+            this.addColumn.UseVisualStyleBackColor = true;
+            this.addColumn.Click += new System.EventHandler(this.addColumn_Click);
+            // 
+            // addAllColumns
+            // 
+            resources.ApplyResources(this.addAllColumns, "addAllColumns");
+            this.addAllColumns.Image = global::VELTEVIK.DataConversion.Properties.Resources.add2_22;
+            this.addAllColumns.Name = "addAllColumns";
+            this.addAllColumns.UseVisualStyleBackColor = true;
+            this.addAllColumns.Click += new System.EventHandler(this.addAllColumns_Click);
+            // 
+            // tb_name
+            // 
+            resources.ApplyResources(this.tb_name, "tb_name");
+            this.tb_name.Name = "tb_name";
+            this.tb_name.TextChanged += new System.EventHandler(this.tb_name_TextChanged);
+            // 
+            // tableLayoutPanel6
+            // 
+            resources.ApplyResources(this.tableLayoutPanel6, "tableLayoutPanel6");
+            this.tableLayoutPanel6.Controls.Add(this.mappedValuesList, 0, 0);
+            this.tableLayoutPanel6.Controls.Add(this.tableLayoutPanel7, 1, 0);
+            this.tableLayoutPanel6.Name = "tableLayoutPanel6";
+            // 
+            // mappedValuesList
+            // 
+            this.mappedValuesList.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
+            this.columnHeader2,
+            this.columnHeader3});
+            resources.ApplyResources(this.mappedValuesList, "mappedValuesList");
+            this.mappedValuesList.FullRowSelect = true;
+            this.mappedValuesList.GridLines = true;
+            this.mappedValuesList.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.Nonclickable;
+            this.mappedValuesList.HideSelection = false;
+            this.mappedValuesList.Name = "mappedValuesList";
+            this.mappedValuesList.ShowGroups = false;
+            this.mappedValuesList.UseCompatibleStateImageBehavior = false;
+            this.mappedValuesList.View = System.Windows.Forms.View.Details;
+            this.mappedValuesList.SelectedIndexChanged += new System.EventHandler(this.mappedValuesList_SelectedIndexChanged);
+            // 
+            // columnHeader2
+            // 
+            resources.ApplyResources(this.columnHeader2, "columnHeader2");
+            // 
+            // columnHeader3
+            // 
+            resources.ApplyResources(this.columnHeader3, "columnHeader3");
+            // 
+            // tableLayoutPanel7
+            // 
+            resources.ApplyResources(this.tableLayoutPanel7, "tableLayoutPanel7");
+            this.tableLayoutPanel7.Controls.Add(this.bt_addMapping, 0, 0);
+            this.tableLayoutPanel7.Controls.Add(this.bt_removeMapping, 0, 1);
+            this.tableLayoutPanel7.Name = "tableLayoutPanel7";
+            // 
+            // bt_addMapping
+            // 
+            resources.ApplyResources(this.bt_addMapping, "bt_addMapping");
+            this.bt_addMapping.Image = global::VELTEVIK.DataConversion.Properties.Resources.add1_22;
+            this.bt_addMapping.Name = "bt_addMapping";
+            this.bt_addMapping.UseVisualStyleBackColor = true;
+            this.bt_addMapping.Click += new System.EventHandler(this.bt_addMapping_Click);
+            // 
+            // bt_removeMapping
+            // 
+            resources.ApplyResources(this.bt_removeMapping, "bt_removeMapping");
+            this.bt_removeMapping.Image = global::VELTEVIK.DataConversion.Properties.Resources.remove1_22;
+            this.bt_removeMapping.Name = "bt_removeMapping";
+            this.bt_removeMapping.UseVisualStyleBackColor = true;
+            this.bt_removeMapping.Click += new System.EventHandler(this.bt_removeMapping_Click);
+            // 
+            // removeAllColumns
+            // 
+            resources.ApplyResources(this.removeAllColumns, "removeAllColumns");
+            this.removeAllColumns.Image = global::VELTEVIK.DataConversion.Properties.Resources.remove2_22;
+            this.removeAllColumns.Name = "removeAllColumns";
+            this.removeAllColumns.UseVisualStyleBackColor = true;
+            this.removeAllColumns.Click += new System.EventHandler(this.removeAllColumns_Click);
+            // 
+            // cb_inputs
+            // 
+            resources.ApplyResources(this.cb_inputs, "cb_inputs");
+            this.cb_inputs.FormattingEnabled = true;
+            this.cb_inputs.Name = "cb_inputs";
+            this.cb_inputs.SelectedIndexChanged += new System.EventHandler(this.cb_inputs_SelectedIndexChanged);
+            // 
+            // tableLayoutPanel2
+            // 
+            resources.ApplyResources(this.tableLayoutPanel2, "tableLayoutPanel2");
+            this.tableLayoutPanel2.Controls.Add(this.cb_inputs, 1, 1);
+            this.tableLayoutPanel2.Controls.Add(this.label1, 0, 1);
+            this.tableLayoutPanel2.Controls.Add(this.label4, 0, 0);
+            this.tableLayoutPanel2.Controls.Add(this.tb_name, 1, 0);
+            this.tableLayoutPanel2.Name = "tableLayoutPanel2";
+            // 
+            // label1
+            // 
+            resources.ApplyResources(this.label1, "label1");
+            this.label1.Name = "label1";
+            // 
+            // label4
+            // 
+            resources.ApplyResources(this.label4, "label4");
+            this.label4.Name = "label4";
+            // 
+            // tableLayoutPanel1
+            // 
+            resources.ApplyResources(this.tableLayoutPanel1, "tableLayoutPanel1");
+            this.tableLayoutPanel1.Controls.Add(this.tableLayoutPanel2, 0, 0);
+            this.tableLayoutPanel1.Controls.Add(this.tableLayoutPanel3, 0, 1);
+            this.tableLayoutPanel1.Controls.Add(this.tableLayoutPanel5, 0, 2);
+            this.tableLayoutPanel1.Controls.Add(this.tableLayoutPanel6, 0, 3);
+            this.tableLayoutPanel1.Name = "tableLayoutPanel1";
+            // 
+            // tableLayoutPanel3
+            // 
+            resources.ApplyResources(this.tableLayoutPanel3, "tableLayoutPanel3");
+            this.tableLayoutPanel3.Controls.Add(this.selectedColumnList, 0, 0);
+            this.tableLayoutPanel3.Controls.Add(this.tableLayoutPanel4, 1, 0);
+            this.tableLayoutPanel3.Name = "tableLayoutPanel3";
+            // 
+            // selectedColumnList
+            // 
+            this.selectedColumnList.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
+            this.columnHeader1});
+            resources.ApplyResources(this.selectedColumnList, "selectedColumnList");
+            this.selectedColumnList.FullRowSelect = true;
+            this.selectedColumnList.GridLines = true;
+            this.selectedColumnList.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.Nonclickable;
+            this.selectedColumnList.HideSelection = false;
+            this.selectedColumnList.Name = "selectedColumnList";
+            this.selectedColumnList.ShowGroups = false;
+            this.selectedColumnList.UseCompatibleStateImageBehavior = false;
+            this.selectedColumnList.View = System.Windows.Forms.View.Details;
+            this.selectedColumnList.SelectedIndexChanged += new System.EventHandler(this.selectedColumnList_SelectedIndexChanged);
+            // 
+            // columnHeader1
+            // 
+            resources.ApplyResources(this.columnHeader1, "columnHeader1");
+            // 
+            // tableLayoutPanel4
+            // 
+            resources.ApplyResources(this.tableLayoutPanel4, "tableLayoutPanel4");
+            this.tableLayoutPanel4.Controls.Add(this.addColumn, 0, 0);
+            this.tableLayoutPanel4.Controls.Add(this.addAllColumns, 0, 1);
+            this.tableLayoutPanel4.Controls.Add(this.removeColumn, 0, 2);
+            this.tableLayoutPanel4.Controls.Add(this.removeAllColumns, 0, 3);
+            this.tableLayoutPanel4.Name = "tableLayoutPanel4";
+            // 
+            // removeColumn
+            // 
+            resources.ApplyResources(this.removeColumn, "removeColumn");
+            this.removeColumn.Image = global::VELTEVIK.DataConversion.Properties.Resources.remove1_22;
+            this.removeColumn.Name = "removeColumn";
+            this.removeColumn.UseVisualStyleBackColor = true;
+            this.removeColumn.Click += new System.EventHandler(this.removeColumn_Click);
+            // 
+            // groupBox1
+            // 
+            resources.ApplyResources(this.groupBox1, "groupBox1");
+            this.groupBox1.Controls.Add(this.tableLayoutPanel1);
+            this.groupBox1.Name = "groupBox1";
+            this.groupBox1.TabStop = false;
+            // 
+            // ReplaceControl
+            // 
+            resources.ApplyResources(this, "$this");
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Controls.Add(this.groupBox1);
+            this.Name = "ReplaceControl";
+            this.tableLayoutPanel5.ResumeLayout(false);
+            this.tableLayoutPanel5.PerformLayout();
+            this.tableLayoutPanel6.ResumeLayout(false);
+            this.tableLayoutPanel7.ResumeLayout(false);
+            this.tableLayoutPanel2.ResumeLayout(false);
+            this.tableLayoutPanel2.PerformLayout();
+            this.tableLayoutPanel1.ResumeLayout(false);
+            this.tableLayoutPanel3.ResumeLayout(false);
+            this.tableLayoutPanel4.ResumeLayout(false);
+            this.groupBox1.ResumeLayout(false);
+            this.ResumeLayout(false);
+
+        }
+
+        #endregion
+
+        private TableLayoutPanel tableLayoutPanel5;
+        private Label label3;
+        private TextBox firstValue;
+        private Label label2;
+        private TextBox secondValue;
+        private Button addColumn;
+        private Button addAllColumns;
+        private TextBox tb_name;
+        private TableLayoutPanel tableLayoutPanel6;
+        public ListView mappedValuesList;
+        private ColumnHeader columnHeader2;
+        private ColumnHeader columnHeader3;
+        private TableLayoutPanel tableLayoutPanel7;
+        private Button bt_addMapping;
+        private Button bt_removeMapping;
+        private Button removeAllColumns;
+        private ComboBox cb_inputs;
+        private TableLayoutPanel tableLayoutPanel2;
+        private Label label1;
+        private Label label4;
+        private TableLayoutPanel tableLayoutPanel1;
+        private TableLayoutPanel tableLayoutPanel3;
+        private ListView selectedColumnList;
+        private ColumnHeader columnHeader1;
+        private TableLayoutPanel tableLayoutPanel4;
+        private Button removeColumn;
+        private GroupBox groupBox1;
+    }
+}

@@ -1,0 +1,7 @@
+namespace VELTEVIK.Types
+{
+/// <summary>
+/// Defines types of VELTEVIK queries.
+/// </summary>
+public enum QueryTypes { SQL };
+}

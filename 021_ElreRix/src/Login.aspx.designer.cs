@@ -1,0 +1,7 @@
+namespace ElreRix
+{
+    public partial class Login
+    {
+        protected global::System.Web.UI.WebControls.Login VeltevikUserLogin;
+    }
+}

@@ -1,0 +1,7 @@
+namespace ElreRix
+{
+    public partial class ReadFocusList
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

@@ -1,0 +1,7 @@
+namespace ElreRix
+{
+    public partial class ReadFocusService
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

@@ -1,0 +1,15 @@
+namespace ElreRix
+{
+    public partial class Site
+    {
+        protected global::System.Web.UI.WebControls.ContentPlaceHolder head;
+
+        protected global::System.Web.UI.HtmlControls.HtmlLink Link1;
+
+        protected global::System.Web.UI.HtmlControls.HtmlLink Link2;
+
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+        protected global::System.Web.UI.WebControls.ContentPlaceHolder MainContent;
+    }
+}
