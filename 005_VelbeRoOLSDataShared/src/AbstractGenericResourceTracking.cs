@@ -1,4 +1,3 @@
-using Sagede.Shared.SData.Contract;
 using Sagede.Shared.SData.Schema;
 
 // ReSharper disable CheckNamespace

@@ -1,5 +1,4 @@
 using Sagede.Core.Data;
-using Sagede.Shared.SData.Contract;
 using Sagede.Shared.SData.Schema;
 
 // ReSharper disable CheckNamespace

@@ -3,7 +3,6 @@ using VelbeRo.OL.SData.Shared.Factories;
 using System;
 using System.Collections.Generic;
 using Sagede.ApplicationServer.OfficeLine;
-using VelbeRo.OL.SData.Shared.Plugins.Resources;
 using VelbeRo.OL.SData.Shared.InternalLogger;
 using Sagede.Shared.SData;
 using Sagede.Shared.SData.Schema;

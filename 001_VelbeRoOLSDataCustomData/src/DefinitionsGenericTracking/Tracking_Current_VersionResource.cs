@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using System.Text;
 using VelbeRo.OL.SData.Shared;
 using VelbeRo.OL.SData.Shared.Attributes;
-using VelbeRo.OL.SData.Shared.DefinitionsGeneric;
-using VelbeRo.OL.SData.Shared.DatabaseTypes;
-using VelbeRo.OL.SData.Shared.DatabaseTypes.Types;
-using VelbeRo.OL.SData.Shared.DatabaseTypes.Types.Numeric;
+using VelbeRo.OL.SData.CyneVo.Interface;
 
 namespace VelbeRo.OL.SData.CustomData.DefinitionsGenericTracking
 {
@@ -16,10 +13,9 @@ namespace VelbeRo.OL.SData.CustomData.DefinitionsGenericTracking
 	{
 	    #region construction
 	    /// <summary>
-	    /// The resource name and the result column alias must both read Tracking_Current_Version,
-	    /// so nameof keeps them tied to the query below.
+	    /// The resource name and the result column alias must both read Tracking_Current_Version.
 	    /// </summary>
-	    public Tracking_Current_VersionResource() : base(nameof(Tracking_Current_Version), nameof(Tracking_Current_Version), true)
+	    public Tracking_Current_VersionResource() : base("Tracking_Current_Version", "Tracking_Current_Version", true)
         {
 			CanPost = true;
 			CanPut = true;

@@ -12,7 +12,6 @@ using Sagede.Shared.SData;
 using Sagede.Shared.SData.Schema;
 using Sagede.Shared.SData.Serialization;
 using Sagede.Shared.SData.Syndication;
-using Sagede.Shared.SData.Web;
 using VelbeRo.OL.SData.Shared;
 using VelbeRo.OL.SData.Shared.Factories;
 using VelbeRo.OL.SData.Shared.Extensions;

@@ -12,7 +12,7 @@ namespace VelbeRo.OL.SData.Shared.Extensions
         /// <param name="character">The character.</param>
         /// <param name="breakUntil">The break until.</param>
         /// <returns>System.Int32.</returns>
-        public static int CharOccurence(this string check, char character, int breakUntil)
+        public static int CharOccurence(this string check, char character, int breakUntil = 0)
         {
             // Counts occurrences of the character, stopping early once breakUntil is reached. A
             // breakUntil of zero or less counts them all. For example, "a.b.c" with '.' and 1

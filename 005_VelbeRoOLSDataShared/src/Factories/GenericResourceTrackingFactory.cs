@@ -10,9 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
-using Sagede.Shared.Core.Extensions;
 using Sagede.OfficeLine.Data;
-using VelbeRo.OL.SData.Shared.Exceptions;
 
 namespace VelbeRo.OL.SData.Shared.Factories
 {

@@ -20,7 +20,7 @@ namespace VelbeRo.OL.SData.Shared.OfficeLine
         /// <param name="columnName">column name</param>
         /// <param name="expectedType">expected .NET type</param>
         /// <returns>SQL Type or NULL of no sutable SQL-Type conversion exists</returns>
-        public static object GetSqlDefaultValueParsed(Mandant mandant, string tableName, string columnName, Type expectedType)
+        public static object GetSqlDefaultValueParsed(this Mandant mandant, string tableName, string columnName, Type expectedType)
         {
             // Returns the column default converted to expectedType, the type's default for
             // non-nullable columns without a usable default, or null.

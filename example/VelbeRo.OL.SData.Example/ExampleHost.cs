@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Sagede.ApplicationServer.OfficeLine;
+using Sagede.OfficeLine.Engine;
+using Sagede.Shared.SData;
+using Sagede.Shared.SData.Url;
+using Sagede.Shared.Web;
+
+namespace VelbeRo.OL.SData.Example
+{
+    /// <summary>
+    /// Does the ERP application server's part for the plug-ins: finds the exported contract providers
+    /// (MEF) in the plug-in folder, takes their endpoints and builds their schemas for the Mandant,
+    /// and hands a request to the handler of the first endpoint whose filter matches its URL.
+    /// </summary>
+    public class ExampleHost
+    {
+        public const string Dataset = "OLExample";
+
+        private readonly SDataScope _scope = new SDataScope();
+        private readonly Dictionary<string, List<ISDataEndpoint>> _endpoints = new Dictionary<string, List<ISDataEndpoint>>(StringComparer.OrdinalIgnoreCase);
+
+        public ExampleHost(string pluginFolder, string connectionString)
+        {
+            ServiceContext.Current = new ServiceContext(new Mandant(1, connectionString, "8.1.2.0"));
+            var container = new CompositionContainer(new DirectoryCatalog(pluginFolder, "VelbeRo.OL.SData.*.dll"));
+            foreach (var provider in container.GetExportedValues<ISDataContractProvider>().OrderBy(p => p.Name))
+            {
+                _endpoints[provider.Name] = provider.GetEndpoints(out _).ToList();
+                _scope.Schema.Add(provider.GetSchema(Dataset).Schema);
+                Contracts.Add(provider.Name);
+            }
+        }
+
+        public List<string> Contracts { get; } = new List<string>();
+
+        public static string ConnectionString(string database)
+        {
+            var server = Environment.GetEnvironmentVariable("ERP_SQL_SERVER") ?? "127.0.0.1,1433";
+            return $"Data Source={server};Initial Catalog={database};User ID=sa;Password=example;Pooling=false";
+        }
+
+        public SDataResponse Send(string method, string url, string payload = null)
+        {
+            var uri = new SDataUri(url);
+            if (!_endpoints.TryGetValue(uri.Contract, out var endpoints)) return SDataErrorResponse.NoResultFound();
+            var endpoint = endpoints.FirstOrDefault(e => e.Filter.IsMatch(uri));
+            if (endpoint == null) return SDataErrorResponse.NoImplementationAssigned(method + " " + url);
+            var content = payload == null ? null : new MemoryStream(Encoding.UTF8.GetBytes(payload));
+            var request = new SDataRequest(uri, (HttpMethod)Enum.Parse(typeof(HttpMethod), method, true), "application/json", content);
+            return endpoint.HandlerFactory.CreateHandler().Execute(request, _scope);
+        }
+
+        /// <summary>Creates the example database with its ERP-like tables and a few articles (change tracking on).</summary>
+        public static void Setup()
+        {
+            Execute(ConnectionString("master"), "IF NOT EXISTS (SELECT name FROM sys.databases WHERE name = @p0) CREATE DATABASE OLExample", Dataset);
+            Execute(ConnectionString(Dataset), "ALTER DATABASE OLExample SET CHANGE_TRACKING = ON");
+            Execute(ConnectionString(Dataset), "IF EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @p0) DROP TABLE KHKArtikel", "KHKArtikel");
+            Execute(ConnectionString(Dataset), "CREATE TABLE KHKArtikel (Mandant smallint NOT NULL, Artikelnummer varchar(20) NOT NULL, Bezeichnung1 varchar(50) NULL, "
+                + "Preis decimal(18, 2) NULL, Aktiv smallint NOT NULL DEFAULT (-1), Geaendert datetime NULL, CONSTRAINT PK_KHKArtikel PRIMARY KEY (Mandant, Artikelnummer))");
+            Execute(ConnectionString(Dataset), "ALTER TABLE KHKArtikel ENABLE CHANGE_TRACKING");
+            Execute(ConnectionString(Dataset), "IF EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @p0) DROP TABLE KHKArtikelNotizen", "KHKArtikelNotizen");
+            Execute(ConnectionString(Dataset), "CREATE TABLE KHKArtikelNotizen (ID int IDENTITY(1, 1) NOT NULL PRIMARY KEY, Mandant smallint NOT NULL, Artikelnummer varchar(20) NOT NULL, Notiz nvarchar(200) NULL)");
+            var rows = new[] { new object[] { 1, "A-100", "Schraube M4", 0.10m }, new object[] { 1, "A-200", "Mutter M4", 0.05m }, new object[] { 1, "B-100", "Winkel", 2.50m }, new object[] { 2, "A-100", "Other company's screw", 0.20m } };
+            foreach (var row in rows)
+            {
+                Execute(ConnectionString(Dataset), "INSERT INTO KHKArtikel (Mandant, Artikelnummer, Bezeichnung1, Preis) VALUES (@p0, @p1, @p2, @p3)", row);
+            }
+        }
+
+        private static void Execute(string connectionString, string sql, params object[] values)
+        {
+            using (var connection = new SqlConnection(connectionString))
+            using (var command = new SqlCommand(sql, connection))
+            {
+                for (var i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
+        }
+    }
+}
