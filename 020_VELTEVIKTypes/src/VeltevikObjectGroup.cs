@@ -92,7 +92,7 @@ namespace VELTEVIK.Types
         {
             try
             {
-                return VeltevikUtils.DeserializeFromXml<VeltevikObjectGroup>(VeltevikUtils.SerializeIntoXml(this));
+                return VeltevikUtils.DeserializeFromXml<VeltevikObjectGroup>(VeltevikUtils.SerializeIntoXml<VeltevikObjectGroup>(this));
             }
             catch (Exception ex)
             {

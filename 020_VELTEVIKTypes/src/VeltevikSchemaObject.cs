@@ -44,6 +44,8 @@ namespace VELTEVIK.Types
 
 		public List<VeltevikSchemaColumn> IdColumns { get; set; }
 
+		public List<VeltevikSchemaColumn> GetAllObjectColumns() { return VeltevikUtils.GetAllObjectColumns(this); }
+
 		public VeltevikSchemaColumn UpdatedDateColumn { get; set; }
 
 		public List<VeltevikSchemaObjectGroup> ObjectGroups { get; set; }

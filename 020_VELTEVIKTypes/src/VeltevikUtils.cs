@@ -43,6 +43,11 @@ namespace VELTEVIK.Types
             return Name;
         }
 
+        public static string GetParamName(DefaultParamNames ParamName)
+        {
+            return ParamName.ToString();
+        }
+
         public static string GetEnumDescription(Enum Value)
         {
             DescriptionAttribute[] attributes = (DescriptionAttribute[])Value.GetType().GetField(Value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);

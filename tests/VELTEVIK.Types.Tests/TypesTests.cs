@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using VELTEVIK.Types;
+using VELTEVIK.Types.DataConversion;
+using Xunit;
+
+namespace VELTEVIK.Types.Tests
+{
+    public class TypesTests
+    {
+        [Fact]
+        public void WhereClause_OrListAndedToProcessFilter_KeepsItsMeaning()
+        {
+            // As the processes build it: an OR list of ids, ANDed to the configured filter.
+            string ids = "";
+            foreach (string id in new[] { "A'1", "B2" })
+                ids = ids.AddOrWhereClause("Nummer eq '" + id.ToEscapedSql() + "'");
+            Assert.Equal("(Nummer eq 'A''1') OR (Nummer eq 'B2')", ids);
+            Assert.Equal("(x = 1 or y = 2) AND ((Nummer eq 'A''1') OR (Nummer eq 'B2'))", "x = 1 or y = 2".AddAndWhereClause(ids));
+            Assert.Equal(ids, "".AddAndWhereClause(ids));
+        }
+
+        [Fact]
+        public void QueryFilter_TextIsEscapedInLike()
+        {
+            var column = new VeltevikQuerySchemaColumn("Name", ColumnTypes.String);
+            Assert.Equal("data.Name LIKE '%O''Brien%'", VeltevikUtils.GetQueryFilterStatement(column, QueryFilterOperatorTypes.CONTAINS, "O'Brien", OdbcTypes.SQL));
+        }
+
+        [Fact]
+        public void Process_XmlRoundTrip_AsStoredByServer()
+        {
+            var process = new MultiChildBase { Name = "P1", SourceObject = "Adressen" };
+            process.ChildMappings.Add(new VeltevikMapping());
+            process.SetParam("Version", "42");
+            Type[] known = { typeof(MultiChildBase) };
+            var copy = VeltevikUtils.DeserializeFromXml<ProcessBase>(VeltevikUtils.SerializeIntoXml<ProcessBase>(process, known), known);
+            var child = Assert.IsType<MultiChildBase>(copy);
+            Assert.Equal("Adressen", child.SourceObject);
+            Assert.Single(child.ChildMappings);
+            Assert.Equal("42", child.GetParam("Version"));
+        }
+
+        [Fact]
+        public void ObjectGroup_Copy_IsDeep()
+        {
+            var group = new VeltevikObjectGroup("Contact");
+            group.Objects.Add(new VeltevikObject("Contact") { LinkType = "Owner" });
+            var copy = group.Copy();
+            copy.Objects[0].LinkType = "Billing";
+            Assert.Equal("Owner", group.Objects[0].LinkType);
+        }
+
+        [Fact]
+        public void RepeatIds_CountUpAndStayUnique()
+        {
+            var repeat = new List<VeltevikParam> { new VeltevikParam("Account".SetRepeatCount(), "7") };
+            repeat.AddRangeUnique(new[] { new VeltevikParam("ACCOUNT|1", "7"), new VeltevikParam(repeat[0].Name.SetRepeatCount(), "8") });
+            Assert.Equal(2, repeat.Count);
+            Assert.Equal(2, repeat[1].Name.GetRepeatCount());
+        }
+
+        [Fact]
+        public void MappingDate_ComparedToTheSecond()
+        {
+            var stored = new DateTime(2026, 3, 1, 10, 0, 5);
+            Assert.Equal(0, stored.AddMilliseconds(997).DateTimeCompareTo(stored));
+            Assert.True(stored.AddSeconds(1).DateTimeCompareTo(stored) > 0);
+        }
+
+        [Fact]
+        public void DailySchedule_NextRunAndDelay()
+        {
+            var schedule = new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.daily)
+            {
+                GlobalStartDate = new DateTime(2026, 1, 1, 8, 0, 0),
+                BaseIntervall = 1,
+                BaseIntervallUnit = TaskSchedulerTimeUnits.day,
+                MaxDelay = 2,
+                MaxDelayUnit = TaskSchedulerTimeUnits.hour
+            };
+            var late = new DateTime(2026, 1, 5, 9, 0, 0);
+            Assert.Equal(new DateTime(2026, 1, 6, 8, 0, 0), schedule.GetNextActionDate(late, false));
+            Assert.Equal(late, schedule.GetNextActionDate(late, true));
+        }
+    }
+}
