@@ -114,7 +114,7 @@ namespace VELTEVIK.Common
 
             try
             {
-                OnProgress(DataServiceStatusTypes.CREATING);
+                OnProgress(DataServiceStatusTypes.STARTED);
                 Source.LogMethod = OnMessage;
                 Source.GetCancellationPending = GetCancellationPending;
                 Target.LogMethod = OnMessage;
@@ -140,13 +140,13 @@ namespace VELTEVIK.Common
                     throw new Exception(string.Format(GlobalLocalizedStrings.Localize("ERR_MissingSchema"), "sisservicedata"));
                 }
 
-                OnMessage(MessageLevels.FEEDBACK, GetLocalizedString("MSG_StartDataService"));
+                OnMessage(MessageLevels.Feedback, GetLocalizedString("MSG_StartDataService"));
 
-                OnMessage(MessageLevels.FEEDBACK, GetLocalizedString("MSG_CrmStorage"));
+                OnMessage(MessageLevels.Feedback, GetLocalizedString("MSG_CrmStorage"));
 
                 var currentServicesCrm = Target.GetData(SchemaVeltevikDataServiceObject, new System.Collections.Generic.List<VeltevikParam>
 				{
-					new VeltevikParam(DefaultParamNames.WHERE,"dase_id = " + ID),
+					new VeltevikParam(DefaultParamNames.GETDATA_WHERE,"dase_id = " + ID),
 				});
 
                 if (SaveToCRM)
@@ -167,7 +167,7 @@ namespace VELTEVIK.Common
                         {
                             if (currentServicesCrm[i]["dase_deleted"] == null)
                             {
-                                currentServicesCrm[i].Columns.Add(new VeltevikColumn("dase_deleted", ColumnTypes.NUMERIC));
+                                currentServicesCrm[i].Columns.Add(new VeltevikColumn("dase_deleted", ColumnTypes.Numeric));
                             }
                             currentServicesCrm[i]["dase_deleted"].Value = 1;
                             Target.SetData(currentServicesCrm[i], SchemaVeltevikDataServiceObject, out ex);
@@ -177,13 +177,13 @@ namespace VELTEVIK.Common
                     {
                         #region Beschreibung des Datendienstes aktualisieren
 
-                        if (serviceObj["dase_id"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_id", ColumnTypes.NUMERIC)); }
-                        if (serviceObj["dase_name"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_name", ColumnTypes.TEXT)); }
-                        if (serviceObj["dase_schemacolumns"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_schemacolumns", ColumnTypes.TEXT)); }
-                        if (serviceObj["dase_permission"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_permission", ColumnTypes.OPTIONS)); }
-                        if (serviceObj["dase_visible"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_visible", ColumnTypes.OPTIONS)); }
-                        if (serviceObj["dase_displaymode"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_displaymode", ColumnTypes.OPTIONS)); }
-                        if (serviceObj["dase_targetobject"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_targetobject", ColumnTypes.OPTIONS)); }
+                        if (serviceObj["dase_id"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_id", ColumnTypes.Numeric)); }
+                        if (serviceObj["dase_name"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_name", ColumnTypes.String)); }
+                        if (serviceObj["dase_schemacolumns"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_schemacolumns", ColumnTypes.String)); }
+                        if (serviceObj["dase_permission"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_permission", ColumnTypes.Selection)); }
+                        if (serviceObj["dase_visible"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_visible", ColumnTypes.Selection)); }
+                        if (serviceObj["dase_displaymode"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_displaymode", ColumnTypes.Selection)); }
+                        if (serviceObj["dase_targetobject"] == null) { serviceObj.Columns.Add(new VeltevikColumn("dase_targetobject", ColumnTypes.Selection)); }
 
                         serviceObj["dase_id"].Value = ID;
                         serviceObj["dase_name"].Value = Name;
@@ -200,7 +200,7 @@ namespace VELTEVIK.Common
                             serviceObj["dase_visible"].Value = "";
                         }
 
-                        OnMessage(MessageLevels.DEBUG_INFO, GetLocalizedString("MSG_SaveServiceDescription"));
+                        OnMessage(MessageLevels.DebugInfo, GetLocalizedString("MSG_SaveServiceDescription"));
                         Target.SetData(serviceObj, SchemaVeltevikDataServiceObject, out ex);
 
                         #endregion
@@ -208,45 +208,45 @@ namespace VELTEVIK.Common
                 }
                 else
                 {
-                    OnMessage(MessageLevels.DEBUG_INFO, GetLocalizedString("MSG_CleanCrmStorage"));
+                    OnMessage(MessageLevels.DebugInfo, GetLocalizedString("MSG_CleanCrmStorage"));
                     foreach (VeltevikObject obj in currentServicesCrm)
                     {
                         if (obj["dase_deleted"] == null)
                         {
-                            obj.Columns.Add(new VeltevikColumn("dase_deleted", ColumnTypes.NUMERIC));
+                            obj.Columns.Add(new VeltevikColumn("dase_deleted", ColumnTypes.Numeric));
                         }
                         obj["dase_deleted"].Value = 1;
                         Target.SetData(obj, SchemaVeltevikDataServiceObject, out ex);
                     }
                     currentServicesCrm = Target.GetData(SchemaVeltevikServiceDataObject, new System.Collections.Generic.List<VeltevikParam>
 					{
-						new VeltevikParam(DefaultParamNames.WHERE,"seda_daseid = " + ID),
+						new VeltevikParam(DefaultParamNames.GETDATA_WHERE,"seda_daseid = " + ID),
 					});
                     foreach (VeltevikObject obj in currentServicesCrm)
                     {
                         if (obj["seda_deleted"] == null)
                         {
-                            obj.Columns.Add(new VeltevikColumn("seda_deleted", ColumnTypes.NUMERIC));
+                            obj.Columns.Add(new VeltevikColumn("seda_deleted", ColumnTypes.Numeric));
                         }
                         obj["seda_deleted"].Value = 1;
                         Target.SetData(obj, SchemaVeltevikServiceDataObject, out ex);
                     }
                 }
 
-                OnProgress(DataServiceStatusTypes.PROGRESS);
+                OnProgress(DataServiceStatusTypes.GETDATA);
                 #endregion
 
                 #region Zeilen des Prozesses ermitteln
 
                 switch (ServiceAction.StartType)
                 {
-                    case ServiceActionStartTypes.MANUAL:
-                    case ServiceActionStartTypes.SCHEDULED:
+                    case ServiceActionStartTypes.Single:
+                    case ServiceActionStartTypes.Scheduled:
                         _AllMappings = VeltevikDatabaseWrapper.Instance.GetDataMapping("map_isdeleted IS NULL AND map_procid = " + Process.ID);
                         VeltevikDatabaseWrapper.Instance.DeactiveServiceData(ID);
                         break;
-                    case ServiceActionStartTypes.ERROR_REPEAT:
-                        var previosActionId = ServiceAction.GetParam<int>(DefaultParamNames.PreviosActionId, 0);
+                    case ServiceActionStartTypes.FailRepeat:
+                        var previosActionId = ServiceAction.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
                         if (previosActionId <= 0)
                         {
                             throw new Exception(GlobalLocalizedStrings.Localize("ERR_MissingPreviousActionId"));
@@ -258,7 +258,7 @@ namespace VELTEVIK.Common
                         }
                         _AllMappings.AddRange(LoadFailedData(previousServiceAction));
                         break;
-                    case ServiceActionStartTypes.MANUAL_SINGLE:
+                    case ServiceActionStartTypes.AdHoc:
                         var mappingParam = ServiceAction.Params.Find(a => a.Name.ToLower() == "datamapping");
                         if (mappingParam == null || string.IsNullOrEmpty(mappingParam.Value.ToVeltevikString()))
                         {
@@ -282,13 +282,13 @@ namespace VELTEVIK.Common
 
                     if (ServiceStatus.CountTotal > 1)
                     {
-                        OnMessage(MessageLevels.FEEDBACK, string.Format(GetLocalizedString("MSG_FoundRecords"), ServiceStatus.CountTotal));
+                        OnMessage(MessageLevels.Feedback, string.Format(GetLocalizedString("MSG_FoundRecords"), ServiceStatus.CountTotal));
                     }
                     else
                     {
-                        OnMessage(MessageLevels.FEEDBACK, string.Format(GetLocalizedString("MSG_FoundRecord"), ServiceStatus.CountTotal));
+                        OnMessage(MessageLevels.Feedback, string.Format(GetLocalizedString("MSG_FoundRecord"), ServiceStatus.CountTotal));
                     }
-                    OnProgress(DataServiceStatusTypes.EXECUTE_ACTION);
+                    OnProgress(DataServiceStatusTypes.STARTED);
 
                     #region Daten ermitteln
 
@@ -302,25 +302,25 @@ namespace VELTEVIK.Common
                         }
                     }
 
-                    OnMessage(MessageLevels.DEBUG_INFO, GlobalLocalizedStrings.Localize("MSG_SaveCompleted"));
+                    OnMessage(MessageLevels.DebugInfo, GlobalLocalizedStrings.Localize("MSG_SaveCompleted"));
 
                     #endregion
                 }
                 else
                 {
-                    OnMessage(MessageLevels.FEEDBACK, GetLocalizedString("MSG_NoDataMapping"));
+                    OnMessage(MessageLevels.Feedback, GetLocalizedString("MSG_NoDataMapping"));
                 }
 
                 #endregion
             }
             catch (VeltevikOperationCanceledException)
             {
-                ServiceAction.Status = ServiceActionStatus.CANCELED;
+                ServiceAction.Status = ServiceActionStatus.Canceled;
             }
             catch (Exception ex)
             {
                 OnError(ex);
-                ServiceAction.Status = ServiceActionStatus.ERROR;
+                ServiceAction.Status = ServiceActionStatus.Failed;
             }
 
             FinishDataService(results);
@@ -336,7 +336,7 @@ namespace VELTEVIK.Common
         public VeltevikDataServiceResult QueryAndCalcData(VeltevikDataMapping DataMapping)
         {
             Exception ex = null;
-            var result = new VeltevikDataServiceResult { Result = VeltevikDataServiceResultTypes.SUCCESSFUL };
+            var result = new VeltevikDataServiceResult { Result = VeltevikDataServiceResultTypes.Success };
             result.DataMapping = DataMapping;
 
             var recordId = string.Format("Mapping-ID {0}. Source-ID {1}", DataMapping.ID, DataMapping.SourceRecordId);
@@ -375,8 +375,8 @@ namespace VELTEVIK.Common
 
                     currentData = Target.GetData(SchemaVeltevikServiceDataObject, new System.Collections.Generic.List<VeltevikParam>
 					{
-						new VeltevikParam(DefaultParamNames.WHERE, "seda_daseid = " + ID + " AND seda_targetid = " + serviceDataTargetId),
-						new VeltevikParam(DefaultParamNames.COLUMNS, "seda_sisservicedataid,seda_checksum,seda_isheading")
+						new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "seda_daseid = " + ID + " AND seda_targetid = " + serviceDataTargetId),
+						new VeltevikParam(DefaultParamNames.GETDATA_FIELDLIST, "seda_sisservicedataid,seda_checksum,seda_isheading")
 					});
 
                     if (CancellationPending) { throw new VeltevikOperationCanceledException(); }
@@ -384,12 +384,12 @@ namespace VELTEVIK.Common
                     if (data.HasHeadingRow)
                     {
                         var heading = new VeltevikObject(SchemaVeltevikServiceDataObject.Name);
-                        if (heading["seda_daseid"] == null) { heading.Columns.Add(new VeltevikColumn("seda_daseid", ColumnTypes.NUMERIC)); }
-                        if (heading["seda_targetid"] == null) { heading.Columns.Add(new VeltevikColumn("seda_targetid", ColumnTypes.NUMERIC)); }
-                        if (heading["seda_datetime"] == null) { heading.Columns.Add(new VeltevikColumn("seda_datetime", ColumnTypes.DATE)); }
-                        if (heading["seda_xml"] == null) { heading.Columns.Add(new VeltevikColumn("seda_xml", ColumnTypes.TEXT)); }
-                        if (heading["seda_isheading"] == null) { heading.Columns.Add(new VeltevikColumn("seda_isheading", ColumnTypes.OPTIONS)); }
-                        if (heading["seda_checksum"] == null) { heading.Columns.Add(new VeltevikColumn("seda_checksum", ColumnTypes.OPTIONS)); }
+                        if (heading["seda_daseid"] == null) { heading.Columns.Add(new VeltevikColumn("seda_daseid", ColumnTypes.Numeric)); }
+                        if (heading["seda_targetid"] == null) { heading.Columns.Add(new VeltevikColumn("seda_targetid", ColumnTypes.Numeric)); }
+                        if (heading["seda_datetime"] == null) { heading.Columns.Add(new VeltevikColumn("seda_datetime", ColumnTypes.Date)); }
+                        if (heading["seda_xml"] == null) { heading.Columns.Add(new VeltevikColumn("seda_xml", ColumnTypes.String)); }
+                        if (heading["seda_isheading"] == null) { heading.Columns.Add(new VeltevikColumn("seda_isheading", ColumnTypes.Selection)); }
+                        if (heading["seda_checksum"] == null) { heading.Columns.Add(new VeltevikColumn("seda_checksum", ColumnTypes.Selection)); }
 
                         heading["seda_daseid"].Value = ID;
                         heading["seda_targetid"].Value = serviceDataTargetId;
@@ -421,11 +421,11 @@ namespace VELTEVIK.Common
                         if (CancellationPending) { throw new VeltevikOperationCanceledException(); }
 
                         VeltevikObject ServiceDataObject = new VeltevikObject(SchemaVeltevikServiceDataObject.Name);
-                        if (ServiceDataObject["seda_daseid"] == null) { ServiceDataObject.Columns.Add(new VeltevikColumn("seda_daseid", ColumnTypes.NUMERIC)); }
-                        if (ServiceDataObject["seda_targetid"] == null) { ServiceDataObject.Columns.Add(new VeltevikColumn("seda_targetid", ColumnTypes.NUMERIC)); }
-                        if (ServiceDataObject["seda_datetime"] == null) { ServiceDataObject.Columns.Add(new VeltevikColumn("seda_datetime", ColumnTypes.DATE)); }
-                        if (ServiceDataObject["seda_xml"] == null) { ServiceDataObject.Columns.Add(new VeltevikColumn("seda_xml", ColumnTypes.TEXT)); }
-                        if (ServiceDataObject["seda_checksum"] == null) { ServiceDataObject.Columns.Add(new VeltevikColumn("seda_checksum", ColumnTypes.OPTIONS)); }
+                        if (ServiceDataObject["seda_daseid"] == null) { ServiceDataObject.Columns.Add(new VeltevikColumn("seda_daseid", ColumnTypes.Numeric)); }
+                        if (ServiceDataObject["seda_targetid"] == null) { ServiceDataObject.Columns.Add(new VeltevikColumn("seda_targetid", ColumnTypes.Numeric)); }
+                        if (ServiceDataObject["seda_datetime"] == null) { ServiceDataObject.Columns.Add(new VeltevikColumn("seda_datetime", ColumnTypes.Date)); }
+                        if (ServiceDataObject["seda_xml"] == null) { ServiceDataObject.Columns.Add(new VeltevikColumn("seda_xml", ColumnTypes.String)); }
+                        if (ServiceDataObject["seda_checksum"] == null) { ServiceDataObject.Columns.Add(new VeltevikColumn("seda_checksum", ColumnTypes.Selection)); }
 
                         ServiceDataObject["seda_daseid"].Value = ID;
                         ServiceDataObject["seda_targetid"].Value = serviceDataTargetId;
@@ -451,7 +451,7 @@ namespace VELTEVIK.Common
 
                         if (currentData[j]["seda_deleted"] == null)
                         {
-                            currentData[j].Columns.Add(new VeltevikColumn("seda_deleted", ColumnTypes.NUMERIC));
+                            currentData[j].Columns.Add(new VeltevikColumn("seda_deleted", ColumnTypes.Numeric));
                         }
                         currentData[j]["seda_deleted"].Value = 1;
                         Target.SetData(currentData[j], SchemaVeltevikServiceDataObject, out ex);
@@ -471,13 +471,13 @@ namespace VELTEVIK.Common
             }
             catch (VeltevikOperationCanceledException)
             {
-                result.Result = VeltevikDataServiceResultTypes.CANCELED;
+                result.Result = VeltevikDataServiceResultTypes.Cancelled;
                 _FailedMappings.Add(DataMapping);
                 result.Messages.Add(new VeltevikMessageDebugInfo(recordId + GlobalLocalizedStrings.Localize("MSG_ProcessedCancel")));
             }
             catch (Exception ex1)
             {
-                result.Result = VeltevikDataServiceResultTypes.ERROR;
+                result.Result = VeltevikDataServiceResultTypes.Failed;
                 _FailedMappings.Add(DataMapping);
                 result.Error = new Exception(recordId + ":", ex1);
             }
@@ -510,8 +510,8 @@ namespace VELTEVIK.Common
             {
                 switch (res.Result)
                 {
-                    case VeltevikDataServiceResultTypes.CANCELED:
-                    case VeltevikDataServiceResultTypes.ERROR:
+                    case VeltevikDataServiceResultTypes.Cancelled:
+                    case VeltevikDataServiceResultTypes.Failed:
                         ServiceAction.FailedMappingIds.AddUnique(new VeltevikParam("DataMapping", res.DataMapping.ID));
                         break;
                 }
@@ -519,29 +519,29 @@ namespace VELTEVIK.Common
 
             #region Ergebnisstatus
 
-            if (ServiceAction.Status == ServiceActionStatus.CANCELED)
+            if (ServiceAction.Status == ServiceActionStatus.Canceled)
             {
                 OnError(new Exception(GlobalLocalizedStrings.Localize("ERR_CancelByUser")));
-                OnProgress(DataServiceStatusTypes.ERROR);
+                OnProgress(DataServiceStatusTypes.FAILED);
             }
-            else if (ServiceAction.Status == ServiceActionStatus.ERROR || ServiceAction.FailedMappingIds.Count > 0)
+            else if (ServiceAction.Status == ServiceActionStatus.Failed || ServiceAction.FailedMappingIds.Count > 0)
             {
-                ServiceAction.Status = ServiceActionStatus.ERROR;
-                OnProgress(DataServiceStatusTypes.ERROR);
+                ServiceAction.Status = ServiceActionStatus.Failed;
+                OnProgress(DataServiceStatusTypes.FAILED);
                 if (ServiceAction.FailedMappingIds.Count <= 0)
                 {
-                    OnMessage(MessageLevels.FEEDBACK, GlobalLocalizedStrings.Localize("MSG_DataServiceGlobal"));
+                    OnMessage(MessageLevels.Feedback, GlobalLocalizedStrings.Localize("MSG_DataServiceGlobal"));
                 }
                 else
                 {
-                    OnMessage(MessageLevels.FEEDBACK, string.Format(GlobalLocalizedStrings.Localize("MSG_DataServiceErrors"), ServiceAction.FailedMappingIds.Count, ErrorAction));
+                    OnMessage(MessageLevels.Feedback, string.Format(GlobalLocalizedStrings.Localize("MSG_DataServiceErrors"), ServiceAction.FailedMappingIds.Count, ErrorAction));
                 }
             }
             else
             {
-                ServiceAction.Status = ServiceActionStatus.SUCCESSFUL;
-                OnMessage(MessageLevels.FEEDBACK, GlobalLocalizedStrings.Localize("MSG_DataServiceCompleted"));
-                OnProgress(DataServiceStatusTypes.SUCCESSFUL);
+                ServiceAction.Status = ServiceActionStatus.Complete;
+                OnMessage(MessageLevels.Feedback, GlobalLocalizedStrings.Localize("MSG_DataServiceCompleted"));
+                OnProgress(DataServiceStatusTypes.DONE);
             }
 
             #endregion
@@ -551,9 +551,9 @@ namespace VELTEVIK.Common
 
             #region Fremdschlüssel entfernen, die nicht mehr benötigt werden 
 
-            if (ServiceAction.StartType == ServiceActionStartTypes.MANUAL || ServiceAction.StartType == ServiceActionStartTypes.SCHEDULED)
+            if (ServiceAction.StartType == ServiceActionStartTypes.Single || ServiceAction.StartType == ServiceActionStartTypes.Scheduled)
             {
-                if (ServiceAction.Status == ServiceActionStatus.SUCCESSFUL)
+                if (ServiceAction.Status == ServiceActionStatus.Complete)
                 {
                     VeltevikDatabaseWrapper.Instance.DeleteInactiveServiceData(ID);
                 }
@@ -563,15 +563,15 @@ namespace VELTEVIK.Common
             #region Nächste Aktion einreihen: Fehlerwiederholung oder nächste Schedule
 
             var nextOwnAction = FindOrCreateNextOwnAction();
-            if (ServiceAction.Status == ServiceActionStatus.ERROR)
+            if (ServiceAction.Status == ServiceActionStatus.Failed)
             {
                 switch (ErrorAction)
                 {
-                    case ServiceErrorActions.REPEAT_ONCE:
+                    case ServiceErrorActions.REPEAT_ALL:
                         var nextErrorAction = FindOrCreateNextErrorAction();
                         if (nextErrorAction != null)
                         {
-                            nextErrorAction.SetParam(DefaultParamNames.PreviosActionId, ServiceAction.ID);
+                            nextErrorAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, ServiceAction.ID);
                             Server.SAVE_ServiceAction(nextErrorAction);
                         }
                         break;
@@ -595,7 +595,7 @@ namespace VELTEVIK.Common
             var result = new VeltevikQueryResult();
             try
             {
-                var query = new VeltevikQuery(QueryTypes.DYNAMIC);
+                var query = new VeltevikQuery(QueryTypes.SQL);
                 query.Columns = Query.Columns;
 
                 if (string.IsNullOrEmpty(orderBy))
@@ -640,7 +640,7 @@ namespace VELTEVIK.Common
                                     Column.Value = result.Rows.Count(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].ToVeltevikString())); break;
                                 case QuerySummaryTypes.AVG:
                                     #region Berechnung
-                                    if (SchemaColumn.ColumnType == ColumnTypes.DATE || SchemaColumn.ColumnType == ColumnTypes.DATETIME)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Date || SchemaColumn.ColumnType == ColumnTypes.Datetime)
                                     {
                                         var d = (long)result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Average(r => (((DateTime)r[SchemaColumn.Name].Value).Ticks));
                                         if (d > 0)
@@ -648,15 +648,15 @@ namespace VELTEVIK.Common
                                             Column.Value = new DateTime(d);
                                         }
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.DECIMAL)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
                                         Column.Value = result.Rows.Average(r => (((object)r[SchemaColumn.Name].Value).ToString().ToDouble()));
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.DOUBLE)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
                                         Column.Value = result.Rows.Average(r => (((object)r[SchemaColumn.Name].Value).ToString().ToDouble()));
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.NUMERIC)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
                                         Column.Value = result.Rows.Average(r => (((object)r[SchemaColumn.Name].Value).ToString().ToInt()));
                                     }
@@ -664,19 +664,19 @@ namespace VELTEVIK.Common
                                 #endregion
                                 case QuerySummaryTypes.MAX:
                                     #region Berechnung
-                                    if (SchemaColumn.ColumnType == ColumnTypes.DATE || SchemaColumn.ColumnType == ColumnTypes.DATETIME)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Date || SchemaColumn.ColumnType == ColumnTypes.Datetime)
                                     {
                                         Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Max(r => (DateTime)r[SchemaColumn.Name].Value);
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.DECIMAL)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
                                         Column.Value = result.Rows.Max(r => (((object)r[SchemaColumn.Name].Value).ToString().ToDouble()));
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.DOUBLE)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
                                         Column.Value = result.Rows.Max(r => (((object)r[SchemaColumn.Name].Value).ToString().ToDouble()));
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.NUMERIC)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
                                         Column.Value = result.Rows.Max(r => (((object)r[SchemaColumn.Name].Value).ToString().ToInt()));
                                     }
@@ -684,19 +684,19 @@ namespace VELTEVIK.Common
                                 #endregion
                                 case QuerySummaryTypes.MIN:
                                     #region Berechnung
-                                    if (SchemaColumn.ColumnType == ColumnTypes.DATE || SchemaColumn.ColumnType == ColumnTypes.DATETIME)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Date || SchemaColumn.ColumnType == ColumnTypes.Datetime)
                                     {
                                         Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (DateTime)r[SchemaColumn.Name].Value);
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.NUMERIC)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
                                         Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (((object)r[SchemaColumn.Name].Value).ToString().ToInt()));
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.DECIMAL)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
                                         Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (((object)r[SchemaColumn.Name].Value).ToString().ToDouble()));
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.DOUBLE)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
                                         Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (((object)r[SchemaColumn.Name].Value).ToString().ToDouble()));
                                     }
@@ -704,15 +704,15 @@ namespace VELTEVIK.Common
                                 #endregion
                                 case QuerySummaryTypes.SUM:
                                     #region Berechnung
-                                    if (SchemaColumn.ColumnType == ColumnTypes.NUMERIC)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
                                         Column.Value = result.Rows.Sum(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToInt()));
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.DECIMAL)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
                                         Column.Value = result.Rows.Sum(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.DOUBLE)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
                                         Column.Value = result.Rows.Sum(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
                                     }
@@ -745,7 +745,7 @@ namespace VELTEVIK.Common
                 System.Collections.Generic.List<VeltevikDataServiceResult> Result = new System.Collections.Generic.List<VeltevikDataServiceResult>();
                 result.Rows.ForEach(r =>
                 {
-                    Result.Add(new VeltevikDataServiceResult { Result = VeltevikDataServiceResultTypes.WARNING });
+                    Result.Add(new VeltevikDataServiceResult { Result = VeltevikDataServiceResultTypes.Success });
                     _SuccessfulMappings.Add(new VeltevikDataMapping());
                     _AllMappings.Add(new VeltevikDataMapping());
                 });
@@ -800,15 +800,15 @@ namespace VELTEVIK.Common
         {
             VeltevikServiceAction nextAction = null;
 
-            if (ServiceAction.StartType != ServiceActionStartTypes.SCHEDULED)
+            if (ServiceAction.StartType != ServiceActionStartTypes.Scheduled)
             {
                 return null;
             }
-            if (ServiceAction.Status == ServiceActionStatus.ERROR && ErrorAction == ServiceErrorActions.STOP)
+            if (ServiceAction.Status == ServiceActionStatus.Failed && ErrorAction == ServiceErrorActions.STOP)
             {
                 return null;
             }
-            if (ServiceAction.Status == ServiceActionStatus.ERROR && ErrorAction == ServiceErrorActions.REPEAT)
+            if (ServiceAction.Status == ServiceActionStatus.Failed && ErrorAction == ServiceErrorActions.REPEAT_ALL)
             {
                 nextAction = new VeltevikServiceAction(ServiceAction)
                 {
@@ -823,10 +823,10 @@ namespace VELTEVIK.Common
                 return nextAction;
             }
 
-            System.Collections.Generic.List<VeltevikServiceAction> nextActions = VeltevikDatabaseWrapper.Instance.GetServiceActions("dasq_daseid = " + ID + " AND dasq_status = '" + ServiceActionStatus.CREATED + "' AND dasq_id <> " + ServiceAction.ID);
+            System.Collections.Generic.List<VeltevikServiceAction> nextActions = VeltevikDatabaseWrapper.Instance.GetServiceActions("dasq_daseid = " + ID + " AND dasq_status = '" + ServiceActionStatus.Pending + "' AND dasq_id <> " + ServiceAction.ID);
             if (nextActions != null && nextActions.Count > 0)
             {
-                nextActions = nextActions.FindAll(act => act.StartType == ServiceActionStartTypes.SCHEDULED);
+                nextActions = nextActions.FindAll(act => act.StartType == ServiceActionStartTypes.Scheduled);
                 if (nextActions != null && nextActions.Count > 0)
                 {
                     nextActions = nextActions.OrderBy(act => act.ExecuteDate).ToList();
@@ -840,11 +840,11 @@ namespace VELTEVIK.Common
                 {
                     nextAction = new VeltevikServiceAction(ServiceAction);
                     nextAction.ExecuteDate = dat.Value;
-                    OnMessage(MessageLevels.DEBUG_INFO, GlobalLocalizedStrings.Localize("MSG_NextSchedule") + dat.Value);
+                    OnMessage(MessageLevels.DebugInfo, GlobalLocalizedStrings.Localize("MSG_NextSchedule") + dat.Value);
                 }
                 else
                 {
-                    OnMessage(MessageLevels.DEBUG_INFO, GlobalLocalizedStrings.Localize("MSG_ScheduleExpired"));
+                    OnMessage(MessageLevels.DebugInfo, GlobalLocalizedStrings.Localize("MSG_ScheduleExpired"));
                 }
             }
 
@@ -858,26 +858,26 @@ namespace VELTEVIK.Common
 
         private VeltevikServiceAction FindOrCreateNextErrorAction()
         {
-            if (ServiceAction.Status != ServiceActionStatus.ERROR)
+            if (ServiceAction.Status != ServiceActionStatus.Failed)
             {
                 return null;
             }
-            if (ServiceAction.StartType == ServiceActionStartTypes.ERROR_REPEAT)
+            if (ServiceAction.StartType == ServiceActionStartTypes.FailRepeat)
             {
-                OnMessage(MessageLevels.DEBUG_INFO, VELTEVIK.Types.GlobalLocalizedStrings.Localize("MSG_ErrorRepeatOnce"));
+                OnMessage(MessageLevels.DebugInfo, VELTEVIK.Types.GlobalLocalizedStrings.Localize("MSG_ErrorRepeatOnce"));
                 return null;
             }
-            if (ErrorAction != ServiceErrorActions.REPEAT_ONCE)
+            if (ErrorAction != ServiceErrorActions.REPEAT_ALL)
             {
                 return null;
             }
 
             VeltevikServiceAction nextErrorAction = new VeltevikServiceAction(ServiceAction)
             {
-                StartType = ServiceActionStartTypes.ERROR_REPEAT,
+                StartType = ServiceActionStartTypes.FailRepeat,
                 ExecuteDate = DateTime.Now.AddMinutes(1)
             };
-            OnMessage(MessageLevels.DEBUG_INFO, GetLocalizedString("MSG_ErrorRepeat"));
+            OnMessage(MessageLevels.DebugInfo, GetLocalizedString("MSG_ErrorRepeat"));
 
             if (ServerConstraint != null)
             {
@@ -985,17 +985,17 @@ namespace VELTEVIK.Common
                 ServiceSchedule.Validate(true);
                 switch (ServiceSchedule.TriggerType)
                 {
-                    case TaskSchedulerTriggerTypes.ONCE:
+                    case TaskSchedulerTriggerTypes.once:
                         ServiceSchedule.DayNames = null;
                         ServiceSchedule.Days = null;
                         ServiceSchedule.Months = null;
                         break;
-                    case TaskSchedulerTriggerTypes.WEEKLY:
+                    case TaskSchedulerTriggerTypes.weekly:
                         ServiceSchedule.Days = null;
                         ServiceSchedule.Months = null;
                         break;
-                    case TaskSchedulerTriggerTypes.MONTHLY:
-                        if (ServiceSchedule.MonthlyDayChoiceType == TaskSchedulerMonthlyDaysChoiceTypes.DAY)
+                    case TaskSchedulerTriggerTypes.monthly:
+                        if (ServiceSchedule.MonthlyDayChoiceType == TaskSchedulerMonthlyDaysChoiceTypes.automatic)
                         {
                             ServiceSchedule.Days = null;
                         }

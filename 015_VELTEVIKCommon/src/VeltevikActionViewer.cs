@@ -266,7 +266,7 @@ namespace VELTEVIK.Common
             // A single record is started synchronously on the thread that raised the click, which
             // is the UI thread. Every record is started under the process ID of this action with
             // start type Manual.
-            ServiceClient.ServiceProxy.START_Process(Action.ProcessId, ActionStartTypes.Manual, StartList, null); //and finally, trigger request
+            ServiceClient.ServiceProxy.START_Process(Action.ProcessId, ActionStartTypes.Single, StartList, null); //and finally, trigger request
         }
 
         private void Start_AdHocMulti_Click(object sender, EventArgs e)
@@ -286,7 +286,7 @@ namespace VELTEVIK.Common
             // seen by this handler. StartList is fully built before the task starts.
             Task.Factory.StartNew(() =>
             {
-                ServiceClient.ServiceProxy.START_Process(Action.ProcessId, ActionStartTypes.Manual, StartList, null); //and finally, trigger request
+                ServiceClient.ServiceProxy.START_Process(Action.ProcessId, ActionStartTypes.Single, StartList, null); //and finally, trigger request
             });
         }
 

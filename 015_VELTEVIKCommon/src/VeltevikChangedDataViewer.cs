@@ -5,7 +5,6 @@ using VELTEVIK.Types;
 using VELTEVIK.Types.Interfaces;
 using VELTEVIK.Common;
 using VELTEVIK.Common.Controls;
-using VeltevikDataConversion;
 using System.Globalization;
 using System.Xml.Serialization;
 using System.Windows.Forms;

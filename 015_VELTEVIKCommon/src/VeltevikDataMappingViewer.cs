@@ -10,7 +10,6 @@ using VELTEVIK.ClientServer.Interfaces;
 using VELTEVIK.Types;
 using VELTEVIK.Types.Interfaces;
 using VELTEVIK.Types.PropertyGridEditors;
-using VELTEVIK.Types.Adapter.ConfigAdapter;
 using VELTEVIK.Common.Controls;
 
 

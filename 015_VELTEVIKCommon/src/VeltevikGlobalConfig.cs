@@ -628,6 +628,16 @@ namespace VELTEVIK.Common
             get { return GetParam<string>("DatabasePassword", ""); }
             set { SetParam("DatabasePassword", value); }
         }
+        /// <summary>
+        /// The kind of database server that holds the server's database (MS_SQL_SERVER).
+        /// </summary>
+        [Browsable(false)]
+        [XmlIgnore]
+        public string DatabaseTypeName
+        {
+            get { return GetParam<string>("DatabaseTypeName", "MS_SQL_SERVER"); }
+            set { SetParam("DatabaseTypeName", value); }
+        }
 
         #endregion
 
@@ -740,7 +750,7 @@ namespace VELTEVIK.Common
         [TypeConverter(typeof(EnumTypeConverter))]
         public VELTEVIK.Types.Const.MessageLevels LogLevelServer
         {
-            get { return GetParam<VELTEVIK.Types.Const.MessageLevels>("LogLevelServer", VELTEVIK.Types.Const.MessageLevels.Info); }
+            get { return GetParam<VELTEVIK.Types.Const.MessageLevels>("LogLevelServer", VELTEVIK.Types.Const.MessageLevels.Feedback); }
             set { SetParam("LogLevelServer", value); }
         }
         [LocalizedCategory(typeof(VeltevikGlobalConfig), "CAT_Logs")]
@@ -749,7 +759,7 @@ namespace VELTEVIK.Common
         [TypeConverter(typeof(EnumTypeConverter))]
         public VELTEVIK.Types.Const.MessageLevels LogLevelProcesses
         {
-            get { return GetParam<VELTEVIK.Types.Const.MessageLevels>("LogLevelProcesses", VELTEVIK.Types.Const.MessageLevels.Info); }
+            get { return GetParam<VELTEVIK.Types.Const.MessageLevels>("LogLevelProcesses", VELTEVIK.Types.Const.MessageLevels.Feedback); }
             set { SetParam("LogLevelProcesses", value); }
         }
         [LocalizedCategory(typeof(VeltevikGlobalConfig), "CAT_Logs")]
@@ -758,7 +768,7 @@ namespace VELTEVIK.Common
         [TypeConverter(typeof(EnumTypeConverter))]
         public VELTEVIK.Types.Const.MessageLevels LogLevelDataServices
         {
-            get { return GetParam<VELTEVIK.Types.Const.MessageLevels>("LogLevelDataServices", VELTEVIK.Types.Const.MessageLevels.Info); }
+            get { return GetParam<VELTEVIK.Types.Const.MessageLevels>("LogLevelDataServices", VELTEVIK.Types.Const.MessageLevels.Feedback); }
             set { SetParam("LogLevelDataServices", value); }
         }
 

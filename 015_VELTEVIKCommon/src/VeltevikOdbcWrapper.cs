@@ -104,22 +104,22 @@ namespace VELTEVIK.Common
                 // Database because the server entry already names the instance.
                 if (string.IsNullOrEmpty(DSN))
                 {
-                    if (Driver == OdbcTypes.Odbc_MsSql)
+                    if (Driver == OdbcTypes.SQL)
                     {
                         ConnectString = "Driver={SQL Server};Server=" + Server + ";Database=" + Database + ";Uid=" + User + ";Pwd=" + Password;
                     }
-                    else if (Driver == OdbcTypes.Odbc_Oracle)
+                    else if (Driver == OdbcTypes.ORACLE)
                     {
                         ConnectString = "Driver={Microsoft ODBC for Oracle};Server=" + Server + ";Uid=" + User + ";Pwd=" + Password;
                     }
                 }
                 else
                 {
-                    if (Driver == OdbcTypes.Odbc_MsSql)
+                    if (Driver == OdbcTypes.SQL)
                     {
                         ConnectString = "Dsn=" + DSN + ";Database=" + Database + ";Uid=" + User + ";Pwd=" + Password;
                     }
-                    else if (Driver == OdbcTypes.Odbc_Oracle)
+                    else if (Driver == OdbcTypes.ORACLE)
                     {
                         ConnectString = "Dsn=" + DSN + ";Uid=" + User + ";Pwd=" + Password;
                     }
@@ -517,7 +517,7 @@ namespace VELTEVIK.Common
 
                     if (SetObject != null)
                     {
-                        string parameterPrefix = Driver == OdbcTypes.Odbc_MsSql ? "@" : ":";
+                        string parameterPrefix = Driver == OdbcTypes.SQL ? "@" : ":";
                         foreach (VeltevikColumn column in SetObject.Columns)
                         {
                             if (column.IsUpdated())
@@ -530,7 +530,7 @@ namespace VELTEVIK.Common
                                 {
                                     // On Oracle, bare "\n" line breaks in text are stored as
                                     // "\r\n".
-                                    if (Driver == OdbcTypes.Odbc_Oracle && column.Value.ToVeltevikString().Contains("\n"))
+                                    if (Driver == OdbcTypes.ORACLE && column.Value.ToVeltevikString().Contains("\n"))
                                     {
                                         // oracle CLOB fix
                                         param.Value = column.Value.ToVeltevikString().Replace("\n", "\r\n");
@@ -550,7 +550,7 @@ namespace VELTEVIK.Common
                                     case ColumnTypes.Integer:
                                         param.OdbcType = OdbcType.Int;
                                         break;
-                                    case ColumnTypes.Real:
+                                    case ColumnTypes.Numeric:
                                         param.OdbcType = OdbcType.Double;
                                         break;
                                     case ColumnTypes.Date:

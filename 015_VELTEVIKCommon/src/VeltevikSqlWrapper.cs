@@ -500,10 +500,10 @@ namespace VELTEVIK.Common
 									case ColumnTypes.Integer:
 										dbparam.SqlDbType = SqlDbType.Int;
 										break;
-									case ColumnTypes.Decimal:
+									case ColumnTypes.Numeric:
 										dbparam.SqlDbType = SqlDbType.Float;
 										break;
-									case ColumnTypes.DateTime:
+									case ColumnTypes.Datetime:
 										dbparam.SqlDbType = SqlDbType.DateTime;
 										break;
 									default:
@@ -595,10 +595,10 @@ namespace VELTEVIK.Common
 							case ColumnTypes.Integer:
 								dbparam.SqlDbType = SqlDbType.Int;
 								break;
-							case ColumnTypes.Decimal:
+							case ColumnTypes.Numeric:
 								dbparam.SqlDbType = SqlDbType.Float;
 								break;
-							case ColumnTypes.DateTime:
+							case ColumnTypes.Datetime:
 								dbparam.SqlDbType = SqlDbType.DateTime;
 								break;
 							default:
@@ -633,6 +633,56 @@ namespace VELTEVIK.Common
 			{
 				throw new ConnectionFailed(new Exception(GlobalLocalizedStrings.Localize("ERR_ConnectionClosed")));
 			}
+		}
+
+		/// <summary>
+		/// Runs a SELECT whose values are given as @parameters (named as the columns, typed as in ExecuteNonReader)
+		/// </summary>
+		public DataTable GetDataBySelect(string Statement, List<VeltevikColumn> Columns)
+		{
+			DataTable dt = new DataTable();
+			SqlCommand cmd = Command(Statement, Columns);
+			try
+			{
+				new SqlDataAdapter(cmd).Fill(dt);
+			}
+			finally
+			{
+				Disconnect();
+			}
+			return dt;
+		}
+
+		/// <summary>
+		/// Runs a statement whose values are given as @parameters and returns the count of rows it affected
+		/// </summary>
+		public int ExecuteNonQuery(string Statement, List<VeltevikColumn> Columns)
+		{
+			SqlCommand cmd = Command(Statement, Columns);
+			try
+			{
+				return cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				Disconnect();
+			}
+		}
+
+		private SqlCommand Command(string Statement, List<VeltevikColumn> Columns)
+		{
+			if (!Connect())
+				throw new ConnectionFailed(new Exception(GlobalLocalizedStrings.Localize("ERR_ConnectionClosed")));
+			Log(Statement);
+			SqlCommand cmd = new SqlCommand(Statement, Connection);
+			cmd.CommandTimeout = 300;
+			foreach (VeltevikColumn column in Columns)
+			{
+				SqlDbType type = column.ColumnType == ColumnTypes.Integer ? SqlDbType.Int : column.ColumnType == ColumnTypes.Numeric ? SqlDbType.Float
+					: column.ColumnType == ColumnTypes.Datetime ? SqlDbType.DateTime : SqlDbType.NVarChar;
+				cmd.Parameters.Add(new SqlParameter("@" + column.Name, type) { Value = column.Value ?? DBNull.Value });
+			}
+			return cmd;
 		}
 
 		public int ExecuteCrmIdProcedure(string TableName)

@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using VELTEVIK.Types;
-using VELTEVIK.Types.Const;
 using VELTEVIK.Types.DataConversion;
-using VELTEVIK.Types.NameSplitter;
 
 namespace VELTEVIK.DataConversion
 {
@@ -29,19 +27,19 @@ namespace VELTEVIK.DataConversion
                     case OperationTypes.ChangeEncoding:
                         return "Kodierung ändern";
 
-                    case OperationTypes.CopyColumns:
+                    case OperationTypes.Copy:
                         return "Spalten kopieren";
 
-                    case OperationTypes.ConvertExcelDate:
+                    case OperationTypes.FromOADate:
                         return "Excel-Datum konvertieren";
 
-                    case OperationTypes.Join:
+                    case OperationTypes.Merge:
                         return "Zusammenführen";
 
-                    case OperationTypes.CreateParameterPairs:
+                    case OperationTypes.Parameter:
                         return "Parameter erzeugen";
 
-                    case OperationTypes.UseTemplate:
+                    case OperationTypes.PatternMatching:
                         return "Nach Vorlage trennen";
 
                     case OperationTypes.RegEx:
@@ -50,34 +48,34 @@ namespace VELTEVIK.DataConversion
                     case OperationTypes.Replace:
                         return "Ersetzen";
 
-                    case OperationTypes.ExtractRtf:
+                    case OperationTypes.RtfExtract:
                         return "Text aus Rtf extrahieren";
 
-                    case OperationTypes.SplitPhonenumbers:
+                    case OperationTypes.SplitPhone:
                         return "Telefonnummern trennen";
 
                     case OperationTypes.Trim:
                         return "Abschneiden";
 
-                    case OperationTypes.FormatType:
+                    case OperationTypes.TypeParsing:
                         return "Typ formatieren";
 
-                    case OperationTypes.CaseInsensitive:
+                    case OperationTypes.UpperLowerCase:
                         return "Groß- / Kleinschreibung";
 
-                    case OperationTypes.CreateMapping:
+                    case OperationTypes.ValueMapping:
                         return "Wert abbilden";
 
-                    case OperationTypes.FirstNotNull:
+                    case OperationTypes.FieldDecision:
                         return "Erstes nicht-leeres Feld";
 
-                    case OperationTypes.SplitFullName:
+                    case OperationTypes.SplitName:
                         return "Vollständigen Namen trennen";
 
-                    case OperationTypes.CreateColumnByQuery:
+                    case OperationTypes.GetData:
                         return "Daten abfragen";
 
-                    case OperationTypes.GetCRMCode:
+                    case OperationTypes.CaptionCode:
                         return "CRM Übersetzungscode";
                     
                     case OperationTypes.CSScript:
@@ -93,19 +91,19 @@ namespace VELTEVIK.DataConversion
                 case OperationTypes.ChangeEncoding:
                     return "Change encoding";
 
-                case OperationTypes.CopyColumns:
+                case OperationTypes.Copy:
                     return "Copy columns";
 
-                case OperationTypes.ConvertExcelDate:
+                case OperationTypes.FromOADate:
                     return "Convert Excel Date";
 
-                case OperationTypes.Join:
+                case OperationTypes.Merge:
                     return "Merge";
 
-                case OperationTypes.CreateParameterPairs:
+                case OperationTypes.Parameter:
                     return "Generate parameters";
 
-                case OperationTypes.UseTemplate:
+                case OperationTypes.PatternMatching:
                     return "Separate as per template";
 
                 case OperationTypes.RegEx:
@@ -114,34 +112,34 @@ namespace VELTEVIK.DataConversion
                 case OperationTypes.Replace:
                     return "Replace";
 
-                case OperationTypes.ExtractRtf:
+                case OperationTypes.RtfExtract:
                     return "Extract text from RTF";
                     
-                case OperationTypes.SplitPhonenumbers:
+                case OperationTypes.SplitPhone:
                     return "Separate phone numbers";
 
                 case OperationTypes.Trim:
                     return "Trim";
 
-                case OperationTypes.FormatType:
+                case OperationTypes.TypeParsing:
                     return "Format type";
 
-                case OperationTypes.CaseInsensitive:
+                case OperationTypes.UpperLowerCase:
                     return "Case sensitive";
 
-                case OperationTypes.CreateMapping:
+                case OperationTypes.ValueMapping:
                     return "Map value";
 
-                case OperationTypes.FirstNotNull:
+                case OperationTypes.FieldDecision:
                     return "First non-empty field";
 
-                case OperationTypes.SplitFullName:
+                case OperationTypes.SplitName:
                     return "Separate full name";
 
-                case OperationTypes.CreateColumnByQuery:
+                case OperationTypes.GetData:
                     return "Get data";
 
-                case OperationTypes.GetCRMCode:
+                case OperationTypes.CaptionCode:
                     return "CRM caption code";
                     
                 case OperationTypes.CSScript:

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using VELTEVIK.Types.DataConversion;
 using VELTEVIK.Types;
-using VELTEVIK.Types.Const;
 
 namespace VELTEVIK.DataConversion
 {

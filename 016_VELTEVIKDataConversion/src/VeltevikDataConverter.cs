@@ -128,7 +128,7 @@ namespace VELTEVIK.DataConversion
 
             for (int j = 0; j < Steps.Count; j++)
             {
-                OnMessage(MessageLevels.Log, string.Format(GlobalLocalizedStrings.Localize("MSG_ProcessTransformationStep"), Steps[j].Name));
+                OnMessage(MessageLevels.Feedback, string.Format(GlobalLocalizedStrings.Localize("MSG_ProcessTransformationStep"), Steps[j].Name));
                 Steps[j].LogMethod = LogMethod;
                 Steps[j].Data = Data;
                 Steps[j].Source = Source;

@@ -174,9 +174,9 @@ namespace VELTEVIK.Common.Controls
                 li.ForeColor = Color.Red;
             }
             else if (Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType &&
-                       Mapping.TargetColumn.ColumnType != ColumnTypes.Text &&
-                       Mapping.TargetColumn.ColumnType != ColumnTypes.Memo &&
-                       Mapping.TargetColumn.ColumnType != ColumnTypes.Binary
+                       Mapping.TargetColumn.ColumnType != ColumnTypes.String &&
+                       Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString &&
+                       Mapping.TargetColumn.ColumnType != ColumnTypes.Filepath
                     )
             {
                 Mapping.Error = GlobalLocalizedStrings.Localize("ERR_TypeMismatch");
@@ -405,10 +405,9 @@ namespace VELTEVIK.Common.Controls
 
             switch (col.ColumnType)
             {
-                case ColumnTypes.Text:
                 case ColumnTypes.String:
-                case ColumnTypes.Binary:
-                case ColumnTypes.Memo:
+                case ColumnTypes.Filepath:
+                case ColumnTypes.MultiString:
                     txtMouseOver += "[" + col.DisplayMaxLength + "]";
                     break;
             }
@@ -463,9 +462,9 @@ namespace VELTEVIK.Common.Controls
             Menu.Tag = Mapping;
 
             if (Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType &&
-                       Mapping.TargetColumn.ColumnType != ColumnTypes.Text &&
-                       Mapping.TargetColumn.ColumnType != ColumnTypes.Memo &&
-                       Mapping.TargetColumn.ColumnType != ColumnTypes.Binary
+                       Mapping.TargetColumn.ColumnType != ColumnTypes.String &&
+                       Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString &&
+                       Mapping.TargetColumn.ColumnType != ColumnTypes.Filepath
                     )
             {
                 Menu.MenuItems.Add(new MenuItem(GlobalLocalizedStrings.Localize("MENU_ConvertFieldType"), Mapping_TypeError_Clicked) { Tag = Mapping });
@@ -492,9 +491,9 @@ namespace VELTEVIK.Common.Controls
             Menu.Tag = Mappings;
 
             if (Mappings.Find(Mapping => Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType &&
-                       Mapping.TargetColumn.ColumnType != ColumnTypes.Text &&
-                       Mapping.TargetColumn.ColumnType != ColumnTypes.Memo &&
-                       Mapping.TargetColumn.ColumnType != ColumnTypes.Binary
+                       Mapping.TargetColumn.ColumnType != ColumnTypes.String &&
+                       Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString &&
+                       Mapping.TargetColumn.ColumnType != ColumnTypes.Filepath
                     ) != null)
             {
                 Menu.MenuItems.Add(new MenuItem(GlobalLocalizedStrings.Localize("MENU_ConvertFieldType"), Mappings_TypeError_Clicked) { Tag = Mappings });
@@ -607,9 +606,9 @@ namespace VELTEVIK.Common.Controls
         private void Mappings_TypeError_Clicked(object sender, EventArgs e)
         {
             ((List<VeltevikMapping>)((MenuItem)sender).Tag).FindAll(Mapping => Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType &&
-                       Mapping.TargetColumn.ColumnType != ColumnTypes.Text &&
-                       Mapping.TargetColumn.ColumnType != ColumnTypes.Memo &&
-                       Mapping.TargetColumn.ColumnType != ColumnTypes.Binary
+                       Mapping.TargetColumn.ColumnType != ColumnTypes.String &&
+                       Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString &&
+                       Mapping.TargetColumn.ColumnType != ColumnTypes.Filepath
                     ).ForEach(m =>
                     {
                         SolveTypeError(m);
@@ -649,15 +648,15 @@ namespace VELTEVIK.Common.Controls
                     Target.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_INT";
                     Target.ColumnType = ColumnTypes.Integer;
                     break;
-                case ColumnTypes.Double:
+                case ColumnTypes.Numeric:
                 case ColumnTypes.Currency:
                     Target.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_NUM";
-                    Target.ColumnType = ColumnTypes.Double;
+                    Target.ColumnType = ColumnTypes.Numeric;
                     break;
-                case ColumnTypes.DateTime:
+                case ColumnTypes.Datetime:
                 case ColumnTypes.Date:
                     Target.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_DATE";
-                    Target.ColumnType = ColumnTypes.DateTime;
+                    Target.ColumnType = ColumnTypes.Datetime;
                     break;
                 case ColumnTypes.Boolean:
                     Target.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_BOOL";
@@ -665,8 +664,8 @@ namespace VELTEVIK.Common.Controls
                     Target.MaxLength = 2;
                     break;
                 case ColumnTypes.String:
-                case ColumnTypes.Binary:
-                case ColumnTypes.Memo:
+                case ColumnTypes.Filepath:
+                case ColumnTypes.MultiString:
                     break;
             }
 
@@ -695,11 +694,11 @@ namespace VELTEVIK.Common.Controls
                     // so the whole path is used.
                     NewConversion.ParsingList.Add(new VELTEVIK.DataConversion.Operations.ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "int", ""));
                     break;
-                case ColumnTypes.Double:
+                case ColumnTypes.Numeric:
                 case ColumnTypes.Currency:
                     NewConversion.ParsingList.Add(new VELTEVIK.DataConversion.Operations.ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "double", ""));
                     break;
-                case ColumnTypes.DateTime:
+                case ColumnTypes.Datetime:
                 case ColumnTypes.Date:
                     NewConversion.ParsingList.Add(new VELTEVIK.DataConversion.Operations.ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "datetime", ""));
                     break;
@@ -707,8 +706,8 @@ namespace VELTEVIK.Common.Controls
                     NewConversion.ParsingList.Add(new VELTEVIK.DataConversion.Operations.ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "datetime", ""));
                     break;
                 case ColumnTypes.String:
-                case ColumnTypes.Binary:
-                case ColumnTypes.Memo:
+                case ColumnTypes.Filepath:
+                case ColumnTypes.MultiString:
                     break;
             }
 
@@ -776,7 +775,7 @@ namespace VELTEVIK.Common.Controls
 
             // The output name replaces dots with underscores and appends "_match1", so "Desc"
             // becomes "Desc_match1".
-            VeltevikSchemaColumn NewCol = new VeltevikSchemaColumn(Target.Name.Replace(".", "_") + "_match1", ColumnTypes.Text);
+            VeltevikSchemaColumn NewCol = new VeltevikSchemaColumn(Target.Name.Replace(".", "_") + "_match1", ColumnTypes.String);
             NewConversion.NewOutputColumns.Add(NewCol);
 
             // Only add if not already there.

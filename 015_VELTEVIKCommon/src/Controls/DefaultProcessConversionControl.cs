@@ -5,12 +5,9 @@ using Hik.Communication.ScsServices.Client;
 using VELTEVIK.ClientServer.Interfaces;
 using VELTEVIK.Types;
 using VELTEVIK.Types.Delegates;
-using VELTEVIK.Types.DBModel;
 using VELTEVIK.Types.Interfaces;
-using VELTEVIK.DataConversion.Commands;
 using System.Xml.Serialization;
 using DLTextEditor;
-using System.Management;
 
 namespace VELTEVIK.Common.Controls
 {

@@ -217,7 +217,7 @@ namespace VELTEVIK.Common.Controls
                 Mapping.Error = GlobalLocalizedStrings.Localize("ERR_MappingNotLicensed");
                 li.ForeColor = Color.Red;
             }
-            else if ((Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType) && (Mapping.TargetColumn.ColumnType != ColumnTypes.Str) && (Mapping.TargetColumn.ColumnType != ColumnTypes.Text) && (Mapping.TargetColumn.ColumnType != ColumnTypes.Xml))
+            else if ((Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType) && (Mapping.TargetColumn.ColumnType != ColumnTypes.String) && (Mapping.TargetColumn.ColumnType != ColumnTypes.String) && (Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString))
             {
                 Mapping.Error = GlobalLocalizedStrings.Localize("ERR_TypeMismatch");
                 li.ForeColor = Color.Red;
@@ -526,10 +526,9 @@ namespace VELTEVIK.Common.Controls
             ToolTipText += col.Name + " (" + col.ColumnType.GetEnumDescription();
             switch (col.ColumnType)
             {
-                case ColumnTypes.Str:
-                case ColumnTypes.Double:
-                case ColumnTypes.Text:
-                case ColumnTypes.Xml:
+                case ColumnTypes.String:
+                case ColumnTypes.Numeric:
+                case ColumnTypes.MultiString:
                     ToolTipText += "[" + col.DisplayMaxLength + "]";
                     break;
             }
@@ -601,7 +600,7 @@ namespace VELTEVIK.Common.Controls
         {
             ContextMenu ToolMenu = new ContextMenu();
             ToolMenu.Tag = Mapping;
-            if ((Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType) && (Mapping.TargetColumn.ColumnType != ColumnTypes.Str) && (Mapping.TargetColumn.ColumnType != ColumnTypes.Text) && (Mapping.TargetColumn.ColumnType != ColumnTypes.Xml))
+            if ((Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType) && (Mapping.TargetColumn.ColumnType != ColumnTypes.String) && (Mapping.TargetColumn.ColumnType != ColumnTypes.String) && (Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString))
             {
                 MenuItem Item = new MenuItem(GlobalLocalizedStrings.Localize("MENU_ConvertFieldType"), Mapping_TypeError_Clicked);
                 Item.Tag = Mapping;
@@ -631,7 +630,7 @@ namespace VELTEVIK.Common.Controls
         {
             ContextMenu ToolMenu = new ContextMenu();
             ToolMenu.Tag = Mappings;
-            if (Mappings.Find(Mapping => ((Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType) && (Mapping.TargetColumn.ColumnType != ColumnTypes.Str) && (Mapping.TargetColumn.ColumnType != ColumnTypes.Text) && (Mapping.TargetColumn.ColumnType != ColumnTypes.Xml))) != null)
+            if (Mappings.Find(Mapping => ((Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType) && (Mapping.TargetColumn.ColumnType != ColumnTypes.String) && (Mapping.TargetColumn.ColumnType != ColumnTypes.String) && (Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString))) != null)
             {
                 MenuItem Item = new MenuItem(GlobalLocalizedStrings.Localize("MENU_ConvertFieldType"), Mappings_TypeError_Clicked);
                 Item.Tag = Mappings;
@@ -754,7 +753,7 @@ namespace VELTEVIK.Common.Controls
             List<VeltevikMapping> SelectedMappings = (List < VeltevikMapping >)((MenuItem)sender).Tag;
             // Only the selected mappings with a type clash are converted, and each conversion
             // reloads the trees and the list.
-            SelectedMappings.FindAll(Mapping => ((Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType) && (Mapping.TargetColumn.ColumnType != ColumnTypes.Str) && (Mapping.TargetColumn.ColumnType != ColumnTypes.Text) && (Mapping.TargetColumn.ColumnType != ColumnTypes.Xml))).ForEach(m => SolveTypeError(m));
+            SelectedMappings.FindAll(Mapping => ((Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType) && (Mapping.TargetColumn.ColumnType != ColumnTypes.String) && (Mapping.TargetColumn.ColumnType != ColumnTypes.String) && (Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString))).ForEach(m => SolveTypeError(m));
         }
 
 
@@ -791,26 +790,25 @@ namespace VELTEVIK.Common.Controls
             // Decimal and Date maps to DateTime.
             switch (SelectedMapping.TargetColumn.ColumnType)
             {
-                case ColumnTypes.Int:
+                case ColumnTypes.Integer:
                     Source.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_INT";
-                    Source.ColumnType = ColumnTypes.Int;
+                    Source.ColumnType = ColumnTypes.Integer;
                     Source.MaxLength = 0;
                     break;
-                case ColumnTypes.Decimal:
-                case ColumnTypes.Real:
+                case ColumnTypes.Numeric:
                     Source.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_NUM";
-                    Source.ColumnType = ColumnTypes.Decimal;
+                    Source.ColumnType = ColumnTypes.Numeric;
                     Source.MaxLength = 0;
                     break;
-                case ColumnTypes.DateTime:
+                case ColumnTypes.Datetime:
                 case ColumnTypes.Date:
                     Source.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_DATE";
-                    Source.ColumnType = ColumnTypes.DateTime;
+                    Source.ColumnType = ColumnTypes.Datetime;
                     Source.MaxLength = 0;
                     break;
-                case ColumnTypes.Bool:
+                case ColumnTypes.Boolean:
                     Source.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_BOOL";
-                    Source.ColumnType = ColumnTypes.Bool;
+                    Source.ColumnType = ColumnTypes.Boolean;
                     Source.MaxLength = 2;
                     break;
 
@@ -832,20 +830,19 @@ namespace VELTEVIK.Common.Controls
             TypeConversionRegEx.NewOutputColumns.Add(Source);
             switch (SelectedMapping.TargetColumn.ColumnType)
             {
-                case ColumnTypes.Int:
+                case ColumnTypes.Integer:
                     // The parser input is the source path after its first dot, so
                     // "Account.Contact.Owner.Street" is read as "Contact.Owner.Street".
                     TypeConversionRegEx.ParsingList.Add(new ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Source.Name, "int", ""));
                     break;
-                case ColumnTypes.Decimal:
-                case ColumnTypes.Real:
+                case ColumnTypes.Numeric:
                     TypeConversionRegEx.ParsingList.Add(new ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Source.Name, "double", ""));
                     break;
-                case ColumnTypes.DateTime:
+                case ColumnTypes.Datetime:
                 case ColumnTypes.Date:
                     TypeConversionRegEx.ParsingList.Add(new ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Source.Name, "datetime", ""));
                     break;
-                case ColumnTypes.Bool:
+                case ColumnTypes.Boolean:
                     TypeConversionRegEx.ParsingList.Add(new ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Source.Name, "bool", ""));
                     break;
             }
@@ -912,7 +909,7 @@ namespace VELTEVIK.Common.Controls
 
             MaxLengthRegEx.TargetColumns.Add(Source);
             MaxLengthRegEx.RegExList.Add(new RegExOperation.RegExSet(Source.Name, ".{0," + SelectedMapping.TargetColumn.MaxLength + "}", "Match", 1));
-            VeltevikSchemaColumn Target = new VeltevikSchemaColumn(Source.Name.Replace(".", "_") + "_match1", ColumnTypes.Str);
+            VeltevikSchemaColumn Target = new VeltevikSchemaColumn(Source.Name.Replace(".", "_") + "_match1", ColumnTypes.String);
             MaxLengthRegEx.NewOutputColumns.Add(Target);
             // When an output column of that name already exists, no second step is added, but the
             // mapping is still pointed at it. Repeating the fix on the same field therefore reuses

@@ -155,8 +155,8 @@ namespace VELTEVIK.Common.Controls
             }
             else if (Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType &&
                 Mapping.TargetColumn.ColumnType != ColumnTypes.String &&
-                Mapping.TargetColumn.ColumnType != ColumnTypes.XmlDocument &&
-                Mapping.TargetColumn.ColumnType != ColumnTypes.Xml)
+                Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString &&
+                Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString)
             {
                 Mapping.Error = GlobalLocalizedStrings.Localize("ERR_TypeMismatch");
                 li.ForeColor = Color.Red;
@@ -443,9 +443,7 @@ namespace VELTEVIK.Common.Controls
             switch (col.ColumnType)
             {
                 case ColumnTypes.String:
-                case ColumnTypes.SQLText:
-                case ColumnTypes.XmlDocument:
-                case ColumnTypes.Xml:
+                case ColumnTypes.MultiString:
                     // A length is shown only for text and XML types.
                     result += "[" + col.DisplayMaxLength.ToString() + "]";
                     break;
@@ -509,8 +507,8 @@ namespace VELTEVIK.Common.Controls
             // offered, type before length. Delete is always present.
             if (Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType &&
                 Mapping.TargetColumn.ColumnType != ColumnTypes.String &&
-                Mapping.TargetColumn.ColumnType != ColumnTypes.XmlDocument &&
-                Mapping.TargetColumn.ColumnType != ColumnTypes.Xml)
+                Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString &&
+                Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString)
             {
                 m.MenuItems.Add(new MenuItem(GlobalLocalizedStrings.Localize("MENU_ConvertFieldType"), Mapping_TypeError_Clicked) { Tag = Mapping });
                 m.MenuItems.Add(new MenuItem("-"));
@@ -535,8 +533,8 @@ namespace VELTEVIK.Common.Controls
             // precedence over the length fix.
             if (Mappings.Find(Mapping => Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType &&
                 Mapping.TargetColumn.ColumnType != ColumnTypes.String &&
-                Mapping.TargetColumn.ColumnType != ColumnTypes.XmlDocument &&
-                Mapping.TargetColumn.ColumnType != ColumnTypes.Xml) != null)
+                Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString &&
+                Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString) != null)
             {
                 m.MenuItems.Add(new MenuItem(GlobalLocalizedStrings.Localize("MENU_ConvertFieldType"), Mappings_TypeError_Clicked) { Tag = Mappings });
                 m.MenuItems.Add(new MenuItem("-"));
@@ -671,8 +669,8 @@ namespace VELTEVIK.Common.Controls
             List<VeltevikMapping> Mappings = (List<VeltevikMapping>)((MenuItem)sender).Tag;
             Mappings.FindAll(Mapping => Mapping.SourceColumn.ColumnType != Mapping.TargetColumn.ColumnType &&
                 Mapping.TargetColumn.ColumnType != ColumnTypes.String &&
-                Mapping.TargetColumn.ColumnType != ColumnTypes.XmlDocument &&
-                Mapping.TargetColumn.ColumnType != ColumnTypes.Xml).ForEach(m =>
+                Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString &&
+                Mapping.TargetColumn.ColumnType != ColumnTypes.MultiString).ForEach(m =>
                 {
                     SolveTypeError(m);
                 });
@@ -700,30 +698,26 @@ namespace VELTEVIK.Common.Controls
 
             switch(SelectedMapping.TargetColumn.ColumnType)
             {
-                case ColumnTypes.Int:
+                case ColumnTypes.Integer:
                     Target.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_INT";
-                    Target.ColumnType = ColumnTypes.Int;
+                    Target.ColumnType = ColumnTypes.Integer;
                     break;
-                case ColumnTypes.Long:
-                case ColumnTypes.Float:
+                case ColumnTypes.Numeric:
                     Target.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_NUM";
-                    Target.ColumnType = ColumnTypes.Long;
+                    Target.ColumnType = ColumnTypes.Integer;
                     break;
-                case ColumnTypes.DateTime:
-                case ColumnTypes.TimeSpan:
+                case ColumnTypes.Datetime:
                     Target.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_DATE";
-                    Target.ColumnType = ColumnTypes.DateTime;
+                    Target.ColumnType = ColumnTypes.Datetime;
                     break;
-                case ColumnTypes.Bit:
+                case ColumnTypes.Boolean:
                     Target.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_BOOL";
-                    Target.ColumnType = ColumnTypes.Bit;
+                    Target.ColumnType = ColumnTypes.Boolean;
                     Target.MaxLength = 2;
                     break;
                 case ColumnTypes.String:
-                case ColumnTypes.SQLText:
+                case ColumnTypes.MultiString:
                     break;
-                case ColumnTypes.XmlDocument:
-                case ColumnTypes.Xml:
                     break;
             }
 
@@ -741,27 +735,23 @@ namespace VELTEVIK.Common.Controls
 
             switch (SelectedMapping.TargetColumn.ColumnType)
             {
-                case ColumnTypes.Int:
+                case ColumnTypes.Integer:
                     // The parse input is SourcePath minus its first segment. For example,
                     // "Orders.Customer.Name" becomes "Customer.Name".
                     NewOper.ParsingList.Add(new ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "int", ""));
                     break;
-                case ColumnTypes.Long:
-                case ColumnTypes.Float:
+                case ColumnTypes.Numeric:
                     NewOper.ParsingList.Add(new ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "double", ""));
                     break;
-                case ColumnTypes.DateTime:
-                case ColumnTypes.TimeSpan:
+                case ColumnTypes.Datetime:
                     NewOper.ParsingList.Add(new ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "datetime", ""));
                     break;
-                case ColumnTypes.Bit:
+                case ColumnTypes.Boolean:
                     NewOper.ParsingList.Add(new ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "datetime", ""));
                     break;
                 case ColumnTypes.String:
-                case ColumnTypes.SQLText:
+                case ColumnTypes.MultiString:
                     break;
-                case ColumnTypes.XmlDocument:
-                case ColumnTypes.Xml:
                     break;
             }
 

@@ -14,7 +14,7 @@ namespace VELTEVIK.Common.Controls
         ScheduleControlWeeklyChoice myWeeklyChoice;
         ScheduleControlMonthlyChoice myMonthlyChoice;
 
-        VeltevikTaskScheduler _Schedule = new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.RunOnce);
+        VeltevikTaskScheduler _Schedule = new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.once);
 
         bool IsInitializing = false;
         #endregion
@@ -85,11 +85,11 @@ namespace VELTEVIK.Common.Controls
             {
                 List<KeyValuePair<TaskSchedulerTimeUnits, string>> retVal = new List<KeyValuePair<TaskSchedulerTimeUnits, string>>()
                 {
-                    new KeyValuePair<TaskSchedulerTimeUnits,string>(TaskSchedulerTimeUnits.Minutes, GlobalLocalizedStrings.Localize("SchedulerMinutes")),
-                    new KeyValuePair<TaskSchedulerTimeUnits,string>(TaskSchedulerTimeUnits.Hours, GlobalLocalizedStrings.Localize("SchedulerHours")),
-                    new KeyValuePair<TaskSchedulerTimeUnits,string>(TaskSchedulerTimeUnits.Days, GlobalLocalizedStrings.Localize("SchedulerDays")),
-                    new KeyValuePair<TaskSchedulerTimeUnits,string>(TaskSchedulerTimeUnits.Weeks, GlobalLocalizedStrings.Localize("SchedulerWeeks")),
-                    new KeyValuePair<TaskSchedulerTimeUnits,string>(TaskSchedulerTimeUnits.Months, GlobalLocalizedStrings.Localize("SchedulerMonths"))
+                    new KeyValuePair<TaskSchedulerTimeUnits,string>(TaskSchedulerTimeUnits.minute, GlobalLocalizedStrings.Localize("SchedulerMinutes")),
+                    new KeyValuePair<TaskSchedulerTimeUnits,string>(TaskSchedulerTimeUnits.hour, GlobalLocalizedStrings.Localize("SchedulerHours")),
+                    new KeyValuePair<TaskSchedulerTimeUnits,string>(TaskSchedulerTimeUnits.day, GlobalLocalizedStrings.Localize("SchedulerDays")),
+                    new KeyValuePair<TaskSchedulerTimeUnits,string>(TaskSchedulerTimeUnits.week, GlobalLocalizedStrings.Localize("SchedulerWeeks")),
+                    new KeyValuePair<TaskSchedulerTimeUnits,string>(TaskSchedulerTimeUnits.month, GlobalLocalizedStrings.Localize("SchedulerMonths"))
                 };
                 return retVal;
             }
@@ -152,11 +152,11 @@ namespace VELTEVIK.Common.Controls
             dtpGlobalStartDate.Value = manipDate.Date;
             dtpGlobalStartTime.Value = manipDate;
 
-            rbDeactivated.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.None;
-            rbRunOnce.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.RunOnce;
-            bRunDaily.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.RunDaily;
-            rbRunWeekly.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.RunWeekly;
-            rbRunMonthly.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.RunMonthly;
+            rbDeactivated.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.none;
+            rbRunOnce.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.once;
+            bRunDaily.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.daily;
+            rbRunWeekly.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.weekly;
+            rbRunMonthly.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.monthly;
 
             if (_Schedule.MaxDelay.HasValue) {
                 numMaxDelay.Value = _Schedule.MaxDelay.Value;
@@ -189,13 +189,13 @@ namespace VELTEVIK.Common.Controls
             }
 
             switch (_Schedule.TriggerType) {
-                case TaskSchedulerTriggerTypes.RunDaily:
+                case TaskSchedulerTriggerTypes.daily:
                     myDailyChoice.RefreshValues();
                     break;
-                case TaskSchedulerTriggerTypes.RunWeekly:
+                case TaskSchedulerTriggerTypes.weekly:
                     myWeeklyChoice.RefreshValues();
                     break;
-                case TaskSchedulerTriggerTypes.RunMonthly:
+                case TaskSchedulerTriggerTypes.monthly:
                     myMonthlyChoice.RefreshValues();
                     break;
             }
@@ -265,11 +265,11 @@ namespace VELTEVIK.Common.Controls
             }
 
             if (sender == rbDeactivated && rbDeactivated.Checked) {
-                Schedule.TriggerType = TaskSchedulerTriggerTypes.None;
+                Schedule.TriggerType = TaskSchedulerTriggerTypes.none;
                 Schedule.Active = false;
             }
             else if (sender == rbRunOnce && rbRunOnce.Checked) {
-                Schedule.TriggerType = TaskSchedulerTriggerTypes.RunOnce;
+                Schedule.TriggerType = TaskSchedulerTriggerTypes.once;
                 Schedule.Active = true;
             }
             else if (sender == bRunDaily && bRunDaily.Checked) {
@@ -308,7 +308,7 @@ namespace VELTEVIK.Common.Controls
             }
             else {
                 _Schedule.MaxDelay = null;
-                _Schedule.MaxDelayUnit = TaskSchedulerTimeUnits.None;
+                _Schedule.MaxDelayUnit = TaskSchedulerTimeUnits.none;
                 OnChanged();
             }
             CheckScreen();
@@ -339,9 +339,9 @@ namespace VELTEVIK.Common.Controls
             }
             else {
                 Schedule.Repetition = null;
-                Schedule.RepetitionUnit = TaskSchedulerTimeUnits.None;
+                Schedule.RepetitionUnit = TaskSchedulerTimeUnits.none;
                 Schedule.RepetitionDuration = null;
-                Schedule.RepetitionDurationUnit = TaskSchedulerTimeUnits.None;
+                Schedule.RepetitionDurationUnit = TaskSchedulerTimeUnits.none;
                 OnChanged();
             }
             CheckScreen();
@@ -388,7 +388,7 @@ namespace VELTEVIK.Common.Controls
             }
             else {
                 Schedule.Runtime = null;
-                Schedule.RuntimeUnit = TaskSchedulerTimeUnits.None;
+                Schedule.RuntimeUnit = TaskSchedulerTimeUnits.none;
                 OnChanged();
             }
             CheckScreen();

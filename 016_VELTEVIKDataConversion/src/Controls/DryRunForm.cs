@@ -346,11 +346,11 @@ namespace VELTEVIK.DataConversion.Controls
                     // The filter text depends on the source type. File sources get the key column
                     // list, XML sources get hex-encoded values, and all others get quoted, escaped
                     // values. Several key columns are joined with AND.
-                    if (Converter.Source.ConnectionType == ConnectionTypes.File)
+                    if (Converter.Source.ConnectionType == ConnectionTypes.CSV)
                     {
                         myWhereClause = VeltevikUtils.ColumnListToString(KeyColumns);
                     }
-                    else if (Converter.Source.ConnectionType == ConnectionTypes.XML)
+                    else if (Converter.Source.ConnectionType == ConnectionTypes.NONE)
                     {
                         KeyColumns.ForEach(c => myWhereClause = myWhereClause.AddAndWhereClause(c.Name + " = " + ((string)c.Value.ToVeltevikString()).ToHexString()));
                     }
@@ -362,7 +362,7 @@ namespace VELTEVIK.DataConversion.Controls
 
                     RunAsynch(() =>
                     {
-                        List<VeltevikObject> obList = Converter.Source.GetData(SourceSchema, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WHERE, myWhereClause) });
+                        List<VeltevikObject> obList = Converter.Source.GetData(SourceSchema, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, myWhereClause) });
                         // Only the first matching object is used. With no match, the current
                         // inputs are kept.
                         if (obList.Count >= 1)

@@ -140,7 +140,7 @@ namespace VELTEVIK.DataConversion.Controls
 
                         ThisOperation.NewOutputColumns = new List<VeltevikSchemaColumn>();
 
-                        VeltevikSchemaColumn newColumn = new VeltevikSchemaColumn(tb_newcolumn.Text, ColumnTypes.PlainText);
+                        VeltevikSchemaColumn newColumn = new VeltevikSchemaColumn(tb_newcolumn.Text, ColumnTypes.String);
                         newColumn.MaxLength = maxSize;
 
                         ThisOperation.NewOutputColumns.Add(newColumn);

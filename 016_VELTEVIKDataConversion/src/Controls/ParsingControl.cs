@@ -154,7 +154,7 @@ namespace VELTEVIK.DataConversion.Controls
 								}
 								case "double":
 								{ 
-									newCol.ColumnType = ColumnTypes.Double; 
+									newCol.ColumnType = ColumnTypes.Numeric; 
 									break;
 								}
 								case "int":
@@ -164,14 +164,14 @@ namespace VELTEVIK.DataConversion.Controls
 								}
 								case "bool":
 								{
-									newCol.ColumnType = ColumnTypes.Bit;
+									newCol.ColumnType = ColumnTypes.Boolean;
 									// A yes/no column is saved with a fixed maximum length of 2.
 									newCol.MaxLength = 2;
 									break;
 								}
 								case "string":
 								{ 
-									newCol.ColumnType = ColumnTypes.VarChar;
+									newCol.ColumnType = ColumnTypes.String;
 									break;
 								}
 							}

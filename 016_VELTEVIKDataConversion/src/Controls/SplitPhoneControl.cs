@@ -110,18 +110,18 @@ namespace VELTEVIK.DataConversion.Controls
                         {
                             ThisOperation.TargetColumns.Add(existingcol);
                             // the task will add new columns. Add country, countrycode, areacode, number columns
-                            var newcol = new VeltevikSchemaColumn(existingcol.Name.Replace(".", "_") + "_country", ColumnTypes.DT_WSTR);
+                            var newcol = new VeltevikSchemaColumn(existingcol.Name.Replace(".", "_") + "_country", ColumnTypes.String);
                             ThisOperation.NewOutputColumns.Add(newcol);
-                            newcol = new VeltevikSchemaColumn(existingcol.Name.Replace(".", "_") + "_countrycode", ColumnTypes.DT_WSTR);
+                            newcol = new VeltevikSchemaColumn(existingcol.Name.Replace(".", "_") + "_countrycode", ColumnTypes.String);
                             ThisOperation.NewOutputColumns.Add(newcol);
                             // Each selected input column yields four DT_WSTR outputs in a fixed
                             // order: country, countrycode, areacode, number. Dots in the input
                             // name become underscores, so "Contact.Phone" gives
                             // "Contact_Phone_country", "Contact_Phone_countrycode",
                             // "Contact_Phone_areacode" and "Contact_Phone_number".
-                            newcol = new VeltevikSchemaColumn("" + existingcol.Name.Replace(".", "_") + "_areacode", ColumnTypes.DT_WSTR);
+                            newcol = new VeltevikSchemaColumn("" + existingcol.Name.Replace(".", "_") + "_areacode", ColumnTypes.String);
                             ThisOperation.NewOutputColumns.Add(newcol);
-                            newcol = new VeltevikSchemaColumn("" + existingcol.Name.Replace(".", "_") + "_number", ColumnTypes.DT_WSTR);
+                            newcol = new VeltevikSchemaColumn("" + existingcol.Name.Replace(".", "_") + "_number", ColumnTypes.String);
                             // Only the number column copies the input's MaxLength. The other three
                             // keep whatever length the VeltevikSchemaColumn constructor gives
                             // them.

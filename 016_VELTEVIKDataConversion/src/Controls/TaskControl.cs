@@ -170,13 +170,13 @@ namespace VELTEVIK.DataConversion.Controls
                     // and the catch reports it through OnError.
                     switch (OperationType)
                     {
-                        case OperationTypes.Mapping:
+                        case OperationTypes.ValueMapping:
                             op = new MappingOperation();
                             break;
-                        case OperationTypes.Encoding:
+                        case OperationTypes.ChangeEncoding:
                             op = new ChangeEncodingOperation();
                             break;
-                        case OperationTypes.DateTimeFromOADate:
+                        case OperationTypes.FromOADate:
                             op = new FromOADateOperation();
                             break;
                         case OperationTypes.Merge:
@@ -188,22 +188,22 @@ namespace VELTEVIK.DataConversion.Controls
                         case OperationTypes.UpperLowerCase:
                             op = new UpperLowerCaseOperation();
                             break;
-                        case OperationTypes.TrimSingle:
+                        case OperationTypes.Trim:
                             op = new TrimOperation();
                             break;
                         case OperationTypes.SplitPhone:
                             op = new SplitPhoneOperation();
                             break;
-                        case OperationTypes.Parsing:
+                        case OperationTypes.TypeParsing:
                             op = new ParsingOperation();
                             break;
-                        case OperationTypes.RTFClear:
+                        case OperationTypes.RtfExtract:
                             op = new RtfExtractOperation();
                             break;
                         case OperationTypes.Replace:
                             op = new ReplaceOperation();
                             break;
-                        case OperationTypes.Pattern:
+                        case OperationTypes.PatternMatching:
                             op = new PatternOperation();
                             break;
                         case OperationTypes.Copy:
@@ -405,12 +405,12 @@ namespace VELTEVIK.DataConversion.Controls
 
         private void menu_new_mapping_Click(object sender, EventArgs e)
         {
-            this.NewStep(OperationTypes.Mapping);
+            this.NewStep(OperationTypes.ValueMapping);
         }
 
         private void menu_new_encoding_Click(object sender, EventArgs e)
         {
-            this.NewStep(OperationTypes.Encoding);
+            this.NewStep(OperationTypes.ChangeEncoding);
         }
 
         private void menu_new_merge_Click(object sender, EventArgs e)
@@ -420,7 +420,7 @@ namespace VELTEVIK.DataConversion.Controls
 
         private void menu_new_fromoadate_Click(object sender, EventArgs e)
         {
-            this.NewStep(OperationTypes.DateTimeFromOADate);
+            this.NewStep(OperationTypes.FromOADate);
         }
 
         private void menu_new_parameter_Click(object sender, EventArgs e)
@@ -434,7 +434,7 @@ namespace VELTEVIK.DataConversion.Controls
 
         private void menu_new_trim_Click(object sender, EventArgs e)
         {
-            this.NewStep(OperationTypes.TrimSingle);
+            this.NewStep(OperationTypes.Trim);
         }
 
         private void menu_new_phone_Click(object sender, EventArgs e)
@@ -444,12 +444,12 @@ namespace VELTEVIK.DataConversion.Controls
 
         private void menu_new_parsing_Click(object sender, EventArgs e)
         {
-            this.NewStep(OperationTypes.Parsing);
+            this.NewStep(OperationTypes.TypeParsing);
         }
 
         private void menu_new_rtf_Click(object sender, EventArgs e)
         {
-            this.NewStep(OperationTypes.RTFClear);
+            this.NewStep(OperationTypes.RtfExtract);
         }
 
         private void menu_new_regex_Click(object sender, EventArgs e)
@@ -464,7 +464,7 @@ namespace VELTEVIK.DataConversion.Controls
 
         private void menu_new_pattern_Click(object sender, EventArgs e)
         {
-            this.NewStep(OperationTypes.Pattern);
+            this.NewStep(OperationTypes.PatternMatching);
         }
 
         private void toolStripMenuItem23_Click(object sender, EventArgs e)

@@ -19,8 +19,7 @@ namespace VELTEVIK.DataConversion.Operations
             TargetColumns = new List<VeltevikSchemaColumn>();
             NewOutputColumns = new List<VeltevikSchemaColumn>();
 
-            // The type is set to the caption-code type, not a script-specific one.
-            OperationType = VELTEVIK.Types.DataConversion.OperationTypes.TranslateCaptionCode;
+            OperationType = VELTEVIK.Types.DataConversion.OperationTypes.CSScript;
             Order = 1;
             Name = "";
         }
@@ -55,7 +54,7 @@ namespace VELTEVIK.DataConversion.Operations
                     c--;
                     if (c <= 0)
                     {
-                        OnMessage(Const.MessageLevels.DEBUG, string.Format(GlobalLocalizedStrings.Localize("MSG_ProcessedOutOf"), (i + 1).ToString(), t));
+                        OnMessage(Const.MessageLevels.Debug, string.Format(GlobalLocalizedStrings.Localize("MSG_ProcessedOutOf"), (i + 1).ToString(), t));
                         c = 50;
                     }
                     i++;

@@ -20,7 +20,7 @@ namespace VELTEVIK.DataConversion.Operations
             TargetColumns = new List<VeltevikSchemaColumn>();
             NewOutputColumns = new List<VeltevikSchemaColumn>();
 
-            OperationType = VELTEVIK.Types.DataConversion.OperationTypes.TranslateCaptionCode;
+            OperationType = VELTEVIK.Types.DataConversion.OperationTypes.CaptionCode;
             Order = 1;
             Name = "";
         }
@@ -81,7 +81,7 @@ namespace VELTEVIK.DataConversion.Operations
                 c--;
                 if (c <= 0)
                 {
-                    OnMessage(Const.MessageLevels.DEBUG, string.Format(GlobalLocalizedStrings.Localize("MSG_ProcessedOutOf"), (i + 1).ToString(), t));
+                    OnMessage(Const.MessageLevels.Debug, string.Format(GlobalLocalizedStrings.Localize("MSG_ProcessedOutOf"), (i + 1).ToString(), t));
                     c = 50;
                 }
                 i++;
@@ -147,7 +147,7 @@ namespace VELTEVIK.DataConversion.Operations
                                     }
                                     else
                                     {
-                                        List<VeltevikObject> CaptionList = Connection.GetData(SchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.WhereClause, QueryBuilder.ToString()) });
+                                        List<VeltevikObject> CaptionList = Connection.GetData(SchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, QueryBuilder.ToString()) });
                                         if (CaptionList.Count > 0)
                                         {
                                             Captions = CaptionList[0];

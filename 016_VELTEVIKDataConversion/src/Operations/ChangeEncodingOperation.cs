@@ -16,7 +16,7 @@ namespace VELTEVIK.DataConversion.Operations
             TargetColumns = new List<VeltevikSchemaColumn>();
             NewOutputColumns = new List<VeltevikSchemaColumn>();
 
-            OperationType = VELTEVIK.Types.DataConversion.OperationTypes.ChangeTextEncoding;
+            OperationType = VELTEVIK.Types.DataConversion.OperationTypes.ChangeEncoding;
             Order = 1;
             Name = "";
         }

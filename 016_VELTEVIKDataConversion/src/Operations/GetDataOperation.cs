@@ -85,7 +85,7 @@ namespace VELTEVIK.DataConversion.Operations
             }
 
             // For MsSql, id columns are requested as well when none of the output columns is one.
-            if (!HaveIdColumns && Connection.ConnectionType == ConnectionTypes.MsSql)
+            if (!HaveIdColumns && Connection.ConnectionType == ConnectionTypes.SQL)
             {
                 foreach (VeltevikSchemaColumn kcol in SchemaObject.IdColumns)
                 {
@@ -107,7 +107,7 @@ namespace VELTEVIK.DataConversion.Operations
                 c--;
                 if (c <= 0)
                 {
-                    OnMessage(Const.MessageLevels.DEBUG, string.Format(GlobalLocalizedStrings.Localize("MSG_ProcessedOutOf"), (i + 1).ToString(), t));
+                    OnMessage(Const.MessageLevels.Debug, string.Format(GlobalLocalizedStrings.Localize("MSG_ProcessedOutOf"), (i + 1).ToString(), t));
                     c = 50;
                 }
                 i++;
@@ -129,7 +129,7 @@ namespace VELTEVIK.DataConversion.Operations
                         }
                         else
                         {
-                            List<VeltevikObject> Result = Connection.GetData(SchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.WhereClause, CurrentWhereClause), new VeltevikParam(DefaultParamNames.OrderByClause, ""), new VeltevikParam(DefaultParamNames.ColumnList, ColumnList) });
+                            List<VeltevikObject> Result = Connection.GetData(SchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, CurrentWhereClause), new VeltevikParam(DefaultParamNames.GETDATA_ORDER, ""), new VeltevikParam(DefaultParamNames.GETDATA_FIELDLIST, ColumnList) });
                             if (Result.Count > 0)
                             {
                                 ResultData = Result[0];

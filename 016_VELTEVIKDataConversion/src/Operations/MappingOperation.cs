@@ -21,7 +21,7 @@ namespace VELTEVIK.DataConversion.Operations
             TargetColumns = new List<VeltevikSchemaColumn>();
             NewOutputColumns = new List<VeltevikSchemaColumn>();
             Mappings = new List<MappingPair>();
-            OperationType = OperationTypes.MAPPING;
+            OperationType = OperationTypes.ValueMapping;
             Order = 1;
             Name = "";
         }

@@ -21,7 +21,7 @@ namespace VELTEVIK.DataConversion.Operations
         {
             TargetColumns = new List<VeltevikSchemaColumn>();
             NewOutputColumns = new List<VeltevikSchemaColumn>();
-            OperationType = OperationTypes.MERGE;
+            OperationType = OperationTypes.Merge;
             Order = 1;
             Name = "";
         }

@@ -19,7 +19,7 @@ namespace VELTEVIK.DataConversion.Operations
         {
             TargetColumns = new List<VeltevikSchemaColumn>();
             NewOutputColumns = new List<VeltevikSchemaColumn>();
-            OperationType = OperationTypes.PARAMETER;
+            OperationType = OperationTypes.Parameter;
             Order = 1;
             Name = "";
         }

@@ -23,7 +23,7 @@ namespace VELTEVIK.DataConversion.Operations
             TargetColumns = new List<VeltevikSchemaColumn>();
             NewOutputColumns = new List<VeltevikSchemaColumn>();
             ParsingList = new List<ParsingSet>();
-            OperationType = OperationTypes.PARSING;
+            OperationType = OperationTypes.TypeParsing;
             Order = 1;
             Name = "";
         }

@@ -23,7 +23,7 @@ namespace VELTEVIK.DataConversion.Operations
         {
             TargetColumns = new List<VeltevikSchemaColumn>();
             NewOutputColumns = new List<VeltevikSchemaColumn>();
-            OperationType = OperationTypes.PATTERN;
+            OperationType = OperationTypes.PatternMatching;
             Order = 1;
             Name = "";
         }

@@ -22,7 +22,7 @@ namespace VELTEVIK.DataConversion.Operations
             RegExList = new List<RegExSet>();
 
 
-            OperationType = OperationTypes.RegularExpression;
+            OperationType = OperationTypes.RegEx;
             Order = 1;
             Name = "";
         }
@@ -47,7 +47,7 @@ namespace VELTEVIK.DataConversion.Operations
 
         public List<RegExSet> RegExList { get; set; }
 
-        public override DataConversion.OperationControl GetConfigControl()
+        public override VELTEVIK.Types.DataConversion.OperationControl GetConfigControl()
         {
             return new RegExControl();
             

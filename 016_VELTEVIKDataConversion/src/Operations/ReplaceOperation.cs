@@ -44,7 +44,7 @@ namespace VELTEVIK.DataConversion.Operations
 
         public List<MatchingPair> Matching { get; set; }
 
-        public override DataConversion.OperationControl GetConfigControl()
+        public override VELTEVIK.Types.DataConversion.OperationControl GetConfigControl()
         {
             return new ReplaceControl();
         }

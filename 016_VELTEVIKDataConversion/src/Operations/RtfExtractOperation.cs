@@ -4,7 +4,6 @@ using System.Linq;
 using VELTEVIK.Types;
 using VELTEVIK.Types.DataConversion;
 using VELTEVIK.DataConversion.Controls;
-using CSScriptLibrary;
 using System.Windows.Forms;
 
 namespace VELTEVIK.DataConversion.Operations
@@ -26,7 +25,7 @@ namespace VELTEVIK.DataConversion.Operations
             Name = "";
         }
 
-        public override DataConversion.OperationControl GetConfigControl()
+        public override VELTEVIK.Types.DataConversion.OperationControl GetConfigControl()
         {
             return new RtfControl();
         }

@@ -20,7 +20,7 @@ namespace VELTEVIK.DataConversion.Operations
         {
             TargetColumns = new List<VeltevikSchemaColumn>();
             NewOutputColumns = new List<VeltevikSchemaColumn>();
-            OperationType = OperationTypes.SPLIT_NAME;
+            OperationType = OperationTypes.SplitName;
             // Default schema when none is configured; the settings panel may change it.
             NameSchema = NameSchemas.SAL_FIRST_LAST;
             Order = 1;
@@ -201,7 +201,7 @@ namespace VELTEVIK.DataConversion.Operations
                 // MergeParts stops before the last index, so the last word is not repeated. With
                 // no salutation this merges from index 1 onward after the word already placed at
                 // index 0.
-                Firstname = Firstname + " " + MergeParts(InputParts, firstPartIdx, InputParts.Length-1);
+                Firstname = (Firstname + " " + MergeParts(InputParts, firstPartIdx, InputParts.Length-1)).Trim();
                 Lastname = InputParts[InputParts.Length - 1];
             }
         }

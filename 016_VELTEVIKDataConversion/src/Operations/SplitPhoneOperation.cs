@@ -29,7 +29,7 @@ namespace VELTEVIK.DataConversion.Operations
 
         public String DefaultCountryCode { get; set; }
 
-        public override DataConversion.OperationControl GetConfigControl()
+        public override VELTEVIK.Types.DataConversion.OperationControl GetConfigControl()
         {
             return new SplitPhoneControl();
         }

@@ -43,7 +43,7 @@ namespace VELTEVIK.DataConversion.Operations
 
         public List<TrimSet> TrimList { get; set; }
 
-        public override DataConversion.OperationControl GetConfigControl()
+        public override VELTEVIK.Types.DataConversion.OperationControl GetConfigControl()
         {
             return new TrimControl();
         }

@@ -39,7 +39,7 @@ namespace VELTEVIK.DataConversion.Operations
 
         public List<CaseSet> CaseList { get; set; }
 
-        public override DataConversion.OperationControl GetConfigControl()
+        public override VELTEVIK.Types.DataConversion.OperationControl GetConfigControl()
         {
             return new UpperLowerCaseControl();
         }
