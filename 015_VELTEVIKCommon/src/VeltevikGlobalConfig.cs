@@ -210,7 +210,7 @@ namespace VELTEVIK.Common
                 }
             }
             XmlDocument doc = new XmlDocument();
-            doc.Load(_FilePath + "config.xml");
+            doc.LoadXml(File.ReadAllText(_FilePath + "config.xml"));
             // Start empty so that no parameter set before the load survives it. Values not in the
             // file fall back to each getter's default.
             _Params = new List<VeltevikParam>();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using VELTEVIK.Common.Controls.Attributes.Errors;
 using VELTEVIK.Types;
 using System.IO;
 using VELTEVIK.ClientServer.Interfaces;
@@ -12,15 +11,10 @@ using System.Data.Common;
 using VELTEVIK.Types.Interfaces;
 using System.ComponentModel;
 using VELTEVIK.Types.PropertyGridEditors;
-using VELTEVIK.Types.Attributes.Errors;
-using VELTEVIK.Types.ExternRegGlobalVars;
 using VELTEVIK.Common.Controls;
-using VELTEVIK.Types.Engineering;
 using VELTEVIK.Types.Exceptions;
 using VELTEVIK.Types.Const;
-using VELTEVIK.Types.Const.MessageInfoMsgTypes;
 using VELTEVIK.Common;
-using VELTEVIK.Common.Controls.Interfaces;
 using System.Drawing.Design;
 
 namespace VeltevikMaintenanceProcess
@@ -275,19 +269,19 @@ namespace VeltevikMaintenanceProcess
                 ProcessSchedule.Validate(true);
                 switch (ProcessSchedule.TriggerType)
                 {
-                    case TaskSchedulerTriggerTypes.Once:
+                    case TaskSchedulerTriggerTypes.once:
                         ProcessSchedule.DayNames = null;
                         ProcessSchedule.Days = null;
                         ProcessSchedule.Months = null;
                         break;
-                    case TaskSchedulerTriggerTypes.Daily:
+                    case TaskSchedulerTriggerTypes.daily:
                         ProcessSchedule.Days = null;
                         ProcessSchedule.Months = null;
                         break;
-                    case TaskSchedulerTriggerTypes.Monthly:
+                    case TaskSchedulerTriggerTypes.monthly:
                         // Monthly schedules use either absolute day numbers or named days. The one
                         // not selected is cleared.
-                        if (ProcessSchedule.MonthlyDayChoiceType == TaskSchedulerMonthlyDaysChoiceTypes.AbsoluteDays)
+                        if (ProcessSchedule.MonthlyDayChoiceType == TaskSchedulerMonthlyDaysChoiceTypes.manual)
                         {
                             ProcessSchedule.DayNames = null;
                         }
@@ -444,7 +438,7 @@ namespace VeltevikMaintenanceProcess
             //Wird für die Dateinamen verwendet
             string format = "yyyyMMdd-HHmmss";
 
-            OnProgress(ProcessStatusTypes.Start);
+            OnProgress(ProcessStatusTypes.STARTED);
             Action.Status = ActionStatus.InProgress;
 
             // One timestamp is taken for the whole run. Archive queries and deletes in every
@@ -455,7 +449,7 @@ namespace VeltevikMaintenanceProcess
 
             try
             {
-                OnMessage(MessageLevels.Info, GetLocalizedString("MSG_StartMaintenance"), null);
+                OnMessage(MessageLevels.Feedback, GetLocalizedString("MSG_StartMaintenance"), null);
                 if (CancellationPending)
                     throw new VeltevikOperationCanceledException();
 
@@ -521,7 +515,7 @@ namespace VeltevikMaintenanceProcess
                             while (oldCount != actions.Count)
                             {
                                 oldCount = actions.Count;
-                                actions.AddRange(Server.GET_Action_List(null, null, ActionStatus.Done, null, null, timeMaintenanceStart.AddDays(MaxAgeForActions * -1), null, limit, offset));
+                                actions.AddRange(Server.GET_Action_List(null, null, ActionStatus.Complete, null, null, timeMaintenanceStart.AddDays(MaxAgeForActions * -1), null, limit, offset));
                                 offset += limit;
 
                                 if (CancellationPending)
@@ -539,7 +533,7 @@ namespace VeltevikMaintenanceProcess
                             while (oldCount != actions.Count)
                             {
                                 oldCount = actions.Count;
-                                actions.AddRange(Server.GET_Action_List(null, null, ActionStatus.Error, null, null, timeMaintenanceStart.AddDays(MaxAgeForActions * -1), null, limit, offset));
+                                actions.AddRange(Server.GET_Action_List(null, null, ActionStatus.Failed, null, null, timeMaintenanceStart.AddDays(MaxAgeForActions * -1), null, limit, offset));
                                 offset += limit;
 
                                 if (CancellationPending)
@@ -579,12 +573,12 @@ namespace VeltevikMaintenanceProcess
                         if (CancellationPending)
                             throw new VeltevikOperationCanceledException();
 
-                        VeltevikDatabaseWrapper.Instance.DeleteAction(null, null, ActionStatus.Done, null, null,null, null, timeMaintenanceStart.AddDays(MaxAgeForActions * -1), "");
+                        VeltevikDatabaseWrapper.Instance.DeleteAction(null, null, ActionStatus.Complete, null, null,null, null, timeMaintenanceStart.AddDays(MaxAgeForActions * -1), "");
 
                         if (CancellationPending)
                             throw new VeltevikOperationCanceledException();
 
-                        VeltevikDatabaseWrapper.Instance.DeleteAction(null, null, ActionStatus.Error, null, null,null, null, timeMaintenanceStart.AddDays(MaxAgeForActions * -1), "");
+                        VeltevikDatabaseWrapper.Instance.DeleteAction(null, null, ActionStatus.Failed, null, null,null, null, timeMaintenanceStart.AddDays(MaxAgeForActions * -1), "");
 
                         OnMessage(MessageLevels.Debug, GetLocalizedString("MSG_DeleteQueue"), null);
                     }
@@ -876,7 +870,7 @@ namespace VeltevikMaintenanceProcess
                             while (oldCount != actions.Count)
                             {
                                 oldCount = actions.Count;
-                                actions.AddRange(Server.GET_ServiceAction_List(null, ServiceActionStatus.Done, null, null, timeMaintenanceStart.AddDays(MaxAgeForDataServices * -1), null, limit, offset));
+                                actions.AddRange(Server.GET_ServiceAction_List(null, ServiceActionStatus.Complete, null, null, timeMaintenanceStart.AddDays(MaxAgeForDataServices * -1), null, limit, offset));
                                 offset += limit;
 
                                 if (CancellationPending)
@@ -894,7 +888,7 @@ namespace VeltevikMaintenanceProcess
                             while (oldCount != actions.Count)
                             {
                                 oldCount = actions.Count;
-                                actions.AddRange(Server.GET_ServiceAction_List(null, ServiceActionStatus.Error, null, null, timeMaintenanceStart.AddDays(MaxAgeForDataServices * -1), null, limit, offset));
+                                actions.AddRange(Server.GET_ServiceAction_List(null, ServiceActionStatus.Failed, null, null, timeMaintenanceStart.AddDays(MaxAgeForDataServices * -1), null, limit, offset));
                                 offset += limit;
 
                                 if (CancellationPending)
@@ -929,12 +923,12 @@ namespace VeltevikMaintenanceProcess
                         if (CancellationPending)
                             throw new VeltevikOperationCanceledException();
 
-                        VeltevikDatabaseWrapper.Instance.DeleteServiceAction(null, null, ServiceActionStatus.Done, null, null, null,null, timeMaintenanceStart.AddDays(MaxAgeForDataServices * -1), "");
+                        VeltevikDatabaseWrapper.Instance.DeleteServiceAction(null, null, ServiceActionStatus.Complete, null, null, null,null, timeMaintenanceStart.AddDays(MaxAgeForDataServices * -1), "");
 
                         if (CancellationPending)
                             throw new VeltevikOperationCanceledException();
 
-                        VeltevikDatabaseWrapper.Instance.DeleteServiceAction(null, null, ServiceActionStatus.Error, null, null, null,null, timeMaintenanceStart.AddDays(MaxAgeForDataServices * -1), "");
+                        VeltevikDatabaseWrapper.Instance.DeleteServiceAction(null, null, ServiceActionStatus.Failed, null, null, null,null, timeMaintenanceStart.AddDays(MaxAgeForDataServices * -1), "");
 
                         OnMessage(MessageLevels.Debug, GetLocalizedString("MSG_DeleteServiceQueue"), null);
                     }
@@ -984,7 +978,7 @@ namespace VeltevikMaintenanceProcess
             catch (Exception ex)
             {
                 OnError(ex, null);
-                Action.Status = ActionStatus.Error;
+                Action.Status = ActionStatus.Failed;
             }
 
             // At this point the status is still InProgress unless a catch block changed it, so
@@ -992,17 +986,17 @@ namespace VeltevikMaintenanceProcess
             if (Action.Status == ActionStatus.Canceled)
             {
                 OnError(new Exception(GlobalLocalizedStrings.Localize("ERR_CancelByUser")), null);
-                OnProgress(ProcessStatusTypes.CompletedWithError);
+                OnProgress(ProcessStatusTypes.FAILED);
             }
-            else if (Action.Status == ActionStatus.Error)
+            else if (Action.Status == ActionStatus.Failed)
             {
-                OnProgress(ProcessStatusTypes.CompletedWithError);
+                OnProgress(ProcessStatusTypes.FAILED);
             }
             else
             {
-                Action.Status = ActionStatus.Done;
-                OnMessage(MessageLevels.Info, GetLocalizedString("MSG_Complete"), null);
-                OnProgress(ProcessStatusTypes.CompletedSuccessfully);
+                Action.Status = ActionStatus.Complete;
+                OnMessage(MessageLevels.Feedback, GetLocalizedString("MSG_Complete"), null);
+                OnProgress(ProcessStatusTypes.DONE);
             }
 
             // The current action is saved before the next run is looked up. The lookup below
@@ -1023,7 +1017,7 @@ namespace VeltevikMaintenanceProcess
         {
             VeltevikAction nextOwnAction = null;
             // Suche async. Prozese und eigenen Prozess
-            if (Action.StartType != ActionStartTypes.Asynchronous)
+            if (Action.StartType != ActionStartTypes.Scheduled)
             {
                 return null;
             }
@@ -1032,7 +1026,7 @@ namespace VeltevikMaintenanceProcess
             var actions = VeltevikDatabaseWrapper.Instance.GetActions("act_procId = " + ID + " AND act_status = '" + ActionStatus.Pending + "' AND act_id <> " + Action.ID);
             if (actions != null && actions.Count > 0)
             {
-                actions = actions.FindAll(act => act.StartType == ActionStartTypes.Asynchronous);
+                actions = actions.FindAll(act => act.StartType == ActionStartTypes.Scheduled);
                 if (actions != null && actions.Count > 0)
                 {
                     // If several are pending, the earliest by execute date is returned.

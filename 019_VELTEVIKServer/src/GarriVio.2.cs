@@ -11,7 +11,6 @@ using System.Reflection;
 using VELTEVIK.ClientServer;
 using VELTEVIK.ClientServer.Interfaces;
 using VELTEVIK.Types;
-using VELTEVIK.Types.Schema;
 using VELTEVIK.Types.Const;
 using VELTEVIK.Types.Delegates;
 using VELTEVIK.Common;
@@ -410,7 +409,7 @@ namespace VELTEVIK.Server
 
         public void SEND_UpdateNotify()
         {
-            string templatesDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Templates\\";
+            string templatesDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Templates") + Path.DirectorySeparatorChar;
             string template = "UpdateMail.htm";
 
             if (File.Exists(templatesDir + template))
@@ -436,7 +435,7 @@ namespace VELTEVIK.Server
 
         public void SEND_ServerErrorMail(string Message)
         {
-            string templatesDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Templates\\";
+            string templatesDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Templates") + Path.DirectorySeparatorChar;
             string template = "ServerErrorMail.htm";
 
             if (File.Exists(templatesDir + template))
@@ -457,7 +456,7 @@ namespace VELTEVIK.Server
 
         public void SEND_ErrorMail(ProcessBase process)
         {
-            string templatesDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Templates\\";
+            string templatesDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Templates") + Path.DirectorySeparatorChar;
             string template = "ErrorMail.htm";
 
             if (File.Exists(templatesDir + template))
@@ -491,7 +490,7 @@ namespace VELTEVIK.Server
 
         public void SEND_ServiceErrorMail(DataServiceBase service)
         {
-            string templatesDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Templates\\";
+            string templatesDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Templates") + Path.DirectorySeparatorChar;
             string template = "ServiceErrorMail.htm";
 
             if (File.Exists(templatesDir + template))
@@ -520,7 +519,7 @@ namespace VELTEVIK.Server
 
         public void SEND_ErrorReportMail(DateTime minCreatedDate)
         {
-            string templatesDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Templates\\";
+            string templatesDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Templates") + Path.DirectorySeparatorChar;
             string template = "ErrorReportMail.htm";
 
             if (File.Exists(templatesDir + template))
@@ -571,7 +570,7 @@ namespace VELTEVIK.Server
 
             if (logs != null && logs.Count > 0)
             {
-                string templatesDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Templates\\";
+                string templatesDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Templates") + Path.DirectorySeparatorChar;
                 string template = "WarningReportMail.htm";
 
                 if (File.Exists(templatesDir + template))
@@ -612,7 +611,7 @@ namespace VELTEVIK.Server
 
             if (logs != null)
             {
-                string templatesDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Templates\\";
+                string templatesDir = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Templates") + Path.DirectorySeparatorChar;
                 string template = "WarningReportMail.htm";
 
                 if (File.Exists(templatesDir + template))

@@ -29,7 +29,7 @@ namespace VELTEVIK.Server
                 return;
             }
 
-            string templatePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Templates\";
+            string templatePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Templates") + Path.DirectorySeparatorChar;
             string summaryTemplateFile = "StatusReportSummaryMail.htm";
             if (File.Exists(templatePath + summaryTemplateFile))
             {
@@ -534,7 +534,7 @@ namespace VELTEVIK.Server
                         VeltevikAction myActualAction = VeltevikDatabaseWrapper.Instance.GetActionsById(myAction.ID);
                         if (myActualAction != null && myActualAction.Status == ActionStatus.InProgress)
                         {
-                            myActualAction.Status = ActionStatus.Waiting;
+                            myActualAction.Status = ActionStatus.Pending;
                             myActualAction.ServerGuid = "";
                             VeltevikDatabaseWrapper.Instance.SaveAction(myActualAction);
                             OnServerMessage(new VeltevikMessageWarning(String.Format(GlobalLocalizedStrings.Localize("MSG_ProcessInProgressReset"), myActualAction.ID, myActualAction.ProcessId)));
@@ -551,7 +551,7 @@ namespace VELTEVIK.Server
                     {
                         if (!RunningActions.Keys.Contains(myQueuedAction.ID))
                         {
-                            if (myQueuedAction.StartType != ActionStartTypes.Manually && VeltevikDatabaseWrapper.Instance.ProcessOrRelatedIsRunning(myQueuedAction.ProcessId))
+                            if (myQueuedAction.StartType != ActionStartTypes.Single && VeltevikDatabaseWrapper.Instance.ProcessOrRelatedIsRunning(myQueuedAction.ProcessId))
                             {
                                 OnServerMessage(new VeltevikMessageDebugInfo(String.Format(GlobalLocalizedStrings.Localize("MSG_ProcessIsRunningDelay"), myQueuedAction.ProcessId)));
                                 continue;

@@ -18,7 +18,6 @@ using VELTEVIK.Types.DataConversion;
 using VELTEVIK.Types.Delegates;
 using VELTEVIK.Types.PropertyGridEditors;
 using VELTEVIK.ClientServer.Interfaces;
-using Hik.Collections.Algorithms;
 using VELTEVIK.Types.Const;
 using Hik.Communication.ScsServices.Service;
 
@@ -30,16 +29,16 @@ namespace VELTEVIK.Server {
         process.RegisterLocalServer(this);
         OnServerMessage(new VeltevikMessageMessage(String.Format(GlobalLocalizedStrings.Localize("MSG_ProcessStarted"), process.ToString())));
         process.RunProcess();
-        if (process.Action.Status == ActionStatus.Running) {
-          if (process.Action.StartType == ActionStartTypes.OnCompletePreviousProcess) {
+        if (process.Action.Status == ActionStatus.InProgress) {
+          if (process.Action.StartType == ActionStartTypes.Scheduled) {
             List<VeltevikAction> dependantActions = VeltevikDatabaseWrapper.Instance.GetActions("act_procid = " + process.ID + " AND act_status = 'Pending'");
             if (dependantActions != null && dependantActions.Count > 0) {
-              process.Action.Status = ActionStatus.Completed;
+              process.Action.Status = ActionStatus.Complete;
             } else {
               process.Action.Status = ActionStatus.Pending;
             }
           } else {
-            process.Action.Status = ActionStatus.Completed;
+            process.Action.Status = ActionStatus.Complete;
           }
         }
         process.Action.FinishDate = DateTime.Now;
@@ -50,9 +49,9 @@ namespace VELTEVIK.Server {
         VeltevikDatabaseWrapper.Instance.SaveAction(process.Action);
         OnProcessError(process, Exp);
         OnServerError(Exp);
-        if (process.ErrorAction != ErrorActions.Stop && process.Action.StartType == ActionStartTypes.OnCompletePreviousProcess) {
-          List<VeltevikAction> pendingActions = GET_Action_List(process.ID, null, ActionStatus.Pending, ActionStartTypes.OnCompletePreviousProcess);
-          List<VeltevikAction> retryActions = GET_Action_List(process.ID, null, ActionStatus.Pending, ActionStartTypes.OnRetry);
+        if (process.ErrorAction != ErrorActions.STOP && process.Action.StartType == ActionStartTypes.Scheduled) {
+          List<VeltevikAction> pendingActions = GET_Action_List(process.ID, null, ActionStatus.Pending, ActionStartTypes.Scheduled);
+          List<VeltevikAction> retryActions = GET_Action_List(process.ID, null, ActionStatus.Pending, ActionStartTypes.FailRepeat);
           if (pendingActions.Count == 0 && retryActions.Count == 0) {
             VeltevikAction retryAction = new VeltevikAction(process.Action);
             retryAction.PlannedRecordIds.AddRangeUnique(process.Action.PlannedRecordIds);
@@ -118,6 +117,20 @@ namespace VELTEVIK.Server {
     /// </summary>
     private void THROW_BROADCAST_EXCEPTION(Exception Exp) {
       BroadcastClients.GetAllItems().ForEach(client => THROW_EXCEPTION_TO_CLIENT(client, Exp));
+    }
+    /// <summary>
+    /// Send given message object to one remote client.
+    /// </summary>
+    private void SEND_MESSAGE_TO_CLIENT(BroadcastClient Client, VeltevikMessage Message) {
+      if (Client.RemoteCalls != null)
+        RAISE_REMOTE_EVENT<VeltevikMessage>(Client, Client.RemoteCalls.OnMessage, Message);
+    }
+    /// <summary>
+    /// Send given exception to one remote client.
+    /// </summary>
+    private void THROW_EXCEPTION_TO_CLIENT(BroadcastClient Client, Exception Exp) {
+      if (Client.RemoteCalls != null)
+        RAISE_REMOTE_EVENT(Client, Client.RemoteCalls.OnError, new Hik.Communication.ScsServices.Communication.Messages.ScsRemoteException(Exp.Message, Exp));
     }
 
     /// <summary>
@@ -205,7 +218,7 @@ namespace VELTEVIK.Server {
           string logPath = VeltevikGlobalConfig.Instance.LogPath.TrimEnd('\\') + "\\";
           if (!Directory.Exists(logPath))
             Directory.CreateDirectory(logPath);
-          writer = new StreamWriter(logPath + DateTime.Today.ToString("yyyy.MM.dd") + "_" + Filename + ".log", true, Encoding.Default);
+          writer = new StreamWriter(Path.Combine(logPath, DateTime.Today.ToString("yyyy.MM.dd") + "_" + Filename + ".log"), true, Encoding.Default);
           foreach (VeltevikMessage message in Messages) {
             writer.WriteLine(message.ToString());
           }
@@ -281,7 +294,7 @@ namespace VELTEVIK.Server {
             Resource.FileName = ResourceFile.Name;
             Resource.FullName = ResourceFile.FullName;
             if (ResourceFile.Extension.ToLower() == ".zip" && ResourceFile.Name.ToLower().StartsWith("garvorio_")) { // Template Package
-              Resource.ResourceFileType = ResourceFileTypes.ProcessPackage;
+              Resource.ResourceFileType = ResourceFileTypes.CrmComponent;
             } else if (ResourceFile.Extension.ToLower() == ".xml") {
               try {
                 ProcessBase proTemp =
@@ -298,9 +311,9 @@ namespace VELTEVIK.Server {
 
                 Resource.ProcessTemplate = proTemp;
                 Resource.Description = proTemp.ToString();
-                Resource.ResourceFileType = ResourceFileTypes.Process;
+                Resource.ResourceFileType = ResourceFileTypes.ProcessTemplate;
               } catch { }
-              if (Resource.ResourceFileType != ResourceFileTypes.Process) {
+              if (Resource.ResourceFileType != ResourceFileTypes.ProcessTemplate) {
                 try {
                   DataServiceBase dasTemp =
                     VeltevikUtils.DeserializeFromXml<DataServiceBase>(File.ReadAllText(ResourceFile.FullName), knownTypes);
@@ -318,7 +331,7 @@ namespace VELTEVIK.Server {
 
                   Resource.DataServiceTemplate = dasTemp;
                   Resource.Description = dasTemp.ToString();
-                  Resource.ResourceFileType = ResourceFileTypes.DataService;
+                  Resource.ResourceFileType = ResourceFileTypes.ServiceTemplate;
                 } catch { }
               }
             }

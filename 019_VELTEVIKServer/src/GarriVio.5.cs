@@ -39,16 +39,16 @@ namespace VELTEVIK.Server
                 // separator.
                 string ExePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
 
-                if (Directory.Exists(ExePath + @"\processes"))
+                if (Directory.Exists(Path.Combine(ExePath, "processes")))
                 {
                     // Target subdirectories are created first, because the copy loop further down
                     // writes into them. Only one level of subdirectories is handled.
-                    foreach (var dir in Directory.GetDirectories(ExePath + @"\processes"))
+                    foreach (var dir in Directory.GetDirectories(Path.Combine(ExePath, "processes")))
                     {
                         string newDir = VeltevikGlobalConfig.Instance.ProcessPath + @"\" + Path.GetFileName(dir);
                         if (!Directory.Exists(newDir)) Directory.CreateDirectory(newDir);
                     }
-                    foreach (var file in Directory.GetFiles(ExePath + @"\processes"))
+                    foreach (var file in Directory.GetFiles(Path.Combine(ExePath, "processes")))
                     {
                         try
                         {
@@ -58,7 +58,7 @@ namespace VELTEVIK.Server
                         }
                         catch { }
                     }
-                    foreach (var dir in Directory.GetDirectories(ExePath + @"\processes"))
+                    foreach (var dir in Directory.GetDirectories(Path.Combine(ExePath, "processes")))
                     {
                         string newDir = VeltevikGlobalConfig.Instance.ProcessPath + @"\" + Path.GetFileName(dir);
                         foreach (var file in Directory.GetFiles(dir))
@@ -71,9 +71,9 @@ namespace VELTEVIK.Server
                         }
                     }
                 }
-                if (Directory.Exists(ExePath + @"\connections"))
+                if (Directory.Exists(Path.Combine(ExePath, "connections")))
                 {
-                    foreach (var file in Directory.GetFiles(ExePath + @"\connections"))
+                    foreach (var file in Directory.GetFiles(Path.Combine(ExePath, "connections")))
                     {
                         try
                         {
@@ -82,9 +82,9 @@ namespace VELTEVIK.Server
                         catch { }
                     }
                 }
-                if (Directory.Exists(ExePath + @"\webservices"))
+                if (Directory.Exists(Path.Combine(ExePath, "webservices")))
                 {
-                    foreach (var file in Directory.GetFiles(ExePath + @"\webservices"))
+                    foreach (var file in Directory.GetFiles(Path.Combine(ExePath, "webservices")))
                     {
                         try
                         {
@@ -147,9 +147,9 @@ namespace VELTEVIK.Server
                 {
                     // On the first start, actions still marked Running cannot belong to a live run
                     // of this process. They go back to Waiting with no owning server.
-                    foreach (var action in GET_Action_List(null, null, ActionStatus.Running, null, null, null, true))
+                    foreach (var action in GET_Action_List(null, null, ActionStatus.InProgress, null, null, null, true))
                     {
-                        action.Status = ActionStatus.Waiting;
+                        action.Status = ActionStatus.Pending;
                         action.ServerGuid = "";
                         VeltevikDatabaseWrapper.Instance.SaveAction(action);
                         OnServerMessage(new VeltevikMessageWarning(string.Format(GlobalLocalizedStrings.Localize("MSG_ProcessInProgressReset"), action.ID, action.ProcessId)));
@@ -160,9 +160,9 @@ namespace VELTEVIK.Server
                 try
                 {
                     // This gives the same reset for data service actions still marked Running.
-                    foreach (var serviceAction in GET_ServiceAction_List(null, ServiceActionStatus.Running, null, null, null, true))
+                    foreach (var serviceAction in GET_ServiceAction_List(null, ServiceActionStatus.InProgress, null, null, null, true))
                     {
-                        serviceAction.Status = ServiceActionStatus.Waiting;
+                        serviceAction.Status = ServiceActionStatus.Pending;
                         serviceAction.ServerGuid = "";
                         VeltevikDatabaseWrapper.Instance.SaveServiceAction(serviceAction);
                         OnServerMessage(new VeltevikMessageWarning(string.Format(GlobalLocalizedStrings.Localize("MSG_DataServiceInProgressReset"), serviceAction.ID, serviceAction.DataServiceId)));
@@ -527,7 +527,7 @@ namespace VELTEVIK.Server
                                     // Finished states are removed only after a client has received
                                     // them. States that are not finished stay in the list and are
                                     // sent again on every tick.
-                                    this.ProcessStates.RemoveAll(s => s.Status == ProcessStatusTypes.Finished);
+                                    this.ProcessStates.RemoveAll(s => s.Status == ProcessStatusTypes.DONE);
                                 }
                                 catch { };
 
@@ -592,7 +592,7 @@ namespace VELTEVIK.Server
                                 try
                                 {
                                     client.RemoteCalls.OnServiceStates(this.ServiceStates);
-                                    this.ServiceStates.RemoveAll(s => s.Status == DataServiceStatusTypes.Finished);
+                                    this.ServiceStates.RemoveAll(s => s.Status == DataServiceStatusTypes.DONE);
                                 }
                                 catch { };
                             });
@@ -722,9 +722,9 @@ namespace VELTEVIK.Server
                                     pb.ProcessExecutionInfo = new VeltevikProcessExecutionInfo();
                                     // This collects the newest manual action in error (one row,
                                     // newest first) plus all waiting and running ad-hoc actions.
-                                    pb.ProcessExecutionInfo.AllActions = GET_Action_List(proc.ID, default(int?), ActionStatus.Error, ActionStartTypes.Manual, default(DateTime?), default(DateTime?), default(bool?), 1, 0, "act_datetime DESC");
-                                    pb.ProcessExecutionInfo.AllActions.AddRange(GET_Action_List(proc.ID, default(int?), ActionStatus.Waiting, ActionStartTypes.AdHoc, default(DateTime?), default(DateTime?), default(bool?), default(int?), default(int?)));
-                                    pb.ProcessExecutionInfo.AllActions.AddRange(GET_Action_List(proc.ID, default(int?), ActionStatus.Running, ActionStartTypes.AdHoc));
+                                    pb.ProcessExecutionInfo.AllActions = GET_Action_List(proc.ID, default(int?), ActionStatus.Failed, ActionStartTypes.Single, default(DateTime?), default(DateTime?), default(bool?), 1, 0, "act_datetime DESC");
+                                    pb.ProcessExecutionInfo.AllActions.AddRange(GET_Action_List(proc.ID, default(int?), ActionStatus.Pending, ActionStartTypes.AdHoc, default(DateTime?), default(DateTime?), default(bool?), default(int?), default(int?)));
+                                    pb.ProcessExecutionInfo.AllActions.AddRange(GET_Action_List(proc.ID, default(int?), ActionStatus.InProgress, ActionStartTypes.AdHoc));
                                 }
                                 result.Add(pb);
                             }

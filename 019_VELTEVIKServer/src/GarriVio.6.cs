@@ -116,7 +116,7 @@ namespace VELTEVIK.Server
             List<VeltevikParam> idValues = null,  
             string ServerGuid = null)
         {
-            if (startType == ActionStartTypes.Manually && idValues == null)
+            if (startType == ActionStartTypes.Single && idValues == null)
             {
                 OnServerError(new Exception(string.Format(GlobalLocalizedStrings.Localize("ERR_MissingIdParam"), startType)));
             }
@@ -129,7 +129,7 @@ namespace VELTEVIK.Server
                 action.ExecuteDate = DateTime.Now;
                 action.Params = new List<VeltevikParam>();
                 action.ProcessId = processId;
-                action.Status = ActionStatus.IsWaiting;
+                action.Status = ActionStatus.Pending;
                 action.StartType = startType;
 
                 if (idValues != null)
@@ -300,7 +300,7 @@ namespace VELTEVIK.Server
             action.CreatedDate = DateTime.Now;
             action.ProcessId = processId;
             action.StartType = startType;
-            action.Status = ActionStatus.IsWaiting;
+            action.Status = ActionStatus.Pending;
             action.ExecuteDate = startDate;
             if (actionParams != null)
             {
@@ -465,7 +465,7 @@ namespace VELTEVIK.Server
                     {
                         var ChangedObjects = RUN_GetData(targetConnectionId, targetObject, new List<VeltevikParam>()
                         {
-                            new VeltevikParam(DefaultParamNames.WhereClause, "comp_companyid = '" + targetId.ToEscapedSql() + "'")
+                            new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "comp_companyid = '" + targetId.ToEscapedSql() + "'")
                         });
                         if (ChangedObjects.Count == 1)
                         {
@@ -476,7 +476,7 @@ namespace VELTEVIK.Server
                     {
                         var ChangedObjects = RUN_GetData(targetConnectionId, targetObject, new List<VeltevikParam>()
                         {
-                            new VeltevikParam(DefaultParamNames.WhereClause, "pers_personid = '" + targetId.ToEscapedSql() + "'")
+                            new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "pers_personid = '" + targetId.ToEscapedSql() + "'")
                         });
                         if (ChangedObjects.Count == 1)
                         {
@@ -487,7 +487,7 @@ namespace VELTEVIK.Server
                     {
                         var ChangedObjects = RUN_GetData(targetConnectionId, targetObject, new List<VeltevikParam>()
                         {
-                            new VeltevikParam(DefaultParamNames.WhereClause, "siac_sisaccountid = '" + targetId.ToEscapedSql() + "'")
+                            new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "siac_sisaccountid = '" + targetId.ToEscapedSql() + "'")
                         });
                         if (ChangedObjects.Count == 1)
                         {
@@ -553,7 +553,7 @@ namespace VELTEVIK.Server
                     {
                         var ChangedObjects = RUN_GetData(Process.TargetConnectionId.Value, Process.TargetObject, new List<VeltevikParam>()
                         {
-                            new VeltevikParam(DefaultParamNames.WhereClause, "Adresse eq " + BaseData.DataMapping.TargetRecordId)
+                            new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Adresse eq " + BaseData.DataMapping.TargetRecordId)
                         });
                         if (ChangedObjects.Count == 1)
                         {
@@ -564,7 +564,7 @@ namespace VELTEVIK.Server
                     {
                         var ChangedObjects = RUN_GetData(Process.TargetConnectionId.Value, Process.TargetObject, new List<VeltevikParam>()
                         {
-                            new VeltevikParam(DefaultParamNames.WhereClause, "Nummer eq " + BaseData.DataMapping.TargetRecordId)
+                            new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Nummer eq " + BaseData.DataMapping.TargetRecordId)
                         });
                         if (ChangedObjects.Count == 1)
                         {
@@ -575,7 +575,7 @@ namespace VELTEVIK.Server
                     {
                         var ChangedObjects = RUN_GetData(Process.TargetConnectionId.Value, Process.TargetObject, new List<VeltevikParam>()
                         {
-                            new VeltevikParam(DefaultParamNames.WhereClause, "Kto eq '" + BaseData.DataMapping.TargetRecordId + "'")
+                            new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Kto eq '" + BaseData.DataMapping.TargetRecordId + "'")
                         });
                         if (ChangedObjects.Count == 1)
                         {

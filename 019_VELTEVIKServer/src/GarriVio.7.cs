@@ -227,14 +227,14 @@ namespace VELTEVIK.Server
 
 
                 // Thread-Status Runnning prüfen, nicht veraltete dazu löschen (Bugs).
-                foreach (VeltevikServiceAction ServAct in GET_ServiceAction_List(null, ServiceActionStatus.Running, null, null, null, true))
+                foreach (VeltevikServiceAction ServAct in GET_ServiceAction_List(null, ServiceActionStatus.InProgress, null, null, null, true))
                 {
                     if (!RunningServiceActions.Keys.Contains(ServAct.ID))
                     {
                         VeltevikServiceAction serviceAction = VeltevikDatabaseWrapper.Instance.GetServiceActionsById(ServAct.ID);
-                        if (serviceAction != null && serviceAction.Status == ServiceActionStatus.Running)
+                        if (serviceAction != null && serviceAction.Status == ServiceActionStatus.InProgress)
                         {
-                            serviceAction.Status = ServiceActionStatus.Queued;
+                            serviceAction.Status = ServiceActionStatus.Pending;
                             serviceAction.ServerGuid = "";
                             VeltevikDatabaseWrapper.Instance.SaveServiceAction(serviceAction);
                             OnServerMessage(new VeltevikMessageWarning(string.Format(GlobalLocalizedStrings.Localize("MSG_DataServiceInProgressReset"), serviceAction.ID, serviceAction.DataServiceId)));
@@ -334,7 +334,7 @@ namespace VELTEVIK.Server
                 dataservice.RegisterLocalServer(this);
 
                 //Setze Processstatus auf start
-                dataservice.ServiceAction.Status = ServiceActionStatus.Running;
+                dataservice.ServiceAction.Status = ServiceActionStatus.InProgress;
                 VELTEVIK.Common.VeltevikDatabaseWrapper.Instance.SaveServiceAction(dataservice.ServiceAction);
 
                 OnServerMessage(new VeltevikMessageMessage(string.Format(GlobalLocalizedStrings.Localize("MSG_DataServiceStarted"), dataservice.ToString())));
@@ -360,7 +360,7 @@ namespace VELTEVIK.Server
                         SS.Position = 0;
                         try
                         {
-                            VeltevikGlobalConfig.Instance.SendMail(dataservice.ErrorAddress, dataservice.Name, "", fileStream: SS, FileName: "Report.xlsx");
+                            VeltevikGlobalConfig.Instance.SendMail(dataservice.ErrorAddress, dataservice.Name, "", AttachmentStream: SS, AttachmentName: "Report.xlsx");
                         }
                         catch (Exception mex)
                         {
@@ -383,16 +383,16 @@ namespace VELTEVIK.Server
             catch (Exception ex)
             {
                 // Auftrag steht auf Error
-                dataservice.ServiceAction.Status = ServiceActionStatus.Error;
+                dataservice.ServiceAction.Status = ServiceActionStatus.Failed;
                 VELTEVIK.Common.VeltevikDatabaseWrapper.Instance.SaveServiceAction(dataservice.ServiceAction);
 
                 OnDataServiceError(dataservice, ex);
                 OnServerError(ex);
 
-                if (dataservice.ErrorAction != ServiceErrorActions.Stop && dataservice.ServiceAction.StartType == ServiceActionStartTypes.Repeat)
+                if (dataservice.ErrorAction != ServiceErrorActions.STOP && dataservice.ServiceAction.StartType == ServiceActionStartTypes.Scheduled)
                 {
-                    IEnumerable<VeltevikServiceAction> QueuedActions = GET_ServiceAction_List(dataservice.ID, ServiceActionStatus.Queued, ServiceActionStartTypes.Repeat);
-                    IEnumerable<VeltevikServiceAction> FutureActions = GET_ServiceAction_List(dataservice.ID, ServiceActionStatus.Queued, ServiceActionStartTypes.OnDemand);
+                    IEnumerable<VeltevikServiceAction> QueuedActions = GET_ServiceAction_List(dataservice.ID, ServiceActionStatus.Pending, ServiceActionStartTypes.Scheduled);
+                    IEnumerable<VeltevikServiceAction> FutureActions = GET_ServiceAction_List(dataservice.ID, ServiceActionStatus.Pending, ServiceActionStartTypes.FailRepeat);
                     if (QueuedActions.Count() == 0 && FutureActions.Count() == 0)
                     {
                         // Neuen Service evtl. planen
@@ -478,30 +478,26 @@ namespace VELTEVIK.Server
                             //change column datatype
                             switch (column.ColumnType)
                             {
-                                case ColumnTypes.Image:
-                                case ColumnTypes.File:
-                                case ColumnTypes.Text:
-                                case ColumnTypes.Html:
-                                case ColumnTypes.Script:
+                                case ColumnTypes.Filepath:
+                                case ColumnTypes.String:
+                                case ColumnTypes.MultiString:
                                     break;
-                                case ColumnTypes.Value:
-                                case ColumnTypes.Double:
+                                case ColumnTypes.Numeric:
                                 case ColumnTypes.Currency:
                                     Excel.Range(Excel.CurrentRow, Excel.CurrentColumns, Excel.CurrentRow, Excel.CurrentColumns);
-                                    Excel.CurrentRange.DataType = XLCellValues.Number;
-                                    Excel.CurrentRange.SetDataType(XLCellValues.Number);
-                                    if (column.ColumnType != ColumnTypes.Value) Excel.CurrentRange.Style.NumberFormat.Format = "#,##0.00";
+                                    Excel.CurrentRange.DataType = XLDataType.Number;
+                                    Excel.CurrentRange.SetDataType(XLDataType.Number);
+                                    if (column.ColumnType != ColumnTypes.Numeric) Excel.CurrentRange.Style.NumberFormat.Format = "#,##0.00";
                                     break;
                                 case ColumnTypes.Integer:
-                                case ColumnTypes.Int64:
                                     break;
-                                case ColumnTypes.Bool:
+                                case ColumnTypes.Boolean:
                                     break;
                                 case ColumnTypes.Date:
-                                case ColumnTypes.DateTime:
+                                case ColumnTypes.Datetime:
                                     Excel.Range(Excel.CurrentRow, Excel.CurrentColumns, Excel.CurrentRow, Excel.CurrentColumns);
-                                    Excel.CurrentRange.DataType = XLCellValues.DateTime;
-                                    Excel.CurrentRange.SetDataType(XLCellValues.DateTime);
+                                    Excel.CurrentRange.DataType = XLDataType.DateTime;
+                                    Excel.CurrentRange.SetDataType(XLDataType.DateTime);
                                     break;
                                 default:
                                     break;
@@ -510,11 +506,11 @@ namespace VELTEVIK.Server
                             //set cell alignment
                             switch (column.ListAlignment)
                             {
-                                case ColumnAlignment.Center:
+                                case ColumnAlignment.CENTER:
                                     Excel.Range(Excel.CurrentRow, Excel.CurrentColumns, Excel.CurrentRow, Excel.CurrentColumns);
                                     Excel.CurrentRange.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
                                     break;
-                                case ColumnAlignment.Right:
+                                case ColumnAlignment.RIGHT:
                                     Excel.Range(Excel.CurrentRow, Excel.CurrentColumns, Excel.CurrentRow, Excel.CurrentColumns);
                                     Excel.CurrentRange.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Right;
                                     break;
@@ -544,30 +540,26 @@ namespace VELTEVIK.Server
                                 //change column datatype
                                 switch (Column.ColumnType)
                                 {
-                                    case ColumnTypes.Image:
-                                    case ColumnTypes.File:
-                                    case ColumnTypes.Text:
-                                    case ColumnTypes.Html:
-                                    case ColumnTypes.Script:
+                                    case ColumnTypes.Filepath:
+                                    case ColumnTypes.String:
+                                    case ColumnTypes.MultiString:
                                         break;
-                                    case ColumnTypes.Value:
-                                    case ColumnTypes.Double:
+                                    case ColumnTypes.Numeric:
                                     case ColumnTypes.Currency:
                                         Excel.Range(Excel.CurrentRow, Excel.CurrentColumns, Excel.CurrentRow, Excel.CurrentColumns);
-                                        Excel.CurrentRange.DataType = XLCellValues.Number;
-                                        Excel.CurrentRange.SetDataType(XLCellValues.Number);
-                                        if (Column.ColumnType != ColumnTypes.Value) Excel.CurrentRange.Style.NumberFormat.Format = "#,##0.00";
+                                        Excel.CurrentRange.DataType = XLDataType.Number;
+                                        Excel.CurrentRange.SetDataType(XLDataType.Number);
+                                        if (Column.ColumnType != ColumnTypes.Numeric) Excel.CurrentRange.Style.NumberFormat.Format = "#,##0.00";
                                         break;
                                     case ColumnTypes.Integer:
-                                    case ColumnTypes.Int64:
                                         break;
-                                    case ColumnTypes.Bool:
+                                    case ColumnTypes.Boolean:
                                         break;
                                     case ColumnTypes.Date:
-                                    case ColumnTypes.DateTime:
+                                    case ColumnTypes.Datetime:
                                         Excel.Range(Excel.CurrentRow, Excel.CurrentColumns, Excel.CurrentRow, Excel.CurrentColumns);
-                                        Excel.CurrentRange.DataType = XLCellValues.DateTime;
-                                        Excel.CurrentRange.SetDataType(XLCellValues.DateTime);
+                                        Excel.CurrentRange.DataType = XLDataType.DateTime;
+                                        Excel.CurrentRange.SetDataType(XLDataType.DateTime);
                                         break;
                                     default:
                                         break;
@@ -576,11 +568,11 @@ namespace VELTEVIK.Server
                                 //set cell alignment
                                 switch (Column.ListAlignment)
                                 {
-                                    case ColumnAlignment.Center:
+                                    case ColumnAlignment.CENTER:
                                         Excel.Range(Excel.CurrentRow, Excel.CurrentColumns, Excel.CurrentRow, Excel.CurrentColumns);
                                         Excel.CurrentRange.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
                                         break;
-                                    case ColumnAlignment.Right:
+                                    case ColumnAlignment.RIGHT:
                                         Excel.Range(Excel.CurrentRow, Excel.CurrentColumns, Excel.CurrentRow, Excel.CurrentColumns);
                                         Excel.CurrentRange.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Right;
                                         break;

@@ -26,7 +26,6 @@ namespace VELTEVIK.Server
         private Timer JobControlTimer;
         private Timer MessageTimer;
         private Timer DataServiceControlTimer;
-        private SortedList<int, DataServiceBase> RunningDataServices;
 
         #region VeltevikChangedData
 
@@ -198,7 +197,7 @@ namespace VELTEVIK.Server
             serviceAction.ExecuteDate = DateTime.Now;
             serviceAction.Params = new List<VeltevikParam>();
             serviceAction.DataServiceId = serviceId;
-            serviceAction.Status = ServiceActionStatus.Queued;
+            serviceAction.Status = ServiceActionStatus.Pending;
             serviceAction.StartType = startType;
             serviceAction = VeltevikDatabaseWrapper.Instance.SaveServiceAction(serviceAction);
 
@@ -265,7 +264,7 @@ namespace VELTEVIK.Server
                 if (filterBy == null)
                 {
                     filterBy = new List<VeltevikQueryFilter>();
-                    List<VeltevikQuerySchemaColumn> filterColumns = DataService.Query.Columns.FindAll(item => item.FilterBy && item.DefaultFilterOperator != FilterOperators.NotUsed);
+                    List<VeltevikQuerySchemaColumn> filterColumns = DataService.Query.Columns.FindAll(item => item.FilterBy && item.DefaultFilterOperator != QueryFilterOperatorTypes.NONE);
                     if (filterColumns != null)
                     {
                         foreach (VeltevikQuerySchemaColumn filterColumn in filterColumns)
@@ -306,7 +305,7 @@ namespace VELTEVIK.Server
                     }
                 }
 
-                if (DataService.DisplayMode == DisplayModes.List)
+                if (DataService.DisplayMode == DisplayModes.LIST)
                 {
                     MaxCount = 1;
                 }
@@ -338,17 +337,17 @@ namespace VELTEVIK.Server
                     foreach (VeltevikQuerySchemaColumn SchemaColumn in result.SchemaColumns)
                     {
                         VeltevikColumn column = SchemaColumn.ToVeltevikColumn();
-                        if (SchemaColumn.SummaryType == QuerySummaryTypes.NotUsed)
+                        if (SchemaColumn.SummaryType == QuerySummaryTypes.NONE)
                         {
                             continue;
                         }
                         switch (SchemaColumn.SummaryType)
                         {
-                            case QuerySummaryTypes.Count:
+                            case QuerySummaryTypes.COUNT:
                                 column.Value = result.Rows.Count(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].ToVeltevikString()));
                                 break;
-                            case QuerySummaryTypes.Avg:
-                                if (SchemaColumn.ColumnType == ColumnTypes.DateTime || SchemaColumn.ColumnType == ColumnTypes.Date)
+                            case QuerySummaryTypes.AVG:
+                                if (SchemaColumn.ColumnType == ColumnTypes.Datetime || SchemaColumn.ColumnType == ColumnTypes.Date)
                                 {
                                     long avgTicks = (long)result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Average(r => ((DateTime)r[SchemaColumn.Name].Value).Ticks);
                                     if (avgTicks > 0)
@@ -356,31 +355,31 @@ namespace VELTEVIK.Server
                                         column.Value = new DateTime(avgTicks);
                                     }
                                 }
-                                if (SchemaColumn.ColumnType == ColumnTypes.Int)
+                                if (SchemaColumn.ColumnType == ColumnTypes.Integer)
                                     column.Value = result.Rows.Average(r => r[SchemaColumn.Name].Value.ToVeltevikString().ToInt());
-                                if (SchemaColumn.ColumnType == ColumnTypes.Double)
+                                if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     column.Value = result.Rows.Average(r => r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble());
                                 break;
-                            case QuerySummaryTypes.Max:
-                                if (SchemaColumn.ColumnType == ColumnTypes.DateTime || SchemaColumn.ColumnType == ColumnTypes.Date)
+                            case QuerySummaryTypes.MAX:
+                                if (SchemaColumn.ColumnType == ColumnTypes.Datetime || SchemaColumn.ColumnType == ColumnTypes.Date)
                                     column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Max(r => (DateTime)r[SchemaColumn.Name].Value);
-                                if (SchemaColumn.ColumnType == ColumnTypes.Int)
+                                if (SchemaColumn.ColumnType == ColumnTypes.Integer)
                                     column.Value = result.Rows.Max(r => r[SchemaColumn.Name].Value.ToVeltevikString().ToInt());
-                                if (SchemaColumn.ColumnType == ColumnTypes.Double)
+                                if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     column.Value = result.Rows.Max(r => r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble());
                                 break;
-                            case QuerySummaryTypes.Min:
-                                if (SchemaColumn.ColumnType == ColumnTypes.DateTime || SchemaColumn.ColumnType == ColumnTypes.Date)
+                            case QuerySummaryTypes.MIN:
+                                if (SchemaColumn.ColumnType == ColumnTypes.Datetime || SchemaColumn.ColumnType == ColumnTypes.Date)
                                     column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (DateTime)r[SchemaColumn.Name].Value);
-                                if (SchemaColumn.ColumnType == ColumnTypes.Int)
+                                if (SchemaColumn.ColumnType == ColumnTypes.Integer)
                                     column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => r[SchemaColumn.Name].Value.ToString().ToInt());
-                                if (SchemaColumn.ColumnType == ColumnTypes.Double)
+                                if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => r[SchemaColumn.Name].Value.ToString().ToDouble());
                                 break;
-                            case QuerySummaryTypes.Sum:
-                                if (SchemaColumn.ColumnType == ColumnTypes.Int)
+                            case QuerySummaryTypes.SUM:
+                                if (SchemaColumn.ColumnType == ColumnTypes.Integer)
                                     column.Value = result.Rows.Sum(r => r[SchemaColumn.Name].Value.ToVeltevikString().ToInt());
-                                if (SchemaColumn.ColumnType == ColumnTypes.Double)
+                                if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     column.Value = result.Rows.Sum(r => r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble());
                                 break;
                         }
@@ -440,7 +439,7 @@ namespace VELTEVIK.Server
                 }
                 if (dataMapping != null)
                 {
-                    if (DataService.DisplayMode == DisplayModes.List)
+                    if (DataService.DisplayMode == DisplayModes.LIST)
                     {
                         MaxCount = 1;
                     }
@@ -449,7 +448,7 @@ namespace VELTEVIK.Server
                     if (filterBy == null)
                     {
                         filterBy = new List<VeltevikQueryFilter>();
-                        List<VeltevikQuerySchemaColumn> filterColumns = DataService.Query.Columns.FindAll(item => item.FilterBy && item.DefaultFilterOperator != FilterOperators.NotUsed);
+                        List<VeltevikQuerySchemaColumn> filterColumns = DataService.Query.Columns.FindAll(item => item.FilterBy && item.DefaultFilterOperator != QueryFilterOperatorTypes.NONE);
                         if (filterColumns != null)
                         {
                             foreach (VeltevikQuerySchemaColumn filterColumn in filterColumns)

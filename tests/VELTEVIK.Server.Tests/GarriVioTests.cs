@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using VELTEVIK.ClientServer.Interfaces;
+using VELTEVIK.Common;
+using VELTEVIK.Common.Licence;
+using VELTEVIK.Types;
+using VELTEVIK.Types.Const;
+using VELTEVIK.Types.PropertyGridEditors;
+using VeltevikMaintenanceProcess;
+using Xunit;
+
+namespace VELTEVIK.Server.Tests
+{
+    /// <summary>Each group of jobs through the remote interface of the started server, as the Administrator calls it.</summary>
+    public class GarriVioTests : IClassFixture<ServerFixture>
+    {
+        readonly ServerFixture F;
+        IGarriVio S { get { return F.Server; } }
+
+        public GarriVioTests(ServerFixture fixture) { F = fixture; }
+
+        int SaveMaintenance(string name)
+        {
+            return S.SAVE_Process(new VeltevikMaintenance() { Name = name });
+        }
+
+        [Fact]
+        public void GlobalConfig_and_server_info()
+        {
+            Assert.Equal("True", S.GET_GlobalConfig().Find(p => p.Name == "FirstInitDone").Value.ToString(), true);
+            S.SET_GlobalConfig(S.GET_GlobalConfig(), false, true);
+            Assert.Contains(S.GET_ServerInfo_List(), i => i.ServerGuid == VeltevikGlobalConfig.Instance.ServerGuid);
+            Assert.NotEmpty(S.GET_ServerHostInfo().DisplayString);
+        }
+
+        [Fact]
+        public void Connections_from_the_plugin_folder()
+        {
+            Assert.Contains(S.GET_Connection_Assembly_List(), f => f.EndsWith("VELTEVIK.Server.Tests.dll"));
+            int id = S.SAVE_Connection(new TestConnection() { Name = "Test connection" });
+            Assert.IsType<TestConnection>(S.GET_Connection(id));
+            Assert.Contains(S.GET_Connection_List(), c => c.ID == id && c.Name == "Test connection");
+            S.DELETE_Connection(id);
+            Assert.DoesNotContain(S.GET_Connection_List(), c => c.ID == id);
+        }
+
+        [Fact]
+        public void Processes_save_start_cancel_delete()
+        {
+            int id = SaveMaintenance("Maintenance A");
+            VeltevikMaintenance process = Assert.IsType<VeltevikMaintenance>(S.GET_Process(id));
+            process.Params = new List<VeltevikParam>() { new VeltevikParam("Param", "5") };
+            S.SAVE_ProcessParams(process);
+            S.SAVE_ProcessScheduled(id, true);
+            Assert.True(S.GET_Process(id).IsScheduled);
+            Assert.Contains(S.GET_Process(id).Params, p => p.Name == "Param");
+            Assert.Contains(S.GET_Process_List(), p => p.ID == id);
+
+            S.START_Process(id, ActionStartTypes.Single, new List<VeltevikParam>() { new VeltevikParam("ID", "1") });
+            VeltevikAction queued = Assert.Single(S.GET_Action_List(id));
+            Assert.Equal(ActionStatus.Pending, queued.Status);
+            S.CANCEL_Process(id);
+            Assert.Equal(0, S.GET_ProcessStatus(id).ProcessId);
+
+            S.DELETE_Process(id);
+            Assert.Null(S.GET_Action(queued.ID));
+            Assert.DoesNotContain(S.GET_Process_List(), p => p.ID == id);
+        }
+
+        [Fact]
+        public void Action_and_service_action_queues()
+        {
+            int processId = SaveMaintenance("Maintenance B");
+            int actionId = S.ADD_Action(processId, ActionStartTypes.Scheduled, DateTime.Now.AddHours(1));
+            VeltevikAction action = S.GET_Action(actionId);
+            action.Status = ActionStatus.Canceled;
+            S.SAVE_Action(action);
+            Assert.Equal(ActionStatus.Canceled, S.GET_ActionListResult(processId).ActionList.Single().Status);
+            Assert.Equal(1, S.DELETE_Actions(processId: processId));
+
+            int serviceId = S.SAVE_DataService(new TestDataService() { Name = "Queue service" });
+            int serviceActionId = S.ADD_ServiceAction(serviceId, ServiceActionStartTypes.Scheduled, DateTime.Now);
+            Assert.Equal(serviceActionId, S.GET_ServiceAction_List(serviceId).Single().ID);
+            Assert.Equal(1, S.GET_ServiceActionListResult(serviceId).TotalCount);
+            Assert.Equal(1, S.DELETE_ServiceActions(serviceId));
+        }
+
+        [Fact]
+        public void DataServices_and_export_of_service_data()
+        {
+            int processId = SaveMaintenance("Maintenance C");
+            TestDataService service = new TestDataService() { Name = "Export service", SupportExport = true, Process = new ProcessChoice(processId, "Maintenance C") };
+            service.Query = new VeltevikQuery() { Columns = new List<VeltevikQuerySchemaColumn>() { new VeltevikQuerySchemaColumn("Name") { Caption = "Name", Display = true } } };
+            int id = S.SAVE_DataService(service);
+
+            Assert.Contains(S.GET_DataService_List(), s => s.ID == id);
+            Assert.Equal("Export service", S.GET_DataServiceInfo(id).Name);
+            S.START_DataService(id, ServiceActionStartTypes.Single);
+            Assert.Equal(ServiceActionStatus.Pending, S.GET_ServiceAction_List(id).Single().Status);
+            Assert.Equal(0, S.GET_DataServiceStatus(id).ServiceId);
+            Assert.Empty(S.GET_ServiceData(id, "0").Rows);
+
+            byte[] xlsx = S.EXPORT_ServiceData(id, "0");
+            using (var workbook = new ClosedXML.Excel.XLWorkbook(new MemoryStream(xlsx)))
+                Assert.Equal("Row one", workbook.Worksheet(1).Cell(2, 1).GetString());
+
+            S.CLEAR_DataService(id);
+            S.DELETE_DataService(id);
+            Assert.Null(S.GET_DataService(id));
+        }
+
+        [Fact]
+        public void Mappings_intdata_changelog_and_changed_data()
+        {
+            int processId = SaveMaintenance("Maintenance D");
+            VeltevikDataMapping mapping = S.ADD_DataMapping(new VeltevikDataMapping() { ProcessId = processId, SourceRecordId = "S1", TargetRecordId = "T1" });
+            Assert.Null(S.ADD_DataMapping(new VeltevikDataMapping() { ProcessId = processId, SourceRecordId = "S1", TargetRecordId = "T2" }));
+            Assert.Equal(mapping.ID, S.GET_DataMapping_BySourceId(processId, "S1").ID);
+            Assert.Equal(1, S.GET_DataMappingListResult("map_procid = " + processId).TotalCount);
+            S.SET_DELETED_DataMapping(mapping.ID, true);
+            Assert.True(S.GET_DataMapping_ById(mapping.ID).TargetIsDeleted);
+
+            Assert.Empty(S.GET_IntData_List_ByMappingId(mapping.ID, null));
+            Assert.Empty(S.GET_ChangeLog_List(0, "company", "T1"));
+            Assert.Equal(0, S.GET_ChangedDataListResult("chan_procid = " + processId).TotalCount);
+
+            S.DELETE_DataMappings_ByProcessId(processId);
+            Assert.Null(S.GET_DataMapping_ById(mapping.ID));
+        }
+
+        [Fact]
+        public void Logs_paged_exported_deleted()
+        {
+            int processId = SaveMaintenance("Maintenance E");
+            for (int i = 0; i < 3; i++)
+                S.SAVE_Log(new VeltevikLog() { Level = MessageLevels.Warning, ProcessId = processId, LogMessage = "Log " + i });
+
+            VeltevikGetLogsResult page = S.GET_LogsResult(processId: processId, MaxCount: 2, StartIndex: 0);
+            Assert.Equal(3, page.TotalCount);
+            Assert.Equal(2, page.LogList.Count);
+
+            using (var workbook = new ClosedXML.Excel.XLWorkbook(new MemoryStream(S.EXPORT_Logs(processId: processId))))
+                Assert.Equal(4, workbook.Worksheet(1).LastRowUsed().RowNumber());
+
+            Assert.Equal(3, S.DELETE_Logs(processId: processId));
+        }
+
+        [Fact]
+        public void Users_save_and_logon()
+        {
+            S.SAVE_User(new VeltevikUser() { Name = "webuser", Logon = "webuser", Password = "secret", IsActive = true });
+            Assert.Null(S.LOGON_User("webuser", "wrong", "127.0.0.1"));
+            VeltevikUser user = S.LOGON_User("webuser", "secret", "127.0.0.1");
+            Assert.Equal("webuser", S.LOGON_UserSession(user.SessionId, "127.0.0.1").Name);
+        }
+
+        [Fact]
+        public void Files_save_get_delete()
+        {
+            string file = Path.Combine(F.Dir, "file.txt");
+            S.SAVE_FILE(file, new byte[] { 1, 2, 3 });
+            Assert.Equal(new byte[] { 1, 2, 3 }, S.GET_FILE(file));
+            S.DELETE_FILE(file);
+            Assert.False(File.Exists(file));
+        }
+
+        [Fact]
+        public void Timers_are_refused_without_licence()
+        {
+            S.START_Jobtimer(1000);
+            S.START_DataServicetimer(1000);
+            Assert.Equal("gestoppt", S.GET_Jobtimer_Status());
+            Assert.Equal("gestoppt", S.GET_DataServicetimer_Status());
+            ServerFixture.WaitFor(() => F.Client.Errors.Count(e => e.Contains("StartJobTimer") || e.Contains("StartDataServiceTimer")) >= 2);
+            string refusal = VeltevikLicenceInfo.Instance.Message.Trim();
+            Assert.NotEmpty(refusal);
+            Assert.Contains(F.Client.Errors, e => e.Contains(refusal));
+            ServerFixture.WaitFor(() => F.Mails.Contains("To: errors@test.local"));
+            Assert.Contains("To: errors@test.local", F.Mails);
+        }
+
+        [Fact]
+        public void Mails_reach_the_smtp_sink()
+        {
+            int source = S.SAVE_Connection(new TestConnection() { Name = "Mail source" });
+            S.SAVE_Process(new VeltevikMaintenance() { Name = "Maintenance F", SourceConnectionId = source });
+            S.SEND_StatusReportMail(DateTime.Today);
+            ServerFixture.WaitFor(() => F.Mails.Contains("VELTEVIK - Status"));
+            Assert.Contains("Maintenance F", F.Mails);
+            Assert.Contains("StatusReport.xlsx", F.Mails);
+        }
+
+        [Fact]
+        public void Web_service_page()
+        {
+            using (WebClient web = new WebClient())
+                Assert.Equal("Service is running", web.DownloadString("http://localhost:" + F.WebPort + "/VeltevikService/"));
+        }
+
+        [Fact]
+        public void RunProcess_of_the_maintenance_process()
+        {
+            int processId = SaveMaintenance("Maintenance G");
+            int oldId = S.ADD_Action(processId, ActionStartTypes.Single, DateTime.Now.AddDays(-30));
+            VeltevikAction old = S.GET_Action(oldId);
+            old.Status = ActionStatus.Canceled;
+            S.SAVE_Action(old);
+            VeltevikAction run = S.GET_Action(S.ADD_Action(processId, ActionStartTypes.Single, DateTime.Now));
+
+            typeof(GarriVio).GetMethod("ExcecuteJob", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(F.ServerClass, new object[] { run, F.ServerClass.GET_Process(processId) });
+            ServerFixture.WaitFor(() => S.GET_Action(run.ID).Status == ActionStatus.Complete);
+
+            Assert.Equal(ActionStatus.Complete, S.GET_Action(run.ID).Status);
+            Assert.Null(S.GET_Action(oldId));
+        }
+    }
+}
