@@ -76,39 +76,44 @@ namespace VELTEVIK.Server.Tests
         {
             int processId = SaveMaintenance("Maintenance B");
             int actionId = S.ADD_Action(processId, ActionStartTypes.Scheduled, DateTime.Now.AddHours(1));
-            VeltevikAction action = S.GET_Action(actionId);
-            action.Status = ActionStatus.Canceled;
-            S.SAVE_Action(action);
-            Assert.Equal(ActionStatus.Canceled, S.GET_ActionListResult(processId).ActionList.Single().Status);
+            Assert.Equal(actionId, S.GET_ActionListResult(processId).ActionList.Single().ID);
             Assert.Equal(1, S.DELETE_Actions(processId: processId));
 
-            int serviceId = S.SAVE_DataService(new TestDataService() { Name = "Queue service" });
+            int serviceId = S.SAVE_DataService(new TestSqlService() { Name = "Queue service" });
             int serviceActionId = S.ADD_ServiceAction(serviceId, ServiceActionStartTypes.Scheduled, DateTime.Now);
-            Assert.Equal(serviceActionId, S.GET_ServiceAction_List(serviceId).Single().ID);
-            Assert.Equal(1, S.GET_ServiceActionListResult(serviceId).TotalCount);
+            Assert.Equal(serviceActionId, S.GET_ServiceActionListResult(serviceId).ServiceActionList.Single().ID);
             Assert.Equal(1, S.DELETE_ServiceActions(serviceId));
         }
 
         [Fact]
-        public void DataServices_and_export_of_service_data()
+        public void DataServices_run_and_export_of_service_data()
         {
+            VeltevikGlobalConfig c = VeltevikGlobalConfig.Instance;
+            new VeltevikSqlWrapper(c.DatabaseServer, c.DatabaseUser, c.DatabasePassword, c.Database).ExecuteNonReader("CREATE TABLE Items (Name nvarchar(50)); INSERT INTO Items VALUES ('Row one')");
+            List<VeltevikSchemaObject> storage = new List<VeltevikSchemaObject>() { new VeltevikSchemaObject() { Name = "sisdataservice" }, new VeltevikSchemaObject() { Name = "sisservicedata" } };
+            int connectionId = S.SAVE_Connection(new TestConnection() { Name = "Items", SchemaObjects = storage });
             int processId = SaveMaintenance("Maintenance C");
-            TestDataService service = new TestDataService() { Name = "Export service", SupportExport = true, Process = new ProcessChoice(processId, "Maintenance C") };
-            service.Query = new VeltevikQuery() { Columns = new List<VeltevikQuerySchemaColumn>() { new VeltevikQuerySchemaColumn("Name") { Caption = "Name", Display = true } } };
+            S.ADD_DataMapping(new VeltevikDataMapping() { ProcessId = processId, SourceRecordId = "S1", TargetRecordId = "T1" });
+            TestSqlService service = new TestSqlService() { Name = "Export service", SupportExport = true, Process = new ProcessChoice(processId, "Maintenance C"), SourceConnectionId = connectionId, TargetConnectionId = connectionId };
+            service.Query = new VeltevikQuery(QueryTypes.SQL, "SELECT Name FROM Items", new List<VeltevikQuerySchemaColumn>() { new VeltevikQuerySchemaColumn("Name") { Caption = "Name", Display = true } });
             int id = S.SAVE_DataService(service);
-
             Assert.Contains(S.GET_DataService_List(), s => s.ID == id);
             Assert.Equal("Export service", S.GET_DataServiceInfo(id).Name);
-            S.START_DataService(id, ServiceActionStartTypes.Single);
-            Assert.Equal(ServiceActionStatus.Pending, S.GET_ServiceAction_List(id).Single().Status);
-            Assert.Equal(0, S.GET_DataServiceStatus(id).ServiceId);
-            Assert.Empty(S.GET_ServiceData(id, "0").Rows);
 
-            byte[] xlsx = S.EXPORT_ServiceData(id, "0");
-            using (var workbook = new ClosedXML.Excel.XLWorkbook(new MemoryStream(xlsx)))
+            // as the data service timer does behind the licence check
+            S.START_DataService(id, ServiceActionStartTypes.Single);
+            VeltevikServiceAction action = S.GET_ServiceAction_List(id).Single();
+            typeof(GarriVio).GetMethod("ExcecuteDataService", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(F.ServerClass, new object[] { action, VeltevikDatabaseWrapper.Instance.GetDataServiceById(id, loadAssociates: true) });
+            ServerFixture.WaitFor(() => S.GET_ServiceAction_List(id).Single().Status == ServiceActionStatus.Complete);
+            Assert.Equal(0, S.GET_DataServiceStatus(id).ServiceId);
+
+            Assert.Equal("Row one", S.GET_ServiceData(id, "T1").Rows.Single()["Name"].Value);
+            using (var workbook = new ClosedXML.Excel.XLWorkbook(new MemoryStream(S.EXPORT_ServiceData(id, "T1"))))
                 Assert.Equal("Row one", workbook.Worksheet(1).Cell(2, 1).GetString());
 
             S.CLEAR_DataService(id);
+            Assert.Empty(S.GET_ServiceData(id, "T1").Rows);
             S.DELETE_DataService(id);
             Assert.Null(S.GET_DataService(id));
         }

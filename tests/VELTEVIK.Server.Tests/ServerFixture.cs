@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -17,7 +18,7 @@ using VELTEVIK.Types;
 namespace VELTEVIK.Server.Tests
 {
     /// <summary>
-    /// Starts the service in this process as OnStart does, with its folders in a temp folder, an SMTP sink
+    /// Starts the service in this process as OnStart does, with its folders in a temp folder (ending in '\' as in production), an SMTP sink
     /// (Python's smtpd) on loopback, and an SCS client on 127.0.0.2 that logs in and does the first-time
     /// setup against the SQL Server stand-in (VELTEVIK_SQL_SERVER, default 127.0.0.1,1433) as the
     /// Administrator does.
@@ -49,11 +50,11 @@ namespace VELTEVIK.Server.Tests
             smtp.BeginOutputReadLine();
 
             VeltevikGlobalConfig config = VeltevikGlobalConfig.Instance;
-            config.FilePath = Dir + "/config/";
-            config.ProcessPath = Dir + "/processes/";
-            config.ConnectionPath = Dir + "/connections/";
-            config.WebServicePath = Dir + "/webservices/";
-            config.LogPath = Dir + "/logs/";
+            config.FilePath = Dir + "/config\\";
+            config.ProcessPath = Dir + "/processes\\";
+            config.ConnectionPath = Dir + "/connections\\";
+            config.WebServicePath = Dir + "/webservices\\";
+            config.LogPath = Dir + "/logs\\";
             config.LoadConfig();
             config.GarriVioPort = port;
             config.VeltevikServiceEnable = true;
@@ -119,21 +120,30 @@ namespace VELTEVIK.Server.Tests
         public void OnServiceStates(List<VeltevikDataServiceStatus> States) { }
     }
 
-    /// <summary>A connection plug-in (this assembly is copied into the connections folder).</summary>
+    /// <summary>A connection plug-in (this assembly is copied into the connections folder): its queries run on the server's database.</summary>
     [Serializable]
     public class TestConnection : ConnectionBase
     {
+        public override VeltevikQueryResult GetQueryData(VeltevikQuery Query, VeltevikDataMapping DataMapping)
+        {
+            VeltevikGlobalConfig c = VeltevikGlobalConfig.Instance;
+            VeltevikQueryResult result = new VeltevikQueryResult();
+            foreach (DataRow r in new VeltevikSqlWrapper(c.DatabaseServer, c.DatabaseUser, c.DatabasePassword, c.Database).GetDataBySelect(Query.Statement).Rows)
+            {
+                VeltevikRow row = new VeltevikRow();
+                foreach (DataColumn column in r.Table.Columns)
+                    row.Columns.Add(new VeltevikColumn(column.ColumnName, ColumnTypes.String, r[column].ToString()));
+                result.Rows.Add(row);
+            }
+            return result;
+        }
+
+        public override List<VeltevikObject> GetData(VeltevikSchemaObject SchemaObject, List<VeltevikParam> GetParams) { return new List<VeltevikObject>(); }
     }
 
-    /// <summary>A data service plug-in whose direct run gives one row (this assembly is copied into the processes folder).</summary>
+    /// <summary>A data service plug-in on the first commit's SQL data service (this assembly is copied into the processes folder).</summary>
     [Serializable]
-    public class TestDataService : DataServiceBase
+    public class TestSqlService : DataServiceSql
     {
-        public override VeltevikQueryResult RunServiceDirect(VeltevikDataMapping DataMapping, int? MaxCount = null, int? StartIndex = null, string orderBy = null, List<VeltevikQueryFilter> filterBy = null, string userService = null, string customWhereClause = null)
-        {
-            VeltevikRow row = new VeltevikRow();
-            row.Columns.Add(new VeltevikColumn("Name", ColumnTypes.String, "Row one"));
-            return new VeltevikQueryResult() { Rows = new List<VeltevikRow>() { row }, SchemaColumns = Query.Columns };
-        }
     }
 }
