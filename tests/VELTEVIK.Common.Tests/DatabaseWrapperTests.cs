@@ -50,7 +50,7 @@ namespace VELTEVIK.Common.Tests
         [Fact]
         public void DatabaseIsCreatedFromTheScriptAndUpdateRunsOnIt()
         {
-            Db.Sql().ExecuteScript(DatabaseFixture.Script("UpdateDatabase"));
+            Db.Sql().ExecuteScript(DatabaseFixture.Script("CreateDatabase"));
             var tables = Db.Sql().GetDataBySelect("SELECT DISTINCT TABLE_NAME FROM INFORMATION_SCHEMA.COLUMNS").Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToList();
             foreach (var name in new[] { "Connections", "Processes", "Actions", "DataService", "DataServiceQueue", "ServiceData", "DataMapping", "IntData", "ChangedData", "Logs", "Users", "ServerInfo" })
                 Assert.Contains(name, tables);

@@ -1,5 +1,7 @@
 -- Schema of the integration server's database (tables read and written by VeltevikDatabaseWrapper).
+-- Each table is created when it is missing, so the same script creates a new database and updates an existing one.
 -- GO-separated T-SQL, run by VeltevikSqlWrapper.ExecuteScript.
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'Connections')
 CREATE TABLE [dbo].[Connections] (
 	conn_id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	conn_name NVARCHAR(255) NULL,
@@ -8,6 +10,7 @@ CREATE TABLE [dbo].[Connections] (
 	conn_updateddate DATETIME NULL
 )
 GO
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'Processes')
 CREATE TABLE [dbo].[Processes] (
 	proc_id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	proc_name NVARCHAR(255) NULL,
@@ -23,6 +26,7 @@ CREATE TABLE [dbo].[Processes] (
 	proc_updateddate DATETIME NULL
 )
 GO
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'Actions')
 CREATE TABLE [dbo].[Actions] (
 	act_id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	act_procid INT NOT NULL,
@@ -35,6 +39,7 @@ CREATE TABLE [dbo].[Actions] (
 	act_xml NVARCHAR(MAX) NULL
 )
 GO
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'DataService')
 CREATE TABLE [dbo].[DataService] (
 	dase_id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	dase_name NVARCHAR(255) NULL,
@@ -49,6 +54,7 @@ CREATE TABLE [dbo].[DataService] (
 	dase_updateddate DATETIME NULL
 )
 GO
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'DataServiceQueue')
 CREATE TABLE [dbo].[DataServiceQueue] (
 	dasq_id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	dasq_daseid INT NOT NULL,
@@ -61,6 +67,7 @@ CREATE TABLE [dbo].[DataServiceQueue] (
 	dasq_xml NVARCHAR(MAX) NULL
 )
 GO
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'ServiceData')
 CREATE TABLE [dbo].[ServiceData] (
 	seda_id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	seda_daseid INT NOT NULL,
@@ -72,6 +79,7 @@ CREATE TABLE [dbo].[ServiceData] (
 	seda_xml XML NULL
 )
 GO
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'DataMapping')
 CREATE TABLE [dbo].[DataMapping] (
 	map_id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	map_procid INT NOT NULL,
@@ -84,6 +92,7 @@ CREATE TABLE [dbo].[DataMapping] (
 	map_updateddate DATETIME NULL
 )
 GO
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'IntData')
 CREATE TABLE [dbo].[IntData] (
 	data_id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	data_mappingid INT NULL,
@@ -92,6 +101,7 @@ CREATE TABLE [dbo].[IntData] (
 	data_xml NVARCHAR(MAX) NULL
 )
 GO
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'ChangedData')
 CREATE TABLE [dbo].[ChangedData] (
 	chan_id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	chan_procid INT NULL,
@@ -100,6 +110,7 @@ CREATE TABLE [dbo].[ChangedData] (
 	chan_xml NVARCHAR(MAX) NULL
 )
 GO
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'Logs')
 CREATE TABLE [dbo].[Logs] (
 	log_id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	log_level INT NULL,
@@ -114,6 +125,7 @@ CREATE TABLE [dbo].[Logs] (
 	log_xml NVARCHAR(MAX) NULL
 )
 GO
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'Users')
 CREATE TABLE [dbo].[Users] (
 	user_id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	user_name NVARCHAR(255) NULL,
@@ -129,6 +141,7 @@ CREATE TABLE [dbo].[Users] (
 	user_sessionid NVARCHAR(50) NULL
 )
 GO
+IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'ServerInfo')
 CREATE TABLE [dbo].[ServerInfo] (
 	srv_id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	srv_name NVARCHAR(255) NULL,

@@ -3,13 +3,14 @@ using System.IO;
 namespace VELTEVIK.Server.Properties
 {
     /// <summary>
-    /// The database scripts, embedded from CreateDatabase.sql and UpdateDatabase.sql beside this file.
+    /// The database script, embedded from CreateDatabase.sql beside this file. It creates only the tables that are
+    /// missing, so it also serves as the update script.
     /// </summary>
     internal class Resources
     {
         internal static string CreateDatabase { get { return GetString("CreateDatabase"); } }
 
-        internal static string UpdateDatabase { get { return GetString("UpdateDatabase"); } }
+        internal static string UpdateDatabase { get { return CreateDatabase; } }
 
         private static string GetString(string name)
         {
