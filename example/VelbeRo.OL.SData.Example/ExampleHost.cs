@@ -18,7 +18,7 @@ namespace VelbeRo.OL.SData.Example
     /// (MEF) in the plug-in folder, takes their endpoints and builds their schemas for the Mandant,
     /// and hands a request to the handler of the first endpoint whose filter matches its URL.
     /// </summary>
-    public class ExampleHost
+    public partial class ExampleHost
     {
         public const string Dataset = "OLExample";
 
@@ -72,7 +72,16 @@ namespace VelbeRo.OL.SData.Example
             {
                 Execute(ConnectionString(Dataset), "INSERT INTO KHKArtikel (Mandant, Artikelnummer, Bezeichnung1, Preis) VALUES (@p0, @p1, @p2, @p3)", row);
             }
+
+            SetupIntegration();
+            SetupProjekte();
+            SetupBasisBeleg();
         }
+
+        /// <summary>The tables of the other ERP plug-ins (parts 003, 004, 002), each in its own file of this class.</summary>
+        static partial void SetupIntegration();
+        static partial void SetupProjekte();
+        static partial void SetupBasisBeleg();
 
         private static void Execute(string connectionString, string sql, params object[] values)
         {
