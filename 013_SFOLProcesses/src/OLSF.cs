@@ -11,10 +11,8 @@ using VELTEVIK.Common;
 using VELTEVIK.Common.Controls;
 using VELTEVIK.Types;
 using VELTEVIK.Types.Interfaces;
-using VELTEVIK.Types.Helpers;
 using VELTEVIK.Types.Const;
 using VELTEVIK.Types.Delegates;
-using VELTEVIK.Types.Events;
 
 namespace SF_OL_Processes
 {
@@ -110,17 +108,17 @@ namespace SF_OL_Processes
                 // Days or DayNames is kept, depending on the choice type.
                 switch (this.ProcessSchedule.TriggerType)
                 {
-                    case TaskSchedulerTriggerTypes.EveryXDays:
+                    case TaskSchedulerTriggerTypes.once:
                         this.ProcessSchedule.DayNames = null;
                         this.ProcessSchedule.Days = null;
                         this.ProcessSchedule.Months = null;
                         break;
-                    case TaskSchedulerTriggerTypes.EveryXMonths:
+                    case TaskSchedulerTriggerTypes.weekly:
                         this.ProcessSchedule.Days = null;
                         this.ProcessSchedule.Months = null;
                         break;
-                    case TaskSchedulerTriggerTypes.Monthly:
-                        if (this.ProcessSchedule.MonthlyDayChoiceType == TaskSchedulerMonthlyDaysChoiceTypes.DayNumber)
+                    case TaskSchedulerTriggerTypes.monthly:
+                        if (this.ProcessSchedule.MonthlyDayChoiceType == TaskSchedulerMonthlyDaysChoiceTypes.automatic)
                         {
                             this.ProcessSchedule.Days = null;
                         }
@@ -328,8 +326,8 @@ namespace SF_OL_Processes
         public void IncreaseOwnDataMapping(VeltevikDataMapping ownMapping, int? NewVersion, DateTime newUpdatedDate, ref VeltevikJobResult result, bool DateTimeOnly = false, bool VersionOnly = false)
         {
             ownMapping.LastSyncDate = newUpdatedDate;
-            if (!DateTimeOnly) ownMapping.SetParam<int?>(DefaultParamNames.LastSyncVersion, NewVersion);
-            if (!VersionOnly) ownMapping.SetParam<DateTime>(DefaultParamNames.LastSyncDate, newUpdatedDate);
+            if (!DateTimeOnly) ownMapping.SetParam<int?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, NewVersion);
+            if (!VersionOnly) ownMapping.SetParam<DateTime>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, newUpdatedDate);
             // The saved instance is kept so the debug message can report the ID, which a newly
             // stored link may only receive on save.
             ownMapping = VeltevikDatabaseWrapper.Instance.SaveDataMapping(ownMapping);
@@ -357,8 +355,8 @@ namespace SF_OL_Processes
                 if (CompMapping != null)
                 {
                     // update mapping for complement
-                    if (!DateTimeOnly) CompMapping.SetParam<int?>(DefaultParamNames.LastSyncVersion, NewVersion);
-                    if (!VersionOnly) CompMapping.SetParam<DateTime>(DefaultParamNames.LastSyncDate, newUpdatedDate);
+                    if (!DateTimeOnly) CompMapping.SetParam<int?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, NewVersion);
+                    if (!VersionOnly) CompMapping.SetParam<DateTime>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, newUpdatedDate);
                     CompMapping = VeltevikDatabaseWrapper.Instance.SaveDataMapping(CompMapping);
                     result.Messages.Add(new VeltevikMessage(MessageLevels.Debug, String.Format("Das Mapping des Komplemetär-Prozesses wurde aktualisiert. KomplementärProzessId: {0}, KomplementärMappingId: {1}, NewVersion: {2}, NewSynchDate: {3}", CompProcessInfo.ID, CompMapping.ID, (NewVersion.HasValue ? NewVersion.Value.ToString() : "NULL (!)"), newUpdatedDate)));
                 }
@@ -371,8 +369,8 @@ namespace SF_OL_Processes
                     CompMapping.SourceRecordId = CurrentTargetId; // rolle vertauscht!!!
                     CompMapping.TargetRecordId = CurrentSourceId;
                     CompMapping.LastSyncDate = newUpdatedDate;
-                    if (!DateTimeOnly) CompMapping.SetParam<int?>(DefaultParamNames.LastSyncVersion, NewVersion);
-                    if (!VersionOnly) CompMapping.SetParam<DateTime>(DefaultParamNames.LastSyncDate, newUpdatedDate);
+                    if (!DateTimeOnly) CompMapping.SetParam<int?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, NewVersion);
+                    if (!VersionOnly) CompMapping.SetParam<DateTime>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, newUpdatedDate);
                     CompMapping = VeltevikDatabaseWrapper.Instance.SaveDataMapping(CompMapping);
                     result.Messages.Add(new VeltevikMessage(MessageLevels.Debug, String.Format("Für den direkten Komplemetär-Prozess wurde ein neues Mapping angelegt. KomplementärProzessId: {0}, KomplementärMappingId: {1}, NewVersion: {2}, NewSynchDate: {3}", CompProcessInfo.ID, CompMapping.ID, (NewVersion.HasValue ? NewVersion.Value.ToString() : "NULL (!)"), newUpdatedDate)));
                 }
@@ -397,8 +395,8 @@ namespace SF_OL_Processes
                     VeltevikDataMapping PartnerMapping = PartnerDataMappings.Find(m => m.ProcessId == PartnerProcessInfo.ID); //var wichtig für Update, da ID benötigt würde
                     if (PartnerMapping != null)
                     {
-                        if (!DateTimeOnly) PartnerMapping.SetParam<int?>(DefaultParamNames.LastSyncVersion, NewVersion);
-                        if (!VersionOnly) PartnerMapping.SetParam<DateTime>(DefaultParamNames.LastSyncDate, newUpdatedDate);
+                        if (!DateTimeOnly) PartnerMapping.SetParam<int?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, NewVersion);
+                        if (!VersionOnly) PartnerMapping.SetParam<DateTime>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, newUpdatedDate);
                         PartnerMapping = VeltevikDatabaseWrapper.Instance.SaveDataMapping(PartnerMapping);
                         result.Messages.Add(new VeltevikMessage(MessageLevels.Debug, String.Format("Das Mapping des Partner-Prozesses wurde aktualisiert. PartnerProzessId: {0}, PartnerMappingId: {1}, NewVersion: {2}, NewSynchDate: {3}", PartnerProcessInfo.ID, PartnerMapping.ID, (NewVersion.HasValue ? NewVersion.Value.ToString() : "NULL (!)"), newUpdatedDate)));
                     }
@@ -411,8 +409,8 @@ namespace SF_OL_Processes
                         PartnerMapping.SourceRecordId = CurrentSourceId;
                         PartnerMapping.TargetRecordId = CurrentTargetId;
                         PartnerMapping.LastSyncDate = newUpdatedDate;
-                        if (!DateTimeOnly) PartnerMapping.SetParam<int?>(DefaultParamNames.LastSyncVersion, NewVersion);
-                        if (!VersionOnly) PartnerMapping.SetParam<DateTime>(DefaultParamNames.LastSyncDate, newUpdatedDate);
+                        if (!DateTimeOnly) PartnerMapping.SetParam<int?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, NewVersion);
+                        if (!VersionOnly) PartnerMapping.SetParam<DateTime>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, newUpdatedDate);
                         PartnerMapping = VeltevikDatabaseWrapper.Instance.SaveDataMapping(PartnerMapping);
                         result.Messages.Add(new VeltevikMessage(MessageLevels.Debug, String.Format("Für den Partner-Prozesses wurde ein neues Mapping angelegt. PartnerProzessId: {0}, PartnerMappingId: {1}, NewVersion: {2}, NewSynchDate: {3}", PartnerProcessInfo.ID, PartnerMapping.ID, (NewVersion.HasValue ? NewVersion.Value.ToString() : "NULL (!)"), newUpdatedDate)));
                     }
@@ -432,8 +430,8 @@ namespace SF_OL_Processes
         {
             VeltevikAction result = null;
             if (this.Action.StartType != ActionStartTypes.Scheduled) return null; //run once
-            if (this.Action.Status == ActionStatus.Failed && this.ErrorAction == ErrorActions.Cancel) return null; //error cancle -> no next action
-            if (this.Action.Status == ActionStatus.Failed && this.ErrorAction == ErrorActions.Wait) //error wait -> retry action
+            if (this.Action.Status == ActionStatus.Failed && this.ErrorAction == ErrorActions.STOP) return null; //error cancle -> no next action
+            if (this.Action.Status == ActionStatus.Failed && this.ErrorAction == ErrorActions.IGNORE) //error wait -> retry action
             {
                 result = new VeltevikAction(this.Action);
                 result.ExecuteDate = DateTime.Now.AddMinutes(1);
@@ -450,7 +448,7 @@ namespace SF_OL_Processes
                 {
                     PendingActions = PendingActions.OrderBy(act => act.ExecuteDate).ToList();
                     result = PendingActions.First();
-                    if (PendingActions.Count > 1) OnMessage(MessageLevels.Warn, "ACHTUNG! Es wurden " + PendingActions.Count + " anstehende Operationen für den Prozess gefunden.");
+                    if (PendingActions.Count > 1) OnMessage(MessageLevels.Warning, "ACHTUNG! Es wurden " + PendingActions.Count + " anstehende Operationen für den Prozess gefunden.");
                 }
             }
 
@@ -476,7 +474,7 @@ namespace SF_OL_Processes
                 }
                 else
                 {
-                    OnMessage(MessageLevels.Warn, "Der Zeitplan wurde während der Ausführung entfernt oder ist ungültig. Der Prozess wird nicht erneut eingereiht.");
+                    OnMessage(MessageLevels.Warning, "Der Zeitplan wurde während der Ausführung entfernt oder ist ungültig. Der Prozess wird nicht erneut eingereiht.");
                 }
             }
 
@@ -495,16 +493,16 @@ namespace SF_OL_Processes
             //exit
             if (this.Action.Status != ActionStatus.Failed) return null;
 
-            if (this.Action.StartType == ActionStartTypes.ErrorRepeat)
+            if (this.Action.StartType == ActionStartTypes.FailRepeat)
             {
                 OnMessage(MessageLevels.Debug, "Die aktuelle Aktion war bereits eine Fehlerbehandlung und wird nicht wieder eingereiht.");
                 return null;
             }
 
-            if (this.ErrorAction != ErrorActions.RetryImmediately && !Force) return null;
+            if (this.ErrorAction != ErrorActions.REPEAT_DIFFERENCES && !Force) return null;
 
             VeltevikAction result = new VeltevikAction(this.Action);
-            result.StartType = ActionStartTypes.ErrorRepeat;
+            result.StartType = ActionStartTypes.FailRepeat;
             result.ExecuteDate = DateTime.Now.AddMinutes(1);
             OnMessage(MessageLevels.Debug, "Es wird ein Fehlerwiederholungsprozess zur sofortigen Ausführung eingereiht.");
             if (this.ServerConstraint != null) result.ServerGuid = this.ServerConstraint.ServerGuid;
@@ -522,7 +520,7 @@ namespace SF_OL_Processes
             {
                 switch (result.Result)
                 {
-                    case VeltevikJobResultTypes.Error:
+                    case VeltevikJobResultTypes.Failed:
                         // wenn ein Kindprozess Fehler hatte, dann defintiv fehlerhaft
                         this.Action.Status = ActionStatus.Failed;
                         break;
@@ -533,22 +531,22 @@ namespace SF_OL_Processes
 
             // Aborted is checked before Failed, so a user cancel is reported as such even when
             // children had errors.
-            if (this.Action.Status == ActionStatus.Aborted)
+            if (this.Action.Status == ActionStatus.Canceled)
             {
                 //User Abbruch beachten
                 OnError(new Exception("Abbruch durch Benutzer"));
-                OnProgress(ProcessStatusTypes.Completed);
+                OnProgress(ProcessStatusTypes.FAILED);
             }
             else if (this.Action.Status == ActionStatus.Failed)
             {
-                OnMessage(MessageLevels.Info, "Die Synchronisierung wurde mit einem Fehler abgeschlossen.");
-                OnProgress(ProcessStatusTypes.Completed);
+                OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit einem Fehler abgeschlossen.");
+                OnProgress(ProcessStatusTypes.FAILED);
             }
             else
             {
-                this.Action.Status = ActionStatus.Finished;
-                OnMessage(MessageLevels.Info, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
-                OnProgress(ProcessStatusTypes.Finished);
+                this.Action.Status = ActionStatus.Complete;
+                OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
+                OnProgress(ProcessStatusTypes.DONE);
             }
 
             base.Server.SAVE_Action(base.Action);

@@ -33,7 +33,7 @@ namespace SF_OL_Processes
             SourceObject = "adressen";
             TargetObject = "account";
             DialogInfo = "Das verfügbare Kontokorrent wird in den Verbindungseinstellungen konfiguriert.";
-            SourceType = ConnectionTypes.OL_DB;
+            SourceType = ConnectionTypes.OL;
             TargetType = ConnectionTypes.SF;
         }
         #endregion
@@ -51,7 +51,7 @@ namespace SF_OL_Processes
 
             try
             {
-                OnProgress(ProcessStatusTypes.PREPARE);
+                OnProgress(ProcessStatusTypes.STARTED);
 
                 // Set LogMethods
                 Source.LogMethod = OnMessage;
@@ -74,8 +74,8 @@ namespace SF_OL_Processes
                 // Quellratens löschen
                 _AllRecords.Clear();
 
-                OnMessage(MessageLevels.INFO, "Synchronisierung wird gestartet.");
-                OnMessage(MessageLevels.DEBUG, "Prüfe Verbindung zu Sage 100.");
+                OnMessage(MessageLevels.Feedback, "Synchronisierung wird gestartet.");
+                OnMessage(MessageLevels.Debug, "Prüfe Verbindung zu Sage 100.");
                 Exception error = Source.Validate();
                 if (error != null)
                     throw error;
@@ -84,17 +84,17 @@ namespace SF_OL_Processes
 
                 int RollBackDataId;
                 List<VeltevikIntData> IntDatas;
-                if (Action.StartType == ActionStartTypes.RollBack)
+                if (Action.StartType == ActionStartTypes.Rollback)
                 {
                     // Mit RollBack werden bereits übertragene Datensätze zurückgerollt
-                    RollBackDataId = Action.GetParam<int>(DefaultParamNames.RollBackDataId,0);
+                    RollBackDataId = Action.GetParam<int>(DefaultParamNames.ROLLBACK_INTDATA_ID,0);
                     if (RollBackDataId > 0)
                     {
-                        OnProgress(ProcessStatusTypes.QUERY);
+                        OnProgress(ProcessStatusTypes.GETDATA);
                         IntDatas = VeltevikDatabaseWrapper.Instance.GetIntData("data_id = " + RollBackDataId);
                         if (IntDatas.Count == 1)
                         {
-                            OnProgress(ProcessStatusTypes.WRITE);
+                            OnProgress(ProcessStatusTypes.SETDATA);
                             jobResults.Add(RollBackObject(IntDatas[0]));
                         }
                     }
@@ -107,20 +107,20 @@ namespace SF_OL_Processes
 
                 //Finde die letzte Version.
                 //Wird benötigt, um die Synchversionen aller Datensätze zu aktualisieren.
-                CURRENT_OL_VERSION = Source.GetParam<int>(VELTEVIK.Types.DefaultParamNames.MaxId, 0);
+                CURRENT_OL_VERSION = Source.GetParam<int>(VELTEVIK.Types.DefaultParamNames.SYS_CHANGE_VERSION, 0);
 
-                OnMessage(MessageLevels.DEBUG, "Aktuelle Datensatz-Version lautet: " + CURRENT_OL_VERSION);
-                OnProgress(ProcessStatusTypes.QUERY);
+                OnMessage(MessageLevels.Debug, "Aktuelle Datensatz-Version lautet: " + CURRENT_OL_VERSION);
+                OnProgress(ProcessStatusTypes.GETDATA);
 
                 // Nach Start-Art die Datensatze finden
                 switch (Action.StartType)
                 {
-                    case ActionStartTypes.Manual:
+                    case ActionStartTypes.AdHoc:
                         _AllRecords = LoadAdhocData();
                         break;
 
                     case ActionStartTypes.Scheduled:
-                    case ActionStartTypes.ScheduledAfterEvent:
+                    case ActionStartTypes.Single:
                         // A full load is used when it is forced or when no earlier version exists.
                         // LoadChangedData relies on this guard, because it reads
                         // LAST_SYNCH_VERSION_PROCESS.Value.
@@ -131,7 +131,7 @@ namespace SF_OL_Processes
                         {
                             // Starte einen DELTA-Lauf
                             // auf jeden Fall, die WiderholungsDatensätze laden
-                            RepeatId = Action.GetParam<int>(ActionPostFields.PreviousActionId, 0);
+                            RepeatId = Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
                             // The repeat, planned and changed records are merged with
                             // AddRangeUnique. A record found by several loaders is therefore
                             // processed only once.
@@ -151,12 +151,12 @@ namespace SF_OL_Processes
                         }
                         break;
 
-                    case ActionStartTypes.Error:
-                    case ActionStartTypes.CompleteSuccess:
+                    case ActionStartTypes.FailRepeat:
+                    case ActionStartTypes.Successor:
                         // Both retry start types require the id of an earlier action. Error
                         // reloads that action's failed records. CompleteSuccess reloads its
                         // successful and warned records.
-                        RepeatId = Action.GetParam<int>(ActionPostFields.PreviousActionId, 0);
+                        RepeatId = Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
                         if (RepeatId <= 0)
                         {
                             throw new Exception("Es wurde keine Vorgänger-Aktion angegeben, deren FailedRecords nachgeholt werden sollen.");
@@ -166,7 +166,7 @@ namespace SF_OL_Processes
                         {
                             throw new Exception("Die zu wiederholende Aktion mit der ID '" + RepeatId + "' wurde nicht gefunden.");
                         }
-                        if (Action.StartType == ActionStartTypes.Error)
+                        if (Action.StartType == ActionStartTypes.FailRepeat)
                         {
                             _AllRecords.AddRangeUnique(LoadFailedData(previousAction));
                         }
@@ -180,7 +180,7 @@ namespace SF_OL_Processes
                 // Wenn Datensätze vorhanden sind, dann Ziel prüfen, laden, Felder abgleichen und schreiben
                 if (ProcessStatus.CountTotal > 0) 
                 {
-                    OnMessage(MessageLevels.DEBUG, "Prüfe Verbindung zu Salesforce.");
+                    OnMessage(MessageLevels.Debug, "Prüfe Verbindung zu Salesforce.");
                     error = Target.Validate();
                     if (error != null)
                         throw error;
@@ -191,9 +191,9 @@ namespace SF_OL_Processes
                     Server.SAVE_Action(Action);
 
                     if (ProcessStatus.CountTotal > 1)
-                        OnMessage(MessageLevels.INFO, "Es wurden " + ProcessStatus.CountTotal + " Datensätze gefunden.");
+                        OnMessage(MessageLevels.Feedback, "Es wurden " + ProcessStatus.CountTotal + " Datensätze gefunden.");
                     else
-                        OnMessage(MessageLevels.INFO, "Es wurde " + ProcessStatus.CountTotal + " Datensatz gefunden.");
+                        OnMessage(MessageLevels.Feedback, "Es wurde " + ProcessStatus.CountTotal + " Datensatz gefunden.");
 
                     OnProgress();
 
@@ -203,10 +203,10 @@ namespace SF_OL_Processes
                     if (ConversionSteps.Count > 0 || !string.IsNullOrEmpty(SecondWhereClause))
                     {
                         List<VeltevikSchemaColumn> newVeltevikColumns = new List<VeltevikSchemaColumn>();
-                        OnMessage(MessageLevels.INFO, "Transformation wird durchgeführt.");
-                        OnProgress(ProcessStatusTypes.CONVERT);
+                        OnMessage(MessageLevels.Feedback, "Transformation wird durchgeführt.");
+                        OnProgress(ProcessStatusTypes.CONVERTDATA);
 
-                        OnMessage(MessageLevels.DEBUG, "Transformationstabelle wird erstellt.");
+                        OnMessage(MessageLevels.Debug, "Transformationstabelle wird erstellt.");
                         DataTable SourceData = VeltevikUtils.CreateDataTableFromColumnList(SourceObject, VeltevikUtils.GetAllObjectColumns(SourceSchemaObject));
                         //Erstelle die Tabelle mit den ORIGINAL-Daten, damit auch die transofmierten Spalten erst mal vorhanden sind
                         for (int i = _AllRecords.Count - 1; i >= 0; i--)
@@ -218,7 +218,7 @@ namespace SF_OL_Processes
                             catch (VeltevikOperationAmbiguousLinkTypeException aex) 
                             {
                                 VeltevikJobResult result = new VeltevikJobResult();
-                                result.Result = VeltevikJobResultTypes.ERROR;
+                                result.Result = VeltevikJobResultTypes.Failed;
                                 result.SourceObject = _AllRecords[i];
                                 result.TaskNumber = -1;
                                 OnMessage(new VeltevikMessageError("Doppelter LinkType bei " + (aex.Message != null ? aex.Message : ""), _AllRecords[i]));
@@ -229,7 +229,7 @@ namespace SF_OL_Processes
                             catch (Exception ex)
                             {
                                 VeltevikJobResult result = new VeltevikJobResult();
-                                result.Result = VeltevikJobResultTypes.ERROR;
+                                result.Result = VeltevikJobResultTypes.Failed;
                                 result.SourceObject = new VeltevikObject(_AllRecords[i].Name);
                                 if (_AllRecords[i].IdColumns.Count > 0)
                                     result.SourceObject.IdColumns.AddRange(_AllRecords[i].IdColumns);
@@ -256,14 +256,14 @@ namespace SF_OL_Processes
                             converter.Source = Source;
                             converter.Target = Target;
                             converter.LogMethod = OnMessage;
-                            OnMessage(MessageLevels.DEBUG, "Transformation wird gestartet.");
+                            OnMessage(MessageLevels.Debug, "Transformation wird gestartet.");
                             converter.Run();
                             // Nach der Transformation liegen die auch transofmierten Daten im Quell-Array
 
                             if (CancellationPending)
                                 throw new VeltevikOperationCanceledException();
 
-                            OnMessage(MessageLevels.DEBUG, "Resultat der Transformation wird übernommen.");
+                            OnMessage(MessageLevels.Debug, "Resultat der Transformation wird übernommen.");
                             // Konvertiertes Datenobjekt erstellen
                             for (int i = SourceData.Rows.Count; i > 0; i--)
                             {
@@ -276,7 +276,7 @@ namespace SF_OL_Processes
                         }
                         if (!string.IsNullOrEmpty(SecondWhereClause))
                         {
-                            OnMessage(MessageLevels.INFO, "Zweiter Filter wird ausgeführt.");
+                            OnMessage(MessageLevels.Feedback, "Zweiter Filter wird ausgeführt.");
                             DataRow[] whereRows = SourceData.Select(SecondWhereClause);
                             for (int i = 0; i < SourceData.Rows.Count; i++)
                             {
@@ -303,18 +303,18 @@ namespace SF_OL_Processes
                         SourceData.Dispose();
                         if (ProcessStatus.CountTotal == 0)
                         {
-                            OnMessage(MessageLevels.INFO, "Es wurden keine aktualisierten Datensätze gefunden.");
+                            OnMessage(MessageLevels.Feedback, "Es wurden keine aktualisierten Datensätze gefunden.");
                         }
                     }
                     else
                     {
-                        OnMessage(MessageLevels.DEBUG, "Es wurde keine Transformation oder zweiter Filter festgelegt.");
+                        OnMessage(MessageLevels.Debug, "Es wurde keine Transformation oder zweiter Filter festgelegt.");
                     }
 
                     if (CancellationPending)
                         throw new VeltevikOperationCanceledException();
 
-                    OnProgress(ProcessStatusTypes.WRITE);
+                    OnProgress(ProcessStatusTypes.SETDATA);
                     for (int i = 0; i < ProcessStatus.CountTotal; i++)
                     {
                         VeltevikStartObjectProcess StartObject = new VeltevikStartObjectProcess(_AllRecords[i], TargetSchemaObject, i);
@@ -322,26 +322,26 @@ namespace SF_OL_Processes
                         if (CancellationPending)
                             throw new VeltevikOperationCanceledException();
                     }
-                    OnMessage(MessageLevels.DEBUG, "Schreibvorgang ist abgeschlossen.");
+                    OnMessage(MessageLevels.Debug, "Schreibvorgang ist abgeschlossen.");
                 }
                 else
-                    OnMessage(MessageLevels.INFO, "Es wurden keine aktualisierten Datensätze gefunden.");
+                    OnMessage(MessageLevels.Feedback, "Es wurden keine aktualisierten Datensätze gefunden.");
             
             }
             catch (VeltevikOperationCanceledException)
             {
-                Action.Status = ActionStatus.Cancel;
+                Action.Status = ActionStatus.Canceled;
             }
             catch (VeltevikOperationRollbackException)
             {
-                Action.Status = ActionStatus.Success;
+                Action.Status = ActionStatus.Complete;
             }
             catch (Exception ex)
             {
                 OnError(ex);
                 Action.Status = ActionStatus.Failed;
             }
-            if (Action.StartType == ActionStartTypes.RollBack)
+            if (Action.StartType == ActionStartTypes.Rollback)
                 FinishProcessRollback(jobResults);
             else
                 FinishProcess(jobResults);
@@ -359,7 +359,7 @@ namespace SF_OL_Processes
             VeltevikObject TargetObject = null;
 
             Exception writeEx = null;
-            VeltevikJobResult jobresult = new VeltevikJobResult() { Result = VeltevikJobResultTypes.ERROR_UNKNOWN };
+            VeltevikJobResult jobresult = new VeltevikJobResult() { Result = VeltevikJobResultTypes.None };
             jobresult.SourceObject = IntData.Object;
             // The first id column is required. A record or IntData without one fails before the
             // try block can catch the error.
@@ -375,7 +375,7 @@ namespace SF_OL_Processes
                     throw new VeltevikOperationCanceledException();
 
                 jobresult.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Zieldatensatz mit der ID '" + IntData.DataMapping.TargetRecordId + "' wird nachgeladen."));
-                List<VeltevikObject> targetObjects = Target.GetData(TargetSchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.Where, "Id = '" + IntData.DataMapping.TargetRecordId + "'") });
+                List<VeltevikObject> targetObjects = Target.GetData(TargetSchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id = '" + IntData.DataMapping.TargetRecordId + "'") });
                 if (targetObjects.Count == 1)
                 {
                     TargetObject = targetObjects[0];
@@ -461,11 +461,11 @@ namespace SF_OL_Processes
                 // Erhöhe das Mapping
                 DateTime targetDate = DateTime.Now;
                 if (TargetObject.UpdatedDateColumn != null && TargetObject.UpdatedDateColumn.HasValue)
-                    targetDate = TargetObject.UpdatedDateColumn.Value;
+                    targetDate = (DateTime)TargetObject.UpdatedDateColumn.Value;
                 else
                     jobresult.Messages.Add(new VeltevikMessageError("Das Aktualisierungsdatum war leer. Es wird das aktuelle Systemdatum verwendet."));
 
-                int? SourceCurrentId = IntData.DataMapping.GetParam<int?>(DefaultParamNames.CurrentId);
+                int? SourceCurrentId = IntData.DataMapping.GetParam<int?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION);
                 // When the snapshot carries no CurrentId, the version read at the start of the run
                 // is used instead.
                 IncreaseOwnDataMapping(IntData.DataMapping, (SourceCurrentId.HasValue ? SourceCurrentId.Value : CURRENT_OL_VERSION), targetDate, ref jobresult, false, false);
@@ -474,19 +474,19 @@ namespace SF_OL_Processes
 
                 // The result is set to success before writeEx is checked. If a write error exists,
                 // the catch below replaces it with ERROR.
-                jobresult.Result = VeltevikJobResultTypes.ERROR_NONE;
+                jobresult.Result = VeltevikJobResultTypes.Success;
                 if (writeEx != null)
                     throw writeEx;
                 jobresult.Messages.Add(new VeltevikMessageFeedback(auditMessageTarget + " wurde erfolgreich wiederhergestellt."));
             }
             catch (VeltevikOperationCanceledException)
             {
-                jobresult.Result = VeltevikJobResultTypes.ERROR_CANCELED;
+                jobresult.Result = VeltevikJobResultTypes.Cancelled;
                 jobresult.Messages.Add(new VeltevikMessageDebugInfo(auditMessageTarget + " wurde wegen Abbruch durch Benutzer nicht synchronisiert."));
             }
             catch (Exception ex)
             {
-                jobresult.Result = VeltevikJobResultTypes.ERROR;
+                jobresult.Result = VeltevikJobResultTypes.Failed;
                 jobresult.Error = new Exception(debugPrefix + ":", ex);
             }
             finally
@@ -517,14 +517,14 @@ namespace SF_OL_Processes
             Exception writeEx = null;
             VeltevikObject SourceObject = StartObject.SourceObject;
             VeltevikObject TargetObject = null;
-            VeltevikJobResult jobresult = new VeltevikJobResult() { Result = VeltevikJobResultTypes.ERROR_UNKNOWN };
+            VeltevikJobResult jobresult = new VeltevikJobResult() { Result = VeltevikJobResultTypes.None };
             jobresult.TaskNumber = StartObject.TaskNumber;
             jobresult.SourceObject = SourceObject;
             string auditMessageSource = String.Format("Adresse {0}", SourceObject.IdColumns[0].Value);
             string debugPrefix = String.Format("ProcessObject => Adresse {0}", SourceObject.IdColumns[0].Value);
             // The record's own version. A missing or zero value skips the version check and falls
             // back to CURRENT_OL_VERSION when the mapping is advanced.
-            int? SourceCurrentId = SourceObject.GetParam<int?>(DefaultParamNames.CurrentVersion);
+            int? SourceCurrentId = SourceObject.GetParam<int?>(DefaultParamNames.SYS_CHANGE_VERSION);
 
             _CurrentRecords.Add(SourceObject);
             OnProgress();
@@ -554,8 +554,8 @@ namespace SF_OL_Processes
                     int? targetCurrentId = null;
                     DateTime? targetDate = null;
 
-                    int? SourceLastId = mapping.GetParam<int?>(DefaultParamNames.CurrentId);
-                    DateTime? SourceDate = mapping.GetParam<DateTime?>(DefaultParamNames.LastSyncDate);
+                    int? SourceLastId = mapping.GetParam<int?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION);
+                    DateTime? SourceDate = mapping.GetParam<DateTime?>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE);
 
                     DateTime? TargetDate = TargetObject.UpdatedDateColumn == null || !TargetObject.UpdatedDateColumn.HasValue ? null : (DateTime?)TargetObject.UpdatedDateColumn.Value;
 
@@ -582,8 +582,8 @@ namespace SF_OL_Processes
                     {
                         // An unchanged version is skipped for every start type except Manual. A
                         // manual start writes the record again even when the versions match.
-                        if (Action.StartType != ActionStartTypes.Manual ||
-                            (Action.StartType == ActionStartTypes.CompleteSuccess && Action.GetParam<ActionStartTypes>(ActionPostFields.PreviousActionStartType, ActionStartTypes.Scheduled) == ActionStartTypes.Manual))
+                        if (Action.StartType != ActionStartTypes.AdHoc ||
+                            (Action.StartType == ActionStartTypes.Successor && Action.GetParam<ActionStartTypes>(DefaultParamNames.PREVIOUS_STARTTYPE, ActionStartTypes.Scheduled) == ActionStartTypes.AdHoc))
                         {
                             jobresult.Messages.Add(new VeltevikMessageFeedback(auditMessageSource +
                                                                          String.Format(" ist bereits synchron: Version Mapping = {0}, Version Quelle = {1}.",
@@ -672,7 +672,7 @@ namespace SF_OL_Processes
                     if (TargetSchemaObject[linkColumn] != null)
                     {
                         if (TargetObject[linkColumn] == null)
-                            TargetObject.Columns.Add(new VeltevikColumn(linkColumn, ColumnTypes.VARCHAR, "Linked", true));
+                            TargetObject.Columns.Add(new VeltevikColumn(linkColumn, ColumnTypes.String, "Linked", true));
                         else if (TargetObject[linkColumn].Value.ToVeltevikString() != "Linked")
                             TargetObject[linkColumn].Value = "Linked";
                     }
@@ -685,7 +685,7 @@ namespace SF_OL_Processes
                     if (TargetSchemaObject["veltevik_refid" + ClientNumber.ToString() + "__c"] != null)
                     {
                         if (TargetObject["veltevik_refid" + ClientNumber.ToString() + "__c"] == null)
-                            TargetObject.Columns.Add(new VeltevikColumn("veltevik_refid" + ClientNumber.ToString() + "__c", ColumnTypes.VARCHAR, SourceId, true));
+                            TargetObject.Columns.Add(new VeltevikColumn("veltevik_refid" + ClientNumber.ToString() + "__c", ColumnTypes.String, SourceId, true));
                         else if (string.IsNullOrEmpty(TargetObject["veltevik_refid" + ClientNumber.ToString() + "__c"].Value.ToVeltevikString()))
                             TargetObject["veltevik_refid" + ClientNumber.ToString() + "__c"].Value = SourceId;
                     }
@@ -694,7 +694,7 @@ namespace SF_OL_Processes
                     if (TargetSchemaObject["veltevik_message" + ClientNumber.ToString() + "__c"] != null)
                     {
                         if (TargetObject["veltevik_message" + ClientNumber.ToString() + "__c"] == null)
-                            TargetObject.Columns.Add(new VeltevikColumn("veltevik_message" + ClientNumber.ToString() + "__c", ColumnTypes.VARCHAR, " ", true));
+                            TargetObject.Columns.Add(new VeltevikColumn("veltevik_message" + ClientNumber.ToString() + "__c", ColumnTypes.String, " ", true));
                         else if (!string.IsNullOrEmpty(TargetObject["veltevik_message" + ClientNumber.ToString() + "__c"].Value.ToVeltevikString()))
                             TargetObject["veltevik_message" + ClientNumber.ToString() + "__c"].Value = " ";
                     }
@@ -720,7 +720,7 @@ namespace SF_OL_Processes
 
                         // Hat das Ziel eine Versionierung?
                         if (TargetObject.UpdatedDateColumn != null && TargetObject.UpdatedDateColumn.HasValue)
-                            synchDate = TargetObject.UpdatedDateColumn.Value;
+                            synchDate = (DateTime)TargetObject.UpdatedDateColumn.Value;
                         else
                             jobresult.Messages.Add(new VeltevikMessageError("Das Aktualisierungsdatum war leer. Es wird das aktuelle Systemdatum verwendet."));
                     }
@@ -728,7 +728,7 @@ namespace SF_OL_Processes
                 else
                 {
                     // Wenn das Object NULL ist, dann müssen wir die DatumsId aus dem Mapping holen
-                    synchDate = mapping.GetParam<DateTime>(DefaultParamNames.LastSyncDate, DateTime.Now);
+                    synchDate = mapping.GetParam<DateTime>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, DateTime.Now);
                 }
 
                 // TargetRecordID kann "" sein, wenn ein Fehler beim Schreiben auftritt
@@ -753,10 +753,10 @@ namespace SF_OL_Processes
 
                 // This treats lower level numbers as more severe. Any message at WARN or above
                 // turns the result into ERROR_WARNING.
-                if (jobresult.Messages.Count(m => (int)m.Level <= (int)MessageLevels.WARN) > 0)
-                    jobresult.Result = VeltevikJobResultTypes.ERROR_WARNING;
+                if (jobresult.Messages.Count(m => (int)m.Level <= (int)MessageLevels.Warning) > 0)
+                    jobresult.Result = VeltevikJobResultTypes.Warnings;
                 else
-                    jobresult.Result = VeltevikJobResultTypes.ERROR_NONE;
+                    jobresult.Result = VeltevikJobResultTypes.Success;
 
                 if (writeEx != null)
                     throw writeEx;
@@ -771,18 +771,18 @@ namespace SF_OL_Processes
             {
                 // Skipped records also go into _SuccessfulRecords. Only canceled and failed
                 // records go into _FailedRecords.
-                jobresult.Result = VeltevikJobResultTypes.ERROR_SKIPPED;
+                jobresult.Result = VeltevikJobResultTypes.Skipped;
                 _SuccessfulRecords.Add(SourceObject);
             }
             catch (VeltevikOperationCanceledException)
             {
-                jobresult.Result = VeltevikJobResultTypes.ERROR_CANCELED;
+                jobresult.Result = VeltevikJobResultTypes.Cancelled;
                 _FailedRecords.Add(SourceObject);
                 jobresult.Messages.Add(new VeltevikMessageDebugInfo(auditMessageSource + " wurde wegen Abbruch durch Benutzer nicht synchronisiert."));
             }
             catch (VeltevikOperationAmbiguousLinkTypeException aex)
             {
-                jobresult.Result = VeltevikJobResultTypes.ERROR;
+                jobresult.Result = VeltevikJobResultTypes.Failed;
                 _FailedRecords.Add(SourceObject);
                 jobresult.Messages.Add(new VeltevikMessageError("Doppelter LinkType bei " + (aex.Message != null ? aex.Message : "")));
             }
@@ -791,12 +791,12 @@ namespace SF_OL_Processes
                 // Repeat records are not counted as failed. FinishProcess stores them in
                 // RepeatRecordIds with an increased repeat count, and LoadRepeatData reads them on
                 // the next scheduled run.
-                jobresult.Result = VeltevikJobResultTypes.ERROR_REPEAT;
+                jobresult.Result = VeltevikJobResultTypes.Repeat;
                 _RepeatRecords.Add(SourceObject);
             }
             catch (Exception ex)
             {
-                jobresult.Result = VeltevikJobResultTypes.ERROR;
+                jobresult.Result = VeltevikJobResultTypes.Failed;
                 _FailedRecords.Add(SourceObject);
                 jobresult.Error = new Exception(debugPrefix + ":", ex);
             }
@@ -829,19 +829,19 @@ namespace SF_OL_Processes
         private void FinishProcess(List<VeltevikJobResult> results)
         {
             Action.SuccessfullRecordIds.AddRangeUnique(
-                results.Where(r => r.Result == VeltevikJobResultTypes.ERROR_NONE).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList()
+                results.Where(r => r.Result == VeltevikJobResultTypes.Success).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList()
             );
             Action.WarnedRecordIds.AddRangeUnique(
-                results.Where(r => r.Result == VeltevikJobResultTypes.ERROR_WARNING).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList()
+                results.Where(r => r.Result == VeltevikJobResultTypes.Warnings).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList()
             );
             Action.SkippedRecordIds.AddRangeUnique(
-                results.Where(r => r.Result == VeltevikJobResultTypes.ERROR_SKIPPED).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList()
+                results.Where(r => r.Result == VeltevikJobResultTypes.Skipped).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList()
             );
             Action.FailedRecordIds.AddRangeUnique(
-                results.Where(r => r.Result == VeltevikJobResultTypes.ERROR_CANCELED || r.Result == VeltevikJobResultTypes.ERROR).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList()
+                results.Where(r => r.Result == VeltevikJobResultTypes.Cancelled || r.Result == VeltevikJobResultTypes.Failed).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList()
             );
             Action.RepeatRecordIds.AddRangeUnique(
-                results.Where(r => r.Result == VeltevikJobResultTypes.ERROR_REPEAT).Select(r => 
+                results.Where(r => r.Result == VeltevikJobResultTypes.Repeat).Select(r => 
                     {
                         // A record that was already being repeated keeps its name with a higher
                         // count. A first repeat starts from "Adressen". The count is later
@@ -867,38 +867,38 @@ namespace SF_OL_Processes
             bool finishWithError = false;
             // A cancel keeps its status. Otherwise a single failed record id makes the whole
             // action Failed, even when the run itself finished.
-            if (Action.Status == ActionStatus.Cancel)
+            if (Action.Status == ActionStatus.Canceled)
             {
                 OnError(new Exception("Abbruch durch Benutzer"));
-                OnProgress(ProcessStatusTypes.CANCEL);
+                OnProgress(ProcessStatusTypes.FAILED);
             }
             else if (Action.Status == ActionStatus.Failed || Action.FailedRecordIds.Count > 0)
             {
                 Action.Status = ActionStatus.Failed;
-                OnProgress(ProcessStatusTypes.CANCEL);
+                OnProgress(ProcessStatusTypes.FAILED);
                 // Failed without any failed record means a global error, such as a missing schema
                 // or a failed connection check.
                 if (Action.FailedRecordIds.Count <= 0)
                 {
-                    OnMessage(MessageLevels.INFO, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.");
+                    OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.");
                     finishWithError = true;
                 }
                 else
                 {
-                    OnMessage(MessageLevels.INFO, "Die Synchronisierung wurde mit " + Action.FailedRecordIds.Count + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + ErrorAction + "' angewendet.");
+                    OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit " + Action.FailedRecordIds.Count + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + ErrorAction + "' angewendet.");
                 }
             }
             else if (Action.WarnedRecordIds.Count > 0)
             {
-                Action.Status = ActionStatus.Success;
-                OnMessage(MessageLevels.INFO, "Die Synchronisierung wurde mit " + Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.");
-                OnProgress(ProcessStatusTypes.FINISH);
+                Action.Status = ActionStatus.Complete;
+                OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit " + Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.");
+                OnProgress(ProcessStatusTypes.DONE);
             }
             else
             {
-                Action.Status = ActionStatus.Success;
-                OnMessage(MessageLevels.INFO, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
-                OnProgress(ProcessStatusTypes.FINISH);
+                Action.Status = ActionStatus.Complete;
+                OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
+                OnProgress(ProcessStatusTypes.DONE);
             }
 
             // ProcessStatus zu Action übertragen
@@ -907,13 +907,13 @@ namespace SF_OL_Processes
             Server.SAVE_Action(Action);
 
             // Die Versionierung des letzten Laufes wird bei bestimmten Aktionen nur erhöht
-            if (Action.Status == ActionStatus.Success || ErrorAction != ErrorActions.SAVE_ERRORS)
+            if (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL)
             {
                 if (!finishWithError)
                 {
-                    if (Action.StartType == ActionStartTypes.Scheduled || Action.StartType == ActionStartTypes.ScheduledAfterEvent)
+                    if (Action.StartType == ActionStartTypes.Scheduled || Action.StartType == ActionStartTypes.Single)
                     {
-                        SetParam(DefaultParamNames.CurrentId, CURRENT_OL_VERSION);
+                        SetParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, CURRENT_OL_VERSION);
                         Server.SAVE_ProcessParams(this);
                     }
                 }
@@ -921,7 +921,7 @@ namespace SF_OL_Processes
             // After a global error the error action is switched to SAVE_ERRORS. This also blocks
             // the follow-up process further below.
             if (finishWithError)
-                ErrorAction = ErrorActions.SAVE_ERRORS;
+                ErrorAction = ErrorActions.REPEAT_ALL;
             
 
             // Nachbehandlung des Resultats
@@ -931,7 +931,7 @@ namespace SF_OL_Processes
             if (repeatAction != null
                 && Action.RepeatRecordIds.Count > 0) 
             {
-                    repeatAction.SetParam(ActionPostFields.PreviousActionId.ToString(), Action.ID);
+                    repeatAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
             }
 
             //Fehleranalyse
@@ -942,7 +942,7 @@ namespace SF_OL_Processes
                     // With PASS_TO_NEXT_ACTION the failed ids become planned ids of the next run,
                     // and LoadPlannedData loads them there. If no next run is scheduled, a
                     // separate error action is created instead.
-                    case ErrorActions.PASS_TO_NEXT_ACTION:
+                    case ErrorActions.QUERY_NEXT:
                         //wenn nächste Iteration des Prozesses, dann übernehmen ins den nächsten Action Datensatz
                         if (repeatAction != null)
                         {
@@ -950,27 +950,27 @@ namespace SF_OL_Processes
                         }
                         else
                         {
-                            OnMessage(MessageLevels.WARN, "Laut Ausführungsplan gibt es keine nächste Ausführungszeit, an die die fehlerhaften Datensätze übergeben werden können.");
+                            OnMessage(MessageLevels.Warning, "Laut Ausführungsplan gibt es keine nächste Ausführungszeit, an die die fehlerhaften Datensätze übergeben werden können.");
                             //dann mit Typ => Aktion wiederholen
                             VeltevikAction repeatAction2 = FindOrCreateNextErrorAction(true);
                             if (repeatAction2 != null)
                             {
-                                repeatAction2.SetParam(ActionPostFields.PreviousActionId, Action.ID);
+                                repeatAction2.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, Action.ID);
                                 Server.SAVE_Action(repeatAction2);
                             }
                             else
                             {
-                                OnMessage(MessageLevels.INFO, "Die Aktion für die Fehlerwiederholung war NULL.");
+                                OnMessage(MessageLevels.Feedback, "Die Aktion für die Fehlerwiederholung war NULL.");
                             }
                         }
                         break;
-                    case ErrorActions.RUN_ERROR_ACTION:
+                    case ErrorActions.REPEAT_DIFFERENCES:
                         //falls vorhanden, Wiederholung für FailedRecords einrichten und eintragen
                         VeltevikAction errorAction;
                         errorAction = FindOrCreateNextErrorAction(false);
                         if (errorAction != null)
                         {
-                            errorAction.SetParam(ActionPostFields.PreviousActionId, Action.ID);
+                            errorAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, Action.ID);
                             Server.SAVE_Action(errorAction);
                         }
                         break;
@@ -984,12 +984,12 @@ namespace SF_OL_Processes
 
 
             //Post-Process-Abarbeitung wird hier eingeleitet
-            if (Action.Status != ActionStatus.Failed || ErrorAction != ErrorActions.SAVE_ERRORS)
+            if (Action.Status != ActionStatus.Failed || ErrorAction != ErrorActions.REPEAT_ALL)
             {
                 // The follow-up process is queued unless the run failed under SAVE_ERRORS. With
                 // PostProcessOnlyOnAdhoc set, it is queued only after Manual or CompleteSuccess
                 // starts.
-                if (!PostProcessOnlyOnAdhoc || Action.StartType == ActionStartTypes.Manual || Action.StartType == ActionStartTypes.CompleteSuccess)
+                if (!PostProcessOnlyOnAdhoc || Action.StartType == ActionStartTypes.AdHoc || Action.StartType == ActionStartTypes.Successor)
                 {
                     if (PostProcess != null)
                     {
@@ -1002,9 +1002,9 @@ namespace SF_OL_Processes
                             // The follow-up runs as CompleteSuccess with this action as its
                             // predecessor. It therefore loads the records that succeeded or warned
                             // here.
-                            postAction.StartType = ActionStartTypes.CompleteSuccess;
-                            postAction.SetParam(ActionPostFields.PreviousActionStartType.ToString(), Action.StartType);
-                            postAction.SetParam(ActionPostFields.PreviousActionId.ToString(), Action.ID);
+                            postAction.StartType = ActionStartTypes.Successor;
+                            postAction.SetParam(DefaultParamNames.PREVIOUS_STARTTYPE.ToString(), Action.StartType);
+                            postAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
                             // The follow-up is queued one minute ahead. ServerGuid binds it to the
                             // server named in the process constraint.
                             postAction.ExecuteDate = DateTime.Now.AddMinutes(1);
@@ -1014,7 +1014,7 @@ namespace SF_OL_Processes
                                 postAction.ServerGuid = postProcess.ServerConstraint.ServerGuid;
                             }
                             Server.SAVE_Action(postAction);
-                            OnMessage(MessageLevels.DEBUG, "Der Nachfolgeprozess wurde eingereiht.");
+                            OnMessage(MessageLevels.Debug, "Der Nachfolgeprozess wurde eingereiht.");
                         }
                     }
                 }
@@ -1078,7 +1078,7 @@ namespace SF_OL_Processes
                         string implodedWhereClause = ParseWhereClause(CurrentSourceObject);
                         result.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Suche vorhandene Datensätze mit der WhereClause '" + implodedWhereClause + "'"));
                         foundObjects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { 
-                            new VeltevikParam(DefaultParamNames.Where, implodedWhereClause)
+                            new VeltevikParam(DefaultParamNames.GETDATA_WHERE, implodedWhereClause)
                         });
 
                         // The loop runs backwards so RemoveAt does not shift entries still to be
@@ -1098,9 +1098,9 @@ namespace SF_OL_Processes
                     if (foundObjects.Count <= 0)
                     {
                         // Es wurden keine Übereinstimmungen gefunden
-                        if (DublettActionNoMatch == DublettActionsNoMatch.SKIP_OBJECT || DublettActionNoMatch == DublettActionsNoMatch.SAVE_LAST)
+                        if (DublettActionNoMatch == DublettActionsNoMatch.SKIP || DublettActionNoMatch == DublettActionsNoMatch.SKIP_WITH_WARNING)
                         {
-                            if (DublettActionNoMatch == DublettActionsNoMatch.SAVE_LAST)
+                            if (DublettActionNoMatch == DublettActionsNoMatch.SKIP_WITH_WARNING)
                                 result.Messages.Add(new VeltevikMessageWarning(auditMessageSource + ": Es wurde keine Übereinstimmung im Zielsystem gefunden und der Datensatz übersprungen."));
                             else
                                 result.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Es wurde keine Übereinstimmung im Zielsystem gefunden und der Datensatz übersprungen."));
@@ -1110,7 +1110,7 @@ namespace SF_OL_Processes
                             FoundTargetObject = null;
                             mapping = null;
                         }
-                        else if (DublettActionNoMatch == DublettActionsNoMatch.CREATE_NEW)
+                        else if (DublettActionNoMatch == DublettActionsNoMatch.WRITE)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Es wurde keine Übereinstimmung gefunden. Es wird ein neues Mapping und ein neuer Datensatz angelegt."));
                             FoundTargetObject = new VeltevikObject(TargetSchemaObject.Name);
@@ -1121,7 +1121,7 @@ namespace SF_OL_Processes
                             result.Messages.Add(new VeltevikMessageFeedback(auditMessageSource + ": Es wurde keine Übereinstimmung im Zielsystem gefunden. Der Datensatz wird wiederholt."));
                             throw new VeltevikOperationRepeatException();
                         }
-                        else if (DublettActionNoMatch == DublettActionsNoMatch.REPEAT_OR_CREATE_NEW)
+                        else if (DublettActionNoMatch == DublettActionsNoMatch.REPEAT_WRITE)
                         {
                             // The repeat entry is found by its name prefix and the source id. A
                             // record is repeated until its count reaches MaxRepeatCount; after
@@ -1154,23 +1154,23 @@ namespace SF_OL_Processes
                     else if (foundObjects.Count == 1)
                     {
                         // genau ein Datensatz wurde gefunden
-                        if (DublettActionOneMatch == DublettActionsOneMatch.SKIP_OBJECT || DublettActionOneMatch == DublettActionsOneMatch.SAVE_LAST)
+                        if (DublettActionOneMatch == DublettActionsOneMatch.SKIP || DublettActionOneMatch == DublettActionsOneMatch.SKIP_WITH_WARNING)
                         {
-                            if (DublettActionOneMatch == DublettActionsOneMatch.SAVE_LAST)
+                            if (DublettActionOneMatch == DublettActionsOneMatch.SKIP_WITH_WARNING)
                                 result.Messages.Add(new VeltevikMessageWarning(auditMessageSource + ": Es wurde eine Übereinstimmung im Zielsystem gefunden und der Datensatz übersprungen."));
                             else
                                 result.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Es wurde eine Übereinstimmung im Zielsystem gefunden und der Datensatz übersprungen."));
                             FoundTargetObject = null;
                             mapping = null;
                         }
-                        else if (DublettActionOneMatch == DublettActionsOneMatch.ADOPT_FIRST_OBJECT)
+                        else if (DublettActionOneMatch == DublettActionsOneMatch.MAPPING_ONLY)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Es wurde genau 1 Datensatz gefunden. Ein neues Mapping wird angelegt."));
 
                             DateTime synchDate = DateTime.Now;
                             //die Mappingdaten sind hier quasi ungültig, weil der Datensatz nicht mit dem anderen verknüpft ist.
                             if (foundObjects[0].UpdatedDateColumn != null && foundObjects[0].UpdatedDateColumn.HasValue)
-                                synchDate = foundObjects[0].UpdatedDateColumn.Value;
+                                synchDate = (DateTime)foundObjects[0].UpdatedDateColumn.Value;
                             else
                                 result.Messages.Add(new VeltevikMessageWarning("Das Aktualisierungsdatum war leer. Es wird das aktuelle Systemdatum verwendet."));
 
@@ -1179,9 +1179,9 @@ namespace SF_OL_Processes
                             // the found record's update date.
                             FoundTargetObject = null;
                             mapping = new VeltevikDataMapping() { ProcessId = ID, SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString(), TargetRecordId = foundObjects[0].IdColumns[0].Value.ToVeltevikString() };
-                            mapping.SetParam(DefaultParamNames.LastSyncDate, synchDate);
+                            mapping.SetParam(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, synchDate);
                         }
-                        else if (DublettActionOneMatch == DublettActionsOneMatch.ADOPT_AND_SYNCH_FIRST_OBJECT)
+                        else if (DublettActionOneMatch == DublettActionsOneMatch.MAPPING_AND_SYNCH)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Es wurde genau 1 Datensatz gefunden. Ein neues Mapping wird angelegt und der Datensatz synchronisiert."));
                             // ADOPT_AND_SYNCH_FIRST_OBJECT links the two records and overwrites
@@ -1190,7 +1190,7 @@ namespace SF_OL_Processes
                             FoundTargetObject = foundObjects[0];
                             mapping = new VeltevikDataMapping() { ProcessId = ID, SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString(), TargetRecordId = foundObjects[0].IdColumns[0].Value.ToVeltevikString() };
                         }
-                        else if (DublettActionOneMatch == DublettActionsOneMatch.SAVE_AS_NEW)
+                        else if (DublettActionOneMatch == DublettActionsOneMatch.WRITE_NEW)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Es wurde genau 1 Datensatz gefunden. Es wird ein neues Mapping und ein neuer Datensatz angelegt."));
                             FoundTargetObject = new VeltevikObject(TargetSchemaObject.Name);
@@ -1201,37 +1201,37 @@ namespace SF_OL_Processes
                     }
                     else if (foundObjects.Count > 1)
                     {
-                        if (DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP_OBJECT || DublettActionMultipleMatches == DublettActionsMultipleMatches.SAVE_LAST)
+                        if (DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP || DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP_WITH_WARNING)
                         {
-                            if (DublettActionMultipleMatches == DublettActionsMultipleMatches.SAVE_LAST)
+                            if (DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP_WITH_WARNING)
                                 result.Messages.Add(new VeltevikMessageWarning(auditMessageSource + ": Es wurden " + foundObjects.Count + " Übereinstimmungen im Zielsystem gefunden und der Datensatz übersprungen."));
                             else
                                 result.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Es wurden " + foundObjects.Count + " Übereinstimmungen im Zielsystem gefunden und der Datensatz übersprungen."));
                             FoundTargetObject = null;
                             mapping = null;
                         }
-                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.ADOPT_FIRST_OBJECT)
+                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.MAPPING_ONLY_FIRST)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Es wurden " + foundObjects.Count + " Übereinstimmungen im Zielsystem gefunden und ein neues Mapping für den ersten Treffer angelegt."));
 
                             DateTime synchDate = DateTime.Now;
                             //die Mappingdaten sind hier quasi ungültig, weil der Datensatz nicht mit dem anderen verknüpft ist.
                             if (foundObjects[0].UpdatedDateColumn != null && foundObjects[0].UpdatedDateColumn.HasValue)
-                                synchDate = foundObjects[0].UpdatedDateColumn.Value;
+                                synchDate = (DateTime)foundObjects[0].UpdatedDateColumn.Value;
                             else
                                 result.Messages.Add(new VeltevikMessageWarning("Das Aktualisierungsdatum war leer. Es wird das aktuelle Systemdatum verwendet."));
 
                             FoundTargetObject = null;
                             mapping = new VeltevikDataMapping() { ProcessId = ID, SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString(), TargetRecordId = foundObjects[0].IdColumns[0].Value.ToVeltevikString() };
-                            mapping.SetParam(DefaultParamNames.LastSyncDate, synchDate);
+                            mapping.SetParam(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, synchDate);
                         }
-                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.ADOPT_AND_SYNCH_FIRST_OBJECT)
+                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.MAPPING_AND_SYNCH_FIRST)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Es wurden " + foundObjects.Count + " Übereinstimmungen im Zielsystem gefunden, ein neues Mapping für den ersten Treffer angelegt und der Datensatz synchronisiert."));
                             FoundTargetObject = foundObjects[0];
                             mapping = new VeltevikDataMapping() { ProcessId = ID, SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString(), TargetRecordId = FoundTargetObject.IdColumns[0].Value.ToVeltevikString() };
                         }
-                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.SAVE_AS_NEW)
+                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.WRITE_NEW)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Es wurden " + foundObjects.Count + " Übereinstimmungen im Zielsystem gefunden, ein neues Mapping und ein neuer Datensatz angelegt."));
                             FoundTargetObject = new VeltevikObject(TargetSchemaObject.Name);
@@ -1267,7 +1267,7 @@ namespace SF_OL_Processes
                         else
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(debugPrefix + ": Zieldatensatz mit der ID '" + mapping.TargetRecordId + "' wird nachgeladen."));
-                            List<VeltevikObject> targetObjects = Target.GetData(TargetSchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.Where, "Id = '" + mapping.TargetRecordId + "'") });
+                            List<VeltevikObject> targetObjects = Target.GetData(TargetSchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id = '" + mapping.TargetRecordId + "'") });
                             if (targetObjects.Count == 1)
                             {
                                 FoundTargetObject = targetObjects[0];
@@ -1345,13 +1345,13 @@ namespace SF_OL_Processes
                     {
                         whereClause = whereClause.AddOrWhereClause("Adresse eq '" + RepeatIds[i].ToString() + "'");
                     }
-                    VeltevikParam whereParam = new VeltevikParam(DefaultParamNames.Where, whereClause);
+                    VeltevikParam whereParam = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, whereClause);
                     allRecords.AddRange(
                         Source.GetData(SourceSchemaObject, new List<VeltevikParam> { whereParam })
                     );
                     // Each batch filter is stored on the action as Where1, Where2 and so on, so
                     // the queries of the run can be traced.
-                    Action.SetParam(DefaultParamNames.Where.ToString() + loop.ToString(), whereParam.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + loop.ToString(), whereParam.Value.ToString());
 
                     // The handled ids are removed from the end of the batch down, so the lower
                     // indexes are still valid when they are removed.
@@ -1400,11 +1400,11 @@ namespace SF_OL_Processes
                     {
                         whereClause = whereClause.AddOrWhereClause("Adresse eq '" + PlannedIds[i].ToString().ToEscapedSql() + "'");
                     }
-                    VeltevikParam whereParam = new VeltevikParam(DefaultParamNames.Where, whereClause);
+                    VeltevikParam whereParam = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, whereClause);
                     allRecords.AddRange(
                         Source.GetData(SourceSchemaObject, new List<VeltevikParam> { whereParam })
                     );
-                    Action.SetParam(DefaultParamNames.Where.ToString() + loop.ToString(), whereParam.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + loop.ToString(), whereParam.Value.ToString());
 
                     for (int i = countPerLoop - 1; i >= 0; i--)
                     {
@@ -1450,11 +1450,11 @@ namespace SF_OL_Processes
                     {
                         whereClause = whereClause.AddOrWhereClause("Adresse eq '" + FailedIds[i].ToString().ToEscapedSql() + "'");
                     }
-                    VeltevikParam whereParam = new VeltevikParam(DefaultParamNames.Where, whereClause);
+                    VeltevikParam whereParam = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, whereClause);
                     allRecords.AddRange(
                         Source.GetData(SourceSchemaObject, new List<VeltevikParam> { whereParam })
                     );
-                    Action.SetParam(DefaultParamNames.Where.ToString() + loop.ToString(), whereParam.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + loop.ToString(), whereParam.Value.ToString());
 
                     for (int i = countPerLoop - 1; i >= 0; i--)
                     {
@@ -1510,12 +1510,12 @@ namespace SF_OL_Processes
                     }
                     // Unlike the failed and planned loaders, this query is narrowed by the process
                     // WhereClause as well.
-                    VeltevikParam whereParam = new VeltevikParam(DefaultParamNames.Where, WhereClause.AddAndWhereClause(whereClause));
+                    VeltevikParam whereParam = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(whereClause));
                     
                     allRecords.AddRange(
                         Source.GetData(SourceSchemaObject, new List<VeltevikParam> { whereParam })
                     );
-                    Action.SetParam(DefaultParamNames.Where.ToString() + loop.ToString(), whereParam.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + loop.ToString(), whereParam.Value.ToString());
 
                     for (int i = countPerLoop - 1; i >= 0; i--)
                     {
@@ -1534,7 +1534,7 @@ namespace SF_OL_Processes
         /// <returns></returns>
         private List<VeltevikObject> LoadAdhocData()
         {
-            OnMessage(MessageLevels.INFO, "Lade Daten für AdHoc-Synchronisierung.");
+            OnMessage(MessageLevels.Feedback, "Lade Daten für AdHoc-Synchronisierung.");
             List<VeltevikObject> allRecords = new List<VeltevikObject>();
             VeltevikParam SID = Action.Params.Find(a => a.Name.ToLower() == "adressen");
             if (SID == null || string.IsNullOrEmpty(SID.Value.ToVeltevikString()))
@@ -1558,8 +1558,8 @@ namespace SF_OL_Processes
             else
                 myWhereClause = "Adresse eq '" + SID.Value.ToVeltevikString().ToEscapedSql() + "'";
 
-            List<VeltevikObject> tempRecord = Source.GetData(SourceSchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.Where, WhereClause.AddAndWhereClause(myWhereClause)) });
-            Action.SetParam(DefaultParamNames.Where, WhereClause.AddAndWhereClause(myWhereClause));
+            List<VeltevikObject> tempRecord = Source.GetData(SourceSchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(myWhereClause)) });
+            Action.SetParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(myWhereClause));
             // Exactly one record must match. Zero or several matches stop the manual run with an
             // error.
             if (tempRecord.Count == 1)
@@ -1579,11 +1579,11 @@ namespace SF_OL_Processes
         /// <returns></returns>
         private List<VeltevikObject> LoadAllData()
         {
-            OnMessage(MessageLevels.INFO, "Lade alle Datensätze für Komplett-Synchronisierung.");
+            OnMessage(MessageLevels.Feedback, "Lade alle Datensätze für Komplett-Synchronisierung.");
             List<VeltevikParam> loadAllParams = new List<VeltevikParam>();
-            loadAllParams.Add(new VeltevikParam(DefaultParamNames.Where, WhereClause));
+            loadAllParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause));
             // Sorting by the first id column gives a full load a stable order.
-            loadAllParams.Add(new VeltevikParam(DefaultParamNames.OrderBy, SourceSchemaObject.IdColumns[0].Name));
+            loadAllParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_ORDER, SourceSchemaObject.IdColumns[0].Name));
             Action.Params.AddRange(loadAllParams);
             return Source.GetData(SourceSchemaObject, loadAllParams);
         }
@@ -1595,11 +1595,11 @@ namespace SF_OL_Processes
         private List<VeltevikObject> LoadChangedData()
         {
             List<VeltevikObject> allRecords = new List<VeltevikObject>();
-            OnMessage(MessageLevels.INFO, "Lade geänderte Datensätze seit Version: " + LAST_SYNCH_VERSION_PROCESS);
+            OnMessage(MessageLevels.Feedback, "Lade geänderte Datensätze seit Version: " + LAST_SYNCH_VERSION_PROCESS);
             List<VeltevikParam> loadChangedParams = new List<VeltevikParam>();
-            loadChangedParams.Add(new VeltevikParam(DefaultParamNames.LastId, LAST_SYNCH_VERSION_PROCESS.Value));
+            loadChangedParams.Add(new VeltevikParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, LAST_SYNCH_VERSION_PROCESS.Value));
             if (!string.IsNullOrEmpty(WhereClause))
-                loadChangedParams.Add(new VeltevikParam(DefaultParamNames.Where, WhereClause));
+                loadChangedParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause));
             allRecords = Source.GetData(SourceSchemaObject, loadChangedParams);
             Action.Params.AddRange(loadChangedParams);
 
@@ -1612,7 +1612,7 @@ namespace SF_OL_Processes
                 // Addresses already found through their own version are not loaded a second time.
                 if (!allRecords.Exists(o => o.IdColumns[0].Value.ToVeltevikString() == KontoObject["Adresse"].Value.ToVeltevikString()))
                 {
-                    List<VeltevikObject> tempRecord = Source.GetData(SourceSchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.Where, WhereClause.AddAndWhereClause("Adresse eq '" + KontoObject["Adresse"].Value.ToVeltevikString().ToEscapedSql() + "'")) });
+                    List<VeltevikObject> tempRecord = Source.GetData(SourceSchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause("Adresse eq '" + KontoObject["Adresse"].Value.ToVeltevikString().ToEscapedSql() + "'")) });
                     if (tempRecord.Count == 1)
                     {
                         VeltevikObjectGroup KontoGroup = tempRecord[0].ObjectGroups.Find(o => o.Name.ToLower() == "kontokorrent");
@@ -1627,7 +1627,7 @@ namespace SF_OL_Processes
             {
                 if (!allRecords.Exists(o => o.IdColumns[0].Value.ToVeltevikString() == BelegartenKommunikationObject["Adresse"].Value.ToVeltevikString()))
                 {
-                    List<VeltevikObject> tempRecord = Source.GetData(SourceSchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.Where, WhereClause.AddAndWhereClause("Adresse eq '" + BelegartenKommunikationObject["Adresse"].Value.ToVeltevikString().ToEscapedSql() + "'")) });
+                    List<VeltevikObject> tempRecord = Source.GetData(SourceSchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause("Adresse eq '" + BelegartenKommunikationObject["Adresse"].Value.ToVeltevikString().ToEscapedSql() + "'")) });
                     if (tempRecord.Count == 1)
                     {
                         allRecords.Add(tempRecord[0]);
@@ -1635,9 +1635,9 @@ namespace SF_OL_Processes
                 }
             }
             if (allRecords.Count == 1)
-                OnMessage(MessageLevels.INFO, "Es wurde " + allRecords.Count + " Datensatz gefunden, der sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert hat.");
+                OnMessage(MessageLevels.Feedback, "Es wurde " + allRecords.Count + " Datensatz gefunden, der sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert hat.");
             else
-                OnMessage(MessageLevels.INFO, "Es wurden " + allRecords.Count + " Datensätze gefunden, die sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert haben.");
+                OnMessage(MessageLevels.Feedback, "Es wurden " + allRecords.Count + " Datensätze gefunden, die sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert haben.");
             return allRecords;
         }
 
@@ -1645,7 +1645,7 @@ namespace SF_OL_Processes
         {
             List<VeltevikObject> changedKontoObjects = new List<VeltevikObject>();
             List<VeltevikParam> loadChangedKonto = new List<VeltevikParam>();
-            loadChangedKonto.Add(new VeltevikParam(DefaultParamNames.LastId, LAST_SYNCH_VERSION_PROCESS.Value));
+            loadChangedKonto.Add(new VeltevikParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, LAST_SYNCH_VERSION_PROCESS.Value));
             VeltevikSchemaObjectGroup KontoGroup = SourceSchemaObject.ObjectGroups.Find(item => item.Name.ToLower() == "kontokorrent");
             // If the schema has no Kontokorrent group, this yields an empty list and adds nothing.
             if (KontoGroup != null)
@@ -1659,7 +1659,7 @@ namespace SF_OL_Processes
         {
             List<VeltevikObject> changedBelegartenKommunikationObjects = new List<VeltevikObject>();
             List<VeltevikParam> loadChangedBelegartenKommunikation = new List<VeltevikParam>();
-            loadChangedBelegartenKommunikation.Add(new VeltevikParam(DefaultParamNames.LastId, LAST_SYNCH_VERSION_PROCESS.Value));
+            loadChangedBelegartenKommunikation.Add(new VeltevikParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, LAST_SYNCH_VERSION_PROCESS.Value));
             VeltevikSchemaObjectGroup KontoGroup = SourceSchemaObject.ObjectGroups.Find(item => item.Name.ToLower() == "adressenbelegartenkommunikation");
             // If the schema has no AdressenBelegartenKommunikation group, this yields an empty
             // list and adds nothing.

@@ -57,7 +57,7 @@ namespace SF_OL_Processes
             List<VeltevikJobResult> Results = new List<VeltevikJobResult>();
             try
             {
-                OnProgress(ProcessStatusTypes.Initialize);
+                OnProgress(ProcessStatusTypes.STARTED);
                 Source.LogMethod = new VoidDelegate<MessageLevels, string, VeltevikObject>(OnMessage);
                 Source.GetCancellationPending = new ReturnValueDelegate<bool>(() => CancellationPending);
                 Target.LogMethod = new VoidDelegate<MessageLevels, string, VeltevikObject>(OnMessage);
@@ -73,7 +73,7 @@ namespace SF_OL_Processes
 
                 this._AllRecords.Clear();
 
-                OnMessage(MessageLevels.Info, "Synchronisierung wird gestartet.");
+                OnMessage(MessageLevels.Feedback, "Synchronisierung wird gestartet.");
                 OnMessage(MessageLevels.Debug, String.Concat("Prüfe Verbindung zu Sage 100."));
                 Exception ex = Source.Validate();
                 if (ex != null)
@@ -81,22 +81,22 @@ namespace SF_OL_Processes
                 if (this.CancellationPending)
                     throw new VeltevikOperationCanceledException();
                 // Repeat start types are rejected before any data is queried.
-                if (this.Action.StartType == ActionStartTypes.Repeat)
+                if (this.Action.StartType == ActionStartTypes.Rollback)
                     throw new Exception("Eine Wiederherstellung für Produkte wird nicht unterstützt.");
 
                 // The version is read before loading, and it is stored only after a run that
                 // qualifies (see FinishProcess). Changes made during the run therefore show up
                 // again next time and are not lost.
-                CURRENT_OL_VERSION = Source.GetParam<int>(DefaultParamNames.CurrentVersion);
+                CURRENT_OL_VERSION = Source.GetParam<int>(DefaultParamNames.SYS_CHANGE_VERSION);
                 OnMessage(MessageLevels.Debug, "Aktuelle Datensatz-Version lautet: " + CURRENT_OL_VERSION);
-                OnProgress(ProcessStatusTypes.DataQuery);
+                OnProgress(ProcessStatusTypes.GETDATA);
                 switch (this.Action.StartType)
                 {
                     case ActionStartTypes.AdHoc:
                         this._AllRecords = LoadAdhocData();
                         break;
-                    case ActionStartTypes.Polling:
-                    case ActionStartTypes.Schedule:
+                    case ActionStartTypes.Single:
+                    case ActionStartTypes.Scheduled:
                         // A full load is done when it is forced or when no earlier sync version
                         // exists. Otherwise only planned IDs and addresses changed since the last
                         // version are loaded.
@@ -110,15 +110,15 @@ namespace SF_OL_Processes
                             _AllRecords.AddRangeUnique(LoadChangedAddresses());
                         }
                         break;
-                    case ActionStartTypes.PostProcess:
-                    case ActionStartTypes.FaultRecovery:
-                        int ActionId = this.Action.GetParam<int>(DefaultParamNames.PreviousAction);
+                    case ActionStartTypes.Successor:
+                    case ActionStartTypes.FailRepeat:
+                        int ActionId = this.Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID);
                         if (ActionId <= 0)
                             throw new Exception("Es wurde keine Vorgänger-Aktion angegeben, deren FailedRecords nachgeholt werden sollen.");
                         VeltevikAction PreviousAction = VeltevikDatabaseWrapper.Instance.GetActionsById(ActionId);
                         if (PreviousAction == null)
                             throw new Exception("Die zu wiederholende Aktion mit der ID '" + ActionId + "' wurde nicht gefunden.");
-                        if (this.Action.StartType == ActionStartTypes.FaultRecovery)
+                        if (this.Action.StartType == ActionStartTypes.FailRepeat)
                             _AllRecords.AddRangeUnique(LoadFailedData(PreviousAction));
                         else
                             _AllRecords.AddRangeUnique(LoadSuccessfulData(PreviousAction));
@@ -137,17 +137,17 @@ namespace SF_OL_Processes
                     this.Action.PlannedRecordIds.AddRangeUnique(_AllRecords.Select(o => new VeltevikParam("Adressen", o.IdColumns[0].Value)).ToList());
                     this.Server.SAVE_Action(this.Action);
                     if (this.ProcessStatus.CountTotal > 1)
-                        OnMessage(MessageLevels.Info, "Es wurden " + this.ProcessStatus.CountTotal + " Datensätze gefunden.");
+                        OnMessage(MessageLevels.Feedback, "Es wurden " + this.ProcessStatus.CountTotal + " Datensätze gefunden.");
                     else
-                        OnMessage(MessageLevels.Info, "Es wurde " + this.ProcessStatus.CountTotal + " Datensatz gefunden.");
+                        OnMessage(MessageLevels.Feedback, "Es wurde " + this.ProcessStatus.CountTotal + " Datensatz gefunden.");
                     OnProgress();
                     if (this.CancellationPending)
                         throw new VeltevikOperationCanceledException();
                     if (this.ConversionSteps.Count > 0 || !String.IsNullOrEmpty(this.SecondWhereClause))
                     {
                         List<VeltevikSchemaColumn> NewColumnsFromConverters = new List<VeltevikSchemaColumn>();
-                        OnMessage(MessageLevels.Info, "Transformation wird durchgeführt.");
-                        this.OnProgress(ProcessStatusTypes.DataConversion);
+                        OnMessage(MessageLevels.Feedback, "Transformation wird durchgeführt.");
+                        this.OnProgress(ProcessStatusTypes.CONVERTDATA);
                         OnMessage(MessageLevels.Debug, "Transformationstabelle wird erstellt.");
                         DataTable SourceData = VeltevikUtils.CreateDataTableFromColumnList(SourceObject, VeltevikUtils.GetAllObjectColumns(this.SourceSchemaObject));
                         // Records are added to the DataTable from last to first, so DataTable row
@@ -213,7 +213,7 @@ namespace SF_OL_Processes
                         }
                         if (!String.IsNullOrEmpty(this.SecondWhereClause))
                         {
-                            OnMessage(MessageLevels.Info, "Zweiter Filter wird ausgeführt.");
+                            OnMessage(MessageLevels.Feedback, "Zweiter Filter wird ausgeführt.");
                             DataRow[] myRows = SourceData.Select(this.SecondWhereClause);
                             // Row i pairs with record Count-1-i, because the table was filled in
                             // reverse. With 4 rows, row 0 is record 3. The bound is re-read on
@@ -238,14 +238,14 @@ namespace SF_OL_Processes
                         SourceData.Clear();
                         SourceData.Dispose();
                         if (this.ProcessStatus.CountTotal == 0)
-                            OnMessage(MessageLevels.Info, "Es wurden keine aktualisierten Datensätze gefunden.");
+                            OnMessage(MessageLevels.Feedback, "Es wurden keine aktualisierten Datensätze gefunden.");
                     }
                     else
                         OnMessage(MessageLevels.Debug, "Es wurde keine Transformation festgelegt.");
                     if (this.CancellationPending)
                         throw new VeltevikOperationCanceledException();
 
-                    this.OnProgress(ProcessStatusTypes.DataImport);
+                    this.OnProgress(ProcessStatusTypes.SETDATA);
                     // The loop bound is ProcessStatus.CountTotal, not _AllRecords.Count, so the
                     // two are expected to agree after conversion and filtering.
                     for (int i = 0; i < ProcessStatus.CountTotal; i++)
@@ -260,18 +260,18 @@ namespace SF_OL_Processes
                     // objects submitted.
                     if (Target.SetData(null, TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam("COMMAND", "SAVE"), new VeltevikParam("CLIENTNUMBER", ClientNumber) }).Count == SubmittedObjects.Count)
                     {
-                        OnMessage(MessageLevels.Info, "Alle Datensätze wurde erfolgreich an Salesforce übertragen.");
+                        OnMessage(MessageLevels.Feedback, "Alle Datensätze wurde erfolgreich an Salesforce übertragen.");
                     }
                     else
                     {
                         OnMessage(MessageLevels.Error, "Es kam zu Fehlern bei der Übertragung an Salesforce. Prüfen Sie die Logfiles.");
-                        this.Action.Status = ActionStatus.Error;
+                        this.Action.Status = ActionStatus.Failed;
                     }
                     OnMessage(MessageLevels.Debug, "Schreibvorgang ist abgeschlossen.");
                 }
                 else
                 {
-                    OnMessage(MessageLevels.Info, "Es wurden keine aktualisierten Datensätze gefunden.");
+                    OnMessage(MessageLevels.Feedback, "Es wurden keine aktualisierten Datensätze gefunden.");
                 }
             }
             catch (VeltevikOperationCanceledException)
@@ -281,7 +281,7 @@ namespace SF_OL_Processes
             catch (Exception ex)
             {
                 OnError(ex, null);
-                this.Action.Status = ActionStatus.Error;
+                this.Action.Status = ActionStatus.Failed;
             }
             // This runs after both success and failure, so the result lists and follow-up actions
             // are always written. Results may also hold conversion failures that have TaskNumber
@@ -306,7 +306,7 @@ namespace SF_OL_Processes
             Result.SourceObject = SourceObject;
             string feedBackPre = String.Format("Adresse {0}", SourceObject.IdColumns[0].Value);
             string errorPre = String.Format("ProcessObject => Adresse {0}", SourceObject.IdColumns[0].Value);
-            int? CurrentVersion = SourceObject.GetParam<int?>(DefaultParamNames.Version);
+            int? CurrentVersion = SourceObject.GetParam<int?>(DefaultParamNames.SYS_CHANGE_VERSION);
 
             _CurrentRecords.Add(SourceObject);
             this.OnProgress();
@@ -388,10 +388,10 @@ namespace SF_OL_Processes
 
                 // Any message at Warn level or more severe, meaning a lower level value, turns the
                 // result into a warning.
-                if (Result.Messages.Count(m => m.Level <= MessageLevels.Warn) > 0)
-                    Result.Result = VeltevikJobResultTypes.Warning;
+                if (Result.Messages.Count(m => m.Level <= MessageLevels.Warning) > 0)
+                    Result.Result = VeltevikJobResultTypes.Warnings;
                 else
-                    Result.Result = VeltevikJobResultTypes.Successful;
+                    Result.Result = VeltevikJobResultTypes.Success;
 
                 if (myException != null)
                     throw myException;
@@ -408,7 +408,7 @@ namespace SF_OL_Processes
             }
             catch (VeltevikOperationCanceledException)
             {
-                Result.Result = VeltevikJobResultTypes.Aborted;
+                Result.Result = VeltevikJobResultTypes.Cancelled;
                 this._FailedRecords.Add(SourceObject);
                 Result.Messages.Add(new VeltevikMessageDebugInfo(feedBackPre + " wurde wegen Abbruch durch Benutzer nicht synchronisiert."));
             }
@@ -454,11 +454,11 @@ namespace SF_OL_Processes
         /// </summary>
         private void FinishProcess(List<VeltevikJobResult> results)
         {
-            this.Action.SuccessfullRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Successful).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList());
-            this.Action.WarnedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Warning).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList());
+            this.Action.SuccessfullRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Success).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList());
+            this.Action.WarnedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Warnings).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList());
             this.Action.SkippedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Skipped).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList());
             // Aborted records are counted as failed so a fault-recovery run will load them again.
-            this.Action.FailedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Aborted | r.Result == VeltevikJobResultTypes.Failed).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList());
+            this.Action.FailedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Cancelled | r.Result == VeltevikJobResultTypes.Failed).Select(r => new VeltevikParam("Adressen", r.SourceObject.IdColumns[0].Value)).ToList());
             this.Action.RepeatRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Repeat).Select(r =>
             {
                 // If the address was already in the repeat list, its existing name is passed on,
@@ -479,95 +479,95 @@ namespace SF_OL_Processes
             if (this.Action.Status == ActionStatus.Canceled)
             {
                 OnError(new Exception("Abbruch durch Benutzer"), null);
-                OnProgress(ProcessStatusTypes.DataFinish);
+                OnProgress(ProcessStatusTypes.FAILED);
             }
-            else if (this.Action.Status == ActionStatus.Error | this.Action.FailedRecordIds.Count > 0)
+            else if (this.Action.Status == ActionStatus.Failed | this.Action.FailedRecordIds.Count > 0)
             {
-                this.Action.Status = ActionStatus.Error;
-                OnProgress(ProcessStatusTypes.DataFinish);
+                this.Action.Status = ActionStatus.Failed;
+                OnProgress(ProcessStatusTypes.FAILED);
                 // Error with no failed records means a global error. No fault-tolerant repeat is
                 // planned for it, and the version is not moved forward.
                 if (this.Action.FailedRecordIds.Count <= 0)
                 {
-                    OnMessage(MessageLevels.Info, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.");
+                    OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.");
                     NoRepeatWithFaultTolerance = true;
                 }
                 else
-                    OnMessage(MessageLevels.Info, "Die Synchronisierung wurde mit " + this.Action.FailedRecordIds.Count + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + this.ErrorAction + "' angewendet.");
+                    OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit " + this.Action.FailedRecordIds.Count + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + this.ErrorAction + "' angewendet.");
             }
             else if (this.Action.WarnedRecordIds.Count > 0)
             {
-                this.Action.Status = ActionStatus.Successful;
-                OnMessage(MessageLevels.Info, "Die Synchronisierung wurde mit " + this.Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.");
-                OnProgress(ProcessStatusTypes.DataFinishWarning);
+                this.Action.Status = ActionStatus.Complete;
+                OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit " + this.Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.");
+                OnProgress(ProcessStatusTypes.DONE);
             }
             else if (this.Action.RepeatRecordIds.Count > 0)
             {
-                this.Action.Status = ActionStatus.Successful;
+                this.Action.Status = ActionStatus.Complete;
                 if (this.Action.RepeatRecordIds.Count == 1)
-                    OnMessage(MessageLevels.Info, "Die Synchronisierung wurde abgeschlossen. " + this.Action.RepeatRecordIds.Count + " Umsatzdaten wurde nicht übertragen und wird mit dem nächsten geplanten Lauf wiederholt.");
+                    OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde abgeschlossen. " + this.Action.RepeatRecordIds.Count + " Umsatzdaten wurde nicht übertragen und wird mit dem nächsten geplanten Lauf wiederholt.");
                 else
-                    OnMessage(MessageLevels.Info, "Die Synchronisierung wurde abgeschlossen. " + this.Action.RepeatRecordIds.Count + " Umsatzdaten wurden nicht übertragen und werden mit dem nächsten geplanten Lauf wiederholt.");
-                OnProgress(ProcessStatusTypes.DataFinishWarning);
+                    OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde abgeschlossen. " + this.Action.RepeatRecordIds.Count + " Umsatzdaten wurden nicht übertragen und werden mit dem nächsten geplanten Lauf wiederholt.");
+                OnProgress(ProcessStatusTypes.DONE);
             }
             else
             {
-                this.Action.Status = ActionStatus.Successful;
-                OnMessage(MessageLevels.Info, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
-                OnProgress(ProcessStatusTypes.DataFinishWarning);
+                this.Action.Status = ActionStatus.Complete;
+                OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
+                OnProgress(ProcessStatusTypes.DONE);
             }
             this.Action.ProcessStatus = this.ProcessStatus;
             this.Server.SAVE_Action(this.Action);
             // The version is only moved forward after success, or when an error method with
             // post-processing is set. Scheduled and polling runs then start from here next time.
-            if (this.Action.Status == ActionStatus.Successful || this.ErrorAction != ErrorActions.NoPostprocess)
+            if (this.Action.Status == ActionStatus.Complete || this.ErrorAction != ErrorActions.REPEAT_ALL)
             {
                 if (!NoRepeatWithFaultTolerance)
                 {
-                    if (this.Action.StartType == ActionStartTypes.Polling || this.Action.StartType == ActionStartTypes.Schedule)
+                    if (this.Action.StartType == ActionStartTypes.Single || this.Action.StartType == ActionStartTypes.Scheduled)
                     {
-                        this.SetParam<int>(DefaultParamNames.CurrentVersion, CURRENT_OL_VERSION);
+                        this.SetParam<int>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, CURRENT_OL_VERSION);
                         Server.SAVE_ProcessParams(this);
                     }
                 }
             }
             if (NoRepeatWithFaultTolerance)
-                ErrorAction = ErrorActions.NoPostprocess;
+                ErrorAction = ErrorActions.REPEAT_ALL;
 
             VeltevikAction NextOwnAction = FindOrCreateNextOwnAction();
             // The next own action gets a link to this one only when there are repeat records, so
             // it can load them.
             if (NextOwnAction != null && this.Action.RepeatRecordIds.Count > 0)
-                NextOwnAction.SetParam<int>(DefaultParamNames.PreviousAction.ToString(), this.Action.ID);
+                NextOwnAction.SetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), this.Action.ID);
 
-            if (this.Action.Status == ActionStatus.Error)
+            if (this.Action.Status == ActionStatus.Failed)
             {
                 switch (ErrorAction)
                 {
-                    case ErrorActions.RepeatOnce:
+                    case ErrorActions.REPEAT_DIFFERENCES:
                         VeltevikAction NextErrorAction = FindOrCreateNextErrorAction(false);
                         if (NextErrorAction != null)
                         {
-                            NextErrorAction.SetParam(DefaultParamNames.PreviousAction, this.Action.ID);
+                            NextErrorAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, this.Action.ID);
                             Server.SAVE_Action(NextErrorAction);
                         }
                         break;
-                    case ErrorActions.RepeatPeriod:
+                    case ErrorActions.QUERY_NEXT:
                         // With RepeatPeriod, failed IDs are carried into the next scheduled run as
                         // planned IDs. An error action is only created when no such run exists.
                         if (NextOwnAction != null)
                             NextOwnAction.PlannedRecordIds.AddRangeUnique(this.Action.FailedRecordIds);
                         else
                         {
-                            OnMessage(MessageLevels.Warn, "Laut Ausführungsplan gibt es keine nächste Ausführungszeit, an die die fehlerhaften Datensätze übergeben werden können.");
+                            OnMessage(MessageLevels.Warning, "Laut Ausführungsplan gibt es keine nächste Ausführungszeit, an die die fehlerhaften Datensätze übergeben werden können.");
                             VeltevikAction NextPeriodErrorAction = FindOrCreateNextErrorAction(true);
                             if (NextPeriodErrorAction != null)
                             {
-                                NextPeriodErrorAction.SetParam(DefaultParamNames.PreviousAction, this.Action.ID);
+                                NextPeriodErrorAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, this.Action.ID);
                                 Server.SAVE_Action(NextPeriodErrorAction);
                             }
                             else
-                                OnMessage(MessageLevels.Info, "Die Aktion für die Fehlerwiederholung war NULL.");
+                                OnMessage(MessageLevels.Feedback, "Die Aktion für die Fehlerwiederholung war NULL.");
                         }
                         break;
                 }
@@ -576,11 +576,11 @@ namespace SF_OL_Processes
             {
                 Server.SAVE_Action(NextOwnAction);
             }
-            if (this.Action.Status != ActionStatus.Error || this.ErrorAction != ErrorActions.NoPostprocess)
+            if (this.Action.Status != ActionStatus.Failed || this.ErrorAction != ErrorActions.REPEAT_ALL)
             {
                 // When PostProcessOnlyOnAdhoc is set, follow-up processes only start from ad-hoc
                 // runs or post-process runs.
-                if (!this.PostProcessOnlyOnAdhoc || this.Action.StartType == ActionStartTypes.AdHoc || this.Action.StartType == ActionStartTypes.PostProcess)
+                if (!this.PostProcessOnlyOnAdhoc || this.Action.StartType == ActionStartTypes.AdHoc || this.Action.StartType == ActionStartTypes.Successor)
                     if ((PostProcess != null))
                     {
                         ProcessBase NextProcess = VeltevikDatabaseWrapper.Instance.GetProcessById(PostProcess.ID);
@@ -588,9 +588,9 @@ namespace SF_OL_Processes
                         {
                             VeltevikAction NextAction = new VeltevikAction();
                             NextAction.ProcessId = NextProcess.ID;
-                            NextAction.StartType = ActionStartTypes.PostProcess;
-                            NextAction.SetParam<ActionStartTypes>(DefaultParamNames.Source.ToString(), this.Action.StartType);
-                            NextAction.SetParam<int>(DefaultParamNames.PreviousAction.ToString(), this.Action.ID);
+                            NextAction.StartType = ActionStartTypes.Successor;
+                            NextAction.SetParam<ActionStartTypes>(DefaultParamNames.PREVIOUS_STARTTYPE.ToString(), this.Action.StartType);
+                            NextAction.SetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), this.Action.ID);
                             NextAction.ExecuteDate = DateTime.Now.AddMinutes(1);
                             // This checks the next process's constraint but copies this process's
                             // ServerGuid.
@@ -632,9 +632,9 @@ namespace SF_OL_Processes
                         myWhereClause = myWhereClause.AddOrWhereClause("Adresse eq '" + PlannedIds[j] + "'");
                     }
 
-                    VeltevikParam Filter = new VeltevikParam(DefaultParamNames.WhereClause, myWhereClause);
+                    VeltevikParam Filter = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, myWhereClause);
                     List.AddRange(this.Source.GetData(this.SourceSchemaObject, new List<VeltevikParam>() { Filter }));
-                    this.Action.SetParam(DefaultParamNames.WhereClause + i2.ToString(), Filter.Value.ToString());
+                    this.Action.SetParam(DefaultParamNames.GETDATA_WHERE + i2.ToString(), Filter.Value.ToString());
                     // The first i entries are removed from the end down, so the indexes stay
                     // valid.
                     for (int j = i - 1; j >= 0; j--)
@@ -672,9 +672,9 @@ namespace SF_OL_Processes
                         myWhereClause = myWhereClause.AddOrWhereClause("Adresse eq '" + FailedIds[j] + "'");
                     }
 
-                    VeltevikParam Filter = new VeltevikParam(DefaultParamNames.WhereClause, myWhereClause);
+                    VeltevikParam Filter = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, myWhereClause);
                     List.AddRange(this.Source.GetData(this.SourceSchemaObject, new List<VeltevikParam>() { Filter }));
-                    this.Action.SetParam(DefaultParamNames.WhereClause + i2.ToString(), Filter.Value.ToString());
+                    this.Action.SetParam(DefaultParamNames.GETDATA_WHERE + i2.ToString(), Filter.Value.ToString());
                     for (int j = i - 1; j >= 0; j--)
                     {
                         FailedIds.RemoveAt(j);
@@ -718,9 +718,9 @@ namespace SF_OL_Processes
 
                     // Unlike failed and planned reloads, post-process reloads also apply the
                     // process's own WhereClause.
-                    VeltevikParam Filter = new VeltevikParam(DefaultParamNames.WhereClause, this.WhereClause.AddAndWhereClause(myWhereClause));
+                    VeltevikParam Filter = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, this.WhereClause.AddAndWhereClause(myWhereClause));
                     List.AddRange(this.Source.GetData(this.SourceSchemaObject, new List<VeltevikParam>() { Filter }));
-                    this.Action.SetParam(DefaultParamNames.WhereClause + i2.ToString(), Filter.Value.ToString());
+                    this.Action.SetParam(DefaultParamNames.GETDATA_WHERE + i2.ToString(), Filter.Value.ToString());
                     for (int j = i - 1; j >= 0; j--)
                     {
                         SuccessfulIds.RemoveAt(j);
@@ -732,7 +732,7 @@ namespace SF_OL_Processes
 
         private List<VeltevikObject> LoadAdhocData()
         {
-            OnMessage(MessageLevels.Info, "Lade Daten für AdHoc-Synchronisierung.");
+            OnMessage(MessageLevels.Feedback, "Lade Daten für AdHoc-Synchronisierung.");
             List<VeltevikObject> List = new List<VeltevikObject>();
             VeltevikParam ActionRecordId = Action.Params.Find(a => a.Name.ToLower() == "adressen");
             if (ActionRecordId == null || String.IsNullOrEmpty(ActionRecordId.Value.ToVeltevikString()))
@@ -749,8 +749,8 @@ namespace SF_OL_Processes
             }
             else
                 myWhereClause = "Adresse eq '" + ActionRecordId.Value.ToVeltevikString() + "'";
-            List<VeltevikObject> Result = this.Source.GetData(this.SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, this.WhereClause.AddAndWhereClause(myWhereClause)) });
-            this.Action.SetParam(DefaultParamNames.WhereClause, this.WhereClause.AddAndWhereClause(myWhereClause));
+            List<VeltevikObject> Result = this.Source.GetData(this.SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, this.WhereClause.AddAndWhereClause(myWhereClause)) });
+            this.Action.SetParam(DefaultParamNames.GETDATA_WHERE, this.WhereClause.AddAndWhereClause(myWhereClause));
             // Exactly one match is required. Both zero and several matches raise the same "not
             // found" error.
             if (Result.Count == 1)
@@ -762,9 +762,9 @@ namespace SF_OL_Processes
 
         private List<VeltevikObject> LoadAllData()
         {
-            OnMessage(MessageLevels.Info, "Lade alle Datensätze für Komplett-Synchronisierung.");
+            OnMessage(MessageLevels.Feedback, "Lade alle Datensätze für Komplett-Synchronisierung.");
             var Filter = new List<VeltevikParam>();
-            Filter.Add(new VeltevikParam(DefaultParamNames.WhereClause, this.WhereClause));
+            Filter.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, this.WhereClause));
             Action.Params.AddRange(Filter);
             return this.Source.GetData(this.SourceSchemaObject, Filter);
         }
@@ -777,17 +777,17 @@ namespace SF_OL_Processes
         private List<VeltevikObject> LoadChangedAddresses()
         {
             List<VeltevikObject> List = new List<VeltevikObject>();
-            OnMessage(MessageLevels.Info, "Lade geänderte Datensätze seit Version: " + LAST_SYNCH_VERSION_PROCESS);
+            OnMessage(MessageLevels.Feedback, "Lade geänderte Datensätze seit Version: " + LAST_SYNCH_VERSION_PROCESS);
             var Filter = new List<VeltevikParam>();
-            Filter.Add(new VeltevikParam(DefaultParamNames.CurrentVersion, LAST_SYNCH_VERSION_PROCESS.Value));
+            Filter.Add(new VeltevikParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, LAST_SYNCH_VERSION_PROCESS.Value));
             if (!String.IsNullOrEmpty(this.WhereClause))
-                Filter.Add(new VeltevikParam(DefaultParamNames.WhereClause, this.WhereClause));
+                Filter.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, this.WhereClause));
             List = this.Source.GetData(this.SourceSchemaObject, Filter);
             Action.Params.AddRange(Filter);
             if (List.Count == 1)
-                OnMessage(MessageLevels.Info, "Es wurde " + List.Count + " Datensatz gefunden, der sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert hat.");
+                OnMessage(MessageLevels.Feedback, "Es wurde " + List.Count + " Datensatz gefunden, der sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert hat.");
             else
-                OnMessage(MessageLevels.Info, "Es wurden " + List.Count + " Datensätze gefunden, die sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert haben.");
+                OnMessage(MessageLevels.Feedback, "Es wurden " + List.Count + " Datensätze gefunden, die sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert haben.");
             List<VeltevikObject> ChangedKontokorrents = LoadChangedKontokorrents();
             SortedList<int, VeltevikObject> ManualLoadedAddresses = new SortedList<int, VeltevikObject>();
             foreach (VeltevikObject Kontokorrent in ChangedKontokorrents)
@@ -802,10 +802,10 @@ namespace SF_OL_Processes
 
                 KontoAdresseId = (int)MyAddresseColumn.Value;
 
-                if (Kontokorrent.GetParam<int>(DefaultParamNames.Version) == 0)
+                if (Kontokorrent.GetParam<int>(DefaultParamNames.SYS_CHANGE_VERSION) == 0)
                     throw new Exception("In den Kontokorrenten wird keine Versionnummer zurückgeliefert.");
                 else
-                    Kontokorrent.GetParam<int>(DefaultParamNames.Version);
+                    Kontokorrent.GetParam<int>(DefaultParamNames.SYS_CHANGE_VERSION);
 
                 VeltevikObject MyAdresse = null;
 
@@ -816,8 +816,8 @@ namespace SF_OL_Processes
                 // is higher.
                 if (MyAdresse != null)
                 {
-                    if (Kontokorrent.GetParam<int>(DefaultParamNames.Version) > MyAdresse.GetParam<int>(DefaultParamNames.Version))
-                        MyAdresse.SetParam<int>(DefaultParamNames.Version, Kontokorrent.GetParam<int>(DefaultParamNames.Version));
+                    if (Kontokorrent.GetParam<int>(DefaultParamNames.SYS_CHANGE_VERSION) > MyAdresse.GetParam<int>(DefaultParamNames.SYS_CHANGE_VERSION))
+                        MyAdresse.SetParam<int>(DefaultParamNames.SYS_CHANGE_VERSION, Kontokorrent.GetParam<int>(DefaultParamNames.SYS_CHANGE_VERSION));
                 }
                 else
                 {
@@ -832,7 +832,7 @@ namespace SF_OL_Processes
                         String myIdFilter = "Adresse eq " + "'" + KontoAdresseId + "'";
                         myIdFilter = myIdFilter.AddAndWhereClause(this.WhereClause);
                         OnMessage(MessageLevels.Debug, "Suche Adresse des geänderten Kontokorrentes mit folgender WhereClause: '" + myIdFilter + "'");
-                        List<VeltevikObject> AddressObjects = this.Source.GetData(this.SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, myIdFilter) });
+                        List<VeltevikObject> AddressObjects = this.Source.GetData(this.SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, myIdFilter) });
                         int AddressCount = AddressObjects.Count;
                         // An address that the process WhereClause filters out is silently ignored.
                         if (AddressCount == 0)
@@ -853,7 +853,7 @@ namespace SF_OL_Processes
                         if (AdresseKontokorrent.IdColumns[0].Value.ToVeltevikString().ToLower() == Kontokorrent.IdColumns[0].Value.ToVeltevikString().ToLower())
                         {
                             OnMessage(MessageLevels.Debug, "Die Adresse '" + KontoAdresseId + "' wude als geändert identifiziert, da sich das dazugehörige Kontokorrent '" + Kontokorrent.IdColumns[0].Value + "' geändert hat.");
-                            MyAdresse.SetParam<int>(DefaultParamNames.Version, Kontokorrent.GetParam<int>(DefaultParamNames.Version));
+                            MyAdresse.SetParam<int>(DefaultParamNames.SYS_CHANGE_VERSION, Kontokorrent.GetParam<int>(DefaultParamNames.SYS_CHANGE_VERSION));
                             // The address is added to List, but the lookup above only searches the
                             // cache, so it can be added again for another of its Kontokorrents.
                             List.Add(MyAdresse);
@@ -874,7 +874,7 @@ namespace SF_OL_Processes
             List<VeltevikObject> List = new List<VeltevikObject>();
 
             var Filter = new List<VeltevikParam>();
-            Filter.Add(new VeltevikParam(DefaultParamNames.CurrentVersion, LAST_SYNCH_VERSION_PROCESS.Value));
+            Filter.Add(new VeltevikParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, LAST_SYNCH_VERSION_PROCESS.Value));
 
             VeltevikSchemaObjectGroup SourceKontokorrentGroup = SourceSchemaObject.ObjectGroups.Find(item => item.Name.ToLower() == "kontokorrent");
             if (SourceKontokorrentGroup != null)
@@ -882,7 +882,7 @@ namespace SF_OL_Processes
                 List = this.Source.GetData(SourceKontokorrentGroup.SchemaObject, Filter);
             }
             else
-                OnMessage(MessageLevels.Warn, "Die Beschreibung Ihrer Daten enthielt keine Definition für Kontokorrente. Adressen werden hier deshalb nicht als geändert erkannt, wenn sich ausschließlich deren Kontokorrent geändert hat.");
+                OnMessage(MessageLevels.Warning, "Die Beschreibung Ihrer Daten enthielt keine Definition für Kontokorrente. Adressen werden hier deshalb nicht als geändert erkannt, wenn sich ausschließlich deren Kontokorrent geändert hat.");
 
             return List;
         }

@@ -46,8 +46,8 @@ namespace SF_OL_Processes
             base.TargetObject = "contact";
             base.DialogInfo = "Kontrollieren Sie die Datenqualität der Felder Ansprechpartner, Anrede, Vorname und Nachname.\r\n" +
 "Die Standardvorlagen verwenden die Einzelfelder als Quelle. Falls nur das Feld Ansprechpartner gepflegt ist, kann es zu Datenverlust kommen.";
-            base.SourceType = ConnectionTypes.CRMSage100;
-            base.TargetType = ConnectionTypes.CRMSaleForce;            
+            base.SourceType = ConnectionTypes.OL;
+            base.TargetType = ConnectionTypes.SF;            
         }
 
 
@@ -63,7 +63,7 @@ namespace SF_OL_Processes
                 //Sicherstellen, dass der Prozess in Wartestatus bleibt
                 //Damit wird gewährleistet, dass VBS-Prozesse nicht automatisch auf fertigstellen
                 //gestellt werden
-                OnProgress(ProcessStatusTypes.StatusWait);
+                OnProgress(ProcessStatusTypes.STARTED);
                 
                 #region Prozesssteuerung
                 //Prozesssteuerung//////////////////////////////////////////////////////////                
@@ -97,7 +97,7 @@ namespace SF_OL_Processes
                 //End Fehlerprüfung Properties ================================
 
                 _AllRecords.Clear();
-                OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Synchronisierung wird gestartet.", null);
+                OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Synchronisierung wird gestartet.", null);
                                 
                 //Verbindung zum Quellsystem prüfen
                 OnMessage(VELTEVIK.Types.Const.MessageLevels.Debug, "Prüfe Verbindung zu Sage 100.", null);
@@ -109,16 +109,16 @@ namespace SF_OL_Processes
                 {
                     // A rollback start needs the id of the stored record to restore. Without one,
                     // the rollback ends with no result.
-                    int i_UndoActionId = Action.GetParam<int>(DefaultParamNames.ActionIdForRollback, 0);
+                    int i_UndoActionId = Action.GetParam<int>(DefaultParamNames.ROLLBACK_INTDATA_ID, 0);
                     if (i_UndoActionId > 0)
                     {
-                        OnProgress(VELTEVIK.Types.ProcessStatusTypes.StatusRun);
+                        OnProgress(VELTEVIK.Types.ProcessStatusTypes.GETDATA);
                         List<VeltevikIntData> dataList = VeltevikDatabaseWrapper.Instance.GetIntData("data_id = " + i_UndoActionId.ToString());
                         // The record is restored only when exactly one stored entry matches the
                         // id.
                         if (dataList.Count == 1)
                         {
-                            OnProgress(VELTEVIK.Types.ProcessStatusTypes.StatusSend);
+                            OnProgress(VELTEVIK.Types.ProcessStatusTypes.SETDATA);
                             results.Add(RollBackObject(dataList[0]));                            
                         }
                     }
@@ -128,23 +128,23 @@ namespace SF_OL_Processes
                 }
                 //End Aktion Rollback ===============================================================
                 //Prozess VBS-Datensatzversion aus VBS Datensatz holen
-                CURRENT_OL_VERSION = this.Source.GetParam<int>(DefaultParamNames.Version, 0);
+                CURRENT_OL_VERSION = this.Source.GetParam<int>(DefaultParamNames.SYS_CHANGE_VERSION, 0);
                 OnMessage(VELTEVIK.Types.Const.MessageLevels.Debug, "Aktuelle Datensatz-Version lautet: " + CURRENT_OL_VERSION, null);
-                OnProgress(VELTEVIK.Types.ProcessStatusTypes.StatusRun);
+                OnProgress(VELTEVIK.Types.ProcessStatusTypes.GETDATA);
                 
                 switch (this.Action.StartType)
                 {
                     case ActionStartTypes.AdHoc:
                         _AllRecords = LoadAdhocData();
                         break;
-                    case ActionStartTypes.Planned:
-                    case ActionStartTypes.Repeat:
+                    case ActionStartTypes.Scheduled:
+                    case ActionStartTypes.Single:
                         // Delta loading needs a last synchronised version and no forced full run.
                         // Otherwise every record is loaded through LoadAllData.
                         if (!this.ForceNextRunInitial && !this.ForceQueryAll && LAST_SYNCH_VERSION_PROCESS != null)
                         {
                             // Laden, wenn eine vorherige Aktion angegeben wurde
-                            i_TaskNumber = Action.GetParam<int>(DefaultParamNames.PreviousActionId, 0);
+                            i_TaskNumber = Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
                             if (i_TaskNumber > 0)
                             {
                                 PreviousAction = VeltevikDatabaseWrapper.Instance.GetActionsById(i_TaskNumber);
@@ -168,10 +168,10 @@ namespace SF_OL_Processes
                             _AllRecords.AddRangeUnique(LoadAllData());
                         }
                         break;
-                    case ActionStartTypes.PostProcess:
-                    case ActionStartTypes.Failed:
+                    case ActionStartTypes.Successor:
+                    case ActionStartTypes.FailRepeat:
                         // Laden von Aktion (Wiederholung)
-                        i_TaskNumber = Action.GetParam<int>(DefaultParamNames.PreviousActionId, 0);
+                        i_TaskNumber = Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
                         
                         // Follow-up and failed runs work only from a predecessor action, so a
                         // missing or unknown id stops the run before anything is loaded.
@@ -188,7 +188,7 @@ namespace SF_OL_Processes
 
                         // A Failed start reruns the failed ids of the predecessor. A PostProcess
                         // start reruns its successful and warned ids.
-                        if(this.Action.StartType == ActionStartTypes.Failed)
+                        if(this.Action.StartType == ActionStartTypes.FailRepeat)
                         {
                             _AllRecords.AddRangeUnique(LoadFailedData(PreviousAction));
                         }
@@ -216,11 +216,11 @@ namespace SF_OL_Processes
 
                     if (this.ProcessStatus.CountTotal > 1)
                     {
-                        OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Es wurden " + ProcessStatus.CountTotal + " Datensätze gefunden.", null);
+                        OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Es wurden " + ProcessStatus.CountTotal + " Datensätze gefunden.", null);
                     }//if ProcessStatus.CountTotal > 1
                     else
                     {
-                        OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Es wurde " + ProcessStatus.CountTotal + " Datensatz gefunden.", null);
+                        OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Es wurde " + ProcessStatus.CountTotal + " Datensatz gefunden.", null);
                     }//else => if ProcessStatus.CountTotal > 1
                     
                     //ProgressReport
@@ -231,10 +231,10 @@ namespace SF_OL_Processes
                     if (this.ConversionSteps.Count > 0 || !String.IsNullOrEmpty(SecondWhereClause))
                     {
                         List<VeltevikSchemaColumn> newColumns = new List<VeltevikSchemaColumn>();
-                        OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Transformation wird durchgeführt.", null);
+                        OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Transformation wird durchgeführt.", null);
 
                         //ProgressReport
-                        OnProgress(VELTEVIK.Types.ProcessStatusTypes.StatusTransform);
+                        OnProgress(VELTEVIK.Types.ProcessStatusTypes.CONVERTDATA);
 
                         OnMessage(VELTEVIK.Types.Const.MessageLevels.Debug, "Transformationstabelle wird erstellt.", null);
                         System.Data.DataTable SourceData = VeltevikUtils.CreateDataTableFromColumnList(SourceObject, VeltevikUtils.GetAllObjectColumns(SourceSchemaObject));
@@ -319,7 +319,7 @@ namespace SF_OL_Processes
                         //Second Filter
                         if (!String.IsNullOrEmpty(SecondWhereClause))
                         {
-                            OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Zweiter Filter wird ausgeführt.", null);
+                            OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Zweiter Filter wird ausgeführt.", null);
                             // Select returns the rows that pass the second filter. Every row not
                             // in that set is removed from the run below.
                             System.Data.DataRow[] filteredDataRow = SourceData.Select(SecondWhereClause);
@@ -349,7 +349,7 @@ namespace SF_OL_Processes
                         // before the send loop.
                         SourceData.Clear();
                         SourceData.Dispose();
-                        if (ProcessStatus.CountTotal == 0) { OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Es wurden keine aktualisierten Datensätze gefunden.", null); }
+                        if (ProcessStatus.CountTotal == 0) { OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Es wurden keine aktualisierten Datensätze gefunden.", null); }
                     }
                     else
                     {
@@ -357,7 +357,7 @@ namespace SF_OL_Processes
                     }
                     //ProgressReport
 					if (CancellationPending) { throw new VeltevikOperationCanceledException(); }
-                    OnProgress(VELTEVIK.Types.ProcessStatusTypes.StatusSend);
+                    OnProgress(VELTEVIK.Types.ProcessStatusTypes.SETDATA);
                     
                     // The index passed to the start object is the position in the filtered list
                     // and becomes the result's TaskNumber.
@@ -373,21 +373,21 @@ namespace SF_OL_Processes
                 }// if (this.ProcessStatus.CountTotal > 0)
                 else
                 {
-                    OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Es wurden keine aktualisierten Datensätze gefunden.", null);
+                    OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Es wurden keine aktualisierten Datensätze gefunden.", null);
                 }
             }//Try(Source)
             catch(VeltevikOperationCanceledException)
             {
-                Action.Status = ActionStatus.Cancel;
+                Action.Status = ActionStatus.Canceled;
             }//On VeltevikOperationCanceledException 
             catch(VeltevikOperationRollbackException)
             {
-                Action.Status = ActionStatus.Finished;
+                Action.Status = ActionStatus.Complete;
             }//On VeltevikOperationRollbackException 
             catch(Exception fatal)
             {
                 OnError(fatal, null);
-                Action.Status = ActionStatus.Error;
+                Action.Status = ActionStatus.Failed;
             }
             // Nachbereitung, Plaubilitätsprüfung, ...
             if (Action.StartType == ActionStartTypes.Rollback)
@@ -415,7 +415,7 @@ namespace SF_OL_Processes
             VeltevikObject NewObject = null;
             Exception SaveException = null;
             VeltevikJobResult result = new VeltevikJobResult();
-            result.Result = VeltevikJobResultTypes.Unknown;
+            result.Result = VeltevikJobResultTypes.None;
             result.SourceObject = IntData.Object;
             string objectDescription = string.Format("Contact {0}", IntData.Object.IdColumns[0].Value);
             string methodDescription = string.Format("RollBackObject => Contact {0}", IntData.Object.IdColumns[0].Value);
@@ -429,7 +429,7 @@ namespace SF_OL_Processes
                 List<VeltevikParam> param = new List<VeltevikParam>();
                 // The id is inserted without quotes here, unlike the quoted lookup in
                 // FindOrCreateDataMapping.
-                param.Add(new VeltevikParam(DefaultParamNames.WhereClause, "Id = " + IntData.DataMapping.TargetRecordId));
+                param.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id = " + IntData.DataMapping.TargetRecordId));
                 List<VeltevikObject> list = Target.GetData(TargetSchemaObject, param);
                 if (list.Count == 1)
                 {
@@ -543,11 +543,11 @@ namespace SF_OL_Processes
                 
                 // The mappings are advanced with the version stored with the rollback entry, or
                 // with the current process version when none was stored.
-                int? oldVersion = IntData.DataMapping.GetParam<int?>(DefaultParamNames.Version, null);
+                int? oldVersion = IntData.DataMapping.GetParam<int?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, null);
                 IncreaseOwnDataMapping(IntData.DataMapping, oldVersion.HasValue ? oldVersion.Value : CURRENT_OL_VERSION, dtLastModified, ref result, false, false);
                 IncreaseComplementaryMappings(IntData.DataMapping.SourceRecordId, IntData.DataMapping.TargetRecordId, oldVersion.HasValue ? oldVersion.Value : CURRENT_OL_VERSION, dtLastModified, ref result, false, false);
                 IncreaseParallelMappings(IntData.DataMapping.SourceRecordId, IntData.DataMapping.TargetRecordId, oldVersion.HasValue ? oldVersion.Value : CURRENT_OL_VERSION, dtLastModified, ref result, true, false);
-                result.Result = VeltevikJobResultTypes.Successful;
+                result.Result = VeltevikJobResultTypes.Success;
                 
                 // The save error is raised only after the mappings are advanced, so the mappings
                 // follow the state the CRM accepted. The result then becomes Failed in the catch
@@ -562,7 +562,7 @@ namespace SF_OL_Processes
             catch (VeltevikOperationCanceledException)//Canceled
             {
                 //ObjectDescription vor jede Feedbackmeldung einfügen
-                result.Result = VeltevikJobResultTypes.Canceled;
+                result.Result = VeltevikJobResultTypes.Cancelled;
                 result.Messages.Add(new VeltevikMessageDebugInfo(objectDescription + " wurde wegen Abbruch durch Benutzer nicht synchronisiert."));
             }//On (VeltevikOperationCanceledException aus ProcessSource)
             catch (Exception e)
@@ -601,14 +601,14 @@ namespace SF_OL_Processes
             VeltevikObject CurrentSourceObject = StartObject.SourceObject;
             VeltevikObject CurrentTargetObject = null;
             VeltevikJobResult result = new VeltevikJobResult();
-            result.Result = VeltevikJobResultTypes.Unknown;
+            result.Result = VeltevikJobResultTypes.None;
             result.TaskNumber = StartObject.TaskNumber;
             result.SourceObject = CurrentSourceObject;
 
             string objectDescription = string.Format("Nummer {0}", CurrentSourceObject.IdColumns[0].Value);
             string methodDescription = string.Format("ProcessObject => Nummer {0}", CurrentSourceObject.IdColumns[0].Value);
             // A source version of 0 is treated like a missing version in the conflict check below.
-            Nullable<int> VBSVersion = CurrentSourceObject.GetParam<int?>(DefaultParamNames.CurrentSourceVersion, null);
+            Nullable<int> VBSVersion = CurrentSourceObject.GetParam<int?>(DefaultParamNames.SYS_CHANGE_VERSION, null);
 
             // The record is listed as in progress until the finally block removes it.
             _CurrentRecords.Add(CurrentSourceObject);
@@ -705,8 +705,8 @@ namespace SF_OL_Processes
                 {
                     Nullable<int> SourceVersion = null;
                     Nullable<DateTime> TargetDate = null;
-                    Nullable<int> MappingVersion = currentMapping.GetParam<int?>(DefaultParamNames.Version, null);
-                    Nullable<DateTime> MappingDate = currentMapping.GetParam<DateTime?>(DefaultParamNames.Modified, null);
+                    Nullable<int> MappingVersion = currentMapping.GetParam<int?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, null);
+                    Nullable<DateTime> MappingDate = currentMapping.GetParam<DateTime?>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, null);
                     Nullable<DateTime> TargetModified = CurrentTargetObject.UpdatedDateColumn != null && CurrentTargetObject.UpdatedDateColumn.HasValue ? (DateTime)CurrentTargetObject.UpdatedDateColumn.Value : (DateTime?)null;
 
                     if (MappingVersion == null)
@@ -727,7 +727,7 @@ namespace SF_OL_Processes
                     {
                         //Nachzügler ignorieren
                         if (Action.StartType != ActionStartTypes.AdHoc
-                            || (Action.StartType == ActionStartTypes.PostProcess && Action.GetParam<ActionStartTypes>(DefaultParamNames.PreviousActionType, ActionStartTypes.Planned) == ActionStartTypes.AdHoc))
+                            || (Action.StartType == ActionStartTypes.Successor && Action.GetParam<ActionStartTypes>(DefaultParamNames.PREVIOUS_STARTTYPE, ActionStartTypes.Scheduled) == ActionStartTypes.AdHoc))
                         {
                             result.Messages.Add(new VeltevikMessageFeedback(String.Format(objectDescription + " ist bereits synchron: Version Mapping = {0}, Version Quelle = {1}.", MappingVersion.Value, VBSVersion.Value)));
                             throw new VeltevikOperationSkippedException();
@@ -759,12 +759,12 @@ namespace SF_OL_Processes
                         //Konflikt behandeln laut Einstellung
                         switch (ConflictAction)
                         {
-                            case ConflictActions.Skip:
+                            case ConflictActions.SKIP:
                                 result.Messages.Add(new VeltevikMessageFeedback("Es wird die Konfliktaktion 'SKIP' angewendet."));
                                 throw new VeltevikOperationSkippedException();
                             // UseTarget keeps the CRM data. Only the mapping is brought up to the
                             // source version or the target date, and the record is skipped.
-                            case ConflictActions.UseTarget:
+                            case ConflictActions.USE_TARGET:
                                 //Quelle und/oder Ziel zum Mapping dazuaddieren
                                 if (SourceVersion != null)
                                 {
@@ -781,10 +781,10 @@ namespace SF_OL_Processes
                             // UseSource and Ignore both go on to overwrite the CRM record. They
                             // differ later, where Ignore leaves the complementary and parallel
                             // mappings unchanged.
-                            case ConflictActions.UseSource:
+                            case ConflictActions.USE_SOURCE:
                                 result.Messages.Add(new VeltevikMessageFeedback("Es wird die Konfliktaktion 'USE_SOURCE' angewendet."));
                                 break;
-                            case ConflictActions.Ignore:
+                            case ConflictActions.IGNORE:
                                 result.Messages.Add(new VeltevikMessageFeedback("Es wird die Konfliktaktion 'IGNORE' angewendet."));
                                 break;
                         }
@@ -920,7 +920,7 @@ namespace SF_OL_Processes
                 {
                     // With no CRM object to write, as under NewMappingWithoutSync, the mapping
                     // keeps its stored date. The current time is used only when no date is stored.
-                    dtLastModified = currentMapping.GetParam<DateTime>(DefaultParamNames.Modified, DateTime.Now);
+                    dtLastModified = currentMapping.GetParam<DateTime>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, DateTime.Now);
                 }
                 //******************/SETLocal
                 
@@ -933,7 +933,7 @@ namespace SF_OL_Processes
                 IncreaseOwnDataMapping(currentMapping, VBSVersion.HasValue ? VBSVersion.Value : CURRENT_OL_VERSION, dtLastModified, ref result, false, false);
                 // With a conflict under Ignore, only this process's own mapping is advanced. The
                 // complementary and parallel mappings keep their older state.
-                if (!bCrmChanged || ConflictAction != ConflictActions.Ignore)
+                if (!bCrmChanged || ConflictAction != ConflictActions.IGNORE)
                 {
                     // The complementary mappings get no sync info for records inserted here when
                     // NoComplementarySyncInfoOnInsert is set, and none when there was a conflict.
@@ -945,11 +945,11 @@ namespace SF_OL_Processes
                 // turns the result into Warned.
                 if (result.Messages.Count(m => (int)m.Level <= (int)VELTEVIK.Types.Const.MessageLevels.Warning) > 0)
                 {
-                    result.Result = VeltevikJobResultTypes.Warned;
+                    result.Result = VeltevikJobResultTypes.Warnings;
                 }
                 else
                 {
-                    result.Result = VeltevikJobResultTypes.Successful;
+                    result.Result = VeltevikJobResultTypes.Success;
                 }
 
                 if (ex != null) { throw ex; }
@@ -970,7 +970,7 @@ namespace SF_OL_Processes
             }//On VeltevikOperationSkippedException
             catch (VeltevikOperationCanceledException)//Canceled
             {
-                result.Result = VeltevikJobResultTypes.Canceled;
+                result.Result = VeltevikJobResultTypes.Cancelled;
                 //ObjectDescription vor jede Feedbackmeldung einfügen
                 this._FailedRecords.Add(CurrentSourceObject);
                 result.Messages.Add(new VeltevikMessageDebugInfo(objectDescription + " wurde wegen Abbruch durch Benutzer nicht synchronisiert."));
@@ -1027,17 +1027,17 @@ namespace SF_OL_Processes
             //Alle Message-VeltevikParams aus den FeedbackJobResults generieren
 
             // Erfolgreiche
-            Action.SuccessfullRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Successful).Select(r => new VeltevikParam("Ansprechpartner", r.SourceObject.IdColumns[0].Value)).ToList());
-            this._SuccessfulAccountIds.AddRange(results.Where(r => r.Result == VeltevikJobResultTypes.Successful && !String.IsNullOrEmpty(r.GetParam<string>("Account", null))).Select(r => r.GetParam<string>("Account", null)).ToList());
+            Action.SuccessfullRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Success).Select(r => new VeltevikParam("Ansprechpartner", r.SourceObject.IdColumns[0].Value)).ToList());
+            this._SuccessfulAccountIds.AddRange(results.Where(r => r.Result == VeltevikJobResultTypes.Success && !String.IsNullOrEmpty(r.GetParam<string>("Account", null))).Select(r => r.GetParam<string>("Account", null)).ToList());
             
             // Warnungen
-            Action.WarnedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Warned).Select(r => new VeltevikParam("Ansprechpartner", r.SourceObject.IdColumns[0].Value)).ToList());
+            Action.WarnedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Warnings).Select(r => new VeltevikParam("Ansprechpartner", r.SourceObject.IdColumns[0].Value)).ToList());
 
             //Skipped
             Action.SkippedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Skipped).Select(r => new VeltevikParam("Ansprechpartner", r.SourceObject.IdColumns[0].Value)).ToList());
 
             //Failed + Canceled
-            Action.FailedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Failed || r.Result == VeltevikJobResultTypes.Canceled).Select(r => new VeltevikParam("Ansprechpartner", r.SourceObject.IdColumns[0].Value)).ToList());
+            Action.FailedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Failed || r.Result == VeltevikJobResultTypes.Cancelled).Select(r => new VeltevikParam("Ansprechpartner", r.SourceObject.IdColumns[0].Value)).ToList());
 
             //Repeated
             Action.RepeatRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Repeat).Select(r => {
@@ -1061,51 +1061,51 @@ namespace SF_OL_Processes
             // Aktionszusammenfassung und Statusangabe            
             // Cancel
             bool bLastGlobalError = false;
-            if(Action.Status == ActionStatus.Cancel)
+            if(Action.Status == ActionStatus.Canceled)
             {
                 OnError(new Exception("Abbruch durch Benutzer"), null);
-                OnProgress(ProcessStatusTypes.StatusError);
+                OnProgress(ProcessStatusTypes.FAILED);
             }//if user canceled => Action.Status = 4
-            else if (Action.Status == ActionStatus.Error || Action.FailedRecordIds.Count > 0)
+            else if (Action.Status == ActionStatus.Failed || Action.FailedRecordIds.Count > 0)
             {
-                Action.Status = ActionStatus.Error;
-                OnProgress(ProcessStatusTypes.StatusError);
+                Action.Status = ActionStatus.Failed;
+                OnProgress(ProcessStatusTypes.FAILED);
                 if (Action.FailedRecordIds.Count <= 0)
                 {
                     //Wenn der Prozess mit einem globalen Fehler abgebrochen wurde, dann steht Action.FailedRecordIds.Count bei 0
-                    OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.", null);
+                    OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.", null);
                     bLastGlobalError = true;
                 }//if failed actions > 0
                 else
                 {
-                    OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Die Synchronisierung wurde mit " + Action.FailedRecordIds.Count + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + ErrorAction + "' angewendet.", null);
+                    OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Die Synchronisierung wurde mit " + Action.FailedRecordIds.Count + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + ErrorAction + "' angewendet.", null);
                 }//else => if failed actions > 0
             }//else if failed actions > 0 => Action.Status = 3
             else if (Action.WarnedRecordIds.Count > 0)
             {
-                Action.Status = ActionStatus.Finished;
-                OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Die Synchronisierung wurde mit " + Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.", null);
-                OnProgress(ProcessStatusTypes.StatusFinish);
+                Action.Status = ActionStatus.Complete;
+                OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Die Synchronisierung wurde mit " + Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.", null);
+                OnProgress(ProcessStatusTypes.DONE);
             }//else if warned actions > 0
             else if (Action.RepeatRecordIds.Count > 0)
             {
-                Action.Status = ActionStatus.Finished;
+                Action.Status = ActionStatus.Complete;
                 if (Action.RepeatRecordIds.Count == 1)
                 {
-                    OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Die Synchronisierung wurde abgeschlossen. " + Action.RepeatRecordIds.Count + " Ansprechpartner wurde nicht übertragen und wird mit dem nächsten geplanten Lauf wiederholt.", null);
+                    OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Die Synchronisierung wurde abgeschlossen. " + Action.RepeatRecordIds.Count + " Ansprechpartner wurde nicht übertragen und wird mit dem nächsten geplanten Lauf wiederholt.", null);
                 }
                 else
                 {
-                    OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Die Synchronisierung wurde abgeschlossen. " + Action.RepeatRecordIds.Count + " Ansprechpartner wurden nicht übertragen und werden mit dem nächsten geplanten Lauf wiederholt.", null);
+                    OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Die Synchronisierung wurde abgeschlossen. " + Action.RepeatRecordIds.Count + " Ansprechpartner wurden nicht übertragen und werden mit dem nächsten geplanten Lauf wiederholt.", null);
                 }
 
-                OnProgress(ProcessStatusTypes.StatusFinish);
+                OnProgress(ProcessStatusTypes.DONE);
             }//else if repeat actions > 0
             else
             {
-                Action.Status = ActionStatus.Finished;
-                OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Die Synchronisierung wurde erfolgreich abgeschlossen.", null);
-                OnProgress(ProcessStatusTypes.StatusFinish);
+                Action.Status = ActionStatus.Complete;
+                OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Die Synchronisierung wurde erfolgreich abgeschlossen.", null);
+                OnProgress(ProcessStatusTypes.DONE);
             }//else => ok actions > 0
 
             Action.ProcessStatus = this.ProcessStatus;
@@ -1114,13 +1114,13 @@ namespace SF_OL_Processes
             // The process version is stored only after a finished run or one with an error action,
             // never after a global error, and only for planned and repeat runs. This way the next
             // delta load does not pass over unsent changes.
-            if (Action.Status == ActionStatus.Finished || ErrorAction != ErrorActions.None)
+            if (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL)
             {
                 if (!bLastGlobalError)
                 {
-                    if (this.Action.StartType == ActionStartTypes.Planned || this.Action.StartType == ActionStartTypes.Repeat)
+                    if (this.Action.StartType == ActionStartTypes.Scheduled || this.Action.StartType == ActionStartTypes.Single)
                     {
-                        this.SetParam<int>(DefaultParamNames.Version, CURRENT_OL_VERSION);
+                        this.SetParam<int>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, CURRENT_OL_VERSION);
                         Server.SAVE_ProcessParams(this);
                     }
                 }
@@ -1129,7 +1129,7 @@ namespace SF_OL_Processes
             // off for this run.
             if (bLastGlobalError)
             {
-                ErrorAction = ErrorActions.None;
+                ErrorAction = ErrorActions.REPEAT_ALL;
             }
 
             //Nächste Aktion bestimmen, Action wird gespeichert
@@ -1140,15 +1140,15 @@ namespace SF_OL_Processes
             if (NextAction != null && Action.RepeatRecordIds.Count > 0)
             {
                 // Die Aktion, die die fehlgeschlagenen Sätze mit sich bringt
-                NextAction.SetParam<int>(((DefaultParamNames)DefaultParamNames.PreviousActionId).ToString(), Action.ID);
+                NextAction.SetParam<int>(((DefaultParamNames)DefaultParamNames.PREVIOUS_ACTION_ID).ToString(), Action.ID);
             }
 
-            if (Action.Status == ActionStatus.Error)
+            if (Action.Status == ActionStatus.Failed)
             {
                 switch (ErrorAction)
                 {
                     //FailedRecords in naechste geplante Aktion packen
-                    case ErrorActions.NextPlanned_NoRetry:
+                    case ErrorActions.QUERY_NEXT:
                         if (NextAction != null)
                         {
                             NextAction.PlannedRecordIds.AddRangeUnique(Action.FailedRecordIds);
@@ -1159,22 +1159,22 @@ namespace SF_OL_Processes
                             VeltevikAction RepeatAction = FindOrCreateNextErrorAction(true);
                             if (RepeatAction != null)
                             {
-                                RepeatAction.SetParam<int>(DefaultParamNames.PreviousActionId, Action.ID);
+                                RepeatAction.SetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, Action.ID);
                                 Server.SAVE_Action(RepeatAction);
                             }
                             else
                             {
                                 // Sollte nicht auftreten
-                                OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Die Aktion für die Fehlerwiederholung war NULL.", null);
+                                OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Die Aktion für die Fehlerwiederholung war NULL.", null);
                             }
                         }
                         break;
                     //FailedRecords in einmalige Aktion packen
-                    case ErrorActions.NextErrorCorrection_NoRetry:
+                    case ErrorActions.REPEAT_DIFFERENCES:
                         VeltevikAction RepeatNextAction = FindOrCreateNextErrorAction(false);
                         if (RepeatNextAction != null)
                         {
-                            RepeatNextAction.SetParam<int>(DefaultParamNames.PreviousActionId, Action.ID);
+                            RepeatNextAction.SetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, Action.ID);
                             Server.SAVE_Action(RepeatNextAction);
                         }
                         break;
@@ -1189,10 +1189,10 @@ namespace SF_OL_Processes
             }
 
             //Nachfolgeprozess in einer Minute einreihen
-            if (Action.Status != ActionStatus.Error || ErrorAction != ErrorActions.None) {
+            if (Action.Status != ActionStatus.Failed || ErrorAction != ErrorActions.REPEAT_ALL) {
                 // With PostProcessOnlyOnAdhoc set, only AdHoc and post-process runs queue the
                 // follow-up.
-                if (!PostProcessOnlyOnAdhoc || Action.StartType == ActionStartTypes.AdHoc || Action.StartType == ActionStartTypes.PostProcess)
+                if (!PostProcessOnlyOnAdhoc || Action.StartType == ActionStartTypes.AdHoc || Action.StartType == ActionStartTypes.Successor)
                 {
                     if (this.PostProcess != null)
                     {
@@ -1204,9 +1204,9 @@ namespace SF_OL_Processes
                             VeltevikAction NextPostProcessAction = new VeltevikAction();
                             //PostProcess einreihen
                             NextPostProcessAction.ProcessId = post.ID;
-                            NextPostProcessAction.StartType = ActionStartTypes.PostProcess;
-                            NextPostProcessAction.SetParam<ActionStartTypes>(((DefaultParamNames)DefaultParamNames.PreviousActionType).ToString(), Action.StartType);
-                            NextPostProcessAction.SetParam<int>(((DefaultParamNames)DefaultParamNames.PreviousActionId).ToString(), Action.ID);
+                            NextPostProcessAction.StartType = ActionStartTypes.Successor;
+                            NextPostProcessAction.SetParam<ActionStartTypes>(((DefaultParamNames)DefaultParamNames.PREVIOUS_STARTTYPE).ToString(), Action.StartType);
+                            NextPostProcessAction.SetParam<int>(((DefaultParamNames)DefaultParamNames.PREVIOUS_ACTION_ID).ToString(), Action.ID);
                             NextPostProcessAction.ExecuteDate = DateTime.Now.AddMinutes(1);
 
                             // An account post-process gets the account ids of the successful
@@ -1294,7 +1294,7 @@ namespace SF_OL_Processes
                         }
                         result.Messages.Add(new VeltevikMessageDebugInfo(methodDescription + ": Suche vorhandene Datensätze mit der WhereClause '" + ClientWhereClause + "'"));
                         List<VeltevikParam> param = new List<VeltevikParam>();
-                        param.Add(new VeltevikParam(DefaultParamNames.WhereClause, ClientWhereClause));
+                        param.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, ClientWhereClause));
                         TargetClientList = Target.GetData(TargetSchemaObject, param);
                         
                         // Dublettenprüfung
@@ -1319,9 +1319,9 @@ namespace SF_OL_Processes
                     // applies.
                     if (TargetClientList.Count <= 0)//Keine trefferwahrscheinlichen Übereinstimmung gefunden
                     {
-                        if (DublettActionNoMatch == DublettActionsNoMatch.Skip || DublettActionNoMatch == DublettActionsNoMatch.Ignore)//Skip oder Ignore
+                        if (DublettActionNoMatch == DublettActionsNoMatch.SKIP_WITH_WARNING || DublettActionNoMatch == DublettActionsNoMatch.SKIP)//Skip oder Ignore
                         {
-                            if (DublettActionNoMatch == DublettActionsNoMatch.Skip)
+                            if (DublettActionNoMatch == DublettActionsNoMatch.SKIP_WITH_WARNING)
                             {
                                 result.Messages.Add(new VeltevikMessageWarning(objectDescription + ": Es wurde keine Übereinstimmung im Zielsystem gefunden und der Datensatz übersprungen."));
                             }
@@ -1332,18 +1332,18 @@ namespace SF_OL_Processes
                             FoundTargetObject = null;
                             currentMapping = null;
                         }//if DublettAction == Skip
-                        else if (DublettActionNoMatch == DublettActionsNoMatch.AddSourceObject)//AddSourceObject
+                        else if (DublettActionNoMatch == DublettActionsNoMatch.WRITE)//AddSourceObject
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(methodDescription + ": Es wurde keine Übereinstimmung gefunden. Es wird ein neues Mapping und ein neuer Datensatz angelegt."));
                             FoundTargetObject = new VeltevikObject(_TargetSchemaObject.Name);
                             currentMapping = new VeltevikDataMapping() { ProcessId = this.ID, SourceRecordId = Extensions.ToVeltevikString(CurrentSourceObject.IdColumns[0].Value) };
                         }//if DublettAction == AddSourceObject
-                        else if (DublettActionNoMatch == DublettActionsNoMatch.Repeat)//Repeat
+                        else if (DublettActionNoMatch == DublettActionsNoMatch.REPEAT)//Repeat
                         {
                             result.Messages.Add(new VeltevikMessageFeedback(objectDescription + ": Es wurde keine Übereinstimmung im Zielsystem gefunden. Der Datensatz wird wiederholt."));
                             throw new VeltevikOperationRepeatException();
                         }//if DublettAction == Repeat
-                        else if (DublettActionNoMatch == DublettActionsNoMatch.MaxRepeat)//MaxRepeat
+                        else if (DublettActionNoMatch == DublettActionsNoMatch.REPEAT_WRITE)//MaxRepeat
                         {
                             // MaxRepeat keeps a record waiting for a match until its repeat count
                             // reaches MaxRepeatCount. After that a new CRM record is created.
@@ -1372,9 +1372,9 @@ namespace SF_OL_Processes
                     }//if CrmObject == null
                     else if (TargetClientList.Count == 1)//Es gibt genau eine Übereinstimmung
                     {
-                        if (DublettActionOneMatch == DublettActionsOneMatch.Skip || DublettActionOneMatch == DublettActionsOneMatch.Ignore)//Skip
+                        if (DublettActionOneMatch == DublettActionsOneMatch.SKIP_WITH_WARNING || DublettActionOneMatch == DublettActionsOneMatch.SKIP)//Skip
                         {
-                            if (DublettActionOneMatch == DublettActionsOneMatch.Skip)
+                            if (DublettActionOneMatch == DublettActionsOneMatch.SKIP_WITH_WARNING)
                             {
                                 result.Messages.Add(new VeltevikMessageWarning(objectDescription + ": Es wurde eine Übereinstimmung im Zielsystem gefunden und der Datensatz übersprungen."));
                             }
@@ -1385,7 +1385,7 @@ namespace SF_OL_Processes
                             FoundTargetObject = null;
                             currentMapping = null;
                         }//if DublettActionOneMatch == Skip
-                        else if (DublettActionOneMatch == DublettActionsOneMatch.NewMappingWithoutSync)//NewMappingWithoutSync
+                        else if (DublettActionOneMatch == DublettActionsOneMatch.MAPPING_ONLY)//NewMappingWithoutSync
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(methodDescription + ": Es wurde genau 1 Datensatz gefunden. Ein neues Mapping wird angelegt."));
 
@@ -1404,15 +1404,15 @@ namespace SF_OL_Processes
                             // date, so the next run compares against that date.
                             FoundTargetObject = null;
                             currentMapping = new VeltevikDataMapping() { ProcessId = this.ID, SourceRecordId = Extensions.ToVeltevikString(CurrentSourceObject.IdColumns[0].Value), TargetRecordId = Extensions.ToVeltevikString(TargetClientList[0].IdColumns[0].Value) };
-                            currentMapping.SetParam<DateTime>(DefaultParamNames.Modified, dtTrueLastModified);
+                            currentMapping.SetParam<DateTime>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, dtTrueLastModified);
                         }//if DublettAction == UpdateMapping
-                        else if (DublettActionOneMatch == DublettActionsOneMatch.NewMappingWithSync)//UpdateMapping
+                        else if (DublettActionOneMatch == DublettActionsOneMatch.MAPPING_AND_SYNCH)//UpdateMapping
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(methodDescription + ": Es wurde genau 1 Datensatz gefunden. Ein neues Mapping wird angelegt und der Datensatz synchronisiert."));
                             FoundTargetObject = TargetClientList[0];
                             currentMapping = new VeltevikDataMapping() { ProcessId = this.ID, SourceRecordId = Extensions.ToVeltevikString(CurrentSourceObject.IdColumns[0].Value), TargetRecordId = Extensions.ToVeltevikString(TargetClientList[0].IdColumns[0].Value) };
                         }//if DublettAction == UpdateMapping
-                        else if (DublettActionOneMatch == DublettActionsOneMatch.AddSourceObject)//AddSourceObject
+                        else if (DublettActionOneMatch == DublettActionsOneMatch.WRITE_NEW)//AddSourceObject
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(methodDescription + ": Es wurde genau 1 Datensatz gefunden. Es wird ein neues Mapping und ein neuer Datensatz angelegt."));
                             FoundTargetObject = new VeltevikObject(_TargetSchemaObject.Name);
@@ -1425,9 +1425,9 @@ namespace SF_OL_Processes
                     }//if Count == 1
                     else if (TargetClientList.Count > 1)//Es gibt mehrere Übereinstimmungen
                     {
-                        if (DublettActionMultipleMatches == DublettActionsMultipleMatches.Skip || DublettActionMultipleMatches == DublettActionsMultipleMatches.Ignore)//Skip
+                        if (DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP_WITH_WARNING || DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP)//Skip
                         {
-                            if (DublettActionMultipleMatches == DublettActionsMultipleMatches.Skip)
+                            if (DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP_WITH_WARNING)
                             {
                                 result.Messages.Add(new VeltevikMessageWarning(objectDescription + ": Es wurden " + TargetClientList.Count + " Übereinstimmungen im Zielsystem gefunden und der Datensatz übersprungen."));
                             }
@@ -1438,7 +1438,7 @@ namespace SF_OL_Processes
                             FoundTargetObject = null;
                             currentMapping = null;
                         }//if DublettActionMultipleMatches == Skip
-                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.NewMappingWithoutSyncFirstMatch)//NewMappingWithoutSync
+                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.MAPPING_ONLY_FIRST)//NewMappingWithoutSync
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(methodDescription + ": Es wurden " + TargetClientList.Count + " Übereinstimmungen im Zielsystem gefunden und ein neues Mapping für den ersten Treffer angelegt."));
                             
@@ -1455,15 +1455,15 @@ namespace SF_OL_Processes
 
                             FoundTargetObject = null;
                             currentMapping = new VeltevikDataMapping() { ProcessId = this.ID, SourceRecordId = Extensions.ToVeltevikString(CurrentSourceObject.IdColumns[0].Value), TargetRecordId = Extensions.ToVeltevikString(TargetClientList[0].IdColumns[0].Value) };
-                            currentMapping.SetParam<DateTime>(DefaultParamNames.Modified, dtTrueLastModified);
+                            currentMapping.SetParam<DateTime>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, dtTrueLastModified);
                         }//if DublettAction == UpdateMapping
-                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.NewMappingWithSyncFirstMatch)//UpdateMapping
+                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.MAPPING_AND_SYNCH_FIRST)//UpdateMapping
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(methodDescription + ": Es wurden " + TargetClientList.Count + " Übereinstimmungen im Zielsystem gefunden, ein neues Mapping für den ersten Treffer angelegt und der Datensatz synchronisiert."));
                             FoundTargetObject = TargetClientList[0];
                             currentMapping = new VeltevikDataMapping() { ProcessId = this.ID, SourceRecordId = Extensions.ToVeltevikString(CurrentSourceObject.IdColumns[0].Value), TargetRecordId = Extensions.ToVeltevikString(FoundTargetObject.IdColumns[0].Value) };
                         }//if DublettAction == UpdateMapping
-                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.AddSourceObject)//AddSourceObject
+                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.WRITE_NEW)//AddSourceObject
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(methodDescription + ": Es wurden " + TargetClientList.Count + " Übereinstimmungen im Zielsystem gefunden, ein neues Mapping und ein neuer Datensatz angelegt."));
                             FoundTargetObject = new VeltevikObject(_TargetSchemaObject.Name);
@@ -1498,7 +1498,7 @@ namespace SF_OL_Processes
                     else
                     {
                         List<VeltevikParam> sqlList = new List<VeltevikParam>();
-                        sqlList.Add(new VeltevikParam(DefaultParamNames.WhereClause, "Id = '" + currentMapping.TargetRecordId + "'"));
+                        sqlList.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id = '" + currentMapping.TargetRecordId + "'"));
                         result.Messages.Add(new VeltevikMessageDebugInfo(methodDescription + ": Zieldatensatz mit der ID '" + currentMapping.TargetRecordId + "' wird nachgeladen."));
                         List<VeltevikObject> currentTargetObjects = Target.GetData(TargetSchemaObject, sqlList);
                         
@@ -1580,12 +1580,12 @@ namespace SF_OL_Processes
                         localOrWhereClause = localOrWhereClause.AddOrWhereClause("Nummer eq '" + RepeatIds[i].ToString().ToEscapedSql() + "'");
                     }
 
-                    VeltevikParam param = new VeltevikParam(DefaultParamNames.WhereClause, localOrWhereClause);
+                    VeltevikParam param = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, localOrWhereClause);
                     repeatList.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { param }));
                     // Each batch filter is stored on the action under WhereClause plus the batch
                     // number (WhereClause1, WhereClause2, ...), so every query of the run stays
                     // visible.
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + part.ToString(), param.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + part.ToString(), param.Value.ToString());
                     // Removes the batch just queried. It runs from the top index down so the lower
                     // indexes do not shift while removing.
                     for (int i = (maxAtOnce - 1); i >= 0; i--)
@@ -1628,9 +1628,9 @@ namespace SF_OL_Processes
                         localOrWhereClause = localOrWhereClause.AddOrWhereClause("Nummer eq '" + PlannedIds[i].ToString().ToEscapedSql() + "'");
                     }
 
-                    VeltevikParam param = new VeltevikParam(DefaultParamNames.WhereClause, localOrWhereClause);
+                    VeltevikParam param = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, localOrWhereClause);
                     plannedList.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { param }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + part.ToString(), param.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + part.ToString(), param.Value.ToString());
                     for (int i = (maxAtOnce - 1); i >= 0; i--)
                     {
                         PlannedIds.RemoveAt(i);
@@ -1669,9 +1669,9 @@ namespace SF_OL_Processes
                         localOrWhereClause = localOrWhereClause.AddOrWhereClause("Nummer eq '" + FailedIds[i].ToString().ToEscapedSql() + "'");
                     }
 
-                    VeltevikParam param = new VeltevikParam(DefaultParamNames.WhereClause, localOrWhereClause);
+                    VeltevikParam param = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, localOrWhereClause);
                     FailedList.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { param }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + part.ToString(), param.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + part.ToString(), param.Value.ToString());
                     for (int i = (maxAtOnce - 1); i >= 0; i--)
                     {
                         FailedIds.RemoveAt(i);
@@ -1733,9 +1733,9 @@ namespace SF_OL_Processes
 
                     // The process filter is ANDed onto each batch, so a record that succeeded
                     // before but no longer matches the filter is not reloaded.
-                    VeltevikParam param = new VeltevikParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause(localOrWhereClause));
+                    VeltevikParam param = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(localOrWhereClause));
                     OKList.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { param }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + part.ToString(), param.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + part.ToString(), param.Value.ToString());
                     for (int i = (maxAtOnce - 1); i >= 0; i--)
                     {
                         SuccessfulAnsprechpartnerIds.RemoveAt(i);
@@ -1757,9 +1757,9 @@ namespace SF_OL_Processes
                         localOrWhereClause = localOrWhereClause.AddOrWhereClause("Adresse eq '" + SuccessfulAdressenIds[i].ToString().ToEscapedSql() + "'");
                     }
 
-                    VeltevikParam param = new VeltevikParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause(localOrWhereClause));
+                    VeltevikParam param = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(localOrWhereClause));
                     OKList.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { param }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + part.ToString(), param.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + part.ToString(), param.Value.ToString());
                     for (int i = (maxAtOnce - 1); i >= 0; i--)
                     {
                         SuccessfulAdressenIds.RemoveAt(i);
@@ -1776,7 +1776,7 @@ namespace SF_OL_Processes
         /// </summary>
         private List<VeltevikObject> LoadAdhocData()
         {
-            OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Lade Daten für AdHoc-Synchronisierung.", null);
+            OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Lade Daten für AdHoc-Synchronisierung.", null);
             List<VeltevikObject> localList = new List<VeltevikObject>();
             
             VeltevikParam nummer = this.Action.Params.Find(a => a.Name.ToLower() == "ansprechpartner");                        
@@ -1803,11 +1803,11 @@ namespace SF_OL_Processes
                 localOrWhereClause = "Nummer eq '" + nummer.Value.ToVeltevikString().ToEscapedSql() + "'";
             }
 
-            List<VeltevikObject> q = Source.GetData(SourceSchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause(localOrWhereClause)) });
+            List<VeltevikObject> q = Source.GetData(SourceSchemaObject, new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(localOrWhereClause)) });
             
             // The final filter is stored on the action so the AdHoc query can be traced
             // afterwards.
-            Action.SetParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause(localOrWhereClause));
+            Action.SetParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(localOrWhereClause));
             
             // An AdHoc start must resolve to exactly one source record. Zero or several matches
             // abort the run.
@@ -1829,11 +1829,11 @@ namespace SF_OL_Processes
         /// </summary>
         private List<VeltevikObject> LoadAllData()
         {
-            OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Lade alle Datensätze für Komplett-Synchronisierung.", null);
+            OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Lade alle Datensätze für Komplett-Synchronisierung.", null);
             List<VeltevikParam> additionalSqlParams = new List<VeltevikParam>();
-            additionalSqlParams.Add(new VeltevikParam(DefaultParamNames.WhereClause, WhereClause));
+            additionalSqlParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause));
             // The Subset parameter names the first id column of the source schema for a full load.
-            additionalSqlParams.Add(new VeltevikParam(DefaultParamNames.Subset, SourceSchemaObject.IdColumns[0].Name));
+            additionalSqlParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_ORDER, SourceSchemaObject.IdColumns[0].Name));
             // The full-load parameters are kept on the action so the query can be traced.
             this.Action.Params.AddRange(additionalSqlParams);
             return Source.GetData(SourceSchemaObject, additionalSqlParams);            
@@ -1844,14 +1844,14 @@ namespace SF_OL_Processes
         {
             List<VeltevikObject> localList = new List<VeltevikObject>();
 
-            OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Lade geänderte Datensätze seit Version: " + LAST_SYNCH_VERSION_PROCESS, null);
+            OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Lade geänderte Datensätze seit Version: " + LAST_SYNCH_VERSION_PROCESS, null);
             List<VeltevikParam> sqlList = new List<VeltevikParam>();
             // Delta load: only source records changed since the last synchronised version of this
             // process are fetched.
-            sqlList.Add(new VeltevikParam(DefaultParamNames.Version, LAST_SYNCH_VERSION_PROCESS.Value));
+            sqlList.Add(new VeltevikParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, LAST_SYNCH_VERSION_PROCESS.Value));
             if (!String.IsNullOrEmpty(this.WhereClause))
             {
-                sqlList.Add(new VeltevikParam(DefaultParamNames.WhereClause, WhereClause));
+                sqlList.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause));
             }
             localList = Source.GetData(SourceSchemaObject, sqlList);
             // The delta parameters are kept on the action, like the batch filters of the other
@@ -1860,11 +1860,11 @@ namespace SF_OL_Processes
             
             if (localList.Count == 1)
             {
-                OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Es wurde " + localList.Count + " Datensatz gefunden, der sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert hat.", null);
+                OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Es wurde " + localList.Count + " Datensatz gefunden, der sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert hat.", null);
             }
             else
             {
-                OnMessage(VELTEVIK.Types.Const.MessageLevels.Standard, "Es wurden " + localList.Count + " Datensätze gefunden, die sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert haben.", null);
+                OnMessage(VELTEVIK.Types.Const.MessageLevels.Feedback, "Es wurden " + localList.Count + " Datensätze gefunden, die sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert haben.", null);
             }
             
             return localList;

@@ -47,8 +47,8 @@ namespace SF_OL_Processes
             Name = "Artikel nach SF Produkt";
             SourceObject = "artikel";
             TargetObject = "product2";
-            SourceType = ConnectionTypes.HTTP;
-            TargetType = ConnectionTypes.SF_PRO;
+            SourceType = ConnectionTypes.OL;
+            TargetType = ConnectionTypes.SF;
             
         }
 
@@ -68,7 +68,7 @@ namespace SF_OL_Processes
                 // The basic licence edition is rejected before any connection is used.
                 if (VeltevikLicenceInfo.Instance.IsBasicVersion) throw new Exception("Ihre Lizenz ist ungültig. Sie benötigen eine \"Extended Version\" für die Synchronisation von Artikeln.");
 
-                OnProgress(ProcessStatusTypes.prInitializing);
+                OnProgress(ProcessStatusTypes.STARTED);
                 Source.LogMethod = OnMessage;
                 Source.GetCancellationPending = GetCancellationPending;
                 Target.LogMethod = OnMessage;
@@ -84,10 +84,10 @@ namespace SF_OL_Processes
 
                 _AllRecords.Clear();
 
-                OnMessage(MessageLevels.mlInformation, "Synchronisierung wird gestartet.");
+                OnMessage(MessageLevels.Feedback, "Synchronisierung wird gestartet.");
 
                 //prüfe VERBINDUNG Quelle
-                OnMessage(MessageLevels.mlDebug, "Prüfe Verbindung zu Sage 100.");
+                OnMessage(MessageLevels.Debug, "Prüfe Verbindung zu Sage 100.");
                 Exception ex = Source.Validate();
                 if (ex != null) throw ex;
                 if (CancellationPending) throw new VeltevikOperationCanceledException();
@@ -96,23 +96,23 @@ namespace SF_OL_Processes
 
                 // Reset runs are refused before any data is read, so they never change the stored
                 // version.
-                if (Action.StartType == ActionStartTypes.Reset) throw new Exception("Eine Wiederherstellung für Produkte wird nicht unterstützt.");
+                if (Action.StartType == ActionStartTypes.Rollback) throw new Exception("Eine Wiederherstellung für Produkte wird nicht unterstützt.");
                 // The source version is read before the data is loaded. Changes made while the run
                 // is reading therefore fall after this version and are picked up again by the next
                 // incremental run.
-                CURRENT_OL_VERSION = Source.GetParam<int>(DefaultParamNames.OLVersion, 0);
-                OnMessage(MessageLevels.mlDebug, "Aktuelle Datensatz-Version lautet: " + CURRENT_OL_VERSION);
-                OnProgress(ProcessStatusTypes.prReading);
+                CURRENT_OL_VERSION = Source.GetParam<int>(DefaultParamNames.SYS_CHANGE_VERSION, 0);
+                OnMessage(MessageLevels.Debug, "Aktuelle Datensatz-Version lautet: " + CURRENT_OL_VERSION);
+                OnProgress(ProcessStatusTypes.GETDATA);
 
                 switch (Action.StartType)
                 {
 
-                    case ActionStartTypes.OL_AdHoc:
+                    case ActionStartTypes.AdHoc:
                         _AllRecords = LoadAdhocData();
                         break;
 
                     case ActionStartTypes.Scheduled:
-                    case ActionStartTypes.Manual:
+                    case ActionStartTypes.Single:
                         // A full load happens when a full run is forced or when no earlier sync
                         // version exists. Otherwise the run unions repeat ids, planned ids and
                         // changes since the last version. AddRangeUnique keeps a record that
@@ -123,7 +123,7 @@ namespace SF_OL_Processes
                         }
                         else
                         {
-                            PreviousActionId = Action.GetParam<int>(DefaultParamNames.ActionId, 0);
+                            PreviousActionId = Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
                             // A missing or zero ActionId just skips the repeat records.
                             // PostProcess and RepeatErrors runs treat the same case as an error.
                             if (PreviousActionId > 0)
@@ -140,14 +140,14 @@ namespace SF_OL_Processes
                         }
                         break;
 
-                    case ActionStartTypes.PostProcess:
-                    case ActionStartTypes.RepeatErrors:
-                        PreviousActionId = Action.GetParam<int>(DefaultParamNames.ActionId, 0);
+                    case ActionStartTypes.Successor:
+                    case ActionStartTypes.FailRepeat:
+                        PreviousActionId = Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
                         if (PreviousActionId <= 0) throw new Exception("Es wurde keine Vorgänger-Aktion angegeben, deren FailedRecords nachgeholt werden sollen.");
                         PreviousAction = VeltevikDatabaseWrapper.Instance.GetActionsById(PreviousActionId);
                         if (PreviousAction == null) throw new Exception("Die zu wiederholende Aktion mit der ID '" + PreviousActionId + "' wurde nicht gefunden.");
 
-                        if (Action.StartType == ActionStartTypes.RepeatErrors)
+                        if (Action.StartType == ActionStartTypes.FailRepeat)
                             _AllRecords.AddRangeUnique(LoadFailedData(PreviousAction));
                         else
                             _AllRecords.AddRangeUnique(LoadSuccessfulData(PreviousAction));
@@ -159,7 +159,7 @@ namespace SF_OL_Processes
                 if (ProcessStatus.CountTotal > 0)
                 {
                     //prüfe VERBINDUNG Ziel
-                    OnMessage(MessageLevels.mlDebug, "Prüfe Verbindung zum CRM.");
+                    OnMessage(MessageLevels.Debug, "Prüfe Verbindung zum CRM.");
                     ex = Target.Validate();
                     if (ex != null) throw ex;
                     // Every loaded id is recorded as planned and saved before any write. If the
@@ -170,9 +170,9 @@ namespace SF_OL_Processes
 
 
                     if (ProcessStatus.CountTotal > 1)
-                        OnMessage(MessageLevels.mlInformation, "Es wurden " + ProcessStatus.CountTotal + " Datensätze gefunden.");
+                        OnMessage(MessageLevels.Feedback, "Es wurden " + ProcessStatus.CountTotal + " Datensätze gefunden.");
                     else
-                        OnMessage(MessageLevels.mlInformation, "Es wurde " + ProcessStatus.CountTotal + " Datensatz gefunden.");
+                        OnMessage(MessageLevels.Feedback, "Es wurde " + ProcessStatus.CountTotal + " Datensatz gefunden.");
 
                     OnProgress();
 
@@ -183,11 +183,11 @@ namespace SF_OL_Processes
                     {
                         List<VeltevikSchemaColumn> newColumns = new List<VeltevikSchemaColumn>();
 
-                        OnMessage(MessageLevels.mlInformation, "Transformation wird durchgeführt.");
-                        OnProgress(ProcessStatusTypes.prTransforming);
+                        OnMessage(MessageLevels.Feedback, "Transformation wird durchgeführt.");
+                        OnProgress(ProcessStatusTypes.CONVERTDATA);
 
                         //1. Create new DataTable
-                        OnMessage(MessageLevels.mlDebug, "Transformationstabelle wird erstellt.");
+                        OnMessage(MessageLevels.Debug, "Transformationstabelle wird erstellt.");
                         DataTable SourceData = VeltevikUtils.CreateDataTableFromColumnList(SourceObject, VeltevikUtils.GetAllObjectColumns(SourceSchemaObject));
                         // Records are added from last to first, so DataTable row 0 holds the last
                         // record. For example, with 3 records, rows 0, 1 and 2 hold records 2, 1
@@ -205,7 +205,7 @@ namespace SF_OL_Processes
                                 //Haufen für FailedRecords
 
                                 VeltevikJobResult r = new VeltevikJobResult();
-                                r.Result = VeltevikJobResultTypes.Error;
+                                r.Result = VeltevikJobResultTypes.Failed;
                                 r.SourceObject = _AllRecords[i];
                                 r.TaskNumber = -1;
                                 OnMessage(new VeltevikMessageError("Doppelter LinkType bei " + (exc.Message != null ? exc.Message : ""), _AllRecords[i]));
@@ -217,7 +217,7 @@ namespace SF_OL_Processes
                             catch (Exception exc)
                             {
                                 VeltevikJobResult r = new VeltevikJobResult();
-                                r.Result = VeltevikJobResultTypes.Error;
+                                r.Result = VeltevikJobResultTypes.Failed;
                                 // Only the name and id columns go into the result, which is enough
                                 // for FinishProcess to file the id as failed.
                                 r.SourceObject = new VeltevikObject(_AllRecords[i].Name);
@@ -240,12 +240,12 @@ namespace SF_OL_Processes
                             Conv.Source = Source;
                             Conv.Target = Target;
                             Conv.LogMethod = OnMessage;
-                            OnMessage(MessageLevels.mlDebug, "Transformation wird gestartet.");
+                            OnMessage(MessageLevels.Debug, "Transformation wird gestartet.");
                             Conv.Run();
 
                             if (CancellationPending) throw new VeltevikOperationCanceledException();
 
-                            OnMessage(MessageLevels.mlDebug, "Resultat der Transformation wird übernommen.");
+                            OnMessage(MessageLevels.Debug, "Resultat der Transformation wird übernommen.");
                             // Because the rows are in reverse order, row i-1 is copied back into
                             // record Count-i. With 3 rows, i=3 maps row 2 to record 0, and i=1
                             // maps row 0 to record 2. The new columns are added to each record
@@ -263,7 +263,7 @@ namespace SF_OL_Processes
 
                         if (!String.IsNullOrEmpty(SecondWhereClause))
                         {
-                            OnMessage(MessageLevels.mlInformation, "Zweiter Filter wird ausgeführt.");
+                            OnMessage(MessageLevels.Feedback, "Zweiter Filter wird ausgeführt.");
                             // Rows that do not match SecondWhereClause are removed from the
                             // records and from the planned ids. That way a filtered-out record is
                             // neither written nor counted as failed. The changed action is saved
@@ -288,11 +288,11 @@ namespace SF_OL_Processes
                         SourceData.Clear();
                         SourceData.Dispose();
 
-                        if (ProcessStatus.CountTotal == 0) OnMessage(MessageLevels.mlInformation, "Es wurden keine aktualisierten Datensätze gefunden.");
+                        if (ProcessStatus.CountTotal == 0) OnMessage(MessageLevels.Feedback, "Es wurden keine aktualisierten Datensätze gefunden.");
                     }
                     else
                     {
-                        OnMessage(MessageLevels.mlDebug, "Es wurde keine Transformation festgelegt.");
+                        OnMessage(MessageLevels.Debug, "Es wurde keine Transformation festgelegt.");
                     }
 
                     
@@ -302,7 +302,7 @@ namespace SF_OL_Processes
 
 
                     //normal prozessieren
-                    OnProgress(ProcessStatusTypes.prProcessing);
+                    OnProgress(ProcessStatusTypes.SETDATA);
                     // Records are processed one at a time, each with its index as the task number.
                     for (int i = 0; i < ProcessStatus.CountTotal; i++)
                     {
@@ -316,31 +316,31 @@ namespace SF_OL_Processes
 
                     //CommitAll
                     if(Target.SetData(null, TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam("COMMAND", "SAVE"), new VeltevikParam("CLIENTNUMBER", ClientNumber) }).Count == SubmittedObjects.Count)
-                        OnMessage(MessageLevels.mlInformation, "Alle Datensätze wurde erfolgreich an Salesforce übertragen.");
+                        OnMessage(MessageLevels.Feedback, "Alle Datensätze wurde erfolgreich an Salesforce übertragen.");
                     else
                     {
-                        OnMessage(MessageLevels.mlError, "Es kam zu Fehlern bei der Übertragung an Salesforce. Prüfen Sie die Logfiles.");
-                        Action.Status = ActionStatus.Error;
+                        OnMessage(MessageLevels.Error, "Es kam zu Fehlern bei der Übertragung an Salesforce. Prüfen Sie die Logfiles.");
+                        Action.Status = ActionStatus.Failed;
                     }
 
-                    OnMessage(MessageLevels.mlDebug, "Schreibvorgang ist abgeschlossen.");
+                    OnMessage(MessageLevels.Debug, "Schreibvorgang ist abgeschlossen.");
 
                 }
                 else
                 {
-                    OnMessage(MessageLevels.mlInformation, "Es wurden keine aktualisierten Datensätze gefunden.");
+                    OnMessage(MessageLevels.Feedback, "Es wurden keine aktualisierten Datensätze gefunden.");
                 }
 
 
             }
             catch (VeltevikOperationCanceledException)
             {
-                Action.Status = ActionStatus.Cancelled;
+                Action.Status = ActionStatus.Canceled;
             }
             catch (Exception ex)
             {
                 OnError(ex);
-                Action.Status = ActionStatus.Error;
+                Action.Status = ActionStatus.Failed;
             }
             // This runs after every outcome, including a cancel, so results and left-over planned
             // ids are always stored. The target is closed after that.
@@ -361,14 +361,14 @@ namespace SF_OL_Processes
             VeltevikObject from = StartObject.SourceObject;
             VeltevikObject to = null;
 
-            VeltevikJobResult result = new VeltevikJobResult { Result = VeltevikJobResultTypes.Sucessfull };
+            VeltevikJobResult result = new VeltevikJobResult { Result = VeltevikJobResultTypes.Success };
             result.TaskNumber = StartObject.TaskNumber;
             result.SourceObject = from;
 
             string objectInfo = string.Format("Artikel {0}", from.IdColumns[0].Value);
             string methodName = string.Format("ProcessObject => Artikel {0}", from.IdColumns[0].Value);
 
-            int? l_AdrNr = from.GetParam<int?>(DefaultParamNames.AdrNr);
+            int? l_AdrNr = from.GetParam<int?>(DefaultParamNames.SYS_CHANGE_VERSION);
             
 
             _CurrentRecords.Add(from);
@@ -384,9 +384,9 @@ namespace SF_OL_Processes
                 to = new VeltevikObject(TargetSchemaObject.Name);
                 // The target id starts out empty. The source key goes into a reference field named
                 // with the client number, which lets each client number have its own reference.
-                to.IdColumns.Add(new VeltevikColumn(TargetSchemaObject.IdColumns[0].Name, ColumnTypes.Text, string.Empty, true));
-                to.Columns.Add(new VeltevikColumn(TargetSchemaObject.IdColumns[0].Name, ColumnTypes.Text, string.Empty, true));
-                to.Columns.Add(new VeltevikColumn("veltevik_refid" + ClientNumber + "__c", ColumnTypes.Text, SourceID, true));
+                to.IdColumns.Add(new VeltevikColumn(TargetSchemaObject.IdColumns[0].Name, ColumnTypes.String, string.Empty, true));
+                to.Columns.Add(new VeltevikColumn(TargetSchemaObject.IdColumns[0].Name, ColumnTypes.String, string.Empty, true));
+                to.Columns.Add(new VeltevikColumn("veltevik_refid" + ClientNumber + "__c", ColumnTypes.String, SourceID, true));
 
                 if (CancellationPending) throw new VeltevikOperationCanceledException();
 
@@ -409,15 +409,15 @@ namespace SF_OL_Processes
                 }
 
                 // Bewerte das Ergebnis
-                if (result.Messages.Count(m => m.Level <= MessageLevels.mlWarning) > 0)
+                if (result.Messages.Count(m => m.Level <= MessageLevels.Warning) > 0)
                 {
                     // Meldungen <= Warning
-                    result.Result = VeltevikJobResultTypes.Warning;
+                    result.Result = VeltevikJobResultTypes.Warnings;
                 }
                 else
                 {
                     // Sucessfull
-                    result.Result = VeltevikJobResultTypes.Sucessfull;
+                    result.Result = VeltevikJobResultTypes.Success;
                 }
 
                 if (exception != null) throw exception;
@@ -431,13 +431,13 @@ namespace SF_OL_Processes
             }
             catch (VeltevikOperationCanceledException)
             {
-                result.Result = VeltevikJobResultTypes.Stopped;
+                result.Result = VeltevikJobResultTypes.Cancelled;
                 _FailedRecords.Add(from);
                 result.Messages.Add(new VeltevikMessageDebugInfo(objectInfo + " wurde wegen Abbruch durch Benutzer nicht synchronisiert."));
             }
             catch (VeltevikOperationAmbiguousLinkTypeException exc)
             {
-                result.Result = VeltevikJobResultTypes.Error;
+                result.Result = VeltevikJobResultTypes.Failed;
                 _FailedRecords.Add(from);
                 result.Messages.Add(new VeltevikMessageError("Doppelter LinkType bei " + (exc.Message != null ? exc.Message : "")));
             }
@@ -448,7 +448,7 @@ namespace SF_OL_Processes
             }
             catch (Exception ex)
             {
-                result.Result = VeltevikJobResultTypes.Error;
+                result.Result = VeltevikJobResultTypes.Failed;
                 _FailedRecords.Add(from);
                 result.Error = new Exception(methodName + ":", ex);
             }
@@ -480,11 +480,11 @@ namespace SF_OL_Processes
         private void FinishProcess(List<VeltevikJobResult> results)
         {
             //Alle HatCrmID Daten aufnehmen in Bestimmung für nächste Action (bei Error)
-            Action.SuccessfullRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Sucessfull).Select(r => new VeltevikParam("Artikel", r.SourceObject.IdColumns[0].Value)).ToList());
-            Action.WarnedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Warning).Select(r => new VeltevikParam("Artikel", r.SourceObject.IdColumns[0].Value)).ToList());
+            Action.SuccessfullRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Success).Select(r => new VeltevikParam("Artikel", r.SourceObject.IdColumns[0].Value)).ToList());
+            Action.WarnedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Warnings).Select(r => new VeltevikParam("Artikel", r.SourceObject.IdColumns[0].Value)).ToList());
             Action.SkippedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Skipped).Select(r => new VeltevikParam("Artikel", r.SourceObject.IdColumns[0].Value)).ToList());
             // A record stopped by a cancel counts as failed, so the next run picks it up again.
-            Action.FailedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Stopped || r.Result == VeltevikJobResultTypes.Error).Select(r => new VeltevikParam("Artikel", r.SourceObject.IdColumns[0].Value)).ToList());
+            Action.FailedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Cancelled || r.Result == VeltevikJobResultTypes.Failed).Select(r => new VeltevikParam("Artikel", r.SourceObject.IdColumns[0].Value)).ToList());
             // The name of a repeat id is built by SetRepeatCount from the name stored in the
             // earlier repeat entry, if there is one. This carries the counter across runs, which
             // LoadRepeatData checks against MaxRepeatCount.
@@ -500,69 +500,69 @@ namespace SF_OL_Processes
             bool ForceEndActionOnError = false;
 
             //Status der Aktion setzen
-            if (Action.Status == ActionStatus.Cancelled)
+            if (Action.Status == ActionStatus.Canceled)
             {
                 OnError(new Exception("Abbruch durch Benutzer"),null);
-                OnProgress(ProcessStatusTypes.prEnded);
+                OnProgress(ProcessStatusTypes.FAILED);
             }
-            else if (Action.Status == ActionStatus.Error || Action.FailedRecordIds.Count > 0)
+            else if (Action.Status == ActionStatus.Failed || Action.FailedRecordIds.Count > 0)
             {
-                Action.Status = ActionStatus.Error;
-                OnProgress(ProcessStatusTypes.prEnded);
+                Action.Status = ActionStatus.Failed;
+                OnProgress(ProcessStatusTypes.FAILED);
                 if (Action.FailedRecordIds.Count <= 0)
                 {
-                    OnMessage(MessageLevels.mlInformation, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.");
+                    OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.");
                     ForceEndActionOnError = true;
                 }
                 else
                 {
-                    OnMessage(MessageLevels.mlInformation, "Die Synchronisierung wurde mit " + Action.FailedRecordIds.Count + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + ErrorAction + "' angewendet.");
+                    OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit " + Action.FailedRecordIds.Count + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + ErrorAction + "' angewendet.");
                 }
             }
             else if (Action.WarnedRecordIds.Count > 0)
             {
-                Action.Status = ActionStatus.Successfull;
-                OnMessage(MessageLevels.mlInformation, "Die Synchronisierung wurde mit " + Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.");
-                OnProgress(ProcessStatusTypes.prSuccessfull);
+                Action.Status = ActionStatus.Complete;
+                OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit " + Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.");
+                OnProgress(ProcessStatusTypes.DONE);
             }
             else if (Action.RepeatRecordIds.Count > 0)
             {
-                Action.Status = ActionStatus.Successfull;
+                Action.Status = ActionStatus.Complete;
                 if (Action.RepeatRecordIds.Count == 1)
                 {
-                    OnMessage(MessageLevels.mlInformation, "Die Synchronisierung wurde abgeschlossen. " + Action.RepeatRecordIds.Count + " Artikel wurde nicht übertragen und wird mit dem nächsten geplanten Lauf wiederholt.");
+                    OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde abgeschlossen. " + Action.RepeatRecordIds.Count + " Artikel wurde nicht übertragen und wird mit dem nächsten geplanten Lauf wiederholt.");
                 }
                 else
                 {
-                    OnMessage(MessageLevels.mlInformation, "Die Synchronisierung wurde abgeschlossen. " + Action.RepeatRecordIds.Count + " Artikel wurden nicht übertragen und werden mit dem nächsten geplanten Lauf wiederholt.");
+                    OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde abgeschlossen. " + Action.RepeatRecordIds.Count + " Artikel wurden nicht übertragen und werden mit dem nächsten geplanten Lauf wiederholt.");
                 }
-                OnProgress(ProcessStatusTypes.prSuccessfull);
+                OnProgress(ProcessStatusTypes.DONE);
             }
             else
             {
-                Action.Status = ActionStatus.Successfull;
-                OnMessage(MessageLevels.mlInformation, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
-                OnProgress(ProcessStatusTypes.prSuccessfull);
+                Action.Status = ActionStatus.Complete;
+                OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
+                OnProgress(ProcessStatusTypes.DONE);
             }
             Action.ProcessStatus = ProcessStatus;
 
             Server.SAVE_Action(Action);
 
             //OL_Version wenn alle AllRecordIds abgearbeitet wurden und nicht im Fehlermodus
-            if (Action.Status == ActionStatus.Successfull || ErrorAction != ErrorActions.EndActionOnError)
+            if (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL)
             {
                 if (!ForceEndActionOnError)
                 {
-                    if (Action.StartType == ActionStartTypes.Scheduled || Action.StartType == ActionStartTypes.Manual)
+                    if (Action.StartType == ActionStartTypes.Scheduled || Action.StartType == ActionStartTypes.Single)
                     {
-                        SetParam(DefaultParamNames.OLVersion, CURRENT_OL_VERSION);
+                        SetParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, CURRENT_OL_VERSION);
                         Server.SAVE_ProcessParams(this);
                     }
                 }
             }
             if (ForceEndActionOnError)
             {
-                ErrorAction = ErrorActions.EndActionOnError;
+                ErrorAction = ErrorActions.REPEAT_ALL;
             }
 
 
@@ -574,17 +574,17 @@ namespace SF_OL_Processes
                 // that LoadRepeatData can find them.
                 if (Action.RepeatRecordIds.Count > 0)
                 {
-                    myNextAction.SetParam(DefaultParamNames.ActionId.ToString(), Action.ID);
+                    myNextAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
                 }
             }
 
             
             //Fehler abbearbeiten
-            if (Action.Status == ActionStatus.Error)
+            if (Action.Status == ActionStatus.Failed)
             {
                 switch (ErrorAction)
                 {
-                    case ErrorActions.None:
+                    case ErrorActions.QUERY_NEXT:
                         // With no error method, failed ids go into the next scheduled run. If no
                         // such run exists, an error action pointing at this action is created
                         // instead.
@@ -594,25 +594,25 @@ namespace SF_OL_Processes
                         }
                         else
                         {
-                            OnMessage(MessageLevels.mlWarning, "Laut Ausführungsplan gibt es keine nächste Ausführungszeit, an die die fehlerhaften Datensätze übergeben werden können.");
+                            OnMessage(MessageLevels.Warning, "Laut Ausführungsplan gibt es keine nächste Ausführungszeit, an die die fehlerhaften Datensätze übergeben werden können.");
                             VeltevikAction myErrorAction = FindOrCreateNextErrorAction(true);
                             if (myErrorAction != null)
                             {
-                                myErrorAction.SetParam(DefaultParamNames.ActionId, Action.ID);
+                                myErrorAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, Action.ID);
                                 Server.SAVE_Action(myErrorAction);
                             }
                             else
                             {
-                                OnMessage(MessageLevels.mlInformation, "Die Aktion für die Fehlerwiederholung war NULL.");
+                                OnMessage(MessageLevels.Feedback, "Die Aktion für die Fehlerwiederholung war NULL.");
                             }
                         }
                         break;
 
-                    case ErrorActions.RepeatError:
+                    case ErrorActions.REPEAT_DIFFERENCES:
                         VeltevikAction myRepeatAction = FindOrCreateNextErrorAction(false);
                         if (myRepeatAction != null)
                         {
-                            myRepeatAction.SetParam(DefaultParamNames.ActionId, Action.ID);
+                            myRepeatAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, Action.ID);
                             Server.SAVE_Action(myRepeatAction);
                         }
                         break;
@@ -624,11 +624,11 @@ namespace SF_OL_Processes
 
             // Follow-up processes are skipped only when the run failed and the error method ends
             // the action.
-            if (Action.Status != ActionStatus.Error || ErrorAction != ErrorActions.EndActionOnError)
+            if (Action.Status != ActionStatus.Failed || ErrorAction != ErrorActions.REPEAT_ALL)
             {
                 // When PostProcessOnlyOnAdhoc is set, the follow-up only runs after AdHoc or
                 // PostProcess starts. Otherwise it runs after every start type.
-                if ((PostProcessOnlyOnAdhoc && (Action.StartType == ActionStartTypes.OL_AdHoc || Action.StartType == ActionStartTypes.PostProcess)) || !PostProcessOnlyOnAdhoc)
+                if ((PostProcessOnlyOnAdhoc && (Action.StartType == ActionStartTypes.AdHoc || Action.StartType == ActionStartTypes.Successor)) || !PostProcessOnlyOnAdhoc)
                 {
                     
                     if (PostProcess != null)
@@ -638,9 +638,9 @@ namespace SF_OL_Processes
                         {
                             VeltevikAction myPostProcessAction = new VeltevikAction();
                             myPostProcessAction.ProcessId = myPostProcess.ID;
-                            myPostProcessAction.StartType = ActionStartTypes.PostProcess;
-                            myPostProcessAction.SetParam(DefaultParamNames.ActionStartType.ToString(), Action.StartType);
-                            myPostProcessAction.SetParam(DefaultParamNames.ActionId.ToString(), Action.ID);
+                            myPostProcessAction.StartType = ActionStartTypes.Successor;
+                            myPostProcessAction.SetParam(DefaultParamNames.PREVIOUS_STARTTYPE.ToString(), Action.StartType);
+                            myPostProcessAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
                             // The follow-up action is queued to start one minute after this run.
                             myPostProcessAction.ExecuteDate = DateTime.Now.AddMinutes(1);
                             if (myPostProcess.ServerConstraint != null)
@@ -648,7 +648,7 @@ namespace SF_OL_Processes
                                 myPostProcessAction.ServerGuid = ServerConstraint.ServerGuid;
                             }
                             Server.SAVE_Action(myPostProcessAction);
-                            OnMessage(MessageLevels.mlDebug, "Der Nachfolgeprozess wurde eingereiht.");
+                            OnMessage(MessageLevels.Debug, "Der Nachfolgeprozess wurde eingereiht.");
                         }
                     }
                 }
@@ -700,9 +700,9 @@ namespace SF_OL_Processes
                     {
                         mywhere = mywhere.AddOrWhereClause("Artikelnummer eq '" + RepeatIds[i].ToEscapedSql() + "'");
                     }
-                    VeltevikParam myParam = new VeltevikParam(DefaultParamNames.WhereClause, mywhere);
+                    VeltevikParam myParam = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, mywhere);
                     myResult.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { myParam }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + x.ToString(), myParam.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + x.ToString(), myParam.Value.ToString());
                     for (int i = n - 1; i >= 0; i--)
                     {
                         RepeatIds.RemoveAt(i);
@@ -741,9 +741,9 @@ namespace SF_OL_Processes
                     {
                         mywhere = mywhere.AddOrWhereClause("Artikelnummer eq '" + PlannedIds[i].ToEscapedSql() + "'");
                     }
-                    VeltevikParam myParam = new VeltevikParam(DefaultParamNames.WhereClause, mywhere);
+                    VeltevikParam myParam = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, mywhere);
                     myResult.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { myParam }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + x.ToString(), myParam.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + x.ToString(), myParam.Value.ToString());
                     for (int i = n - 1; i >= 0; i--)
                     {
                         PlannedIds.RemoveAt(i);
@@ -781,9 +781,9 @@ namespace SF_OL_Processes
                     {
                         mywhere = mywhere.AddOrWhereClause("Artikelnummer eq '" + FailedIds[i].ToEscapedSql() + "'");
                     }
-                    VeltevikParam myParam = new VeltevikParam(DefaultParamNames.WhereClause, mywhere);
+                    VeltevikParam myParam = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, mywhere);
                     myResult.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { myParam }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + x.ToString(), myParam.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + x.ToString(), myParam.Value.ToString());
                     for (int i = n - 1; i >= 0; i--)
                     {
                         FailedIds.RemoveAt(i);
@@ -833,9 +833,9 @@ namespace SF_OL_Processes
                     {
                         mywhere = mywhere.AddOrWhereClause("Artikelnummer eq '" + SuccessfulIds[i].ToEscapedSql() + "'");
                     }
-                    VeltevikParam myParam = new VeltevikParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause(mywhere));
+                    VeltevikParam myParam = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(mywhere));
                     myResult.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { myParam }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + x.ToString(), myParam.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + x.ToString(), myParam.Value.ToString());
                     for (int i = n - 1; i >= 0; i--)
                     {
                         SuccessfulIds.RemoveAt(i);
@@ -865,9 +865,9 @@ namespace SF_OL_Processes
                     {
                         mywhere = mywhere.AddAndWhereClause(c.Name + " eq '" + c.Value.ToVeltevikString().ToEscapedSql() + "'");
                     });
-                    VeltevikParam myParam = new VeltevikParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause(mywhere));
+                    VeltevikParam myParam = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(mywhere));
                     myResult.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { myParam }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + x.ToString(), myParam.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + x.ToString(), myParam.Value.ToString());
                 }
             }
             return myResult;
@@ -880,7 +880,7 @@ namespace SF_OL_Processes
         /// </summary>
         private List<VeltevikObject> LoadAdhocData()
         {
-            OnMessage(MessageLevels.mlInformation, "Lade Daten für AdHoc-Synchronisierung.");
+            OnMessage(MessageLevels.Feedback, "Lade Daten für AdHoc-Synchronisierung.");
             List<VeltevikObject> myResult = new List<VeltevikObject>();
 
             VeltevikParam idParam = Action.Params.Find(a => a.Name.ToLower() == "artikel");
@@ -902,8 +902,8 @@ namespace SF_OL_Processes
                 myWhereClause = "Artikelnummer eq '" + idParam.Value.ToVeltevikString().ToEscapedSql() + "'";
             }
 
-            List<VeltevikObject> myData = Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause(myWhereClause)) });
-            Action.SetParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause(myWhereClause));
+            List<VeltevikObject> myData = Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(myWhereClause)) });
+            Action.SetParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(myWhereClause));
             // Exactly one hit is required. No hit, or several hits, stops the run with an error.
             if (myData.Count == 1)
             {
@@ -922,11 +922,11 @@ namespace SF_OL_Processes
         /// </summary>
         private List<VeltevikObject> LoadAllData()
         {
-            OnMessage(MessageLevels.mlInformation, "Lade alle Datensätze für Komplett-Synchronisierung.");
+            OnMessage(MessageLevels.Feedback, "Lade alle Datensätze für Komplett-Synchronisierung.");
             List<VeltevikParam> myParams = new List<VeltevikParam>();
 
-            myParams.Add(new VeltevikParam(DefaultParamNames.WhereClause, WhereClause));
-            myParams.Add(new VeltevikParam(DefaultParamNames.OrderByClause, SourceSchemaObject.IdColumns[0].Name));
+            myParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause));
+            myParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_ORDER, SourceSchemaObject.IdColumns[0].Name));
             Action.Params.AddRange(myParams);
             return Source.GetData(SourceSchemaObject, myParams);
         }
@@ -940,14 +940,14 @@ namespace SF_OL_Processes
         {
             List<VeltevikObject> myResult = new List<VeltevikObject>();
 
-            OnMessage(MessageLevels.mlInformation, "Lade geänderte Datensätze seit Version: " + LAST_SYNCH_VERSION_PROCESS);
+            OnMessage(MessageLevels.Feedback, "Lade geänderte Datensätze seit Version: " + LAST_SYNCH_VERSION_PROCESS);
             List<VeltevikParam> myParams = new List<VeltevikParam>();
 
-            myParams.Add(new VeltevikParam(DefaultParamNames.OLVersion, LAST_SYNCH_VERSION_PROCESS.Value));
+            myParams.Add(new VeltevikParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, LAST_SYNCH_VERSION_PROCESS.Value));
             
             if (!String.IsNullOrEmpty(WhereClause))
             {
-                myParams.Add(new VeltevikParam(DefaultParamNames.WhereClause, WhereClause));
+                myParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause));
             }
                 
 
@@ -957,11 +957,11 @@ namespace SF_OL_Processes
 
             if (myResult.Count == 1)
             {
-                OnMessage(MessageLevels.mlInformation, "Es wurde " + myResult.Count + " Datensatz gefunden, der sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert hat.");
+                OnMessage(MessageLevels.Feedback, "Es wurde " + myResult.Count + " Datensatz gefunden, der sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert hat.");
             }
             else
             {
-                OnMessage(MessageLevels.mlInformation, "Es wurden " + myResult.Count + " Datensätze gefunden, die sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert haben.");
+                OnMessage(MessageLevels.Feedback, "Es wurden " + myResult.Count + " Datensätze gefunden, die sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert haben.");
             }
             return myResult;
         }

@@ -59,10 +59,10 @@ namespace SF_OL_Processes
 			TargetObject = "pricebookentry";
 
 			// Connection-Typ der Quelle
-			SourceType = ConnectionTypes.OutLink;
+			SourceType = ConnectionTypes.OL;
 
 			// Connection-Typ des Ziels
-			TargetType = ConnectionTypes.SFDC;
+			TargetType = ConnectionTypes.SF;
 			}
 
 		#endregion
@@ -89,7 +89,7 @@ namespace SF_OL_Processes
 					}
 
 				// Fortschritt aktuallisieren
-				OnProgress(ProcessStatusTypes.Start);		// Start
+				OnProgress(ProcessStatusTypes.STARTED);		// Start
 
 				// Delegates übergeben
 				Source.LogMethod = OnMessage;
@@ -125,7 +125,7 @@ namespace SF_OL_Processes
 				_AllRecords.Clear();
 
 				// Log einrichten
-				OnMessage(MessageLevels.Info, "Synchronisierung wird gestartet.");
+				OnMessage(MessageLevels.Feedback, "Synchronisierung wird gestartet.");
 				OnMessage(MessageLevels.Debug, "Prüfe Verbindung zu Sage 100.");
 
 				Exception myException = Source.Validate();
@@ -140,18 +140,18 @@ namespace SF_OL_Processes
 					}
 
 				// Restore runs are rejected before any data is loaded.
-				if (Action.StartType == ActionStartTypes.Restore)
+				if (Action.StartType == ActionStartTypes.Rollback)
 					{
 					throw new Exception("Eine Wiederherstellung für Preisbucheinträge wird nicht unterstützt.");
 					}
 
 				// The current source version is read before loading. It is stored as the next
 				// start point only when the run ends without a global error.
-				CURRENT_OL_VERSION = Source.GetParam(DefaultParamNames.CURRENT_OL_VERSION, 0);
+				CURRENT_OL_VERSION = Source.GetParam(DefaultParamNames.SYS_CHANGE_VERSION, 0);
 				OnMessage(MessageLevels.Debug, "Aktuelle Datensatz-Version lautet: " + CURRENT_OL_VERSION);
 
 				// Fortschritt aktualisieren
-				OnProgress(ProcessStatusTypes.Search);
+				OnProgress(ProcessStatusTypes.GETDATA);
 
 				// Betroffene Datensätze nachschlagen
 				switch (Action.StartType)
@@ -161,7 +161,7 @@ namespace SF_OL_Processes
 						break;
 
 					case ActionStartTypes.Scheduled:
-					case ActionStartTypes.ScheduledFull:
+					case ActionStartTypes.Single:
 						// A full load happens on a forced run, on a query-all run, or when no
 						// earlier sync version exists. Otherwise the run unions records from
 						// repeats, planned records and changes since the last version.
@@ -172,7 +172,7 @@ namespace SF_OL_Processes
 							}
 						else
 							{
-							RepeatActionID = Action.GetParam(DefaultParamNames.REPEATACTIONID, 0);
+							RepeatActionID = Action.GetParam(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
 							if (RepeatActionID > 0)
 								{
 								RepeatAction = VeltevikDatabaseWrapper.Instance.GetActionsById(RepeatActionID);
@@ -192,9 +192,9 @@ namespace SF_OL_Processes
 					// A retry run needs the id of the earlier action. ScheduledRetry takes that
 					// action's failed records. CascadedRetry, which is the type used for post
 					// processes, takes its successful and warned records.
-					case ActionStartTypes.ScheduledRetry:
-					case ActionStartTypes.CascadedRetry:
-						RepeatActionID = Action.GetParam(DefaultParamNames.REPEATACTIONID, 0);
+					case ActionStartTypes.FailRepeat:
+					case ActionStartTypes.Successor:
+						RepeatActionID = Action.GetParam(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
 
 						if (RepeatActionID <= 0)
 							{
@@ -207,7 +207,7 @@ namespace SF_OL_Processes
 							throw new Exception("Die zu wiederholende Aktion mit der ID '" + RepeatActionID + "' wurde nicht gefunden.");
 							}
 
-						if (Action.StartType == ActionStartTypes.ScheduledRetry)
+						if (Action.StartType == ActionStartTypes.FailRepeat)
 							{
 							_AllRecords.AddRangeUnique(LoadFailedData(RepeatAction));
 							}
@@ -239,11 +239,11 @@ namespace SF_OL_Processes
 					// Infonachricht ausgeben
 					if (ProcessStatus.CountTotal > 1)
 						{
-						OnMessage(MessageLevels.Default, "Es wurden " + ProcessStatus.CountTotal + " Datensätze gefunden.");
+						OnMessage(MessageLevels.Feedback, "Es wurden " + ProcessStatus.CountTotal + " Datensätze gefunden.");
 						}
 					else
 						{
-						OnMessage(MessageLevels.Default, "Es wurde " + ProcessStatus.CountTotal + " Datensatz gefunden.");
+						OnMessage(MessageLevels.Feedback, "Es wurde " + ProcessStatus.CountTotal + " Datensatz gefunden.");
 						}
 
 					// Fortschrittsbalken aktualisieren
@@ -261,8 +261,8 @@ namespace SF_OL_Processes
 						List<VeltevikSchemaColumn> NewColumns = new List<VeltevikSchemaColumn>();
 
 						// log
-						OnMessage(MessageLevels.Default, "Transformation wird durchgeführt.");
-						OnProgress(ProcessStatusTypes.Transform);
+						OnMessage(MessageLevels.Feedback, "Transformation wird durchgeführt.");
+						OnProgress(ProcessStatusTypes.CONVERTDATA);
 
 						OnMessage(MessageLevels.Debug, "Transformationstabelle wird erstellt.");
 						DataTable SourceData = VeltevikUtils.CreateDataTableFromColumnList(SourceObject, VeltevikUtils.GetAllObjectColumns(SourceSchemaObject));
@@ -355,7 +355,7 @@ namespace SF_OL_Processes
 
 						if (!String.IsNullOrEmpty(SecondWhereClause))
 							{
-							OnMessage(MessageLevels.Default, "Zweiter Filter wird ausgeführt.");
+							OnMessage(MessageLevels.Feedback, "Zweiter Filter wird ausgeführt.");
 							DataRow[] FilteredData = SourceData.Select(SecondWhereClause);
 
 							for (int i = 0; i < SourceData.Rows.Count; i++)
@@ -380,7 +380,7 @@ namespace SF_OL_Processes
 
 						if (ProcessStatus.CountTotal == 0)
 							{
-							OnMessage(MessageLevels.Default, "Es wurden keine aktualisierten Datensätze gefunden.");
+							OnMessage(MessageLevels.Feedback, "Es wurden keine aktualisierten Datensätze gefunden.");
 							}
 						}
 					else
@@ -388,10 +388,10 @@ namespace SF_OL_Processes
 						OnMessage(MessageLevels.Debug, "Es wurde keine Transformation festgelegt.");
 						}
 
-					OnMessage(MessageLevels.Default, "Preislisten werden abgefragt.");
+					OnMessage(MessageLevels.Feedback, "Preislisten werden abgefragt.");
 					// All price lists are loaded with an empty filter. ProcessObject uses them to
 					// tell gross lists from net lists and to find derived lists.
-					PreislistenList = Source.GetData(SchemaPreislistenObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, "") });
+					PreislistenList = Source.GetData(SchemaPreislistenObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "") });
 
 					// Verarbeitung abbrechen?
 					if (CancellationPending)
@@ -400,7 +400,7 @@ namespace SF_OL_Processes
 						}
 
 					// Fortschritt aktualisieren
-					OnProgress(ProcessStatusTypes.SetData);
+					OnProgress(ProcessStatusTypes.SETDATA);
 
 					// Datensätze verarbeiten
 					for (int i = 0; i < ProcessStatus.CountTotal; i++)
@@ -419,19 +419,19 @@ namespace SF_OL_Processes
 					// Daten in Zielsystem einspielen (Sammelankommen)
 					if (Target.SetData(null, TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam("COMMAND", "SAVE"),new VeltevikParam("CLIENTNUMBER",ClientNumber) }).Count >= SubmittedObjects.Count)
 						{
-						OnMessage(MessageLevels.Default, "Alle Datensätze wurde erfolgreich an Salesforce übertragen.");
+						OnMessage(MessageLevels.Feedback, "Alle Datensätze wurde erfolgreich an Salesforce übertragen.");
 						}
 					else
 						{
-						OnMessage(MessageLevels.Warn, "Es kam zu Fehlern bei der Übertragung an Salesforce. Prüfen Sie die Logfiles.");
-						Action.Status = ActionStatus.Warning;
+						OnMessage(MessageLevels.Warning, "Es kam zu Fehlern bei der Übertragung an Salesforce. Prüfen Sie die Logfiles.");
+						Action.Status = ActionStatus.Failed;
 						}
 
 					OnMessage(MessageLevels.Debug, "Schreibvorgang ist abgeschlossen.");
 					}
 				else
 					{
-					OnMessage(MessageLevels.Default, "Es wurden keine aktualisierten Datensätze gefunden.");
+					OnMessage(MessageLevels.Feedback, "Es wurden keine aktualisierten Datensätze gefunden.");
 					}
 				}
 			catch (VeltevikOperationCanceledException)
@@ -444,7 +444,7 @@ namespace SF_OL_Processes
 				OnError(ex, null);
 
 				// Status des Aktionssatzes auf Fehler setzen
-				Action.Status = ActionStatus.Warning;
+				Action.Status = ActionStatus.Failed;
 				}
 
 			// Verarbeitung beenden
@@ -471,7 +471,7 @@ namespace SF_OL_Processes
 			string myApplication = String.Format("Artikel {0}", VeltevikUtils.ColumnListToString(X1Object.IdColumns));
 			string myPosition = String.Format("ProcessObject => Artikel {0}", VeltevikUtils.ColumnListToString(X1Object.IdColumns));
 
-			X1Object.GetParam<int?>(DefaultParamNames.AktuelleVersion, null);
+			X1Object.GetParam<int?>(DefaultParamNames.SYS_CHANGE_VERSION, null);
 			_CurrentRecords.Add(X1Object);
 			OnProgress();
 
@@ -514,7 +514,7 @@ namespace SF_OL_Processes
 						// article number. A count of zero means the list has no own price and is
 						// queued.
 						if (Source.GetData(SourceSchemaObject, new List<VeltevikParam>(){
-							new VeltevikParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause("ListeID eq '" + temp.IdColumns[0].Value.ToVeltevikString().ToEscapedSql() + "'").AddAndWhereClause("Artikelnummer eq '" + currentSourceArticleNumber.ToEscapedSql() + "'"))
+							new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause("ListeID eq '" + temp.IdColumns[0].Value.ToVeltevikString().ToEscapedSql() + "'").AddAndWhereClause("Artikelnummer eq '" + currentSourceArticleNumber.ToEscapedSql() + "'"))
 						}).Count == 0)
 							{
 							LoadPreislsitenIdFirst.Add(temp.IdColumns[0].Value.ToVeltevikString());
@@ -592,9 +592,9 @@ namespace SF_OL_Processes
 
 					// A message at Warn level or more severe makes the result a warning. This
 					// rests on lower level values meaning higher severity.
-					if (myResult.Messages.Count(m => (int)m.Level <= (int)MessageLevels.Warn) > 0)
+					if (myResult.Messages.Count(m => (int)m.Level <= (int)MessageLevels.Warning) > 0)
 						{
-						myResult.Result = VeltevikJobResultTypes.Warnung;
+						myResult.Result = VeltevikJobResultTypes.Warnings;
 						}
 					else
 						{
@@ -619,7 +619,7 @@ namespace SF_OL_Processes
 				}
 			catch (VeltevikOperationCanceledException)
 				{
-				myResult.Result = VeltevikJobResultTypes.Canceled;
+				myResult.Result = VeltevikJobResultTypes.Cancelled;
 				_FailedRecords.Add(X1Object);
 				myResult.Messages.Add(new VeltevikMessageDebugInfo(myApplication + " wurde wegen Abbruch durch Benutzer nicht synchronisiert."));
 				}
@@ -670,9 +670,9 @@ namespace SF_OL_Processes
 		private void FinishProcess(List<VeltevikJobResult> results)
 			{
 			Action.SuccessfullRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Success).Select(r => new VeltevikParam("Preislistenartikel", r.SourceObject.IdColumns[0].Value)).ToList());
-			Action.WarnedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Warnung).Select(r => new VeltevikParam("Preislistenartikel", r.SourceObject.IdColumns[0].Value)).ToList());
+			Action.WarnedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Warnings).Select(r => new VeltevikParam("Preislistenartikel", r.SourceObject.IdColumns[0].Value)).ToList());
 			Action.SkippedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Skipped).Select(r => new VeltevikParam("Preislistenartikel", r.SourceObject.IdColumns[0].Value)).ToList());
-			Action.FailedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Failed || r.Result == VeltevikJobResultTypes.Canceled).Select(r => new VeltevikParam("Preislistenartikel", r.SourceObject.IdColumns[0].Value)).ToList());
+			Action.FailedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Failed || r.Result == VeltevikJobResultTypes.Cancelled).Select(r => new VeltevikParam("Preislistenartikel", r.SourceObject.IdColumns[0].Value)).ToList());
 			// The repeat counter is raised on the name the id had in the earlier action, so
 			// MaxRepeatCount in LoadRepeatData can stop endless repeats. A first repeat starts
 			// from the plain name.
@@ -688,34 +688,34 @@ namespace SF_OL_Processes
 			if (Action.Status == ActionStatus.Canceled)
 				{
 				OnError(new Exception("Abbruch durch Benutzer"), null);
-				OnProgress(ProcessStatusTypes.Ende);
+				OnProgress(ProcessStatusTypes.FAILED);
 				}
 			else
-			if (Action.Status == ActionStatus.Warning || Action.FailedRecordIds.Count > 0)
+			if (Action.Status == ActionStatus.Failed || Action.FailedRecordIds.Count > 0)
 				{
-				Action.Status = ActionStatus.Warning;
+				Action.Status = ActionStatus.Failed;
 				// Fortschritt aktuallisieren
-				OnProgress(ProcessStatusTypes.Ende);
+				OnProgress(ProcessStatusTypes.FAILED);
 
 				// A warning with no failed ids means a global error. In that case no version is
 				// saved and no error action is taken.
 				if (Action.FailedRecordIds.Count <= 0)
 					{
-					OnMessage(MessageLevels.Default, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.");
+					OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.");
 					ErrorProcessFailure = true;
 					}
 				else
 					{
-					OnMessage(MessageLevels.Default, "Die Synchronisierung wurde mit " + Action.FailedRecordIds.Count + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + ErrorAction + "' angewendet.");
+					OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit " + Action.FailedRecordIds.Count + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + ErrorAction + "' angewendet.");
 					}
 				}
 			else
 				if (Action.WarnedRecordIds.Count > 0)
 					{
 					Action.Status = ActionStatus.Complete;
-					OnMessage(MessageLevels.Default, "Die Synchronisierung wurde mit " + Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.");
+					OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit " + Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.");
 					// Fortschritt aktuallisieren
-					OnProgress(ProcessStatusTypes.WarnEnde);
+					OnProgress(ProcessStatusTypes.DONE);
 					}
 				else
 					if (Action.RepeatRecordIds.Count > 0)
@@ -724,22 +724,22 @@ namespace SF_OL_Processes
 
 						if (Action.RepeatRecordIds.Count == 1)
 							{
-							OnMessage(MessageLevels.Default, "Die Synchronisierung wurde abgeschlossen. " + Action.RepeatRecordIds.Count + " Artikel wurde nicht übertragen und wird mit dem nächsten geplanten Lauf wiederholt.");
+							OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde abgeschlossen. " + Action.RepeatRecordIds.Count + " Artikel wurde nicht übertragen und wird mit dem nächsten geplanten Lauf wiederholt.");
 							}
 						else
 							{
-							OnMessage(MessageLevels.Default, "Die Synchronisierung wurde abgeschlossen. " + Action.RepeatRecordIds.Count + " Artikel wurden nicht übertragen und werden mit dem nächsten geplanten Lauf wiederholt.");
+							OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde abgeschlossen. " + Action.RepeatRecordIds.Count + " Artikel wurden nicht übertragen und werden mit dem nächsten geplanten Lauf wiederholt.");
 							}
 
 						// Fortschritt aktuallisieren
-						OnProgress(ProcessStatusTypes.WarnEnde);
+						OnProgress(ProcessStatusTypes.DONE);
 						}
 					else
 						{
 						Action.Status = ActionStatus.Complete;
-						OnMessage(MessageLevels.Default, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
+						OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
 						// Fortschritt aktuallisieren
-						OnProgress(ProcessStatusTypes.WarnEnde);
+						OnProgress(ProcessStatusTypes.DONE);
 						}
 
 			Action.ProcessStatus = ProcessStatus;
@@ -748,15 +748,15 @@ namespace SF_OL_Processes
 			// The version moves forward only for scheduled runs and only when the run is complete
 			// or an error action is configured. A failed run thus reloads the same changes next
 			// time.
-			if (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.None)
+			if (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL)
 				{
 				if (!ErrorProcessFailure)
 					{
-					if (Action.StartType == ActionStartTypes.Scheduled || Action.StartType == ActionStartTypes.ScheduledFull)
+					if (Action.StartType == ActionStartTypes.Scheduled || Action.StartType == ActionStartTypes.Single)
 						{
 						// Aktuelle Version des Datensatzes verwenden (CURRENT_OL_VERSION) - Normalfall
 
-						SetParam(DefaultParamNames.CURRENT_OL_VERSION, CURRENT_OL_VERSION);
+						SetParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, CURRENT_OL_VERSION);
 						Server.SAVE_ProcessParams(this);
 						}
 					}
@@ -764,7 +764,7 @@ namespace SF_OL_Processes
 
 			if (ErrorProcessFailure)
 				{
-				ErrorAction = ErrorActions.None;
+				ErrorAction = ErrorActions.REPEAT_ALL;
 				}
 
 			// Neuen Aktionssatz für den Prozess erstellen
@@ -776,22 +776,22 @@ namespace SF_OL_Processes
 			if (myAction != null && Action.RepeatRecordIds.Count > 0)
 				{
 				// The next own action gets this action's id so it can reload its repeat records.
-				myAction.SetParam(DefaultParamNames.REPEATACTIONID.ToString(), Action.ID);
+				myAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
 				}
 
-			if (Action.Status == ActionStatus.Warning)
+			if (Action.Status == ActionStatus.Failed)
 				{
 				switch (ErrorAction)
 					{
-					case ErrorActions.None:
+					case ErrorActions.REPEAT_ALL:
 						break;
 
-					case ErrorActions.AdHoc:
+					case ErrorActions.IGNORE:
 						break;
 
 					// Failed ids are handed to the next planned run. If no next run exists, a
 					// separate error action is created that points back to this action.
-					case ErrorActions.NextSchedule:
+					case ErrorActions.QUERY_NEXT:
 						if (myAction != null)
 							{
 							myAction.PlannedRecordIds.AddRangeUnique(Action.FailedRecordIds);
@@ -799,28 +799,28 @@ namespace SF_OL_Processes
 						else
 							{
 							// Fehler gemeldet, und kein Folgezeitpunkt im Plan
-							OnMessage(MessageLevels.Warn, "Laut Ausführungsplan gibt es keine nächste Ausführungszeit, an die die fehlerhaften Datensätze übergeben werden können.");
+							OnMessage(MessageLevels.Warning, "Laut Ausführungsplan gibt es keine nächste Ausführungszeit, an die die fehlerhaften Datensätze übergeben werden können.");
 
 							VeltevikAction ErrorAction = FindOrCreateNextErrorAction(true);
 
 							if (ErrorAction != null)
 								{
-								ErrorAction.SetParam(DefaultParamNames.REPEATACTIONID, Action.ID);
+								ErrorAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, Action.ID);
 								Server.SAVE_Action(ErrorAction);
 								}
 							else
 								{
-								OnMessage(MessageLevels.Default, "Die Aktion für die Fehlerwiederholung war NULL.");
+								OnMessage(MessageLevels.Feedback, "Die Aktion für die Fehlerwiederholung war NULL.");
 								}
 							}
 						break;
 
-					case ErrorActions.Repeat:
+					case ErrorActions.REPEAT_DIFFERENCES:
 						VeltevikAction RepeatAction = FindOrCreateNextErrorAction(false);
 
 						if (RepeatAction != null)
 							{
-							RepeatAction.SetParam(DefaultParamNames.REPEATACTIONID, Action.ID);
+							RepeatAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, Action.ID);
 							Server.SAVE_Action(RepeatAction);
 							}
 						break;
@@ -836,9 +836,9 @@ namespace SF_OL_Processes
 				}
 
 			// Aufruf des Postprozesses
-			if (Action.Status != ActionStatus.Warning || ErrorAction != ErrorActions.None)
+			if (Action.Status != ActionStatus.Failed || ErrorAction != ErrorActions.REPEAT_ALL)
 				{
-				if (!PostProcessOnlyOnAdhoc || Action.StartType == ActionStartTypes.AdHoc || Action.StartType == ActionStartTypes.CascadedRetry)
+				if (!PostProcessOnlyOnAdhoc || Action.StartType == ActionStartTypes.AdHoc || Action.StartType == ActionStartTypes.Successor)
 					{
 					if (PostProcess != null)
 						{
@@ -847,9 +847,9 @@ namespace SF_OL_Processes
 							{
 							VeltevikAction MyAction = new VeltevikAction();
 							MyAction.ProcessId = MyPostProcess.ID;
-							MyAction.StartType = ActionStartTypes.CascadedRetry;
-							MyAction.SetParam(DefaultParamNames.PREVIOUSACTIONSTARTTYPE.ToString(), Action.StartType);
-							MyAction.SetParam(DefaultParamNames.REPEATACTIONID.ToString(), Action.ID);
+							MyAction.StartType = ActionStartTypes.Successor;
+							MyAction.SetParam(DefaultParamNames.PREVIOUS_STARTTYPE.ToString(), Action.StartType);
+							MyAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
 							MyAction.ExecuteDate = DateTime.Now.AddMinutes(1);
 
 							if (MyPostProcess.ServerConstraint != null)
@@ -904,10 +904,10 @@ namespace SF_OL_Processes
 						myWhereClause = myWhereClause.AddAndWhereClause(c.Name + " eq '" + c.Value.ToVeltevikString().ToEscapedSql() + "'");
 					});
 
-					VeltevikParam myUsedWhereClause = new VeltevikParam(DefaultParamNames.WhereClause, myWhereClause);
+					VeltevikParam myUsedWhereClause = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, myWhereClause);
 					ReturnData.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { myUsedWhereClause }));
 
-					Action.SetParam(DefaultParamNames.WhereClause + Params.ToString(), myUsedWhereClause.Value.ToString());
+					Action.SetParam(DefaultParamNames.GETDATA_WHERE + Params.ToString(), myUsedWhereClause.Value.ToString());
 					}
 				}
 
@@ -943,10 +943,10 @@ namespace SF_OL_Processes
 						myWhereClause = myWhereClause.AddAndWhereClause(c.Name + " eq '" + c.Value.ToVeltevikString().ToEscapedSql() + "'");
 					});
 
-					VeltevikParam myUsedWhereClause = new VeltevikParam(DefaultParamNames.WhereClause, myWhereClause);
+					VeltevikParam myUsedWhereClause = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, myWhereClause);
 					ReturnData.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { myUsedWhereClause }));
 
-					Action.SetParam(DefaultParamNames.WhereClause + Params.ToString(), myUsedWhereClause.Value.ToString());
+					Action.SetParam(DefaultParamNames.GETDATA_WHERE + Params.ToString(), myUsedWhereClause.Value.ToString());
 					}
 				}
 
@@ -982,10 +982,10 @@ namespace SF_OL_Processes
 						myWhereClause = myWhereClause.AddAndWhereClause(c.Name + " eq '" + c.Value.ToVeltevikString().ToEscapedSql() + "'");
 					});
 
-					VeltevikParam myUsedWhereClause = new VeltevikParam(DefaultParamNames.WhereClause, myWhereClause);
+					VeltevikParam myUsedWhereClause = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, myWhereClause);
 					ReturnData.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { myUsedWhereClause }));
 
-					Action.SetParam(DefaultParamNames.WhereClause + Params.ToString(), myUsedWhereClause.Value.ToString());
+					Action.SetParam(DefaultParamNames.GETDATA_WHERE + Params.ToString(), myUsedWhereClause.Value.ToString());
 					}
 				}
 
@@ -1031,10 +1031,10 @@ namespace SF_OL_Processes
 						myWhereClause = myWhereClause.AddAndWhereClause(c.Name + " eq '" + c.Value.ToVeltevikString().ToEscapedSql() + "'");
 					});
 
-					VeltevikParam myUsedWhereClause = new VeltevikParam(DefaultParamNames.WhereClause, myWhereClause);
+					VeltevikParam myUsedWhereClause = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, myWhereClause);
 					ReturnData.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { myUsedWhereClause }));
 
-					Action.SetParam(DefaultParamNames.WhereClause + Params.ToString(), myUsedWhereClause.Value.ToString());
+					Action.SetParam(DefaultParamNames.GETDATA_WHERE + Params.ToString(), myUsedWhereClause.Value.ToString());
 					}
 
 				SuccessfulIds = new List<string>();
@@ -1054,10 +1054,10 @@ namespace SF_OL_Processes
 				foreach (string myKey in SuccessfulIds)
 					{
 					Params++;
-					VeltevikParam myUsedWhereClause = new VeltevikParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause("Artikelnummer eq '" + myKey.ToEscapedSql() + "'"));
+					VeltevikParam myUsedWhereClause = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause("Artikelnummer eq '" + myKey.ToEscapedSql() + "'"));
 					ReturnData.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { myUsedWhereClause }));
 
-					Action.SetParam(DefaultParamNames.WhereClause + Params.ToString(), myUsedWhereClause.Value.ToString());
+					Action.SetParam(DefaultParamNames.GETDATA_WHERE + Params.ToString(), myUsedWhereClause.Value.ToString());
 					}
 
 				SuccessfulIds = new List<string>();
@@ -1076,10 +1076,10 @@ namespace SF_OL_Processes
 				foreach (string myKey in SuccessfulIds)
 					{
 					Params++;
-					VeltevikParam myUsedWhereClause = new VeltevikParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause("ListeID eq '" + myKey.ToEscapedSql() + "'"));
+					VeltevikParam myUsedWhereClause = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause("ListeID eq '" + myKey.ToEscapedSql() + "'"));
 					ReturnData.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { myUsedWhereClause }));
 
-					Action.SetParam(DefaultParamNames.WhereClause + Params.ToString(), myUsedWhereClause.Value.ToString());
+					Action.SetParam(DefaultParamNames.GETDATA_WHERE + Params.ToString(), myUsedWhereClause.Value.ToString());
 					}
 				}
 
@@ -1088,7 +1088,7 @@ namespace SF_OL_Processes
 
 		private List<VeltevikObject> LoadAdhocData()
 			{
-			OnMessage(MessageLevels.Info, "Lade Daten für AdHoc-Synchronisierung.");
+			OnMessage(MessageLevels.Feedback, "Lade Daten für AdHoc-Synchronisierung.");
 
 			List<VeltevikObject> ReturnData = new List<VeltevikObject>();
 			VeltevikParam PKParam = Action.Params.Find(a => a.Name.ToLower() == "preislistenartikel");
@@ -1110,8 +1110,8 @@ namespace SF_OL_Processes
 				myWhereClause = myWhereClause.AddAndWhereClause(c.Name + " eq '" + c.Value.ToVeltevikString().ToEscapedSql() + "'");
 			});
 
-			List<VeltevikObject> AdHocData = Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause(myWhereClause)) });
-			Action.SetParam(DefaultParamNames.WhereClause, WhereClause.AddAndWhereClause(myWhereClause));
+			List<VeltevikObject> AdHocData = Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(myWhereClause)) });
+			Action.SetParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(myWhereClause));
 
 			// An ad-hoc run must match exactly one record. Zero or several matches throw an error.
 			if (AdHocData.Count == 1)
@@ -1128,12 +1128,12 @@ namespace SF_OL_Processes
 
 		private List<VeltevikObject> LoadAllData()
 			{
-			OnMessage(MessageLevels.Info, "Lade alle Datensätze für Komplett-Synchronisierung.");
+			OnMessage(MessageLevels.Feedback, "Lade alle Datensätze für Komplett-Synchronisierung.");
 
 			List<VeltevikParam> myParams = new List<VeltevikParam>();
-			myParams.Add(new VeltevikParam(DefaultParamNames.WhereClause, WhereClause));
+			myParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause));
 			// Only the first id column is requested as the field for the full load.
-			myParams.Add(new VeltevikParam(DefaultParamNames.Field, SourceSchemaObject.IdColumns[0].Name));
+			myParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_ORDER, SourceSchemaObject.IdColumns[0].Name));
 
 			Action.Params.AddRange(myParams);
 			return Source.GetData(SourceSchemaObject, myParams);
@@ -1143,15 +1143,15 @@ namespace SF_OL_Processes
 			{
 			List<VeltevikObject> ChangedObjects = new List<VeltevikObject>();
 
-			OnMessage(MessageLevels.Info, "Lade geänderte Datensätze seit Version: " + LAST_SYNCH_VERSION_PROCESS);
+			OnMessage(MessageLevels.Feedback, "Lade geänderte Datensätze seit Version: " + LAST_SYNCH_VERSION_PROCESS);
 			List<VeltevikParam> myParams = new List<VeltevikParam>();
 
 			// VERSION aus Prozess holen
-			myParams.Add(new VeltevikParam(DefaultParamNames.VERSION, LAST_SYNCH_VERSION_PROCESS.Value));
+			myParams.Add(new VeltevikParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, LAST_SYNCH_VERSION_PROCESS.Value));
 
 			if (!String.IsNullOrEmpty(WhereClause))
 				{
-				myParams.Add(new VeltevikParam(DefaultParamNames.WhereClause, WhereClause));
+				myParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause));
 				}
 
 			ChangedObjects = Source.GetData(SourceSchemaObject, myParams);
@@ -1159,11 +1159,11 @@ namespace SF_OL_Processes
 
 			if (ChangedObjects.Count == 1)
 				{
-				OnMessage(MessageLevels.Info, "Es wurde " + ChangedObjects.Count + " Datensatz gefunden, der sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert hat.");
+				OnMessage(MessageLevels.Feedback, "Es wurde " + ChangedObjects.Count + " Datensatz gefunden, der sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert hat.");
 				}
 			else
 				{
-				OnMessage(MessageLevels.Info, "Es wurden " + ChangedObjects.Count + " Datensätze gefunden, die sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert haben.");
+				OnMessage(MessageLevels.Feedback, "Es wurden " + ChangedObjects.Count + " Datensätze gefunden, die sich seit Version " + LAST_SYNCH_VERSION_PROCESS + " geändert haben.");
 				}
 
 			return ChangedObjects;

@@ -18,11 +18,11 @@ namespace SF_OL_Processes
             {
                 // Absent a stored setting, this yields null, meaning no version has been
                 // synchronised yet; callers must handle null before comparing versions.
-                return GetParam<int?>("LAST_SYNCH_VERSION_PROCESS", null);
+                return GetParam<int?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, null);
             }
             set
             {
-                SetParam("LAST_SYNCH_VERSION_PROCESS", value);
+                SetParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, value);
             }
         }
 

@@ -16,7 +16,6 @@ using VELTEVIK.Types.Delegates;
 using VELTEVIK.Types.Exceptions;
 using VELTEVIK.Types.Interfaces;
 using VELTEVIK.Types.PropertyGridEditors;
-using VELTEVIK.Types.Serialization;
 using VELTEVIK.Common.Licence;
 using VELTEVIK.Common.Controls;
 
@@ -68,8 +67,8 @@ namespace SF_OL_Processes
             XmlIgnore]
         public int? LAST_SYNCH_VERSION_PROCESS
         {
-            get { return GetParam<int?>(DefaultParamNames.DefaultParam2, null); }
-            set { SetParam(DefaultParamNames.DefaultParam2, value); }
+            get { return GetParam<int?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, null); }
+            set { SetParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, value); }
         }
 
         [CategoryAttribute("Zusätzliche Informationen"),
@@ -77,8 +76,8 @@ namespace SF_OL_Processes
             XmlIgnore]
         public DateTime? LAST_SYNCH_DATE_PROCESS
         {
-            get { return GetParam<DateTime?>(DefaultParamNames.DefaultParam3, null); }
-            set { SetParam(DefaultParamNames.DefaultParam3, value); }
+            get { return GetParam<DateTime?>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, null); }
+            set { SetParam(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, value); }
         }
 
         [Browsable(false)]
@@ -97,8 +96,8 @@ namespace SF_OL_Processes
             Name = "OL Abfrage nach SF";
 
             //Default Params
-            SourceType = ConnectionTypes.Database;
-            TargetType = ConnectionTypes.WebAPI;
+            SourceType = ConnectionTypes.OL;
+            TargetType = ConnectionTypes.SF;
             this.DialogInfo = "Für eine änderungsgesteuerte Ausführung, aktivieren Sie die Änderungsnachverfolgung der Tabelle und formulieren Sie die Abfrage dementsprechend. Über die Übereinstimmungsregel kann eine Aktualisierung von Zieldaten ausgelöst werden.";
             SourceObject = "query";
         }
@@ -170,17 +169,17 @@ namespace SF_OL_Processes
                 // list is kept, depending on the choice type.
                 switch (ProcessSchedule.TriggerType)
                 {
-                    case TaskSchedulerTriggerTypes.Daily:
+                    case TaskSchedulerTriggerTypes.once:
                         ProcessSchedule.DayNames = null;
                         ProcessSchedule.Days = null;
                         ProcessSchedule.Months = null;
                         break;
-                    case TaskSchedulerTriggerTypes.Weekly:
+                    case TaskSchedulerTriggerTypes.weekly:
                         ProcessSchedule.Days = null;
                         ProcessSchedule.Months = null;
                         break;
-                    case TaskSchedulerTriggerTypes.Monthly:
-                        if (ProcessSchedule.MonthlyDayChoiceType == TaskSchedulerMonthlyDaysChoiceTypes.DaysOfWeek)
+                    case TaskSchedulerTriggerTypes.monthly:
+                        if (ProcessSchedule.MonthlyDayChoiceType == TaskSchedulerMonthlyDaysChoiceTypes.automatic)
                             ProcessSchedule.Days = null;
                         else
                             ProcessSchedule.DayNames = null;
@@ -356,7 +355,7 @@ namespace SF_OL_Processes
                     throw new Exception("Ihre Lizenz ist ungültig. Sie benötigen eine \"Extended Version\" für die Verarbeitung von Abfragen.");
 
                 //Start
-                OnProgress(ProcessStatusTypes.Starting);
+                OnProgress(ProcessStatusTypes.STARTED);
                 Source.LogMethod = OnMessage;
                 Source.GetCancellationPending = GetCancellationPending;
                 Target.LogMethod = OnMessage;
@@ -373,7 +372,7 @@ namespace SF_OL_Processes
                 _AllRecords.Clear();
 
                 //Source
-                OnMessage(MessageLevels.Notice, "Abfragenverarbeitung wird gestartet.");
+                OnMessage(MessageLevels.Feedback, "Abfragenverarbeitung wird gestartet.");
 
                 OnMessage(MessageLevels.Debug, "Prüfe Verbindung zu Sage 100.");
                 Exception connEx = Source.Validate();
@@ -384,16 +383,16 @@ namespace SF_OL_Processes
 
                 // The current record version is read from the source connection. It is stored as
                 // the new last version only in FinishProcess, after the run has finished.
-                CURRENT_OL_VERSION = Source.GetParam(DefaultParamNames.DefaultParam2, 0);
+                CURRENT_OL_VERSION = Source.GetParam(DefaultParamNames.SYS_CHANGE_VERSION, 0);
                 OnMessage(MessageLevels.Debug, "Aktuelle Datensatz-Version lautet: " + CURRENT_OL_VERSION);
                 // If no date was stored yet, the current time is used. This means the first run
                 // filters on "now" and not on the earliest possible date.
-                CURRENT_SYNCH_DATE = GetParam<DateTime?>(DefaultParamNames.DefaultParam3, DateTime.Now);
+                CURRENT_SYNCH_DATE = GetParam<DateTime?>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, DateTime.Now);
                 if (!string.IsNullOrEmpty(LastDatetimeColumn))
                     OnMessage(MessageLevels.Debug, "Aktuelles Datensatz-Datum lautet: " + CURRENT_SYNCH_DATE.Value);
 
 
-                OnProgress(ProcessStatusTypes.ExecutingSource);
+                OnProgress(ProcessStatusTypes.GETDATA);
                 int lastVersion = 0;
                 if (LAST_SYNCH_VERSION_PROCESS != null)
                     lastVersion = LAST_SYNCH_VERSION_PROCESS.Value;
@@ -448,9 +447,9 @@ namespace SF_OL_Processes
                     if (connEx != null)
                         throw connEx;
                     if (ProcessStatus.CountTotal > 1)
-                        OnMessage(MessageLevels.Notice, "Es wurden " + ProcessStatus.CountTotal + " Datensätze gefunden.");
+                        OnMessage(MessageLevels.Feedback, "Es wurden " + ProcessStatus.CountTotal + " Datensätze gefunden.");
                     else
-                        OnMessage(MessageLevels.Notice, "Es wurde " + ProcessStatus.CountTotal + " Datensatz gefunden.");
+                        OnMessage(MessageLevels.Feedback, "Es wurde " + ProcessStatus.CountTotal + " Datensatz gefunden.");
                     OnProgress();
                     if (CancellationPending)
                         throw new VeltevikOperationCanceledException();
@@ -459,8 +458,8 @@ namespace SF_OL_Processes
                     if (ConversionSteps.Count > 0 || !string.IsNullOrEmpty(SecondWhereClause))
                     {
                         var newColumns = new List<VeltevikSchemaColumn>();
-                        OnMessage(MessageLevels.Notice, "Transformation wird durchgeführt.");
-                        OnProgress(ProcessStatusTypes.Transforming);
+                        OnMessage(MessageLevels.Feedback, "Transformation wird durchgeführt.");
+                        OnProgress(ProcessStatusTypes.CONVERTDATA);
 
 
                         OnMessage(MessageLevels.Debug, "Transformationstabelle wird erstellt.");
@@ -505,7 +504,7 @@ namespace SF_OL_Processes
 
                         if (!string.IsNullOrEmpty(SecondWhereClause))
                         {
-                            OnMessage(MessageLevels.Notice, "Zweiter Filter wird ausgeführt.");
+                            OnMessage(MessageLevels.Feedback, "Zweiter Filter wird ausgeführt.");
 
                             //Anwenden
                             var dataRows = dataTable.Select(SecondWhereClause);
@@ -525,7 +524,7 @@ namespace SF_OL_Processes
                         dataTable.Clear(); dataTable.Dispose();
 
                         if (ProcessStatus.CountTotal == 0)
-                            OnMessage(MessageLevels.Notice, "Es wurden keine Datensätze gefunden.");
+                            OnMessage(MessageLevels.Feedback, "Es wurden keine Datensätze gefunden.");
                     }
                     else
                         OnMessage(MessageLevels.Debug, "Es wurde keine Transformation festgelegt.");
@@ -533,7 +532,7 @@ namespace SF_OL_Processes
                         throw new VeltevikOperationCanceledException();
 
                     //Ziel
-                    OnProgress(ProcessStatusTypes.ExecutingTarget);
+                    OnProgress(ProcessStatusTypes.SETDATA);
                     // The loop is bounded by ProcessStatus.CountTotal and not by
                     // _AllRecords.Count. It indexes _AllRecords directly, so the two counts must
                     // stay equal after the filter has removed records.
@@ -548,7 +547,7 @@ namespace SF_OL_Processes
 
                 }
                 else
-                    OnMessage(MessageLevels.Notice, "Es wurden keine Datensätze gefunden.");
+                    OnMessage(MessageLevels.Feedback, "Es wurden keine Datensätze gefunden.");
             }
             catch (VeltevikOperationCanceledException)
             {
@@ -559,12 +558,12 @@ namespace SF_OL_Processes
             }
             catch (VeltevikOperationRollbackException)
             {
-                Action.Status = ActionStatus.Done;
+                Action.Status = ActionStatus.Complete;
             }
             catch (Exception ex)
             {
                 OnError(ex);
-                Action.Status = ActionStatus.CanceledWithError;
+                Action.Status = ActionStatus.Failed;
             }
             FinishProcess(results);
             // The target connection is closed only after the results, parameters and next action
@@ -600,8 +599,8 @@ namespace SF_OL_Processes
                     string whereClause = ParseWhereClause(CurrentSourceObject);
                     result.Messages.Add(new VeltevikMessageDebugInfo(preMethod + ": Suche vorhandene Datensätze mit der WhereClause '" + whereClause + "'"));
                     existingObjects = Target.GetData(TargetSchemaObject,
-                        new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.DefaultParam0, whereClause),
-                                             new VeltevikParam(DefaultParamNames.DefaultParam9, "") });
+                        new List<VeltevikParam> { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, whereClause),
+                                             new VeltevikParam(DefaultParamNames.GETDATA_FIELDLIST, "") });
                 }
 
                 if (CancellationPending)
@@ -612,20 +611,20 @@ namespace SF_OL_Processes
                 // With no WhereClause the list stays empty, so every record falls under the
                 // no-match rule. Skipping throws VeltevikOperationSkippedException, and the record is
                 // then counted as successful.
-                if (existingObjects.Count <= 0 && QueryActionNoMatch == QueryActionsNoMatch.NoActions)
+                if (existingObjects.Count <= 0 && QueryActionNoMatch == QueryActionsNoMatch.SKIP)
                     throw new VeltevikOperationSkippedException();
                 else if (existingObjects.Count == 1)
                 {
-                    if (QueryActionOneMatch == QueryActionsOneMatch.NoActions)
+                    if (QueryActionOneMatch == QueryActionsOneMatch.SKIP)
                         throw new VeltevikOperationSkippedException();
-                    else if (QueryActionOneMatch == QueryActionsOneMatch.Update)
+                    else if (QueryActionOneMatch == QueryActionsOneMatch.UPDATE)
                         isUpdate = true;
                 }
                 else if (existingObjects.Count > 1)
                 {
-                    if (QueryActionMultipleMatches == QueryActionsMultipleMatches.NoActions)
+                    if (QueryActionMultipleMatches == QueryActionsMultipleMatches.SKIP)
                         throw new VeltevikOperationSkippedException();
-                    else if (QueryActionMultipleMatches == QueryActionsMultipleMatches.Update)
+                    else if (QueryActionMultipleMatches == QueryActionsMultipleMatches.UPDATE)
                         isUpdate = true;
                 }
 
@@ -656,7 +655,7 @@ namespace SF_OL_Processes
                 // Only messages collected so far are counted. The result is set before exResult is
                 // checked, and an error thrown afterwards overrides it in the catch.
                 if (result.Messages.Count(m => m.Level <= MessageLevels.Warning) > 0)
-                    result.Result = VeltevikJobResultTypes.SuccessWithWarning;
+                    result.Result = VeltevikJobResultTypes.Warnings;
                 else
                     result.Result = VeltevikJobResultTypes.Success;
                 if (exResult != null)
@@ -674,13 +673,13 @@ namespace SF_OL_Processes
             }
             catch (VeltevikOperationCanceledException)
             {
-                result.Result = VeltevikJobResultTypes.Aborted;
+                result.Result = VeltevikJobResultTypes.Cancelled;
                 _FailedRecords.Add(CurrentSourceObject);
                 result.Messages.Add(new VeltevikMessageDebugInfo(preMsg + " wurde wegen Abbruch durch Benutzer nicht verarbeitet."));
             }
             catch (Exception ex)
             {
-                result.Result = VeltevikJobResultTypes.Error;
+                result.Result = VeltevikJobResultTypes.Failed;
                 _FailedRecords.Add(CurrentSourceObject);
                 result.Error = new Exception(preMethod + ":", ex);
             }
@@ -707,7 +706,7 @@ namespace SF_OL_Processes
         {
             // Only per-record errors are counted here. A global error is detected through
             // Action.Status instead.
-            int countGlobalErrors = results.Count(r => (r.Result == VeltevikJobResultTypes.Error));
+            int countGlobalErrors = results.Count(r => (r.Result == VeltevikJobResultTypes.Failed));
 
             if (!string.IsNullOrEmpty(LastDatetimeColumn))
             {
@@ -729,35 +728,35 @@ namespace SF_OL_Processes
             if (Action.Status == ActionStatus.Canceled)
             {
                 OnError(new Exception("Abbruch durch Benutzer"));
-                OnProgress(ProcessStatusTypes.Finished);
+                OnProgress(ProcessStatusTypes.FAILED);
             }
-            else if (Action.Status == ActionStatus.CanceledWithError || countGlobalErrors > 0)
+            else if (Action.Status == ActionStatus.Failed || countGlobalErrors > 0)
             {
-                Action.Status = ActionStatus.CanceledWithError;
-                OnProgress(ProcessStatusTypes.Finished);
+                Action.Status = ActionStatus.Failed;
+                OnProgress(ProcessStatusTypes.FAILED);
                 // When the status is CanceledWithError but no record failed, the failure came from
                 // outside ProcessObject.
                 if (countGlobalErrors <= 0)
-                    OnMessage(MessageLevels.Notice, "Der Prozess wurde mit einem globalen Fehler abgeschlossen.");
+                    OnMessage(MessageLevels.Feedback, "Der Prozess wurde mit einem globalen Fehler abgeschlossen.");
                 else
-                    OnMessage(MessageLevels.Notice, "Der Prozess wurde mit " + countGlobalErrors + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + EventErrorAction + "' angewendet.");
+                    OnMessage(MessageLevels.Feedback, "Der Prozess wurde mit " + countGlobalErrors + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + EventErrorAction + "' angewendet.");
             }
             else
             {
-                Action.Status = ActionStatus.Done;
-                OnMessage(MessageLevels.Notice, "Der Prozess wurde erfolgreich abgeschlossen.");
-                OnProgress(ProcessStatusTypes.Done); 
+                Action.Status = ActionStatus.Complete;
+                OnMessage(MessageLevels.Feedback, "Der Prozess wurde erfolgreich abgeschlossen.");
+                OnProgress(ProcessStatusTypes.DONE); 
             }
 
             Action.ProcessStatus = ProcessStatus;
             Server.SAVE_Action(Action);
 
             //Configparams speichern
-            if (Action.Status == ActionStatus.Done || EventErrorAction != EventErrorActions.RunAgain)
+            if (Action.Status == ActionStatus.Complete || EventErrorAction != EventErrorActions.REPEAT_ALL)
             {
-                if (Action.StartType == ActionStartTypes.Scheduled || Action.StartType == ActionStartTypes.Repeat)
+                if (Action.StartType == ActionStartTypes.Scheduled || Action.StartType == ActionStartTypes.Scheduled)
                 {
-                    SetParam(DefaultParamNames.DefaultParam2, CURRENT_OL_VERSION);
+                    SetParam(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION, CURRENT_OL_VERSION);
                     if (!string.IsNullOrEmpty(LastDatetimeColumn))
                     {
                         if (LAST_SYNCH_DATE_PROCESS == null)
@@ -765,7 +764,7 @@ namespace SF_OL_Processes
                         // The stored date is only advanced, never set back. When no date was
                         // stored, it is first initialized to the current one.
                         if (CURRENT_SYNCH_DATE.Value >= LAST_SYNCH_DATE_PROCESS.Value)
-                            SetParam(DefaultParamNames.DefaultParam3, CURRENT_SYNCH_DATE);
+                            SetParam(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, CURRENT_SYNCH_DATE);
                     }
                     Server.SAVE_ProcessParams(this);
                 }
@@ -783,13 +782,13 @@ namespace SF_OL_Processes
         private VeltevikAction FindOrCreateNextOwnAction()
         {
             VeltevikAction newAction = null;
-            if (Action.StartType != ActionStartTypes.Repeat) //Nur für Automatische Prozesse 
+            if (Action.StartType != ActionStartTypes.Scheduled) //Nur für Automatische Prozesse 
                 return null;
-            if (Action.Status == ActionStatus.CanceledWithError && EventErrorAction == EventErrorActions.StopProcess) //wenn fehlerhaft und gestoppt => nix tun
+            if (Action.Status == ActionStatus.Failed && EventErrorAction == EventErrorActions.STOP) //wenn fehlerhaft und gestoppt => nix tun
                 return null;
             // After a failed run with RunAgain, a copy of the action is queued one minute later
             // and the schedule is ignored.
-            if (Action.Status == ActionStatus.CanceledWithError && EventErrorAction == EventErrorActions.RunAgain) //wenn fehlerhaft und erneut => Einie in 1min
+            if (Action.Status == ActionStatus.Failed && EventErrorAction == EventErrorActions.REPEAT_ALL) //wenn fehlerhaft und erneut => Einie in 1min
             {
                 newAction = new VeltevikAction(Action) { ExecuteDate = DateTime.Now.AddMinutes(1) };
                 if (ServerConstraint != null)
@@ -800,11 +799,11 @@ namespace SF_OL_Processes
             // Existing standby actions of this process, other than the current one, are reused so
             // that no duplicate is queued. The earliest one by ExecuteDate is taken, and a warning
             // is logged when there are more.
-            List<VeltevikAction> nextOwnActions = VeltevikDatabaseWrapper.Instance.GetActions("act_procId = " + ID + " AND act_status = '" + ActionStatus.Standby + "' AND act_id <> " + Action.ID);
+            List<VeltevikAction> nextOwnActions = VeltevikDatabaseWrapper.Instance.GetActions("act_procId = " + ID + " AND act_status = '" + ActionStatus.Pending + "' AND act_id <> " + Action.ID);
 
             if (nextOwnActions != null && nextOwnActions.Count > 0)
             {
-                nextOwnActions = nextOwnActions.FindAll(act => act.StartType == ActionStartTypes.Repeat);
+                nextOwnActions = nextOwnActions.FindAll(act => act.StartType == ActionStartTypes.Scheduled);
                 if (nextOwnActions != null && nextOwnActions.Count > 0)
                 {
                     nextOwnActions = nextOwnActions.OrderBy(act => act.ExecuteDate).ToList();

@@ -45,8 +45,8 @@ namespace SF_OL_Processes
             SourceObject = "account";
             TargetObject = "adressen";
             DialogInfo = @"Wenn bei der ersten Übertragung ein Kontokorrent angelegt werden soll, muss mindestens ein Feld zugeordnet werden. Dafür eignet sich die Kontonummer. Außerdem sollten Sie für diesen Fall eine Konto-Vorlage verwenden.";
-            SourceType = ConnectionTypes.SalesforceJSON;
-            TargetType = ConnectionTypes.OfficeLine;
+            SourceType = ConnectionTypes.SF;
+            TargetType = ConnectionTypes.OL;
         }
         #endregion
 
@@ -71,7 +71,7 @@ namespace SF_OL_Processes
             try
             {
                 // Allgemeine Verbindungsdaten abrufen und prüfen
-                OnProgress(ProcessStatusTypes.Started);
+                OnProgress(ProcessStatusTypes.STARTED);
                 Source.LogMethod = new VoidDelegate<MessageLevels, string, VeltevikObject>(OnMessage);
                 Source.GetCancellationPending = new ReturnValueDelegate<bool>(GetCancellationPending);
 
@@ -101,17 +101,17 @@ namespace SF_OL_Processes
                     // A rollback restores only the single stored record named by the DataId
                     // parameter. It always ends by throwing VeltevikOperationRollbackException, which
                     // sets the status to Info and sends the run to FinishProcessRollback.
-                    int SourceID = Action.GetParam<int>(DefaultParamNames.DataId);
+                    int SourceID = Action.GetParam<int>(DefaultParamNames.ROLLBACK_INTDATA_ID);
                     if (SourceID > 0)
                     {
-                        OnProgress(ProcessStatusTypes.Retrieving);
+                        OnProgress(ProcessStatusTypes.GETDATA);
                         List<VeltevikIntData> ints = VeltevikDatabaseWrapper.Instance.GetIntData(String.Format("data_id = {0}", SourceID));
 
                         // If zero or several stored records match the id, nothing is rolled back,
                         // and the run still ends as a rollback.
                         if (ints.Count == 1)
                         {
-                            OnProgress(ProcessStatusTypes.Processing);
+                            OnProgress(ProcessStatusTypes.SETDATA);
                             results.Add(RollBackObject(ints[0]));
                         }
                     }
@@ -127,7 +127,7 @@ namespace SF_OL_Processes
 
                 OnMessage(MessageLevels.Debug, "Daten werden aus Salesforce geladen.");
                 // Aktualisierte Datensätze holen
-                OnProgress(ProcessStatusTypes.Retrieving);
+                OnProgress(ProcessStatusTypes.GETDATA);
 
                 int PreviousActionID = -1;
                 switch (Action.StartType)
@@ -137,7 +137,7 @@ namespace SF_OL_Processes
                         this._AllRecords = LoadAdhocData();
 
                         break;
-                    case ActionStartTypes.InitialRun:
+                    case ActionStartTypes.Single:
                     case ActionStartTypes.Scheduled:
 
                         // Wenn es noch keine letzte Synchronisierung gab, werden alle Datensätze synchronisiert
@@ -149,7 +149,7 @@ namespace SF_OL_Processes
                         else
                         {
                             // Wiederholte Datensätze holen wenn vorhanden
-                            PreviousActionID = Action.GetParam<int>(DefaultParamNames.PreviousActionId);
+                            PreviousActionID = Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID);
                             if (PreviousActionID > 0)
                             {
                                 VeltevikAction PreviousAction = VeltevikDatabaseWrapper.Instance.GetActionsById(PreviousActionID);
@@ -167,10 +167,10 @@ namespace SF_OL_Processes
                         }
 
                         break;
-                    case ActionStartTypes.Retry:
-                    case ActionStartTypes.Refresh:
+                    case ActionStartTypes.FailRepeat:
+                    case ActionStartTypes.Successor:
                         // Wiederholte Datensätze holen wenn vorhanden
-                        PreviousActionID = Action.GetParam<int>(DefaultParamNames.PreviousActionId);
+                        PreviousActionID = Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID);
                         // Retry reloads the earlier action's failed records, and Refresh reloads
                         // its successful and warned records. Both need an existing previous
                         // action, so a missing one fails the whole run.
@@ -187,7 +187,7 @@ namespace SF_OL_Processes
                             }
                             else
                             {
-                                if (Action.StartType == ActionStartTypes.Retry)
+                                if (Action.StartType == ActionStartTypes.FailRepeat)
                                 {
                                     _AllRecords.AddRangeUnique(LoadFailedData(PreviousAction));
                                 }
@@ -225,7 +225,7 @@ namespace SF_OL_Processes
                         List<VeltevikSchemaColumn> newColumns = new List<VeltevikSchemaColumn>();
 
                         OnMessage(MessageLevels.Feedback, "Transformation wird durchgeführt.");
-                        OnProgress(ProcessStatusTypes.Converting);
+                        OnProgress(ProcessStatusTypes.CONVERTDATA);
 
                         OnMessage(MessageLevels.Debug, "Transformationstabelle wird erstellt.");
                         DataTable SourceData = VeltevikUtils.CreateDataTableFromColumnList(SourceObject, VeltevikUtils.GetAllObjectColumns(SourceSchemaObject));
@@ -244,7 +244,7 @@ namespace SF_OL_Processes
                                 // it never reaches ProcessObject.
                                 VeltevikJobResult result = new VeltevikJobResult();
 
-                                result.Result = VeltevikJobResultTypes.Error;
+                                result.Result = VeltevikJobResultTypes.Failed;
                                 result.SourceObject = _AllRecords[i];
                                 result.TaskNumber = -1;
                                 OnMessage(new VeltevikMessageError("Doppelter LinkType bei " + (ex.Message != null ? ex.Message : ""), _AllRecords[i]));
@@ -256,7 +256,7 @@ namespace SF_OL_Processes
                             catch (Exception ex)
                             {
                                 VeltevikJobResult result = new VeltevikJobResult();
-                                result.Result = VeltevikJobResultTypes.Error;
+                                result.Result = VeltevikJobResultTypes.Failed;
                                 // Only the name and the id columns are copied into the result
                                 // object, which is enough for FinishProcess to report the record
                                 // by its first id.
@@ -359,14 +359,14 @@ namespace SF_OL_Processes
                             // empty TemplateKey, is used instead.
                             if (!String.IsNullOrEmpty(this.KtoKontokorrentTemplate))
                             {
-                                List<VeltevikObject> rfk = Target.GetData(this.KontoSchemaGroup.SchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, "Kto eq '" + this.KtoKontokorrentTemplate.ToEscapedSql() + "'") });
+                                List<VeltevikObject> rfk = Target.GetData(this.KontoSchemaGroup.SchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Kto eq '" + this.KtoKontokorrentTemplate.ToEscapedSql() + "'") });
                                 if (rfk.Count == 1)
                                     this.KontokorrentTemplate = rfk[0];
                             }
 
                             if (this.KontokorrentTemplate == null)
                             {
-                                List<VeltevikObject> rfk = Target.GetData(this.KontoSchemaGroup.SchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.TemplateKey, "") });
+                                List<VeltevikObject> rfk = Target.GetData(this.KontoSchemaGroup.SchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GET_OL_TEMPLATE, "") });
                                 if (rfk.Count == 1)
                                     this.KontokorrentTemplate = rfk[0];
                             }
@@ -410,7 +410,7 @@ namespace SF_OL_Processes
                     }
 
                     // Daten verarbeiten
-                    OnProgress(ProcessStatusTypes.Processing);
+                    OnProgress(ProcessStatusTypes.SETDATA);
                     // The loop is bounded by ProcessStatus.CountTotal and indexes _AllRecords, so
                     // the count is expected to follow _AllRecords after the removals made above.
                     for (int i = 0; i < ProcessStatus.CountTotal; i++)
@@ -431,11 +431,11 @@ namespace SF_OL_Processes
             }
             catch (VeltevikOperationCanceledException)
             {
-                Action.Status = ActionStatus.Cancelled;
+                Action.Status = ActionStatus.Canceled;
             }
             catch (VeltevikOperationRollbackException)
             {
-                Action.Status = ActionStatus.Info;
+                Action.Status = ActionStatus.Complete;
             }
             catch (Exception ex)
             {
@@ -478,7 +478,7 @@ namespace SF_OL_Processes
                 if (CancellationPending) throw new VeltevikOperationCanceledException();
 
                 result.Messages.Add(new VeltevikMessageDebugInfo(ObjInfo2 + ": Zieldatensatz mit der ID '" + IntData.DataMapping.TargetRecordId + "' wird nachgeladen."));
-                List<VeltevikObject> rf = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, "Adresse eq '" + IntData.DataMapping.TargetRecordId.ToEscapedSql() + "'") });
+                List<VeltevikObject> rf = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Adresse eq '" + IntData.DataMapping.TargetRecordId.ToEscapedSql() + "'") });
                 if (rf.Count == 1)
                 {
                     TargetObj = rf[0];
@@ -560,10 +560,10 @@ namespace SF_OL_Processes
 
                 TargetObj = Target.SetData(IntData.Object, TargetSchemaObject, out error);
                 result.Messages.Add(new VeltevikMessageDebugInfo(ObjInfo + " wurde gespeichert."));
-                int? TargetVersion = TargetObj.GetParam<int?>(DefaultParamNames.ObjectVersion);
+                int? TargetVersion = TargetObj.GetParam<int?>(DefaultParamNames.SYS_CHANGE_VERSION);
                 if (!TargetVersion.HasValue)
                     result.Messages.Add(new VeltevikMessageWarning("Das gespeicherte Zielobjekt wurde nachgeladen, enthält aber keine Versionsnummer."));
-                DateTime? TimeStamp = IntData.DataMapping.GetParam<DateTime?>(DefaultParamNames.LastSyncDate);
+                DateTime? TimeStamp = IntData.DataMapping.GetParam<DateTime?>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE);
                 DateTime UpdateTimeStamp = DateTime.Now;
 
                 // All three mapping kinds are stamped with the stored last-sync date and fall back
@@ -586,7 +586,7 @@ namespace SF_OL_Processes
             }
             catch (Exception ex)
             {
-                result.Result = VeltevikJobResultTypes.Error;
+                result.Result = VeltevikJobResultTypes.Failed;
                 result.Error = new Exception(ObjInfo2 + ":", ex);
             }
             finally
@@ -647,7 +647,7 @@ namespace SF_OL_Processes
                     if (kontokorrent_kto == null)
                     {
                         // Template noch nicht im Sage 100 vorhanden
-                        List<VeltevikObject> rfk = Target.GetData(this.KontoSchemaGroup.SchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, "Kto eq '" + CurrentSourceObject[this.KtoKontokorrentColumn].Value.ToVeltevikString().ToEscapedSql() + "'") });
+                        List<VeltevikObject> rfk = Target.GetData(this.KontoSchemaGroup.SchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Kto eq '" + CurrentSourceObject[this.KtoKontokorrentColumn].Value.ToVeltevikString().ToEscapedSql() + "'") });
                         if (rfk.Count == 1)
                         {
                             // Neues Template im Sage 100 gefunden, in Template-Liste übernehmen
@@ -710,9 +710,9 @@ namespace SF_OL_Processes
                 {
                     int? TargetVersion = null;
                     DateTime? MappingTimeStamp = null;
-                    DateTime? MappingTimeStamp2 = mapping.GetParam<DateTime?>(DefaultParamNames.LastSyncDate);
-                    int? MappingVersion = TargetObject.GetParam<int?>(DefaultParamNames.ObjectVersion);
-                    int? MappingVersion2 = mapping.GetParam<int?>(DefaultParamNames.MappingVersion);
+                    DateTime? MappingTimeStamp2 = mapping.GetParam<DateTime?>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE);
+                    int? MappingVersion = TargetObject.GetParam<int?>(DefaultParamNames.SYS_CHANGE_VERSION);
+                    int? MappingVersion2 = mapping.GetParam<int?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION);
 
                     // Prüfung der Datenverfügbarkeit
                     if (!MappingTimeStamp2.HasValue)
@@ -734,7 +734,7 @@ namespace SF_OL_Processes
                         // The && binds tighter than ||, so an unchanged record is skipped in every
                         // non-AdHoc run. Because a Refresh run is never AdHoc, the right-hand side
                         // adds nothing. An AdHoc run writes the record even when it is unchanged.
-                        if (Action.StartType != ActionStartTypes.AdHoc || Action.StartType == ActionStartTypes.Refresh && Action.GetParam<ActionStartTypes>(DefaultParamNames.PreviousActionStartType, ActionStartTypes.InitialRun) == ActionStartTypes.AdHoc)
+                        if (Action.StartType != ActionStartTypes.AdHoc || Action.StartType == ActionStartTypes.Successor && Action.GetParam<ActionStartTypes>(DefaultParamNames.PREVIOUS_STARTTYPE, ActionStartTypes.Single) == ActionStartTypes.AdHoc)
                         {
                             result.Messages.Add(new VeltevikMessageFeedback(String.Format(ObjInfo + " ist bereits synchron: Datum Mapping = {0}, Datum Quelle = {1}.", VeltevikUtils.DateTimeToString(MappingTimeStamp2.Value), VeltevikUtils.DateTimeToString(currentSourceUpdated.Value))));
                             throw new VeltevikOperationSkippedException();
@@ -763,16 +763,14 @@ namespace SF_OL_Processes
                     // Frage nach Konfliktmaßnahme (nur falls es bei den Prüfungen Unstimmigkeiten gab)
                     if (isUpdate)
                     {
-                        // The feedback texts do not match the enum names: IGNORE reports 'SKIP',
-                        // SKIP reports 'USE_TARGET', and CONTINUE reports 'IGNORE'. SKIP also
-                        // moves the mapping up to the target version and to the older date, so the
-                        // same conflict is not raised again.
+                        // USE_TARGET also moves the mapping up to the target version and to the
+                        // older date, so the same conflict is not raised again.
                         switch (ConflictAction)
                         {
-                            case ConflictActions.IGNORE:
+                            case ConflictActions.SKIP:
                                 result.Messages.Add(new VeltevikMessageFeedback("Es wird die Konfliktaktion 'SKIP' angewendet."));
                                 throw new VeltevikOperationSkippedException();
-                            case ConflictActions.SKIP:
+                            case ConflictActions.USE_TARGET:
                                 if (TargetVersion != null)
                                     IncreaseOwnDataMapping(mapping, TargetVersion, DateTime.Now, ref result, false, true);
                                 if (MappingTimeStamp != null)
@@ -782,7 +780,7 @@ namespace SF_OL_Processes
                             case ConflictActions.USE_SOURCE:
                                 result.Messages.Add(new VeltevikMessageFeedback("Es wird die Konfliktaktion 'USE_SOURCE' angewendet."));
                                 break;
-                            case ConflictActions.CONTINUE:
+                            case ConflictActions.IGNORE:
                                 result.Messages.Add(new VeltevikMessageFeedback("Es wird die Konfliktaktion 'IGNORE' angewendet."));
                                 break;
                         }
@@ -844,7 +842,7 @@ namespace SF_OL_Processes
                     {
                         try
                         {
-                            List<VeltevikObject> targets = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, "Adresse eq '" + TargetObject.IdColumns[0].Value.ToVeltevikString().ToEscapedSql() + "'") });
+                            List<VeltevikObject> targets = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Adresse eq '" + TargetObject.IdColumns[0].Value.ToVeltevikString().ToEscapedSql() + "'") });
                             if (targets.Count == 1)
                                 TargetObject = targets[0];
                         }
@@ -872,12 +870,12 @@ namespace SF_OL_Processes
                 // next line throws.
                 if (TargetObject == null)
                 {
-                    List<VeltevikObject> rf = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, "Adresse eq '" + mapping.TargetRecordId.ToEscapedSql() + "'") });
+                    List<VeltevikObject> rf = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Adresse eq '" + mapping.TargetRecordId.ToEscapedSql() + "'") });
                     if (rf.Count == 1)
                         TargetObject = rf[0];
                 }
 
-                int? TargetVersion2 = TargetObject.GetParam<int?>(DefaultParamNames.ObjectVersion);
+                int? TargetVersion2 = TargetObject.GetParam<int?>(DefaultParamNames.SYS_CHANGE_VERSION);
                 if (!TargetVersion2.HasValue)
                     result.Messages.Add(new VeltevikMessageWarning("Das gespeicherte Zielobjekt wurde nachgeladen, enthält aber keine Versionsnummer."));
 
@@ -892,19 +890,19 @@ namespace SF_OL_Processes
                 if (CurrentSourceObject["veltevik_status" + ClientNumber.ToString() + "__c"] == null || CurrentSourceObject["veltevik_status" + ClientNumber.ToString() + "__c"].Value.ToVeltevikString().Trim() != "Linked" && CurrentSourceObject["veltevik_status" + ClientNumber.ToString() + "__c"].Value.ToVeltevikString().Trim() != "Verknüpft")
                 {
                     SetVeltevikStatus = true;
-                    SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_status" + ClientNumber.ToString() + "__c", ColumnTypes.Text, "Linked", true));
+                    SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_status" + ClientNumber.ToString() + "__c", ColumnTypes.String, "Linked", true));
                 }
                 if (CurrentSourceObject["veltevik_refid" + ClientNumber.ToString() + "__c"] == null || String.IsNullOrEmpty(CurrentSourceObject["veltevik_refid" + ClientNumber.ToString() + "__c"].Value.ToVeltevikString()))
                 {
                     SetVeltevikStatus = true;
-                    SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_refid" + ClientNumber.ToString() + "__c", ColumnTypes.Text, TargetObject.IdColumns[0].Value.ToVeltevikString(), true));
+                    SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_refid" + ClientNumber.ToString() + "__c", ColumnTypes.String, TargetObject.IdColumns[0].Value.ToVeltevikString(), true));
                 }
                 if (CurrentSourceObject["veltevik_message" + ClientNumber.ToString() + "__c"] != null)
                 {
                     if (!String.IsNullOrEmpty(CurrentSourceObject["veltevik_message" + ClientNumber.ToString() + "__c"].Value.ToVeltevikString()))
                     {
                         SetVeltevikStatus = true;
-                        SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_message" + ClientNumber.ToString() + "__c", ColumnTypes.Text, " ", true));
+                        SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_message" + ClientNumber.ToString() + "__c", ColumnTypes.String, " ", true));
                     }
                 }
 
@@ -921,7 +919,7 @@ namespace SF_OL_Processes
                         if (CurrentSourceObject["veltevik_account" + ClientNumber.ToString() + "__c"] == null || CurrentSourceObject["veltevik_account" + ClientNumber.ToString() + "__c"].Value.ToVeltevikString().Trim() != KontokorrentObj["Kto"].Value.ToVeltevikString())
                         {
                             SetVeltevikStatus = true;
-                            SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_account" + ClientNumber.ToString() + "__c", ColumnTypes.Text, KontokorrentObj["Kto"].Value.ToVeltevikString(), true));
+                            SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_account" + ClientNumber.ToString() + "__c", ColumnTypes.String, KontokorrentObj["Kto"].Value.ToVeltevikString(), true));
                         }
                     }
                 }
@@ -959,9 +957,9 @@ namespace SF_OL_Processes
                 // Wenn im Feedback kein besonderer Konfliktstatus gesetzt wurde, dann auch die Fremdschlüssel updaten.
                 IncreaseOwnDataMapping(mapping, TargetVersion2, UpdateDateTime, ref result, false, false);
 
-                // With CONTINUE after a conflict, only the own mapping is updated. Complementary
+                // With IGNORE after a conflict, only the own mapping is updated. Complementary
                 // and parallel mappings keep their state.
-                if (!isUpdate || ConflictAction != ConflictActions.CONTINUE)
+                if (!isUpdate || ConflictAction != ConflictActions.IGNORE)
                 {
                     IncreaseComplementaryMappings(currentSourceId, mapping.TargetRecordId, TargetVersion2, UpdateDateTime, ref result, NoComplementarySyncInfoOnInsert & isNew || isUpdate, false);
                     IncreaseParallelMappings(currentSourceId, mapping.TargetRecordId, TargetVersion2, UpdateDateTime, ref result, false, true);
@@ -970,7 +968,7 @@ namespace SF_OL_Processes
                 // Any message at warning level or above turns the result into Warning. This
                 // includes the conflict and missing-date messages above.
                 if (result.Messages.Count(m => (int)m.Level <= (int)MessageLevels.Warning) > 0)
-                    result.Result = VeltevikJobResultTypes.Warning;
+                    result.Result = VeltevikJobResultTypes.Warnings;
                 else
                     result.Result = VeltevikJobResultTypes.Success;
                 if (error != null) throw error;
@@ -992,7 +990,7 @@ namespace SF_OL_Processes
             }
             catch (VeltevikOperationAmbiguousLinkTypeException ex)
             {
-                result.Result = VeltevikJobResultTypes.Error;
+                result.Result = VeltevikJobResultTypes.Failed;
                 _FailedRecords.Add(CurrentSourceObject);
                 result.Messages.Add(new VeltevikMessageError("Doppelter LinkType bei " + (ex.Message != null ? ex.Message : "")));
             }
@@ -1003,7 +1001,7 @@ namespace SF_OL_Processes
             }
             catch (Exception ex)
             {
-                result.Result = VeltevikJobResultTypes.Error;
+                result.Result = VeltevikJobResultTypes.Failed;
                 _FailedRecords.Add(CurrentSourceObject);
                 result.Error = new Exception(ObjInfo2 + ":", ex);
 
@@ -1014,8 +1012,8 @@ namespace SF_OL_Processes
                     Exception err = null;
                     VeltevikObject SF_CurrentSourceObject = new VeltevikObject(CurrentSourceObject.Name);
 
-                    SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_status" + ClientNumber.ToString() + "__c", ColumnTypes.Text, "Error", true));
-                    SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_message" + ClientNumber.ToString() + "__c", ColumnTypes.Text, VeltevikUtils.FormatException(ex), true));
+                    SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_status" + ClientNumber.ToString() + "__c", ColumnTypes.String, "Error", true));
+                    SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_message" + ClientNumber.ToString() + "__c", ColumnTypes.String, VeltevikUtils.FormatException(ex), true));
                     SF_CurrentSourceObject.Columns.Add(CurrentSourceObject.IdColumns[0].Copy());
                     SF_CurrentSourceObject.IdColumns.Add(CurrentSourceObject.IdColumns[0].Copy());
 
@@ -1045,9 +1043,9 @@ namespace SF_OL_Processes
         private void FinishProcess(List<VeltevikJobResult> results)
         {
             Action.SuccessfullRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Success).Select(r => new VeltevikParam("Account", r.SourceObject.IdColumns[0].Value)).ToList());
-            Action.WarnedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Warning).Select(r => new VeltevikParam("Account", r.SourceObject.IdColumns[0].Value)).ToList());
+            Action.WarnedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Warnings).Select(r => new VeltevikParam("Account", r.SourceObject.IdColumns[0].Value)).ToList());
             Action.SkippedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Skipped).Select(r => new VeltevikParam("Account", r.SourceObject.IdColumns[0].Value)).ToList());
-            Action.FailedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Cancelled || r.Result == VeltevikJobResultTypes.Error).Select(r => new VeltevikParam("Account", r.SourceObject.IdColumns[0].Value)).ToList());
+            Action.FailedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Cancelled || r.Result == VeltevikJobResultTypes.Failed).Select(r => new VeltevikParam("Account", r.SourceObject.IdColumns[0].Value)).ToList());
             // A repeated record keeps the name of its earlier repeat marker with the count raised,
             // or it starts a new "Account" marker. MaxRepeatCount is compared against this count.
             Action.RepeatRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Repeat).Select(r => RepeatRecordIds.Find(p => p.Value.ToVeltevikString() == r.SourceObject.IdColumns[0].Value.ToVeltevikString()) != null ? new VeltevikParam(RepeatRecordIds.Find(p => p.Value.ToVeltevikString() == r.SourceObject.IdColumns[0].Value.ToVeltevikString()).Name.SetRepeatCount(), r.SourceObject.IdColumns[0].Value) : new VeltevikParam("Account".SetRepeatCount(), r.SourceObject.IdColumns[0].Value)).ToList());
@@ -1068,15 +1066,15 @@ namespace SF_OL_Processes
 
             bool LastSyncSaved = false;
 
-            if (Action.Status == ActionStatus.Cancelled)
+            if (Action.Status == ActionStatus.Canceled)
             {
                 base.OnError(new Exception("Abbruch durch Benutzer"), null);
-                OnProgress(ProcessStatusTypes.Cancelled);
+                OnProgress(ProcessStatusTypes.FAILED);
             }
             else if (Action.Status == ActionStatus.Failed || Action.FailedRecordIds.Count > 0)
             {
                 Action.Status = ActionStatus.Failed;
-                OnProgress(ProcessStatusTypes.Cancelled);
+                OnProgress(ProcessStatusTypes.FAILED);
                 if (Action.FailedRecordIds.Count <= 0)
                 {
                     OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.");
@@ -1087,15 +1085,15 @@ namespace SF_OL_Processes
             }
             else if (Action.WarnedRecordIds.Count > 0)
             {
-                Action.Status = ActionStatus.Info;
+                Action.Status = ActionStatus.Complete;
                 OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit " + Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.");
-                OnProgress(ProcessStatusTypes.Finished);
+                OnProgress(ProcessStatusTypes.DONE);
             }
             else
             {
-                Action.Status = ActionStatus.Info;
+                Action.Status = ActionStatus.Complete;
                 OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
-                OnProgress(ProcessStatusTypes.Finished);
+                OnProgress(ProcessStatusTypes.DONE);
             }
 
             Action.ProcessStatus = ProcessStatus;
@@ -1104,47 +1102,47 @@ namespace SF_OL_Processes
             // The sync date is saved only for InitialRun and Scheduled runs, and only when the run
             // ended as Info or the error action allows failures. It is never moved back behind the
             // last saved date.
-            if (CURRENT_SYNCH_DATE.HasValue && (Action.Status == ActionStatus.Info || ErrorAction != ErrorActions.Fail) && !LastSyncSaved && (Action.StartType == ActionStartTypes.InitialRun || Action.StartType == ActionStartTypes.Scheduled))
+            if (CURRENT_SYNCH_DATE.HasValue && (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL) && !LastSyncSaved && (Action.StartType == ActionStartTypes.Single || Action.StartType == ActionStartTypes.Scheduled))
             {
                 if (!LAST_SYNCH_DATE_PROCESS.HasValue)
                     LAST_SYNCH_DATE_PROCESS = CURRENT_SYNCH_DATE;
                 if (CURRENT_SYNCH_DATE.Value >= LAST_SYNCH_DATE_PROCESS.Value)
-                    SetParam<DateTime?>(DefaultParamNames.LastSyncDate, CURRENT_SYNCH_DATE);
+                    SetParam<DateTime?>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, CURRENT_SYNCH_DATE);
 
                 Server.SAVE_ProcessParams(this);
             }
             else
             {
                 if (LastSyncSaved)
-                    ErrorAction = ErrorActions.Fail;
+                    ErrorAction = ErrorActions.REPEAT_ALL;
             }
 
             VeltevikAction nextAction = FindOrCreateNextOwnAction();
             // The next scheduled action learns this action's id only when there are records to
             // repeat, so LoadRepeatData can find them.
             if (nextAction != null && Action.RepeatRecordIds.Count > 0)
-                nextAction.SetParam(DefaultParamNames.PreviousActionId.ToString(), Action.ID);
+                nextAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
 
             if (Action.Status == ActionStatus.Failed)
             {
                 switch (ErrorAction)
                 {
-                    case ErrorActions.Fail:
-                    case ErrorActions.Refresh:
-                    case ErrorActions.Abort:
+                    case ErrorActions.REPEAT_ALL:
+                    case ErrorActions.IGNORE:
+                    case ErrorActions.STOP:
                         // keine Aktion nötig, da alle aktuell fehlerhaften Datensätze im aktuellen Actionslog-Eintrag stehen bleiben und per Refresh manuell wiederholt werden können (hier bei Ignore kann ggf der Refresh/Retry aus dem Nachfolge-Prozess benutzt werden)
                         break;
-                    case ErrorActions.Retry:
+                    case ErrorActions.REPEAT_DIFFERENCES:
                         VeltevikAction nextErrorAction = FindOrCreateNextErrorAction(false);
                         if (nextErrorAction != null)
                         {
-                            nextErrorAction.SetParam(DefaultParamNames.PreviousActionId, Action.ID);
+                            nextErrorAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, Action.ID);
                             Server.SAVE_Action(nextErrorAction);
                         }
                         break;
                     // With Ignore, failed records move into the next scheduled run as planned
                     // records. Without a next run, a separate error action is planned instead.
-                    case ErrorActions.Ignore:
+                    case ErrorActions.QUERY_NEXT:
                         if (nextAction != null)
                         {
                             nextAction.PlannedRecordIds.AddRangeUnique(Action.FailedRecordIds);
@@ -1152,11 +1150,11 @@ namespace SF_OL_Processes
                         else
                         {
                             OnMessage(MessageLevels.Warning, "Laut Ausführungsplan gibt es keine nächste Ausführungszeit, an die die fehlerhaften Datensätze übergeben werden können.");
-                            VeltevikAction nextErrorAction = FindOrCreateNextErrorAction(true);
-                            if (nextErrorAction != null)
+                            VeltevikAction nextErrorAction2 = FindOrCreateNextErrorAction(true);
+                            if (nextErrorAction2 != null)
                             {
-                                nextErrorAction.SetParam(DefaultParamNames.PreviousActionId, Action.ID);
-                                Server.SAVE_Action(nextErrorAction);
+                                nextErrorAction2.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, Action.ID);
+                                Server.SAVE_Action(nextErrorAction2);
                             }
                             else
                             {
@@ -1172,9 +1170,9 @@ namespace SF_OL_Processes
 
             // The follow-up process is planned one minute ahead as a Refresh of this action,
             // unless the run failed with ErrorAction Fail.
-            if (Action.Status != ActionStatus.Failed || ErrorAction != ErrorActions.Fail)
+            if (Action.Status != ActionStatus.Failed || ErrorAction != ErrorActions.REPEAT_ALL)
             {
-                if (PostProcessOnlyOnAdhoc == false || (Action.StartType == ActionStartTypes.AdHoc || Action.StartType == ActionStartTypes.Refresh))
+                if (PostProcessOnlyOnAdhoc == false || (Action.StartType == ActionStartTypes.AdHoc || Action.StartType == ActionStartTypes.Successor))
                 {
                     if (PostProcess != null)
                     {
@@ -1183,9 +1181,9 @@ namespace SF_OL_Processes
                         {
                             VeltevikAction postAction = new VeltevikAction();
                             postAction.ProcessId = pProcess.ID;
-                            postAction.StartType = ActionStartTypes.Refresh;
-                            postAction.SetParam(DefaultParamNames.PreviousActionStartType.ToString(), Action.StartType);
-                            postAction.SetParam(DefaultParamNames.PreviousActionId.ToString(), Action.ID);
+                            postAction.StartType = ActionStartTypes.Successor;
+                            postAction.SetParam(DefaultParamNames.PREVIOUS_STARTTYPE.ToString(), Action.StartType);
+                            postAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
                             postAction.ExecuteDate = DateTime.Now.AddMinutes(1);
                             if (pProcess.ServerConstraint != null)
                                 postAction.ServerGuid = this.ServerConstraint.ServerGuid;
@@ -1253,7 +1251,7 @@ namespace SF_OL_Processes
                         string WhereClause = ParseWhereClause(CurrentSourceObject);
 
                         result.Messages.Add(new VeltevikMessageDebugInfo(ObjInfo2 + ": Suche vorhandene Datensätze mit der WhereClause '" + WhereClause + "'"));
-                        targetClients = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, WhereClause) });
+                        targetClients = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause) });
 
                         // Targets that are already mapped to another source are removed from the
                         // duplicate candidates, so one address is never linked twice. The loop
@@ -1274,9 +1272,9 @@ namespace SF_OL_Processes
                     if (targetClients.Count <= 0)
                     {
                         // 4. Kein Datensatz gefunden
-                        if (DublettActionNoMatch == DublettActionsNoMatch.Quit || DublettActionNoMatch == DublettActionsNoMatch.QuitAsWarning)
+                        if (DublettActionNoMatch == DublettActionsNoMatch.SKIP || DublettActionNoMatch == DublettActionsNoMatch.SKIP_WITH_WARNING)
                         {
-                            if (DublettActionNoMatch == DublettActionsNoMatch.QuitAsWarning)
+                            if (DublettActionNoMatch == DublettActionsNoMatch.SKIP_WITH_WARNING)
                             {
                                 // Objektinfo wird auch als Feedback Meldung verwendet
                                 result.Messages.Add(new VeltevikMessageWarning(ObjInfo + ": Es wurde keine Übereinstimmung im Zielsystem gefunden und der Datensatz übersprungen."));
@@ -1288,12 +1286,12 @@ namespace SF_OL_Processes
                             FoundTargetObject = null;
                             mapping = null;
                         }
-                        else if (DublettActionNoMatch == DublettActionsNoMatch.CreateNewDS)
+                        else if (DublettActionNoMatch == DublettActionsNoMatch.WRITE)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(ObjInfo2 + ": Es wurde keine Übereinstimmung gefunden. Es wird ein neues Mapping und ein neuer Datensatz angelegt."));
 
                             result.Messages.Add(new VeltevikMessageDebugInfo("Template für neuen Datensatz laden."));
-                            targetClients = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.TemplateKey, "") });
+                            targetClients = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GET_OL_TEMPLATE, "") });
 
                             if (targetClients.Count > 0)
                                 FoundTargetObject = targetClients[0];
@@ -1307,12 +1305,12 @@ namespace SF_OL_Processes
                             // the target id returned after the write.
                             mapping = new VeltevikDataMapping() { ProcessId = this.ID, SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString() };
                         }
-                        else if (DublettActionNoMatch == DublettActionsNoMatch.Repeat)
+                        else if (DublettActionNoMatch == DublettActionsNoMatch.REPEAT)
                         {
                             result.Messages.Add(new VeltevikMessageFeedback(ObjInfo + ": Es wurde keine Übereinstimmung im Zielsystem gefunden. Der Datensatz wird wiederholt."));
                             throw new VeltevikOperationRepeatException();
                         }
-                        else if (DublettActionNoMatch == DublettActionsNoMatch.RepeatThenCreateNewDS)
+                        else if (DublettActionNoMatch == DublettActionsNoMatch.REPEAT_WRITE)
                         {
                             // Gibt es ein RepeatRecordParam, dass noch nicht im SourceObjectKeyParam verwendet wird und maxrepeatcount nicht überschritten hat => Repeat
                             VeltevikParam param = RepeatRecordIds.Find(p => p.Name.ToLower().StartsWith(SourceObject.ToLower())
@@ -1350,9 +1348,9 @@ namespace SF_OL_Processes
                     }
                     else if (targetClients.Count == 1)
                     {
-                        if (DublettActionOneMatch == DublettActionsOneMatch.Quit || DublettActionOneMatch == DublettActionsOneMatch.QuitAsWarning)
+                        if (DublettActionOneMatch == DublettActionsOneMatch.SKIP || DublettActionOneMatch == DublettActionsOneMatch.SKIP_WITH_WARNING)
                         {
-                            if (DublettActionOneMatch == DublettActionsOneMatch.QuitAsWarning)
+                            if (DublettActionOneMatch == DublettActionsOneMatch.SKIP_WITH_WARNING)
                             {
                                 // Objektinfo wird auch als Feedback Meldung verwendet
                                 result.Messages.Add(new VeltevikMessageWarning(ObjInfo + ": Es wurde eine Übereinstimmung im Zielsystem gefunden und der Datensatz übersprungen."));
@@ -1364,7 +1362,7 @@ namespace SF_OL_Processes
                             FoundTargetObject = null;
                             mapping = null;
                         }
-                        else if (DublettActionOneMatch == DublettActionsOneMatch.CreateMapping)
+                        else if (DublettActionOneMatch == DublettActionsOneMatch.MAPPING_ONLY)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(ObjInfo2 + ": Es wurde genau 1 Datensatz gefunden. Ein neues Mapping wird angelegt."));
                             // CreateMapping only links the record and does not load the target.
@@ -1373,7 +1371,7 @@ namespace SF_OL_Processes
                             FoundTargetObject = null;
                             mapping = new VeltevikDataMapping() { ProcessId = this.ID, SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString(), TargetRecordId = targetClients[0].IdColumns[0].Value.ToVeltevikString() };
                         }
-                        else if (DublettActionOneMatch == DublettActionsOneMatch.CreateMappingAndSync)
+                        else if (DublettActionOneMatch == DublettActionsOneMatch.MAPPING_AND_SYNCH)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(ObjInfo2 + ": Es wurde genau 1 Datensatz gefunden. Ein neues Mapping wird angelegt und der Datensatz synchronisiert."));
                             FoundTargetObject = targetClients[0];
@@ -1385,12 +1383,12 @@ namespace SF_OL_Processes
                             }
                             mapping = new VeltevikDataMapping() { ProcessId = this.ID, SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString(), TargetRecordId = targetClients[0].IdColumns[0].Value.ToVeltevikString() };
                         }
-                        else if (DublettActionOneMatch == DublettActionsOneMatch.CreateNoMapping)
+                        else if (DublettActionOneMatch == DublettActionsOneMatch.WRITE_NEW)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(ObjInfo2 + ": Es wurde genau 1 Datensatz gefunden. Es wird ein neues Mapping und ein neuer Datensatz angelegt."));
 
                             result.Messages.Add(new VeltevikMessageDebugInfo("Template für neuen Datensatz laden."));
-                            targetClients = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.TemplateKey, "") });
+                            targetClients = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GET_OL_TEMPLATE, "") });
 
                             if (targetClients.Count > 0)
                                 FoundTargetObject = targetClients[0];
@@ -1409,9 +1407,9 @@ namespace SF_OL_Processes
                     }
                     else if (targetClients.Count > 1)
                     {
-                        if (DublettActionMultipleMatches == DublettActionsMultipleMatches.Quit || DublettActionMultipleMatches == DublettActionsMultipleMatches.QuitAsWarning)
+                        if (DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP || DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP_WITH_WARNING)
                         {
-                            if (DublettActionMultipleMatches == DublettActionsMultipleMatches.QuitAsWarning)
+                            if (DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP_WITH_WARNING)
                             {
                                 // Objektinfo wird auch als Feedback Meldung verwendet
                                 result.Messages.Add(new VeltevikMessageWarning(ObjInfo + ": Es wurden " + targetClients.Count + " Übereinstimmungen im Zielsystem gefunden und der Datensatz übersprungen."));
@@ -1423,7 +1421,7 @@ namespace SF_OL_Processes
                             FoundTargetObject = null;
                             mapping = null;
                         }
-                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.CreateMapping)
+                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.MAPPING_ONLY_FIRST)
                         {
                             // With several matches, the first match in the target's result order
                             // is linked.
@@ -1431,7 +1429,7 @@ namespace SF_OL_Processes
                             FoundTargetObject = null;
                             mapping = new VeltevikDataMapping() { ProcessId = this.ID, SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString(), TargetRecordId = targetClients[0].IdColumns[0].Value.ToVeltevikString() };
                         }
-                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.CreateMappingAndSync)
+                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.MAPPING_AND_SYNCH_FIRST)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(ObjInfo2 + ": Es wurden " + targetClients.Count + " Übereinstimmungen im Zielsystem gefunden, ein neues Mapping für den ersten Treffer angelegt und der Datensatz synchronisiert."));
                             FoundTargetObject = targetClients[0];
@@ -1443,12 +1441,12 @@ namespace SF_OL_Processes
                             }
                             mapping = new VeltevikDataMapping() { ProcessId = this.ID, SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString(), TargetRecordId = FoundTargetObject.IdColumns[0].Value.ToVeltevikString() };
                         }
-                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.CreateNoMapping)
+                        else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.WRITE_NEW)
                         {
                             result.Messages.Add(new VeltevikMessageDebugInfo(ObjInfo2 + ": Es wurden " + targetClients.Count + " Übereinstimmungen im Zielsystem gefunden, ein neues Mapping und ein neuer Datensatz angelegt."));
 
                             result.Messages.Add(new VeltevikMessageDebugInfo("Template für neuen Datensatz laden."));
-                            targetClients = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.TemplateKey, "") });
+                            targetClients = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GET_OL_TEMPLATE, "") });
 
                             if (targetClients.Count > 0)
                                 FoundTargetObject = targetClients[0];
@@ -1487,7 +1485,7 @@ namespace SF_OL_Processes
                         result.Messages.Add(new VeltevikMessageWarning(ObjInfo + ": Das DataMapping mit der ID " + mapping.ID + " enthielt keine Ziel-Id. Es wird ein neues Mapping erzeugt und ein neuer Datensatz angelegt."));
 
                         result.Messages.Add(new VeltevikMessageDebugInfo("Template für neuen Datensatz laden."));
-                        targetClients = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.TemplateKey, "") });
+                        targetClients = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GET_OL_TEMPLATE, "") });
 
                         if (targetClients.Count > 0)
                             FoundTargetObject = targetClients[0];
@@ -1503,7 +1501,7 @@ namespace SF_OL_Processes
                     {
                         // Versuch das zugeordnete Zielobjekt zu laden
                         result.Messages.Add(new VeltevikMessageDebugInfo(ObjInfo2 + ": Zieldatensatz mit der ID '" + mapping.TargetRecordId + "' wird nachgeladen."));
-                        List<VeltevikObject> foundTargets = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, "Adresse eq '" + mapping.TargetRecordId.ToEscapedSql() + "'") });
+                        List<VeltevikObject> foundTargets = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Adresse eq '" + mapping.TargetRecordId.ToEscapedSql() + "'") });
 
                         if (foundTargets.Count == 1)
                             FoundTargetObject = foundTargets[0];
@@ -1521,7 +1519,7 @@ namespace SF_OL_Processes
                             Exception errx = null;
                             VeltevikObject SF_CurrentSourceObject = new VeltevikObject(CurrentSourceObject.Name);
 
-                            SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_status" + ClientNumber.ToString() + "__c", ColumnTypes.Text, "Deleted", true));
+                            SF_CurrentSourceObject.Columns.Add(new VeltevikColumn("veltevik_status" + ClientNumber.ToString() + "__c", ColumnTypes.String, "Deleted", true));
                             SF_CurrentSourceObject.Columns.Add(CurrentSourceObject.IdColumns[0].Copy());
                             SF_CurrentSourceObject.IdColumns.Add(CurrentSourceObject.IdColumns[0].Copy());
 
@@ -1592,9 +1590,9 @@ namespace SF_OL_Processes
                     {
                         s += "'" + RepeatIds[i].ToString() + "',";
                     }
-                    VeltevikParam param = new VeltevikParam(DefaultParamNames.WhereClause, "Id IN (" + s.Trim(',') + ")");
+                    VeltevikParam param = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id IN (" + s.Trim(',') + ")");
                     results.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { param }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + c.ToString(), param.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + c.ToString(), param.Value.ToString());
                     for (int i = maxRecordsPerIteration - 1; i >= 0; i--)
                     {
                         RepeatIds.RemoveAt(i);
@@ -1633,9 +1631,9 @@ namespace SF_OL_Processes
                     {
                         s += "'" + PlannedIds[i].ToString() + "',";
                     }
-                    VeltevikParam param = new VeltevikParam(DefaultParamNames.WhereClause, "Id IN (" + s.Trim(',') + ")");
+                    VeltevikParam param = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id IN (" + s.Trim(',') + ")");
                     results.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { param }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + c.ToString(), param.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + c.ToString(), param.Value.ToString());
                     for (int i = maxRecordsPerIteration - 1; i >= 0; i--)
                     {
                         PlannedIds.RemoveAt(i);
@@ -1674,9 +1672,9 @@ namespace SF_OL_Processes
                     {
                         s += "'" + FailedIds[i].ToString() + "',";
                     }
-                    VeltevikParam param = new VeltevikParam(DefaultParamNames.WhereClause, "Id IN (" + s.Trim(',') + ")");
+                    VeltevikParam param = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id IN (" + s.Trim(',') + ")");
                     results.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { param }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + c.ToString(), param.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + c.ToString(), param.Value.ToString());
                     for (int i = maxRecordsPerIteration - 1; i >= 0; i--)
                     {
                         FailedIds.RemoveAt(i);
@@ -1730,10 +1728,10 @@ namespace SF_OL_Processes
                     // Unlike the repeat, planned and failed loads, this load also applies the
                     // process WhereClause, so a Refresh reloads only records that still match the
                     // filter.
-                    VeltevikParam param = new VeltevikParam(DefaultParamNames.WhereClause, this.WhereClause.AddAndWhereClause("Id IN (" + s.Trim(',') + ")"));
+                    VeltevikParam param = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, this.WhereClause.AddAndWhereClause("Id IN (" + s.Trim(',') + ")"));
 
                     results.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { param }));
-                    Action.SetParam(DefaultParamNames.WhereClause.ToString() + c.ToString(), param.Value.ToString());
+                    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + c.ToString(), param.Value.ToString());
                     for (int i = maxRecordsPerIteration - 1; i >= 0; i--)
                     {
                         SuccessfulIds.RemoveAt(i);
@@ -1773,8 +1771,8 @@ namespace SF_OL_Processes
                 myWhereClause = "Id = '" + param.Value.ToVeltevikString() + "'";
             }
 
-            List<VeltevikObject> sourceObjects = Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WhereClause, this.WhereClause.AddAndWhereClause(myWhereClause)) });
-            Action.SetParam(DefaultParamNames.WhereClause, this.WhereClause.AddAndWhereClause(myWhereClause));
+            List<VeltevikObject> sourceObjects = Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, this.WhereClause.AddAndWhereClause(myWhereClause)) });
+            Action.SetParam(DefaultParamNames.GETDATA_WHERE, this.WhereClause.AddAndWhereClause(myWhereClause));
             // An AdHoc run must find exactly one record. Zero or several matches fail the whole
             // run.
             if (sourceObjects.Count == 1)
@@ -1795,7 +1793,7 @@ namespace SF_OL_Processes
 
             List<VeltevikParam> additionalParams = new List<VeltevikParam>();
             // Only accounts whose status field for this client number is set are loaded.
-            additionalParams.Add(new VeltevikParam(DefaultParamNames.WhereClause, this.WhereClause.AddAndWhereClause(" veltevik_status" + ClientNumber.ToString() + "__c != null")));
+            additionalParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, this.WhereClause.AddAndWhereClause(" veltevik_status" + ClientNumber.ToString() + "__c != null")));
             Action.Params.AddRange(additionalParams);
 
             return Source.GetData(SourceSchemaObject, additionalParams);
@@ -1816,7 +1814,7 @@ namespace SF_OL_Processes
             compareValue.Append(" AND veltevik_status" + ClientNumber.ToString() + "__c != null");
             string myWhereClause = this.WhereClause.AddAndWhereClause(compareValue.ToString());
 
-            additionalParams.Add(new VeltevikParam(DefaultParamNames.WhereClause, myWhereClause));
+            additionalParams.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, myWhereClause));
 
             results = Source.GetData(SourceSchemaObject, additionalParams);
             Action.Params.AddRange(additionalParams);

@@ -10,7 +10,6 @@ using VELTEVIK.Types;
 using VELTEVIK.Types.Const;
 using VELTEVIK.Types.Exceptions;
 
-using VELTEVIK.DataConversion.Types;
 
 using VELTEVIK.Common;
 
@@ -37,8 +36,8 @@ namespace SF_OL_Processes
             DialogInfo = "Kontrollieren Sie das Format vom Feld Ansprechpartner und den Telefonnummern.\r\n" +
                 "Die Standardvorlagen setzen die Inhalte aus CRM-Felder zusammen, wobei das gewünschte Format abweichen kann.";
 
-            SourceType = ConnectionTypes.SalesForce;
-            TargetType = ConnectionTypes.SageCRM;
+            SourceType = ConnectionTypes.SF;
+            TargetType = ConnectionTypes.OL;
         }
 
         public override void RunProcess()
@@ -47,7 +46,7 @@ namespace SF_OL_Processes
 
             try
             {
-                OnProgress(ProcessStatusTypes.Initialize);
+                OnProgress(ProcessStatusTypes.STARTED);
 
                 Source.LogMethod = new Delegates.VoidDelegate<MessageLevels, string, VeltevikObject>(this.OnMessage);
                 Source.GetCancellationPending = new Delegates.ReturnValueDelegate<bool>(this.GetCancellationPending);
@@ -72,7 +71,7 @@ namespace SF_OL_Processes
 
                 this._AllRecords.Clear();
 
-                OnMessage(MessageLevels.Info, "Synchronisierung wird gestartet.");
+                OnMessage(MessageLevels.Feedback, "Synchronisierung wird gestartet.");
                 OnMessage(MessageLevels.Debug, "Prüfe Verbindung zu SF.");
 
                     Exception valEx = Source.Validate();
@@ -93,17 +92,17 @@ namespace SF_OL_Processes
                     // sets the status to Success, and FinishProcessRollback reports the result.
                     if (Action.StartType == ActionStartTypes.Rollback)
                     {
-                        Int32 COMM_COL = Action.GetParam<int>(VeltevikUtils.GetParamName(DefaultParamNames.REFERENCE_COLUMN), 0);
+                        Int32 COMM_COL = Action.GetParam<int>(VeltevikUtils.GetParamName(DefaultParamNames.ROLLBACK_INTDATA_ID), 0);
 
                         if (COMM_COL > 0)
                         {
-                            OnProgress(ProcessStatusTypes.InitFetchData);
+                            OnProgress(ProcessStatusTypes.GETDATA);
 
                             List<VeltevikIntData> rbData = VeltevikDatabaseWrapper.Instance.GetIntData("data_id = " + COMM_COL.ToString(), null, null, null);
 
                             if (rbData.Count == 1)
                             {
-                                OnProgress(ProcessStatusTypes.Transfer);
+                                OnProgress(ProcessStatusTypes.SETDATA);
                                 results.Add(this.RollBackObject(rbData[0])); 
                             }
                         }
@@ -124,7 +123,7 @@ namespace SF_OL_Processes
 
                     OnMessage(MessageLevels.Debug, "Daten werden aus SF geladen.");
 
-                    OnProgress(ProcessStatusTypes.InitFetchData);
+                    OnProgress(ProcessStatusTypes.GETDATA);
 
                     switch (Action.StartType)
                     {
@@ -133,8 +132,8 @@ namespace SF_OL_Processes
                             _AllRecords = LoadAdhocData();
 
                             break;
-                        case ActionStartTypes.Normal:
-                        case ActionStartTypes.Workflow:
+                        case ActionStartTypes.Scheduled:
+                        case ActionStartTypes.Single:
 
                             // A full load happens on a forced initial run, when querying all is
                             // forced, or when no earlier sync date exists. Otherwise, repeat
@@ -146,7 +145,7 @@ namespace SF_OL_Processes
                             }
                             else
                             {
-                                intTempId = Action.GetParam<int>(VeltevikUtils.GetParamName(DefaultParamNames.PREVIOUS_ACTION), 0);
+                                intTempId = Action.GetParam<int>(VeltevikUtils.GetParamName(DefaultParamNames.PREVIOUS_ACTION_ID), 0);
 
                                 if (intTempId > 0)
                                 {
@@ -164,10 +163,10 @@ namespace SF_OL_Processes
                             }
 
                             break;
-                        case ActionStartTypes.Next:
-                        case ActionStartTypes.Repair:
+                        case ActionStartTypes.Successor:
+                        case ActionStartTypes.FailRepeat:
 
-                            intTempId = Action.GetParam<int>(VeltevikUtils.GetParamName(DefaultParamNames.PREVIOUS_ACTION), 0);
+                            intTempId = Action.GetParam<int>(VeltevikUtils.GetParamName(DefaultParamNames.PREVIOUS_ACTION_ID), 0);
 
                             if (intTempId <= 0)
                             {
@@ -183,7 +182,7 @@ namespace SF_OL_Processes
 
                             // Repair reloads the failed and unhandled records of the given action.
                             // Next reloads its successful and warned ones.
-                            if (Action.StartType == ActionStartTypes.Repair)
+                            if (Action.StartType == ActionStartTypes.FailRepeat)
                             {
                                 this._AllRecords.AddRangeUnique(LoadFailedData(objTempAction));
                             }
@@ -216,11 +215,11 @@ namespace SF_OL_Processes
 
                     if (this.ProcessStatus.CountTotal > 1)
                     {
-                        OnMessage(MessageLevels.Info, "Es wurden " + this.ProcessStatus.CountTotal + " Datensätze gefunden.");
+                        OnMessage(MessageLevels.Feedback, "Es wurden " + this.ProcessStatus.CountTotal + " Datensätze gefunden.");
                     }
                     else
                     {
-                        OnMessage(MessageLevels.Info, "Es wurde " + this.ProcessStatus.CountTotal + " Datensatz gefunden.");
+                        OnMessage(MessageLevels.Feedback, "Es wurde " + this.ProcessStatus.CountTotal + " Datensatz gefunden.");
                     }
 
                     OnProgress();
@@ -236,8 +235,8 @@ namespace SF_OL_Processes
                         List<VeltevikSchemaColumn> newColumns = new List<VeltevikSchemaColumn>();
 
 
-                        OnMessage(MessageLevels.Info, "Transformation wird durchgeführt.");
-                        OnProgress(ProcessStatusTypes.Convert);
+                        OnMessage(MessageLevels.Feedback, "Transformation wird durchgeführt.");
+                        OnProgress(ProcessStatusTypes.CONVERTDATA);
 
 
                         OnMessage(MessageLevels.Debug, "Transformationstabelle wird erstellt.");
@@ -258,7 +257,7 @@ namespace SF_OL_Processes
                             {
                                 VeltevikJobResult result = new VeltevikJobResult();
 
-                                result.Result = VeltevikJobResultTypes.UnHandledError;
+                                result.Result = VeltevikJobResultTypes.Failed;
                                 result.SourceObject = _AllRecords[i];
                                 result.TaskNumber = -1;
 
@@ -273,7 +272,7 @@ namespace SF_OL_Processes
                             {
                                 VeltevikJobResult result = new VeltevikJobResult();
 
-                                result.Result = VeltevikJobResultTypes.UnHandledError;
+                                result.Result = VeltevikJobResultTypes.Failed;
                                 result.SourceObject = new VeltevikObject(_AllRecords[i].Name);
                                 if (_AllRecords[i].IdColumns.Count > 0)
                                 {
@@ -344,7 +343,7 @@ namespace SF_OL_Processes
 
                         if (!string.IsNullOrEmpty(SecondWhereClause))
                         {
-                            OnMessage(MessageLevels.Info, "Zweiter Filter wird ausgeführt.");
+                            OnMessage(MessageLevels.Feedback, "Zweiter Filter wird ausgeführt.");
 
                             System.Data.DataRow[] rows = SourceData.Select(SecondWhereClause);
 
@@ -377,7 +376,7 @@ _AllRecords.RemoveAt(SourceData.Rows.Count - 1 - i);
 
                         if (ProcessStatus.CountTotal == 0)
                         {
-                            OnMessage(MessageLevels.Info, "Es wurden keine aktualisierten Datensätze gefunden.");
+                            OnMessage(MessageLevels.Feedback, "Es wurden keine aktualisierten Datensätze gefunden.");
                         }
                     }
                     else
@@ -392,7 +391,7 @@ _AllRecords.RemoveAt(SourceData.Rows.Count - 1 - i);
 
 
 
-                    OnProgress(ProcessStatusTypes.Transfer);
+                    OnProgress(ProcessStatusTypes.SETDATA);
                     // The loop indexes _AllRecords by ProcessStatus.CountTotal, so that count must
                     // equal the number of records left after the conversion and second-filter
                     // removals.
@@ -411,7 +410,7 @@ _AllRecords.RemoveAt(SourceData.Rows.Count - 1 - i);
                 }
                 else
                 {
-                    OnMessage(MessageLevels.Info, "Es wurden keine aktualisierten Datensätze gefunden.");
+                    OnMessage(MessageLevels.Feedback, "Es wurden keine aktualisierten Datensätze gefunden.");
                 }
             }
             catch (VeltevikOperationCanceledException)
@@ -420,7 +419,7 @@ _AllRecords.RemoveAt(SourceData.Rows.Count - 1 - i);
             }
             catch (VeltevikOperationRollbackException)
             {
-                Action.Status = ActionStatus.Success;
+                Action.Status = ActionStatus.Complete;
             }
             catch (Exception e)
             {
@@ -469,7 +468,7 @@ _AllRecords.RemoveAt(SourceData.Rows.Count - 1 - i);
 
                 report.Messages.Add(new VeltevikMessageDebugInfo(CurrentPositionInfo + ": Zieldatensatz mit der ID '" + IntData.DataMapping.TargetRecordId + "' wird nachgeladen."));
                 
-                List<VeltevikObject> targetObjects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, "Nummer eq '" + IntData.DataMapping.TargetRecordId.ToEscapedSql() + "'") });
+                List<VeltevikObject> targetObjects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Nummer eq '" + IntData.DataMapping.TargetRecordId.ToEscapedSql() + "'") });
                 
                 if(targetObjects.Count == 1)
                 {
@@ -524,14 +523,14 @@ foreach (VeltevikColumn cl in IntData.Object.Columns)
 CurrentTargetObject = Target.SetData(IntData.Object, TargetSchemaObject, out SaveException);
 report.Messages.Add(new VeltevikMessageDebugInfo(CurrentSourceName + " wurde gespeichert."));
 
-Int32? TargetVersionNumber = CurrentTargetObject.GetParam<Int32?>(DefaultParamNames.RECORD_VERSION);
+Int32? TargetVersionNumber = CurrentTargetObject.GetParam<Int32?>(DefaultParamNames.SYS_CHANGE_VERSION);
 
 if (TargetVersionNumber == null)
 {
     report.Messages.Add(new VeltevikMessageWarning("Das gespeicherte Zielobjekt wurde nachgeladen, enthält aber keine Versionsnummer."));
 }
 
-DateTime? mappingDate = IntData.DataMapping.GetParam<DateTime?>(DefaultParamNames.RECORD_SYNCH_DATE);
+DateTime? mappingDate = IntData.DataMapping.GetParam<DateTime?>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE);
                 DateTime currentDate = DateTime.Now;
 
 // The mappings keep the stored sync date. Only when none exists is the current time used.
@@ -563,12 +562,12 @@ this.IncreaseParallelMappings(IntData.DataMapping.SourceRecordId, IntData.DataMa
             }
             catch (VeltevikOperationCanceledException)
             {
-                report.Result = VeltevikJobResultTypes.NotHandled;
+                report.Result = VeltevikJobResultTypes.Cancelled;
                 report.Messages.Add(new VeltevikMessageDebugInfo(CurrentSourceName + " wurde wegen Abbruch durch Benutzer nicht synchronisiert."));
             }
             catch (Exception e)
             {
-                report.Result = VeltevikJobResultTypes.UnHandledError;
+                report.Result = VeltevikJobResultTypes.Failed;
                 report.Error = new Exception(CurrentPositionInfo + ":", e);
             }
             finally
@@ -745,9 +744,9 @@ if (CancellationPending)
 
                     DateTime? SynchDate = null;
 
-                    DateTime? mappingDate = objectMapping.GetParam<DateTime?>(DefaultParamNames.RECORD_SYNCH_DATE);
-                    Int32? TargetCurrentVersionNumber = CurrentTargetObject.GetParam<Int32?>(DefaultParamNames.RECORD_VERSION);
-                    Int32? mappingVersionNumber = objectMapping.GetParam<Int32?>(DefaultParamNames.MAPPING_VERSION);
+                    DateTime? mappingDate = objectMapping.GetParam<DateTime?>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE);
+                    Int32? TargetCurrentVersionNumber = CurrentTargetObject.GetParam<Int32?>(DefaultParamNames.SYS_CHANGE_VERSION);
+                    Int32? mappingVersionNumber = objectMapping.GetParam<Int32?>(DefaultParamNames.LAST_SYNCHRONIZATION_VERSION);
 
                     if (mappingDate == null)
                     {
@@ -772,7 +771,7 @@ if (CancellationPending)
                         // and it is skipped for every start type except AdHoc. An AdHoc run
                         // therefore writes the record again even when nothing changed.
                         if (Action.StartType != ActionStartTypes.AdHoc ||
-                            (Action.StartType == ActionStartTypes.Next && Action.GetParam<ActionStartTypes>(DefaultParamNames.ORIGINAL_START_TYPE, ActionStartTypes.Normal) == ActionStartTypes.AdHoc))
+                            (Action.StartType == ActionStartTypes.Successor && Action.GetParam<ActionStartTypes>(DefaultParamNames.PREVIOUS_STARTTYPE, ActionStartTypes.Scheduled) == ActionStartTypes.AdHoc))
                         {
                             report.Messages.Add(new VeltevikMessageFeedback(string.Format(
                                 CurrentSourceName + " ist bereits synchron: Datum Mapping = {0}, Datum Quelle = {1}.",
@@ -815,13 +814,13 @@ if (CancellationPending)
                     {
                         switch (ConflictAction)
                         {
-                            case ConflictActions.Skip:
+                            case ConflictActions.SKIP:
 
                                 report.Messages.Add(new VeltevikMessageFeedback("Es wird die Konfliktaktion 'SKIP' angewendet."));
 
                                 throw new VeltevikOperationSkippedException();
 
-                            case ConflictActions.UseTarget:
+                            case ConflictActions.USE_TARGET:
 
                                 // UseTarget only records the current target version and/or source
                                 // date in the mapping and then skips the record, so no data is
@@ -840,12 +839,12 @@ if (CancellationPending)
 
                                 throw new VeltevikOperationSkippedException();
 
-                            case ConflictActions.UseSource:
+                            case ConflictActions.USE_SOURCE:
 
                                 report.Messages.Add(new VeltevikMessageFeedback("Es wird die Konfliktaktion 'USE_SOURCE' angewendet."));
                                 break;
 
-                            case ConflictActions.Ignore:
+                            case ConflictActions.IGNORE:
 
                                 report.Messages.Add(new VeltevikMessageFeedback("Es wird die Konfliktaktion 'IGNORE' angewendet."));
                                 break;
@@ -880,7 +879,7 @@ if (CancellationPending)
                     // moved to another company.
                     if (CurrentTargetObject["Adresse"] == null || !CurrentTargetObject["Adresse"].HasValue || CurrentTargetObject["Adresse"].Value.ToVeltevikString().ToInt() <= 0)
                     {
-                        CurrentTargetObject["Adresse"] = new VeltevikColumn("Adresse", ColumnTypes.Overwrite, CurrentAdresseId, true);
+                        CurrentTargetObject["Adresse"] = new VeltevikColumn("Adresse", ColumnTypes.String, CurrentAdresseId, true);
                     }
                     else
                     {
@@ -917,7 +916,7 @@ if (CancellationPending)
                     {
                         try
                         {
-                            List<VeltevikObject> cons = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, "Nummer eq '" + CurrentTargetObject.IdColumns[0].Value.ToVeltevikString().ToEscapedSql() + "'") });
+                            List<VeltevikObject> cons = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Nummer eq '" + CurrentTargetObject.IdColumns[0].Value.ToVeltevikString().ToEscapedSql() + "'") });
                             
                             if (cons.Count == 1)
                             {
@@ -944,7 +943,7 @@ report.Messages.Add(new VeltevikMessageDebugInfo(CurrentSourceName + " wurde ges
                 // record is loaded only to read its version.
                 if (CurrentTargetObject == null)
                 {
-                    List<VeltevikObject> objectsTarget = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, "Nummer eq '" + objectMapping.TargetRecordId.ToEscapedSql() + "'") });
+                    List<VeltevikObject> objectsTarget = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Nummer eq '" + objectMapping.TargetRecordId.ToEscapedSql() + "'") });
 
                     if (objectsTarget.Count == 1)
                     {
@@ -952,7 +951,7 @@ report.Messages.Add(new VeltevikMessageDebugInfo(CurrentSourceName + " wurde ges
                     }
                 }
 
-                TargetVersionNumber = CurrentTargetObject.GetParam<Int32?>(DefaultParamNames.RECORD_VERSION);
+                TargetVersionNumber = CurrentTargetObject.GetParam<Int32?>(DefaultParamNames.SYS_CHANGE_VERSION);
 
                 if (TargetVersionNumber == null)
                 {
@@ -972,7 +971,7 @@ if (CurrentSourceObject["veltevik_refid" + ClientNumber.ToString() + "__c"] == n
 {
     isSame = true;
 
-    sourceIdTemplate.Columns.Add(new VeltevikColumn("veltevik_refid" + ClientNumber.ToString() + "__c", ColumnTypes.Keep,
+    sourceIdTemplate.Columns.Add(new VeltevikColumn("veltevik_refid" + ClientNumber.ToString() + "__c", ColumnTypes.String,
         CurrentTargetObject.IdColumns[0].Value.ToVeltevikString(), true));
 }
 
@@ -981,7 +980,7 @@ if (CurrentSourceObject["veltevik_status" + ClientNumber.ToString() + "__c"] == 
 {
     isSame = true;
 
-    sourceIdTemplate.Columns.Add(new VeltevikColumn("veltevik_status" + ClientNumber.ToString() + "__c", ColumnTypes.Keep,
+    sourceIdTemplate.Columns.Add(new VeltevikColumn("veltevik_status" + ClientNumber.ToString() + "__c", ColumnTypes.String,
         "Linked", true));
 }
 
@@ -991,7 +990,7 @@ if (CurrentSourceObject["veltevik_message" + ClientNumber.ToString() + "__c"] !=
     {
         isSame = true;
 
-        sourceIdTemplate.Columns.Add(new VeltevikColumn("veltevik_message" + ClientNumber.ToString() + "__c", ColumnTypes.Keep,
+        sourceIdTemplate.Columns.Add(new VeltevikColumn("veltevik_message" + ClientNumber.ToString() + "__c", ColumnTypes.String,
             " ", true));
     }
 }
@@ -1041,7 +1040,7 @@ IncreaseOwnDataMapping(objectMapping, TargetVersionNumber, syncDate,
 // complementary and parallel mappings keep their old state. On an insert with
 // NoComplementarySyncInfoOnInsert, or on any update conflict, the complementary mapping gets the
 // flag passed as true.
-if (!isUpdate || ConflictAction != ConflictActions.Ignore)
+if (!isUpdate || ConflictAction != ConflictActions.IGNORE)
 {
     IncreaseComplementaryMappings(CurrentSourceId, objectMapping.TargetRecordId, TargetVersionNumber, syncDate,
         ref report, (NoComplementarySyncInfoOnInsert && isCreated) || isUpdate, false);
@@ -1056,7 +1055,7 @@ if (!isUpdate || ConflictAction != ConflictActions.Ignore)
                 // instead of Success.
                 if (report.Messages.Count(m => m.Level <= MessageLevels.Warning) > 0)
                 {
-                    report.Result = VeltevikJobResultTypes.Warning;
+                    report.Result = VeltevikJobResultTypes.Warnings;
                 }
                 else
                 {
@@ -1085,7 +1084,7 @@ if (!isUpdate || ConflictAction != ConflictActions.Ignore)
             }
             catch (VeltevikOperationCanceledException)
             {
-                report.Result = VeltevikJobResultTypes.NotHandled;
+                report.Result = VeltevikJobResultTypes.Cancelled;
                 
                 _FailedRecords.Add(CurrentSourceObject);
 
@@ -1093,7 +1092,7 @@ if (!isUpdate || ConflictAction != ConflictActions.Ignore)
             }
             catch (VeltevikOperationAmbiguousLinkTypeException lEx)
             {
-                report.Result = VeltevikJobResultTypes.UnHandledError;
+                report.Result = VeltevikJobResultTypes.Failed;
                 
                 _FailedRecords.Add(CurrentSourceObject);
                 
@@ -1101,13 +1100,13 @@ if (!isUpdate || ConflictAction != ConflictActions.Ignore)
             }
             catch (VeltevikOperationRepeatException)
             {
-                report.Result = VeltevikJobResultTypes.RepeatRecord;
+                report.Result = VeltevikJobResultTypes.Repeat;
 
                 _RepeatRecords.Add(CurrentSourceObject);
             }
             catch (Exception e)
             {
-                report.Result = VeltevikJobResultTypes.UnHandledError;
+                report.Result = VeltevikJobResultTypes.Failed;
                 
                 _FailedRecords.Add(CurrentSourceObject);
                 
@@ -1121,9 +1120,9 @@ if (!isUpdate || ConflictAction != ConflictActions.Ignore)
 
                     VeltevikObject statusSourceObject = new VeltevikObject(CurrentSourceObject.Name);
                     
-                    statusSourceObject.Columns.Add(new VeltevikColumn("veltevik_status" + ClientNumber.ToString() + "__c", ColumnTypes.Keep, 
+                    statusSourceObject.Columns.Add(new VeltevikColumn("veltevik_status" + ClientNumber.ToString() + "__c", ColumnTypes.String, 
                         "Error", true));
-                    statusSourceObject.Columns.Add(new VeltevikColumn("veltevik_message" + ClientNumber.ToString() + "__c", ColumnTypes.Keep,
+                    statusSourceObject.Columns.Add(new VeltevikColumn("veltevik_message" + ClientNumber.ToString() + "__c", ColumnTypes.String,
                         VeltevikUtils.FormatException(e), true));
 
                     statusSourceObject.Columns.Add(CurrentSourceObject.IdColumns[0].Copy());
@@ -1161,10 +1160,10 @@ if (!isUpdate || ConflictAction != ConflictActions.Ignore)
         private void FinishProcess(List<VeltevikJobResult> results)
         {
             Action.SuccessfullRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Success).Select(r => new VeltevikParam("Contact", r.SourceObject.IdColumns[0].Value)).ToList());
-            Action.WarnedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Warning).Select(r => new VeltevikParam("Contact", r.SourceObject.IdColumns[0].Value)).ToList());
+            Action.WarnedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Warnings).Select(r => new VeltevikParam("Contact", r.SourceObject.IdColumns[0].Value)).ToList());
             Action.SkippedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Skipped).Select(r => new VeltevikParam("Contact", r.SourceObject.IdColumns[0].Value)).ToList());
-            Action.FailedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.NotHandled || r.Result == VeltevikJobResultTypes.UnHandledError).Select(r => new VeltevikParam("Contact", r.SourceObject.IdColumns[0].Value)).ToList());
-            Action.RepeatRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.RepeatRecord).Select(r => 
+            Action.FailedRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Cancelled || r.Result == VeltevikJobResultTypes.Failed).Select(r => new VeltevikParam("Contact", r.SourceObject.IdColumns[0].Value)).ToList());
+            Action.RepeatRecordIds.AddRangeUnique(results.Where(r => r.Result == VeltevikJobResultTypes.Repeat).Select(r => 
             {
                 // The repeat counter is continued from the entry loaded from the previous action,
                 // and a first repeat starts from "Contact". SetRepeatCount derives the next name
@@ -1202,40 +1201,40 @@ if (!isUpdate || ConflictAction != ConflictActions.Ignore)
             {
                 this.OnError(new Exception("Abbruch durch Benutzer"), null);
 
-                OnProgress(ProcessStatusTypes.Finish);
+                OnProgress(ProcessStatusTypes.FAILED);
             }
             else if (Action.Status == ActionStatus.Failed || Action.FailedRecordIds.Count > 0)
             {
                 Action.Status = ActionStatus.Failed;
 
-                OnProgress(ProcessStatusTypes.Finish);
+                OnProgress(ProcessStatusTypes.FAILED);
 
                 if (Action.FailedRecordIds.Count > 0)
                 {
-                    OnMessage(MessageLevels.Info, "Die Synchronisierung wurde mit " + Action.FailedRecordIds.Count + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + this.ErrorAction + "' angewendet.");
+                    OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit " + Action.FailedRecordIds.Count + " Fehler(n) abgeschlossen. Es wird die Fehlermethode '" + this.ErrorAction + "' angewendet.");
                 }
                 else
                 {
-                    OnMessage(MessageLevels.Info, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.");
+                    OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit einem globalen Fehler abgeschlossen.");
                     
                     skipReset = true;
                 }
             }
             else if (Action.WarnedRecordIds.Count > 0)
             {
-                Action.Status = ActionStatus.Success;
+                Action.Status = ActionStatus.Complete;
 
-                OnMessage(MessageLevels.Info, "Die Synchronisierung wurde mit " + Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.");
+                OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde mit " + Action.WarnedRecordIds.Count + " Warnung(en) abgeschlossen.");
 
-                OnProgress(ProcessStatusTypes.Success);
+                OnProgress(ProcessStatusTypes.DONE);
             }
             else
             {
-                Action.Status = ActionStatus.Success;
+                Action.Status = ActionStatus.Complete;
 
-                OnMessage(MessageLevels.Info, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
+                OnMessage(MessageLevels.Feedback, "Die Synchronisierung wurde erfolgreich abgeschlossen.");
 
-                OnProgress(ProcessStatusTypes.Success);
+                OnProgress(ProcessStatusTypes.DONE);
             }
 
             Action.ProcessStatus = this.ProcessStatus;
@@ -1249,12 +1248,12 @@ if (!isUpdate || ConflictAction != ConflictActions.Ignore)
 // backwards.
 if (CURRENT_SYNCH_DATE != null)
 {
-    if (Action.Status == ActionStatus.Success || this.ErrorAction != ErrorActions.Stop)
+    if (Action.Status == ActionStatus.Complete || this.ErrorAction != ErrorActions.REPEAT_ALL)
     {
         if (!skipReset) // that was no global error
         {
-            if (Action.StartType == ActionStartTypes.Normal ||
-                Action.StartType == ActionStartTypes.Workflow) // initial or refresh
+            if (Action.StartType == ActionStartTypes.Scheduled ||
+                Action.StartType == ActionStartTypes.Single) // initial or refresh
             {
                 if (LAST_SYNCH_DATE_PROCESS == null)
                 {
@@ -1263,7 +1262,7 @@ if (CURRENT_SYNCH_DATE != null)
 
                 if (CURRENT_SYNCH_DATE.Value >= LAST_SYNCH_DATE_PROCESS.Value)
                 {
-                    SetParam<DateTime?>(DefaultParamNames.RECORD_SYNCH_DATE, CURRENT_SYNCH_DATE);
+                    SetParam<DateTime?>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, CURRENT_SYNCH_DATE);
                 }
 
                 Server.SAVE_ProcessParams(this);
@@ -1275,7 +1274,7 @@ if (CURRENT_SYNCH_DATE != null)
 // A global error forces ErrorAction to Stop, so no follow-up process is queued further down.
 if (skipReset)
 {
-    this.ErrorAction = ErrorActions.Stop;
+    this.ErrorAction = ErrorActions.REPEAT_ALL;
 }
 
 
@@ -1286,14 +1285,14 @@ if (skipReset)
             // repeat, so that LoadRepeatData can find them there.
             if (NextAction != null && Action.RepeatRecordIds.Count > 0)
             {
-                NextAction.SetParam(DefaultParamNames.PREVIOUS_ACTION.ToString(), Action.ID);
+                NextAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
             }
 
             if (Action.Status == ActionStatus.Failed)
             {
                 switch (this.ErrorAction)
                 {
-                    case ErrorActions.Workflow:
+                    case ErrorActions.QUERY_NEXT:
 
                         if (NextAction != null)
                         {
@@ -1307,32 +1306,32 @@ if (skipReset)
 
                             if (origAction != null)
                             {
-                                origAction.SetParam(DefaultParamNames.PREVIOUS_ACTION, Action.ID);
+                                origAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, Action.ID);
 
                                 Server.SAVE_Action(origAction);
                             }
                             else
                             {
-                                OnMessage(MessageLevels.Info, "Die Aktion für die Fehlerwiederholung war NULL.");
+                                OnMessage(MessageLevels.Feedback, "Die Aktion für die Fehlerwiederholung war NULL.");
                             }
                         }
 
                         break;
 
-                    case ErrorActions.Impossible:
-                    case ErrorActions.Ignore:
-                    case ErrorActions.Stop:
+                    case ErrorActions.STOP:
+                    case ErrorActions.IGNORE:
+                    case ErrorActions.REPEAT_ALL:
 
 
                         break;
 
-                    case ErrorActions.Repair:
+                    case ErrorActions.REPEAT_DIFFERENCES:
 
                         VeltevikAction origAction2 = FindOrCreateNextErrorAction(false);
 
                         if (origAction2 != null)
                         {
-                            origAction2.SetParam(DefaultParamNames.PREVIOUS_ACTION, Action.ID);
+                            origAction2.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID, Action.ID);
 
                             Server.SAVE_Action(origAction2);
                         }
@@ -1349,9 +1348,9 @@ if (skipReset)
             // The follow-up process is queued unless the run failed under Stop. With
             // PostProcessOnlyOnAdhoc set, it is queued only after AdHoc or Next runs. It starts
             // one minute later as a Next run and receives the original start type.
-            if (Action.Status != ActionStatus.Failed || this.ErrorAction != ErrorActions.Stop)
+            if (Action.Status != ActionStatus.Failed || this.ErrorAction != ErrorActions.REPEAT_ALL)
             {
-                if (!PostProcessOnlyOnAdhoc || Action.StartType == ActionStartTypes.AdHoc || Action.StartType == ActionStartTypes.Next)
+                if (!PostProcessOnlyOnAdhoc || Action.StartType == ActionStartTypes.AdHoc || Action.StartType == ActionStartTypes.Successor)
                 {
                     if (PostProcess != null)
                     {
@@ -1362,10 +1361,10 @@ if (skipReset)
                             VeltevikAction postAction = new VeltevikAction();
 
                             postAction.ProcessId = dependendProcess.ID;
-                            postAction.StartType = ActionStartTypes.Next;
+                            postAction.StartType = ActionStartTypes.Successor;
 
-                            postAction.SetParam(DefaultParamNames.ORIGINAL_START_TYPE.ToString(), Action.StartType);
-                            postAction.SetParam(DefaultParamNames.PREVIOUS_ACTION.ToString(), Action.ID);
+                            postAction.SetParam(DefaultParamNames.PREVIOUS_STARTTYPE.ToString(), Action.StartType);
+                            postAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
 
                             postAction.ExecuteDate = DateTime.Now.AddMinutes(1);
 
@@ -1461,7 +1460,7 @@ if (!string.IsNullOrEmpty(ClientWhereClause))
 
     result.Messages.Add(new VeltevikMessageDebugInfo(CurrentPositionInfo + ": Suche vorhandene Datensätze mit der WhereClause '" + whereClause + "'"));
 
-    objects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, whereClause) });
+    objects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, whereClause) });
 
     // This walks backwards because target records that are already mapped to any source are
     // removed as duplicates and must not be linked twice.
@@ -1490,10 +1489,10 @@ if (!string.IsNullOrEmpty(ClientWhereClause))
 if (objects.Count <= 0)
 {
     // NO MATCH FOUND
-    if (DublettActionNoMatch == DublettActionsNoMatch.OverSkip ||
-        DublettActionNoMatch == DublettActionsNoMatch.OverCreate)
+    if (DublettActionNoMatch == DublettActionsNoMatch.SKIP_WITH_WARNING ||
+        DublettActionNoMatch == DublettActionsNoMatch.SKIP)
     {
-        if (DublettActionNoMatch == DublettActionsNoMatch.OverSkip)
+        if (DublettActionNoMatch == DublettActionsNoMatch.SKIP_WITH_WARNING)
         {
             result.Messages.Add(new VeltevikMessageWarning(CurrentSourceName + ": Es wurde keine Übereinstimmung im Zielsystem gefunden und der Datensatz übersprungen."));
         }
@@ -1505,12 +1504,12 @@ if (objects.Count <= 0)
         FoundTargetObject = null;
         mapping = null;
     }
-    else if (DublettActionNoMatch == DublettActionsNoMatch.Created)
+    else if (DublettActionNoMatch == DublettActionsNoMatch.WRITE)
     {
         result.Messages.Add(new VeltevikMessageDebugInfo(CurrentPositionInfo + ": Es wurde keine Übereinstimmung gefunden. Es wird ein neues Mapping und ein neuer Datensatz angelegt."));
         result.Messages.Add(new VeltevikMessageDebugInfo("Template für neuen Datensatz laden."));
 
-        objects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.TEMPLATE_KEYS, "") });
+        objects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GET_OL_TEMPLATE, "") });
 
         if (objects.Count > 0)
         {
@@ -1526,13 +1525,13 @@ if (objects.Count <= 0)
         mapping.ProcessId = ID;
         mapping.SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString();
     }
-    else if (DublettActionNoMatch == DublettActionsNoMatch.OverRepeat)
+    else if (DublettActionNoMatch == DublettActionsNoMatch.REPEAT)
     {
         result.Messages.Add(new VeltevikMessageFeedback(CurrentSourceName + ": Es wurde keine Übereinstimmung im Zielsystem gefunden. Der Datensatz wird wiederholt."));
 
         throw new VeltevikOperationRepeatException();
     }
-    else if (DublettActionNoMatch == DublettActionsNoMatch.AutoRepeatCreate)
+    else if (DublettActionNoMatch == DublettActionsNoMatch.REPEAT_WRITE)
     {
         // AutoRepeatCreate keeps returning the record for repeat until its repeat counter reaches
         // MaxRepeatCount. Only after that is a new target record created. A record without a
@@ -1571,10 +1570,10 @@ if (objects.Count <= 0)
 else if (objects.Count == 1)
 {
     // ONE MATCH FOUND
-    if (DublettActionOneMatch == DublettActionsOneMatch.OverSkip ||
-        DublettActionOneMatch == DublettActionsOneMatch.OverNothing)
+    if (DublettActionOneMatch == DublettActionsOneMatch.SKIP_WITH_WARNING ||
+        DublettActionOneMatch == DublettActionsOneMatch.SKIP)
     {
-        if (DublettActionOneMatch == DublettActionsOneMatch.OverSkip)
+        if (DublettActionOneMatch == DublettActionsOneMatch.SKIP_WITH_WARNING)
         {
             result.Messages.Add(new VeltevikMessageWarning(CurrentSourceName + ": Es wurde eine Übereinstimmung im Zielsystem gefunden und der Datensatz übersprungen."));
         }
@@ -1586,7 +1585,7 @@ else if (objects.Count == 1)
         FoundTargetObject = null;
         mapping = null;
     }
-    else if (DublettActionOneMatch == DublettActionsOneMatch.OverMap)
+    else if (DublettActionOneMatch == DublettActionsOneMatch.MAPPING_ONLY)
     {
         result.Messages.Add(new VeltevikMessageDebugInfo(CurrentPositionInfo + ": Es wurde genau 1 Datensatz gefunden. Ein neues Mapping wird angelegt."));
 
@@ -1598,7 +1597,7 @@ else if (objects.Count == 1)
         mapping.SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString();
         mapping.TargetRecordId = objects[0].IdColumns[0].Value.ToVeltevikString();
     }
-    else if (DublettActionOneMatch == DublettActionsOneMatch.OverUpdate)
+    else if (DublettActionOneMatch == DublettActionsOneMatch.MAPPING_AND_SYNCH)
     {
         result.Messages.Add(new VeltevikMessageDebugInfo(CurrentPositionInfo + ": Es wurde genau 1 Datensatz gefunden. Ein neues Mapping wird angelegt und der Datensatz synchronisiert."));
 
@@ -1610,12 +1609,12 @@ else if (objects.Count == 1)
         mapping.SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString();
         mapping.TargetRecordId = objects[0].IdColumns[0].Value.ToVeltevikString();
     }
-    else if (DublettActionOneMatch == DublettActionsOneMatch.OverCreate)
+    else if (DublettActionOneMatch == DublettActionsOneMatch.WRITE_NEW)
     {
         result.Messages.Add(new VeltevikMessageDebugInfo(CurrentPositionInfo + ": Es wurde genau 1 Datensatz gefunden. Es wird ein neues Mapping und ein neuer Datensatz angelegt."));
         result.Messages.Add(new VeltevikMessageDebugInfo("Template für neuen Datensatz laden."));
 
-        objects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.TEMPLATE_KEYS, "") });
+        objects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GET_OL_TEMPLATE, "") });
 
         if (objects.Count > 0)
         {
@@ -1639,10 +1638,10 @@ else if (objects.Count == 1)
 else if (objects.Count > 1)
 {
     // MULTIPLE MATCHES FOUND
-    if (DublettActionMultipleMatches == DublettActionsMultipleMatches.OverSkip ||
-        DublettActionMultipleMatches == DublettActionsMultipleMatches.OverNothing)
+    if (DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP_WITH_WARNING ||
+        DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP)
     {
-        if (DublettActionMultipleMatches == DublettActionsMultipleMatches.OverSkip)
+        if (DublettActionMultipleMatches == DublettActionsMultipleMatches.SKIP_WITH_WARNING)
         {
             result.Messages.Add(new VeltevikMessageWarning(CurrentSourceName + ": Es wurden " + objects.Count + " Übereinstimmungen im Zielsystem gefunden und der Datensatz übersprungen."));
         }
@@ -1654,7 +1653,7 @@ else if (objects.Count > 1)
         FoundTargetObject = null;
         mapping = null;
     }
-    else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.OverMapFirst)
+    else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.MAPPING_ONLY_FIRST)
     {
         result.Messages.Add(new VeltevikMessageDebugInfo(CurrentPositionInfo + ": Es wurden " + objects.Count + " Übereinstimmungen im Zielsystem gefunden und ein neues Mapping für den ersten Treffer angelegt."));
 
@@ -1666,7 +1665,7 @@ else if (objects.Count > 1)
         mapping.SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString();
         mapping.TargetRecordId = objects[0].IdColumns[0].Value.ToVeltevikString();
     }
-    else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.OverUpdateFirst)
+    else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.MAPPING_AND_SYNCH_FIRST)
     {
         result.Messages.Add(new VeltevikMessageDebugInfo(CurrentPositionInfo + ": Es wurden " + objects.Count + " Übereinstimmungen im Zielsystem gefunden, ein neues Mapping für den ersten Treffer angelegt und der Datensatz synchronisiert."));
 
@@ -1678,12 +1677,12 @@ else if (objects.Count > 1)
         mapping.SourceRecordId = CurrentSourceObject.IdColumns[0].Value.ToVeltevikString();
         mapping.TargetRecordId = FoundTargetObject.IdColumns[0].Value.ToVeltevikString();
     }
-    else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.OverCreate)
+    else if (DublettActionMultipleMatches == DublettActionsMultipleMatches.WRITE_NEW)
     {
         result.Messages.Add(new VeltevikMessageDebugInfo(CurrentPositionInfo + ": Es wurden " + objects.Count + " Übereinstimmungen im Zielsystem gefunden, ein neues Mapping und ein neuer Datensatz angelegt."));
         result.Messages.Add(new VeltevikMessageDebugInfo("Template für neuen Datensatz laden."));
 
-        objects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.TEMPLATE_KEYS, "") });
+        objects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GET_OL_TEMPLATE, "") });
 
         if (objects.Count > 0)
         {
@@ -1728,7 +1727,7 @@ mapping = null;
                                 result.Messages.Add(new VeltevikMessageWarning(CurrentSourceName + ": Das DataMapping mit der ID " + mapping.ID + " enthielt keine Ziel-Id. Es wird ein neues Mapping erzeugt und ein neuer Datensatz angelegt."));
                                 result.Messages.Add(new VeltevikMessageDebugInfo("Template für neuen Datensatz laden."));
 
-                                objects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.TEMPLATE_KEYS, "") });
+                                objects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GET_OL_TEMPLATE, "") });
 
                                 if (objects.Count > 0)
                                 {
@@ -1748,7 +1747,7 @@ mapping = null;
                             {
                                 result.Messages.Add(new VeltevikMessageDebugInfo(CurrentPositionInfo + ": Zieldatensatz mit der ID '" + mapping.TargetRecordId + "' wird nachgeladen."));
 
-                                List<VeltevikObject> targetObjects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, "Nummer eq '" + mapping.TargetRecordId.ToEscapedSql() + "'") });
+                                List<VeltevikObject> targetObjects = Target.GetData(TargetSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Nummer eq '" + mapping.TargetRecordId.ToEscapedSql() + "'") });
                                 if (targetObjects.Count == 1)
                                 {
                                     FoundTargetObject = targetObjects[0];
@@ -1767,7 +1766,7 @@ mapping = null;
 
                                     VeltevikObject statusSourceObject = new VeltevikObject(CurrentSourceObject.Name);
 
-                                    statusSourceObject.Columns.Add(new VeltevikColumn("veltevik_status" + ClientNumber.ToString() + "__c", ColumnTypes.Keep,
+                                    statusSourceObject.Columns.Add(new VeltevikColumn("veltevik_status" + ClientNumber.ToString() + "__c", ColumnTypes.String,
                         "Deleted", true));
 
                                     statusSourceObject.Columns.Add(CurrentSourceObject.IdColumns[0].Copy());
@@ -1854,11 +1853,11 @@ while (RepeatIds.Count > 0)
     }
 
     List<VeltevikParam> Params = new List<VeltevikParam>();
-    Params.Add(new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, "Id IN (" + filter.Trim(new char[] { ',' }) + ")"));
+    Params.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id IN (" + filter.Trim(new char[] { ',' }) + ")"));
 
     ret.AddRange(Source.GetData(SourceSchemaObject, Params));
 
-    Action.SetParam(DefaultParamNames.WHERE_CLAUSE.ToString() + loopcount.ToString(), Params[0].Value.ToString());
+    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + loopcount.ToString(), Params[0].Value.ToString());
 
     // This removes from the end so that the first maxpos ids are dropped without shifting the ones
     // still to be removed.
@@ -1913,11 +1912,11 @@ while (PlannedIds.Count > 0)
     }
 
     List<VeltevikParam> Params = new List<VeltevikParam>();
-    Params.Add(new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, "Id IN (" + filter.Trim(new char[] { ',' }) + ")"));
+    Params.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id IN (" + filter.Trim(new char[] { ',' }) + ")"));
 
     ret.AddRange(Source.GetData(SourceSchemaObject, Params));
 
-    Action.SetParam(DefaultParamNames.WHERE_CLAUSE.ToString() + loopcount.ToString(), Params[0].Value.ToString());
+    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + loopcount.ToString(), Params[0].Value.ToString());
 
     for (int i = maxpos - 1; i >= 0; i--)
     {
@@ -1970,11 +1969,11 @@ while (FailedIds.Count > 0)
     }
 
     List<VeltevikParam> Params = new List<VeltevikParam>();
-    Params.Add(new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, "Id IN (" + filter.Trim(new char[] { ',' }) + ")"));
+    Params.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id IN (" + filter.Trim(new char[] { ',' }) + ")"));
 
     ret.AddRange(Source.GetData(SourceSchemaObject, Params));
 
-    Action.SetParam(DefaultParamNames.WHERE_CLAUSE.ToString() + loopcount.ToString(), Params[0].Value.ToString());
+    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + loopcount.ToString(), Params[0].Value.ToString());
 
     for (int i = maxpos - 1; i >= 0; i--)
     {
@@ -2036,11 +2035,11 @@ while (SuccessfulIds.Count > 0)
     }
 
     List<VeltevikParam> Params = new List<VeltevikParam>();
-    Params.Add(new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, WhereClause.AddAndWhereClause("Id IN (" + filter.Trim(new char[] { ',' }) + ")")));
+    Params.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause("Id IN (" + filter.Trim(new char[] { ',' }) + ")")));
 
     ret.AddRange(Source.GetData(SourceSchemaObject, Params));
 
-    Action.SetParam(DefaultParamNames.WHERE_CLAUSE.ToString() + loopcount.ToString(), Params[0].Value.ToString());
+    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + loopcount.ToString(), Params[0].Value.ToString());
 
     for (int i = maxpos - 1; i >= 0; i--)
     {
@@ -2089,11 +2088,11 @@ while (SuccessfulIds.Count > 0)
     }
 
     List<VeltevikParam> Params = new List<VeltevikParam>();
-    Params.Add(new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, WhereClause.AddAndWhereClause("Id IN (" + filter.Trim(new char[] { ',' }) + ")")));
+    Params.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause("Id IN (" + filter.Trim(new char[] { ',' }) + ")")));
 
     ret.AddRange(Source.GetData(SourceSchemaObject, Params));
 
-    Action.SetParam(DefaultParamNames.WHERE_CLAUSE.ToString() + loopcount.ToString(), Params[0].Value.ToString());
+    Action.SetParam(DefaultParamNames.GETDATA_WHERE.ToString() + loopcount.ToString(), Params[0].Value.ToString());
 
     for (int i = maxpos - 1; i >= 0; i--)
     {
@@ -2110,7 +2109,7 @@ while (SuccessfulIds.Count > 0)
         /// </summary>
         private List<VeltevikObject> LoadAdhocData()
         {
-            OnMessage(MessageLevels.Info, "Lade Daten für AdHoc-Synchronisierung.");
+            OnMessage(MessageLevels.Feedback, "Lade Daten für AdHoc-Synchronisierung.");
 
             List<VeltevikObject> ret = new List<VeltevikObject>();
 
@@ -2144,9 +2143,9 @@ while (SuccessfulIds.Count > 0)
                 myWhereClause = "Id = '" + param.Value.ToVeltevikString() + "'";
             }
 
-            List<VeltevikObject> data = Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, WhereClause.AddAndWhereClause(myWhereClause)) });
+            List<VeltevikObject> data = Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(myWhereClause)) });
 
-            Action.SetParam(DefaultParamNames.WHERE_CLAUSE, WhereClause.AddAndWhereClause(myWhereClause));
+            Action.SetParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause(myWhereClause));
 
             // Exactly one record must match. None or several both fail the AdHoc run.
             if (data.Count == 1)
@@ -2166,14 +2165,14 @@ while (SuccessfulIds.Count > 0)
         /// </summary>
         private List<VeltevikObject> LoadAllData()
         {
-            OnMessage(MessageLevels.Info, "Lade alle Datensätze für Komplett-Synchronisierung.");
+            OnMessage(MessageLevels.Feedback, "Lade alle Datensätze für Komplett-Synchronisierung.");
 
 // Only contacts whose account carries a link status for this client are loaded, so that contacts
 // of companies that were never synchronised are left out.
-this.Action.Params.AddRange(new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, 
+this.Action.Params.AddRange(new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, 
     WhereClause.AddAndWhereClause(" Account.veltevik_status" + ClientNumber + "__c != null")) });
 
-return Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, 
+return Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, 
     WhereClause.AddAndWhereClause(" Account.veltevik_status" + ClientNumber + "__c != null")) });
         }
 
@@ -2184,7 +2183,7 @@ return Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { new Veltev
         {
             List<VeltevikObject> ret = new List<VeltevikObject>();
 
-            OnMessage(MessageLevels.Info, "Lade geänderte Datensätze seit: " + LAST_SYNCH_DATE_PROCESS);
+            OnMessage(MessageLevels.Feedback, "Lade geänderte Datensätze seit: " + LAST_SYNCH_DATE_PROCESS);
 
 
 
@@ -2192,7 +2191,7 @@ return Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { new Veltev
 List<VeltevikParam> pl = new List<VeltevikParam>();
 // QUERY_ALL is passed alongside the filter. The parameters are also stored on the action so the
 // query can be traced.
-pl.Add(new VeltevikParam(DefaultParamNames.QUERY_ALL, ""));
+pl.Add(new VeltevikParam(DefaultParamNames.GET_DELETED_DATA, ""));
 
 
 
@@ -2207,7 +2206,7 @@ whereclause.Append(" AND Account.veltevik_status" + ClientNumber + "__c != null"
 
 string sqlclause = WhereClause.AddAndWhereClause(whereclause.ToString());
 
-pl.Add(new VeltevikParam(DefaultParamNames.WHERE_CLAUSE, sqlclause));
+pl.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, sqlclause));
 
 ret = Source.GetData(SourceSchemaObject, pl);
 
@@ -2218,11 +2217,11 @@ Action.Params.AddRange(pl);
 
             if (ret.Count == 1)
             {
-                OnMessage(MessageLevels.Info, "Es wurde " + ret.Count + " Datensatz gefunden, der sich seit " + LAST_SYNCH_DATE_PROCESS + " geändert hat.");
+                OnMessage(MessageLevels.Feedback, "Es wurde " + ret.Count + " Datensatz gefunden, der sich seit " + LAST_SYNCH_DATE_PROCESS + " geändert hat.");
             }
             else
             {
-                OnMessage(MessageLevels.Info, "Es wurden " + ret.Count + " Datensätze gefunden, die sich seit " + LAST_SYNCH_DATE_PROCESS + " geändert haben.");
+                OnMessage(MessageLevels.Feedback, "Es wurden " + ret.Count + " Datensätze gefunden, die sich seit " + LAST_SYNCH_DATE_PROCESS + " geändert haben.");
             }
 
             return ret;

@@ -3,11 +3,7 @@ namespace SF_OL_Processes
     using System;
     using System.ComponentModel;
     using System.Xml.Serialization;
-    using VELTEVIK.FHSA_BEN;
-    using VELTEVIK.OL;
-    using VELTEVIK.DB;
     using VELTEVIK.Types;
-    using FHSA_BAO_ENGINE._DATAOBJECTS;
 
     [DefaultProperty("Name")]
     [Serializable]
@@ -20,8 +16,8 @@ namespace SF_OL_Processes
         {
             // Stored under the ValidityDate parameter rather than a field, so it persists with the
             // object's parameters; returns null when that parameter is unset.
-            get { return base.GetParam<DateTime?>(DefaultParamNames.ValidityDate, null); }
-            set { base.SetParam(DefaultParamNames.ValidityDate, value); }
+            get { return base.GetParam<DateTime?>(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, null); }
+            set { base.SetParam(DefaultParamNames.LAST_SYNCHRONIZATION_DATE, value); }
         }
 
         /// <summary>

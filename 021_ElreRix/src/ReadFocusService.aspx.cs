@@ -88,17 +88,17 @@ namespace ElreRix
 
                     switch (l.ColumnType)
                     {
-                        case ColumnTypes.DateTime:
+                        case ColumnTypes.Datetime:
                         case ColumnTypes.Date:
                             {
                                 if (Params.Filters[i].Value1.ToVeltevikString() != "") Filter.FilterValue = FilterInfo.ParseValueAsDateTime(Params.Filters[i].Value1.ToVeltevikString().Replace('+',' '));
                                 break;
                             }
                         case ColumnTypes.Currency:
-                        case ColumnTypes.IntegerFormated:
+                        case ColumnTypes.Numeric:
                             Filter.FilterValue = Params.Filters[i].Value1.ToDouble();
                             break;
-                        case ColumnTypes.Text:
+                        case ColumnTypes.String:
                             break;
                         case ColumnTypes.Integer:
                             break;
@@ -108,18 +108,18 @@ namespace ElreRix
                     {
                         switch (r.ColumnType)
                         {
-                            case ColumnTypes.Text:
+                            case ColumnTypes.String:
                                 break;
                             case ColumnTypes.Integer:
                                 break;
-                            case ColumnTypes.DateTime:
+                            case ColumnTypes.Datetime:
                             case ColumnTypes.Date:
                                 {
                                     if (Params.Filters[i].Value2.ToVeltevikString() != "") Filter.FilterValue2 = FilterInfo.ParseValueAsDateTime(Params.Filters[i].Value2.ToVeltevikString().Replace('+', ' '));
                                     break;
                                 }
                             case ColumnTypes.Currency:
-                            case ColumnTypes.IntegerFormated:
+                            case ColumnTypes.Numeric:
                                 Filter.FilterValue2 = Params.Filters[i].Value2.ToDouble();
                                 break;
                             default:
@@ -180,7 +180,7 @@ namespace ElreRix
                 VeltevikQueryFilter F1 = new VeltevikQueryFilter();
 
                 F1.ColumnName = Session["FocusServiceDrillColumn" + sisdataserviceId].ToVeltevikString();
-                F1.FilterOperator = QueryFilterOperatorTypes.Equals;
+                F1.FilterOperator = QueryFilterOperatorTypes.EQUAL;
                 F1.FilterValue = Session["FocusServiceDrillValue" + sisdataserviceId].ToVeltevikString();
 
                 reportQueryFilter.Add(F1);
@@ -197,7 +197,7 @@ namespace ElreRix
                     if ((row[Columns[i].Name] != null)
                         &&(!o.ContainsKey(Columns[i].Name)))
                     {
-                        if (Columns[i].ColumnType == ColumnTypes.Date || Columns[i].ColumnType ==ColumnTypes.DateTime)
+                        if (Columns[i].ColumnType == ColumnTypes.Date || Columns[i].ColumnType ==ColumnTypes.Datetime)
                         {
                             if (string.IsNullOrEmpty(row[Columns[i].Name].Value.ToVeltevikString()))
                             {
@@ -211,7 +211,7 @@ namespace ElreRix
                         else
                         {
                             if ((Session["VeltevikUserLanguage"].ToVeltevikString().ToLower() == "en")
-                                && ((Columns[i].ColumnType == ColumnTypes.Currency) ||(Columns[i].ColumnType == ColumnTypes.IntegerFormated)))
+                                && ((Columns[i].ColumnType == ColumnTypes.Currency) ||(Columns[i].ColumnType == ColumnTypes.Numeric)))
                             {
                                 o.Add(Columns[i].Name, row[Columns[i].Name].Value.ToVeltevikString().Replace(",", "."));
                             }
@@ -221,7 +221,7 @@ namespace ElreRix
                             }
                         }
 
-                        if (Columns[i].ColumnType == ColumnTypes.Image)
+                        if (Columns[i].ColumnType == ColumnTypes.Filepath)
                         {
                             o.Add("text_" + Columns[i].Name, Path.GetFileName(row[Columns[i].Name].Value.ToVeltevikString()));
                         }
@@ -312,7 +312,7 @@ namespace ElreRix
                 string GroupOn = Group.GroupOn;
                 SchemaColumn Column = Columns.Find(c => c.Name.ToLower() == GroupOn.ToLower());
 
-                if ((Column != null) && (Column.ColumnType == ColumnTypes.Date || Column.ColumnType == ColumnTypes.DateTime))
+                if ((Column != null) && (Column.ColumnType == ColumnTypes.Date || Column.ColumnType == ColumnTypes.Datetime))
                 {
 
                     GroupMember = Data.Select<Dictionary<string, object>, string>(o => o[GroupOn] == null || o[GroupOn].ToVeltevikString() == "" ? "" : YearWeekOfDateTime(((DateTime)o[GroupOn]))).Distinct().OrderBy(o => o).ToList();
@@ -327,7 +327,7 @@ namespace ElreRix
                 string GroupOn = Group.GroupOn;
                 SchemaColumn Column = Columns.Find(c => c.Name.ToLower() == GroupOn.ToLower());
 
-                if ((Column != null) && (Column.ColumnType == ColumnTypes.Date || Column.ColumnType == ColumnTypes.DateTime))
+                if ((Column != null) && (Column.ColumnType == ColumnTypes.Date || Column.ColumnType == ColumnTypes.Datetime))
                 {
 
                     GroupMember = Data.Select<Dictionary<string, object>, string>(o => o[GroupOn] == null || o[GroupOn].ToVeltevikString() == "" ? "" : YearWeekOfDateTime(((DateTime)o[GroupOn]))).Distinct().OrderByDescending(o => o).ToList();
@@ -344,7 +344,7 @@ namespace ElreRix
                 Elem.Add("aggregates", new List<string>());
 
                 SchemaColumn Column = Columns.Find(c => c.Name.ToLower() == Group.GroupOn.ToLower());
-                if ((Column != null) && (Column.ColumnType == ColumnTypes.Date || Column.ColumnType == ColumnTypes.DateTime))
+                if ((Column != null) && (Column.ColumnType == ColumnTypes.Date || Column.ColumnType == ColumnTypes.Datetime))
                 {
                     Elem.Add("value", DateTimeOfYearWeek(GroupMember[i].ToVeltevikString()));
                 }
@@ -357,7 +357,7 @@ namespace ElreRix
                 
                 List<Dictionary<string, object>> Items = new List<Dictionary<string, object>>();
 
-                if ((Column != null) && (Column.ColumnType == ColumnTypes.Date || Column.ColumnType == ColumnTypes.DateTime))
+                if ((Column != null) && (Column.ColumnType == ColumnTypes.Date || Column.ColumnType == ColumnTypes.Datetime))
                 {
 
                     Items = Data.Where((Dictionary<string, object> o) => (o[Group.GroupOn] == null || o[Group.GroupOn].ToVeltevikString() == "" ? "" : YearWeekOfDateTime(((DateTime)o[Group.GroupOn]))) == GroupMember[i].ToVeltevikString()).ToList();

@@ -48,6 +48,8 @@ namespace SqlServerStandIn
             c.CreateFunction("dateadd", (string p, long n, object v) => Date(v) is DateTime d ? TypeInfo.Format(Add(p, n, d)) : null);
             c.CreateFunction("datediff", (string p, object a, object b) => Date(a) is DateTime x && Date(b) is DateTime y ? Diff(p, x, y) : (long?)null);
             c.CreateFunction("db_name", () => e.Database);
+            // server roles (003's UserLicense): the stand-in's only role member is the login sa in sysadmin
+            c.CreateFunction("is_srvrolemember", (object role, object login) => Null(role) || Null(login) ? null : (object)(Str(role).Equals("sysadmin", StringComparison.OrdinalIgnoreCase) && Str(login).Equals("sa", StringComparison.OrdinalIgnoreCase) ? 1L : 0L));
             c.CreateFunction("trancount", () => (long)e.TranCount);
             c.CreateFunction("ct_context", () => e.CtContext);
             c.CreateFunction("object_id", (object n) => ObjectId(e, Str(n)), false);

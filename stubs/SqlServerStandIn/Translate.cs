@@ -264,6 +264,17 @@ namespace SqlServerStandIn
                     if (m.Success && int.TryParse(m.Groups[2].Value, out int mo) && mo >= 1 && mo <= 12 && int.Parse(m.Groups[3].Value) is >= 1 and <= 31 && (x.Text.Contains('-') || m.Groups[4].Success))
                         t[i] = new Tok(T.Str, m.Groups[1].Value + "-" + m.Groups[2].Value + "-" + m.Groups[3].Value + " " + (m.Groups[4].Success ? m.Groups[4].Value : "00") + ":" + (m.Groups[5].Success ? m.Groups[5].Value : "00") + ":" + (m.Groups[6].Success ? m.Groups[6].Value : "00") + "." + (m.Groups[7].Success ? m.Groups[7].Value.PadRight(3, '0') : "000"));
                 }
+                // xml_value(...) compared with a number: the text converts to a number (SQL Server's type precedence)
+                if (x.Kind == T.Num && i >= 2 && (t[i - 1].IsOp("=") || t[i - 1].IsOp("<>")) && t[i - 2].IsOp(")"))
+                {
+                    int open = i - 2;
+                    for (int d = 0; open >= 0; open--) { if (t[open].IsOp(")")) d++; else if (t[open].IsOp("(") && --d == 0) break; }
+                    if (open >= 1 && t[open - 1].Is("xml_value"))
+                    {
+                        t.Insert(i - 1, new Tok(T.Word, "AS")); t.Insert(i, new Tok(T.Word, "NUMERIC")); t.Insert(i + 1, new Tok(T.Op, ")"));
+                        t.Insert(open - 1, new Tok(T.Word, "CAST")); t.Insert(open, new Tok(T.Op, "(")); i += 5; continue;
+                    }
+                }
                 // string concatenation 'a' + b
                 if (x.IsOp("+") && i > 0 && (t[i - 1].Kind == T.Str || Next(1).Kind == T.Str || IsTextCall(t, i - 1) || TextFunctions.Contains(Next(1).Text) || Next(1).Is("CAST") || Next(1).Is("CONVERT"))) x.Text = "||";
                 // INFORMATION_SCHEMA.X / sys.X -> the stand-in's temp views

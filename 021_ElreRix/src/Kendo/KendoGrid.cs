@@ -498,7 +498,7 @@ namespace ElreRix.Kendo
 
         /// <summary>
         /// Maps operator spellings to the enum. Matching is case-sensitive. Unknown or null input
-        /// falls back to Like_Contains.
+        /// falls back to CONTAINS.
         /// </summary>
         static public QueryFilterOperatorTypes ParseOperator(string Operator)
         {
@@ -510,7 +510,7 @@ namespace ElreRix.Kendo
                 case "equals":
                 case "equalto":
                 case "equal":
-                    return QueryFilterOperatorTypes.EqualTo;
+                    return QueryFilterOperatorTypes.EQUAL;
 
                 case "neq":
                 case "!=":
@@ -519,101 +519,101 @@ namespace ElreRix.Kendo
                 case "notequalto":
                 case "notequal":
                 case "ne":
-                    return QueryFilterOperatorTypes.NotEqualTo;
+                    return QueryFilterOperatorTypes.NOTEQUAL;
 
                 case "gt":
                 case ">":
                 case "isgreaterthan":
                 case "greaterthan":
                 case "greater":
-                    return QueryFilterOperatorTypes.GreaterThan;
+                    return QueryFilterOperatorTypes.GREATER;
 
                 case "gte":
                 case ">=":
                 case "isgreaterthanorequalto":
                 case "greaterthanequal":
                 case "ge":
-                    return QueryFilterOperatorTypes.GreaterThanEqualTo;
+                    return QueryFilterOperatorTypes.GREATEROREQUAL;
 
                 case "lt":
                 case "<":
                 case "islessthan":
                 case "lessthan":
                 case "less":
-                    return QueryFilterOperatorTypes.LessThan;
+                    return QueryFilterOperatorTypes.LOWER;
 
                 case "lte":
                 case "<=":
                 case "islessthanorequalto":
                 case "lessthanequal":
                 case "le":
-                    return QueryFilterOperatorTypes.LessThanEqualTo;
+                    return QueryFilterOperatorTypes.LOWEROREQUAL;
 
                 case "startswith":
-                    return QueryFilterOperatorTypes.Like_StartsWith;
+                    return QueryFilterOperatorTypes.STARTSWITH;
 
                 case "endswith":
-                    return QueryFilterOperatorTypes.Like_EndsWith;
+                    return QueryFilterOperatorTypes.ENDSWITH;
 
                 case "contains":
-                    return QueryFilterOperatorTypes.Like_Contains;
+                    return QueryFilterOperatorTypes.CONTAINS;
 
                 case "doesnotcontain":
-                    return QueryFilterOperatorTypes.Like_DoesNotContain;
+                    return QueryFilterOperatorTypes.NOTCONTAINS;
 
                 case "isnull":
-                    return QueryFilterOperatorTypes.IsNull;
+                    return QueryFilterOperatorTypes.ISNULL;
 
                 case "isnotnull":
-                    return QueryFilterOperatorTypes.IsNotNull;
+                    return QueryFilterOperatorTypes.ISNOTNULL;
 
                 default:
-                    return QueryFilterOperatorTypes.Like_Contains;
+                    return QueryFilterOperatorTypes.CONTAINS;
             }
         }
 
         /// <summary>
-        /// Produces the long spellings, which ParseOperator accepts again. For example, EqualTo
+        /// Produces the long spellings, which ParseOperator accepts again. For example, EQUAL
         /// gives "equals" and back.
         /// </summary>
         static public string OperatorToString(QueryFilterOperatorTypes Operator)
         {
             switch (Operator)
             {
-                case QueryFilterOperatorTypes.EqualTo:
+                case QueryFilterOperatorTypes.EQUAL:
                     return "equals";
 
-                case QueryFilterOperatorTypes.NotEqualTo:
+                case QueryFilterOperatorTypes.NOTEQUAL:
                     return "notequals";
 
-                case QueryFilterOperatorTypes.GreaterThan:
+                case QueryFilterOperatorTypes.GREATER:
                     return "greater";
 
-                case QueryFilterOperatorTypes.GreaterThanEqualTo:
+                case QueryFilterOperatorTypes.GREATEROREQUAL:
                     return "greaterthanequal";
 
-                case QueryFilterOperatorTypes.LessThan:
+                case QueryFilterOperatorTypes.LOWER:
                     return "less";
 
-                case QueryFilterOperatorTypes.LessThanEqualTo:
+                case QueryFilterOperatorTypes.LOWEROREQUAL:
                     return "lessthanequal";
 
-                case QueryFilterOperatorTypes.Like_StartsWith:
+                case QueryFilterOperatorTypes.STARTSWITH:
                     return "startswith";
 
-                case QueryFilterOperatorTypes.Like_EndsWith:
+                case QueryFilterOperatorTypes.ENDSWITH:
                     return "endswith";
 
-                case QueryFilterOperatorTypes.Like_Contains:
+                case QueryFilterOperatorTypes.CONTAINS:
                     return "contains";
 
-                case QueryFilterOperatorTypes.Like_DoesNotContain:
+                case QueryFilterOperatorTypes.NOTCONTAINS:
                     return "doesnotcontain";
 
-                case QueryFilterOperatorTypes.IsNull:
+                case QueryFilterOperatorTypes.ISNULL:
                     return "isnull";
 
-                case QueryFilterOperatorTypes.IsNotNull:
+                case QueryFilterOperatorTypes.ISNOTNULL:
                     return "isnotnull";
 
                 default:

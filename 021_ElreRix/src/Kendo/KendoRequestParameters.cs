@@ -1,4 +1,3 @@
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -6,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.Script.Serialization;
-using Callarel.Data.Cache;
 using VELTEVIK.Types;
 
 namespace ElreRix.Kendo
@@ -330,19 +328,19 @@ namespace ElreRix.Kendo
 
                     switch (Filters[i].Operator1)
                     {
-                        case QueryFilterOperatorTypes.Contains:
+                        case QueryFilterOperatorTypes.CONTAINS:
                             whereStatement.Append(" LIKE '%" + Filters[i].Value1.ToEscapedSql() + "%'");
                             break;
-                        case QueryFilterOperatorTypes.NotContains:
+                        case QueryFilterOperatorTypes.NOTCONTAINS:
                             whereStatement.Append(" NOT LIKE '%" + Filters[i].Value1.ToEscapedSql() + "%'");
                             break;
-                        case QueryFilterOperatorTypes.StartsWith:
+                        case QueryFilterOperatorTypes.STARTSWITH:
                             whereStatement.Append(" LIKE '" + Filters[i].Value1.ToEscapedSql() + "%'");
                             break;
-                        case QueryFilterOperatorTypes.EndsWith:
+                        case QueryFilterOperatorTypes.ENDSWITH:
                             whereStatement.Append(" LIKE '%" + Filters[i].Value1.ToEscapedSql() + "'");
                             break;
-                        case QueryFilterOperatorTypes.IsEqualTo:							
+                        case QueryFilterOperatorTypes.EQUAL:							
 							switch (col.ColumnType)
 							{
 							// Only "true", in any case, maps to the stored flag 'Y'. Any other
@@ -359,7 +357,7 @@ namespace ElreRix.Kendo
 								}
 								break;
 							case ColumnTypes.Date:
-							case ColumnTypes.DateTime:
+							case ColumnTypes.Datetime:
 								if(Filters[i].Value1.ToVeltevikString() != "")
 								{
 									// A '+' in the value is turned back into a space before
@@ -373,7 +371,7 @@ namespace ElreRix.Kendo
 								}
 								break;
 							case ColumnTypes.Integer:
-							case ColumnTypes.Number:
+							case ColumnTypes.Numeric:
 								// An empty value means "is empty" and gives IS NULL, not a numeric
 								// comparison.
 								if(Filters[i].Value1.ToVeltevikString() != "")
@@ -388,11 +386,11 @@ namespace ElreRix.Kendo
 								break;
 							}
                             break;
-                        case QueryFilterOperatorTypes.IsGreaterThan:
+                        case QueryFilterOperatorTypes.GREATER:
 							switch (col.ColumnType)
 							{
 							case ColumnTypes.Date:
-							case ColumnTypes.DateTime:
+							case ColumnTypes.Datetime:
 								if(Filters[i].Value1.ToVeltevikString() != "")
 								{
 									DateTime dt = FilterInfo.ParseValueAsDateTime(Filters[i].Value1.ToVeltevikString().Replace("+", " "));
@@ -402,7 +400,7 @@ namespace ElreRix.Kendo
 								}
 								break;
 							case ColumnTypes.Integer:
-							case ColumnTypes.Number:
+							case ColumnTypes.Numeric:
 								// Unlike IsEqualTo, an empty or non-numeric value is not
 								// special-cased here. ToSqlNumber then yields the literal NULL,
 								// giving "> NULL".
@@ -413,11 +411,11 @@ namespace ElreRix.Kendo
 								break;
 							}
                             break;
-                        case QueryFilterOperatorTypes.IsGreaterThanOrEqualTo:
+                        case QueryFilterOperatorTypes.GREATEROREQUAL:
 							switch (col.ColumnType)
 							{
 							case ColumnTypes.Date:
-							case ColumnTypes.DateTime:
+							case ColumnTypes.Datetime:
 								if(Filters[i].Value1.ToVeltevikString() != "")
 								{
 									DateTime dt = FilterInfo.ParseValueAsDateTime(Filters[i].Value1.ToVeltevikString().Replace("+", " "));
@@ -427,7 +425,7 @@ namespace ElreRix.Kendo
 								}
 								break;
 							case ColumnTypes.Integer:
-							case ColumnTypes.Number:
+							case ColumnTypes.Numeric:
 								whereStatement.Append(" >= " + ToSqlNumber(Filters[i].Value1));
 								break;
 							default:
@@ -435,11 +433,11 @@ namespace ElreRix.Kendo
 								break;
 							}
                             break;
-                        case QueryFilterOperatorTypes.IsLessThan:
+                        case QueryFilterOperatorTypes.LOWER:
 							switch (col.ColumnType)
 							{
 							case ColumnTypes.Date:
-							case ColumnTypes.DateTime:
+							case ColumnTypes.Datetime:
 								if(Filters[i].Value1.ToVeltevikString() != "")
 								{
 									DateTime dt = FilterInfo.ParseValueAsDateTime(Filters[i].Value1.ToVeltevikString().Replace("+", " "));
@@ -449,7 +447,7 @@ namespace ElreRix.Kendo
 								}
 								break;
 							case ColumnTypes.Integer:
-							case ColumnTypes.Number:
+							case ColumnTypes.Numeric:
 								whereStatement.Append(" < " + ToSqlNumber(Filters[i].Value1));
 								break;
 							default:
@@ -457,11 +455,11 @@ namespace ElreRix.Kendo
 								break;
 							}
                             break;
-                        case QueryFilterOperatorTypes.IsLessThanOrEqualTo:
+                        case QueryFilterOperatorTypes.LOWEROREQUAL:
 							switch (col.ColumnType)
 							{
 							case ColumnTypes.Date:
-							case ColumnTypes.DateTime:
+							case ColumnTypes.Datetime:
 								if(Filters[i].Value1.ToVeltevikString() != "")
 								{
 									DateTime dt = FilterInfo.ParseValueAsDateTime(Filters[i].Value1.ToVeltevikString().Replace("+", " "));
@@ -471,7 +469,7 @@ namespace ElreRix.Kendo
 								}
 								break;
 							case ColumnTypes.Integer:
-							case ColumnTypes.Number:
+							case ColumnTypes.Numeric:
 								whereStatement.Append(" <= " + ToSqlNumber(Filters[i].Value1));
 								break;
 							default:
@@ -479,7 +477,7 @@ namespace ElreRix.Kendo
 								break;
 							}
                             break;
-                        case QueryFilterOperatorTypes.IsNotEqualTo:
+                        case QueryFilterOperatorTypes.NOTEQUAL:
 							// An empty value for "not equal" is read as "has any value" and gives
 							// IS NOT NULL, whatever the column type.
 							if(Filters[i].Value1.ToVeltevikString() != "")
@@ -499,7 +497,7 @@ namespace ElreRix.Kendo
 									}
 									break;
 								case ColumnTypes.Date:
-								case ColumnTypes.DateTime:
+								case ColumnTypes.Datetime:
 									if(Filters[i].Value1.ToVeltevikString() != "")
 									{
 										DateTime dt = FilterInfo.ParseValueAsDateTime(Filters[i].Value1.ToVeltevikString().Replace("+", " "));
@@ -509,7 +507,7 @@ namespace ElreRix.Kendo
 									}
 									break;
 								case ColumnTypes.Integer:
-								case ColumnTypes.Number:
+								case ColumnTypes.Numeric:
 									whereStatement.Append(" != " + ToSqlNumber(Filters[i].Value1));
 									break;
 								default:
@@ -520,10 +518,10 @@ namespace ElreRix.Kendo
 								whereStatement.Append(" IS NOT NULL");
 							}
                             break;
-                        case QueryFilterOperatorTypes.IsNull:
+                        case QueryFilterOperatorTypes.ISNULL:
                             whereStatement.Append(" IS NULL");
                             break;
-                        case QueryFilterOperatorTypes.IsNotNull:
+                        case QueryFilterOperatorTypes.ISNOTNULL:
                             whereStatement.Append(" IS NOT NULL");
                             break;
                         default:
@@ -540,19 +538,19 @@ namespace ElreRix.Kendo
                         // it uses col2's type, which may differ from col's.
                         switch (Filters[i].Operator2)
                         {
-                            case QueryFilterOperatorTypes.Contains:
+                            case QueryFilterOperatorTypes.CONTAINS:
                                 whereStatement.Append(" LIKE '%" + Filters[i].Value2.ToEscapedSql() + "%'");
                                 break;
-                            case QueryFilterOperatorTypes.NotContains:
+                            case QueryFilterOperatorTypes.NOTCONTAINS:
                                 whereStatement.Append(" NOT LIKE '%" + Filters[i].Value2.ToEscapedSql() + "%'");
                                 break;
-                            case QueryFilterOperatorTypes.StartsWith:
+                            case QueryFilterOperatorTypes.STARTSWITH:
                                 whereStatement.Append(" LIKE '" + Filters[i].Value2.ToEscapedSql() + "%'");
                                 break;
-                            case QueryFilterOperatorTypes.EndsWith:
+                            case QueryFilterOperatorTypes.ENDSWITH:
                                 whereStatement.Append(" LIKE '%" + Filters[i].Value2.ToEscapedSql() + "'");
                                 break;
-                            case QueryFilterOperatorTypes.IsEqualTo:
+                            case QueryFilterOperatorTypes.EQUAL:
 								switch (col2.ColumnType)
 								{
 								case ColumnTypes.Boolean:
@@ -566,7 +564,7 @@ namespace ElreRix.Kendo
 									}
 									break;
 								case ColumnTypes.Date:
-								case ColumnTypes.DateTime:
+								case ColumnTypes.Datetime:
 									if(Filters[i].Value2.ToVeltevikString() != "")
 									{
 										DateTime dt = FilterInfo.ParseValueAsDateTime(Filters[i].Value2.ToVeltevikString().Replace("+", " "));
@@ -576,7 +574,7 @@ namespace ElreRix.Kendo
 									}
 									break;
 								case ColumnTypes.Integer:
-								case ColumnTypes.Number:
+								case ColumnTypes.Numeric:
 									if(Filters[i].Value2.ToVeltevikString() != "")
 									{
 										whereStatement.Append(" = " + ToSqlNumber(Filters[i].Value2));
@@ -589,11 +587,11 @@ namespace ElreRix.Kendo
 									break;
 								}
                                 break;
-                            case QueryFilterOperatorTypes.IsGreaterThan:
+                            case QueryFilterOperatorTypes.GREATER:
 								switch (col2.ColumnType)
 								{
 								case ColumnTypes.Date:
-								case ColumnTypes.DateTime:
+								case ColumnTypes.Datetime:
 									if(Filters[i].Value2.ToVeltevikString() != "")
 									{
 										DateTime dt = FilterInfo.ParseValueAsDateTime(Filters[i].Value2.ToVeltevikString().Replace("+", " "));
@@ -603,7 +601,7 @@ namespace ElreRix.Kendo
 									}
 									break;
 								case ColumnTypes.Integer:
-								case ColumnTypes.Number:
+								case ColumnTypes.Numeric:
 									whereStatement.Append(" > " + ToSqlNumber(Filters[i].Value2));
 									break;
 								default:
@@ -611,11 +609,11 @@ namespace ElreRix.Kendo
 									break;
 								}
                                 break;
-                            case QueryFilterOperatorTypes.IsGreaterThanOrEqualTo:
+                            case QueryFilterOperatorTypes.GREATEROREQUAL:
 								switch (col2.ColumnType)
 								{
 								case ColumnTypes.Date:
-								case ColumnTypes.DateTime:
+								case ColumnTypes.Datetime:
 									if(Filters[i].Value2.ToVeltevikString() != "")
 									{
 										DateTime dt = FilterInfo.ParseValueAsDateTime(Filters[i].Value2.ToVeltevikString().Replace("+", " "));
@@ -625,7 +623,7 @@ namespace ElreRix.Kendo
 									}
 									break;
 								case ColumnTypes.Integer:
-								case ColumnTypes.Number:
+								case ColumnTypes.Numeric:
 									whereStatement.Append(" >= " + ToSqlNumber(Filters[i].Value2));
 									break;
 								default:
@@ -633,11 +631,11 @@ namespace ElreRix.Kendo
 									break;
 								}
                                 break;
-                            case QueryFilterOperatorTypes.IsLessThan:
+                            case QueryFilterOperatorTypes.LOWER:
 								switch (col2.ColumnType)
 								{
 								case ColumnTypes.Date:
-								case ColumnTypes.DateTime:
+								case ColumnTypes.Datetime:
 									if(Filters[i].Value2.ToVeltevikString() != "")
 									{
 										DateTime dt = FilterInfo.ParseValueAsDateTime(Filters[i].Value2.ToVeltevikString().Replace("+", " "));
@@ -647,7 +645,7 @@ namespace ElreRix.Kendo
 									}
 									break;
 								case ColumnTypes.Integer:
-								case ColumnTypes.Number:
+								case ColumnTypes.Numeric:
 									whereStatement.Append(" < " + ToSqlNumber(Filters[i].Value2));
 									break;
 								default:
@@ -655,11 +653,11 @@ namespace ElreRix.Kendo
 									break;
 								}
                                 break;
-                            case QueryFilterOperatorTypes.IsLessThanOrEqualTo:
+                            case QueryFilterOperatorTypes.LOWEROREQUAL:
 								switch (col2.ColumnType)
 								{
 								case ColumnTypes.Date:
-								case ColumnTypes.DateTime:
+								case ColumnTypes.Datetime:
 									if(Filters[i].Value2.ToVeltevikString() != "")
 									{
 										DateTime dt = FilterInfo.ParseValueAsDateTime(Filters[i].Value2.ToVeltevikString().Replace("+", " "));
@@ -669,7 +667,7 @@ namespace ElreRix.Kendo
 									}
 									break;
 								case ColumnTypes.Integer:
-								case ColumnTypes.Number:
+								case ColumnTypes.Numeric:
 									whereStatement.Append(" <= " + ToSqlNumber(Filters[i].Value2));
 									break;
 								default:
@@ -677,7 +675,7 @@ namespace ElreRix.Kendo
 									break;
 								}
                                 break;
-                            case QueryFilterOperatorTypes.IsNotEqualTo:
+                            case QueryFilterOperatorTypes.NOTEQUAL:
 								if(Filters[i].Value2.ToVeltevikString() != "")
 								{
 									switch (col2.ColumnType)
@@ -693,7 +691,7 @@ namespace ElreRix.Kendo
 										}
 										break;
 									case ColumnTypes.Date:
-									case ColumnTypes.DateTime:
+									case ColumnTypes.Datetime:
 										if(Filters[i].Value2.ToVeltevikString() != "")
 										{
 											DateTime dt = FilterInfo.ParseValueAsDateTime(Filters[i].Value2.ToVeltevikString().Replace("+", " "));
@@ -703,7 +701,7 @@ namespace ElreRix.Kendo
 										}
 										break;
 									case ColumnTypes.Integer:
-									case ColumnTypes.Number:
+									case ColumnTypes.Numeric:
 										whereStatement.Append(" != " + ToSqlNumber(Filters[i].Value2));
 										break;
 									default:
@@ -714,10 +712,10 @@ namespace ElreRix.Kendo
 									whereStatement.Append(" IS NOT NULL");
 								}
                                 break;
-                            case QueryFilterOperatorTypes.IsNull:
+                            case QueryFilterOperatorTypes.ISNULL:
                                 whereStatement.Append(" IS NULL");
                                 break;
-                            case QueryFilterOperatorTypes.IsNotNull:
+                            case QueryFilterOperatorTypes.ISNOTNULL:
                                 whereStatement.Append(" IS NOT NULL");
                                 break;
                             default:

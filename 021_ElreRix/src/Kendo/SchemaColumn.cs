@@ -20,11 +20,11 @@ namespace ElreRix.Kendo
                 {
                     case ColumnTypes.Boolean:
                         return "type: 'boolean',";
-                    case ColumnTypes.Byte:
+                    case ColumnTypes.Integer:
                     case ColumnTypes.Numeric:
-                    case ColumnTypes.Money:
+                    case ColumnTypes.Currency:
                         return "type: 'number',";                    
-                    case ColumnTypes.DateTime:
+                    case ColumnTypes.Datetime:
                     case ColumnTypes.Date:
                         return "type: 'date',";
                     default: return "type: 'string',";
@@ -93,7 +93,7 @@ namespace ElreRix.Kendo
                         return "";
                 // Parsed as int and shown without decimals. For example, "1234" becomes "1,234"
                 // under a culture that uses comma grouping.
-                case ColumnTypes.Byte:
+                case ColumnTypes.Integer:
                     int i;
                     if (Int32.TryParse(Value.ToString(), out i))
                         return i.ToString("N0");
@@ -102,13 +102,13 @@ namespace ElreRix.Kendo
                 // Shown with two decimals. For example, "1234.5" becomes "1,234.50" under such a
                 // culture.
                 case ColumnTypes.Numeric:
-                case ColumnTypes.Money:
+                case ColumnTypes.Currency:
                     double d;
                     if (double.TryParse(Value.ToString(), out d))
                         return d.ToString("N2");
                     else
                         return "";
-                case ColumnTypes.DateTime:
+                case ColumnTypes.Datetime:
                     DateTime vDateTime;
                     if (DateTime.TryParse(Value.ToString(), out vDateTime))
                         return vDateTime.ToString("dd.MM.yyyy HH:mm");
@@ -138,9 +138,9 @@ namespace ElreRix.Kendo
             string Format = "dd.MM.yyyy";
             if (this.ColumnType == ColumnTypes.Date)
                 Value = "#= (" + this.Name + " === null) ? '-' : kendo.toString(" + this.Name + ", '" + Format + "') #";
-            else if (this.ColumnType == ColumnTypes.DateTime)
+            else if (this.ColumnType == ColumnTypes.Datetime)
                 Value = "#= (" + this.Name + " === null) ? '-' : kendo.toString(" + this.Name + ", '" + Format + " HH:mm') #";
-            else if (this.ColumnType == ColumnTypes.Memo)
+            else if (this.ColumnType == ColumnTypes.MultiString)
                 Value = "#= (" + this.Name + " != null) ? ((" + this.Name + ".length > 200) ? \\\"<div style='height:100px;overflow-y:scroll'>\\\" + kendo.htmlEncode(" + this.Name + ").replace(/\\\\n/g, '<br/>') + '</div>' : kendo.htmlEncode(" + this.Name + ").replace(/\\\\n/g, '<br/>')) : '' #";
             else if (!String.IsNullOrEmpty(this.Parameter))
                 Value = "#: text_" + this.Name + " #";
@@ -150,9 +150,9 @@ namespace ElreRix.Kendo
             // A template is emitted only for drill links, file downloads, parameter and memo
             // columns. Otherwise this returns empty and the grid uses the format set in ToColumn,
             // so the date and plain values built above are used only inside a link.
-            if ((this.DrillService != null && this.DrillService.ID > 0 && !String.IsNullOrEmpty(this.DrillColumn)) || this.ColumnType == ColumnTypes.File)
+            if ((this.DrillService != null && this.DrillService.ID > 0 && !String.IsNullOrEmpty(this.DrillColumn)) || this.ColumnType == ColumnTypes.Filepath)
                 return "template: \"" + this.GetTemplateJumpTo(Value) + "\",";
-            else if (!String.IsNullOrEmpty(this.Parameter) || this.ColumnType == ColumnTypes.Memo)
+            else if (!String.IsNullOrEmpty(this.Parameter) || this.ColumnType == ColumnTypes.MultiString)
                 return "template: \"" + Value + "\",";
 
             return "";
@@ -160,7 +160,7 @@ namespace ElreRix.Kendo
 
         public string GetTemplateJumpTo(string ColumnValue)
         {
-            if (this.ColumnType == ColumnTypes.File)
+            if (this.ColumnType == ColumnTypes.Filepath)
             {
                 return "<a href= 'Download.aspx?remotepath=#= encodeURIComponent(" + this.Name + ") #' target='_blank'>" + ColumnValue + "</a>";
             }
@@ -209,7 +209,7 @@ namespace ElreRix.Kendo
             }
 
             sb.Append(this.GetColumnTemplate());
-            if (this.ColumnType == ColumnTypes.Money)
+            if (this.ColumnType == ColumnTypes.Currency)
             {
                 sb.Append("format: '{0:c}', ");
             }
@@ -217,7 +217,7 @@ namespace ElreRix.Kendo
             {
                 sb.Append("format: '{0:n2}', ");
             }
-            if (this.ColumnType == ColumnTypes.Byte)
+            if (this.ColumnType == ColumnTypes.Integer)
             {
                 sb.Append("format: '{0:n0}', ");
             }
@@ -225,7 +225,7 @@ namespace ElreRix.Kendo
             {
                 sb.Append("format: '{0:dd.MM.yyyy}', ");
             }
-            if (this.ColumnType == ColumnTypes.DateTime)
+            if (this.ColumnType == ColumnTypes.Datetime)
             {
                 sb.Append("format: '{0:dd.MM.yyyy HH:mm}', ");
             }

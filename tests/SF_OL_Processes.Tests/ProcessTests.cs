@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using VELTEVIK.ClientServer.Interfaces;
+using VELTEVIK.Common;
+using VELTEVIK.Server;
+using VELTEVIK.Server.Tests;
+using VELTEVIK.Types;
+using VeltevikConnections;
+using Xunit;
+
+namespace SF_OL_Processes.Tests
+{
+    /// <summary>
+    /// The processes of this plug-in run in the started server (as the job timer runs them behind its licence check)
+    /// between the ERP and the CRM connection stand-ins, each on its own database of the SQL Server stand-in.
+    /// </summary>
+    public class ProcessTests : IClassFixture<ServerFixture>
+    {
+        static readonly string SqlServer = Environment.GetEnvironmentVariable("VELTEVIK_SQL_SERVER") ?? "127.0.0.1,1433";
+        readonly ServerFixture F;
+        readonly string ErpDb = "013Erp" + DateTime.Now.Ticks, CrmDb = "013Crm" + DateTime.Now.Ticks;
+        readonly int Erp, Crm;
+        IGarriVio S { get { return F.Server; } }
+
+        public ProcessTests(ServerFixture fixture)
+        {
+            F = fixture;
+            Erp = SaveConnection(new OLConnection(), ErpDb);
+            Crm = SaveConnection(new SFConnection(), CrmDb);
+        }
+
+        int SaveConnection(TableConnection connection, string database)
+        {
+            connection.Name = database;
+            connection.Server = SqlServer;
+            connection.Database = database;
+            int id = S.SAVE_Connection(connection);
+            S.REFRESH_Schema(S.GET_Connection(id));
+            return id;
+        }
+
+        static DataTable Sql(string database, string sql, params object[] values)
+        {
+            using (SqlConnection connection = new SqlConnection("Data Source=" + SqlServer + ";Initial Catalog=" + database + ";User ID=test;Password=test"))
+            using (SqlCommand command = new SqlCommand(sql, connection))
+            {
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                DataTable table = new DataTable();
+                new SqlDataAdapter(command).Fill(table);
+                return table;
+            }
+        }
+
+        static VeltevikMapping Map(string source, string target)
+        {
+            return new VeltevikMapping()
+            {
+                SourcePath = source, SourceColumn = new VeltevikSchemaColumn() { Name = source.Substring(source.LastIndexOf('.') + 1) },
+                TargetPath = target, TargetColumn = new VeltevikSchemaColumn() { Name = target.Substring(target.LastIndexOf('.') + 1) }
+            };
+        }
+
+        T Configure<T>(T process, int source, int target, params VeltevikMapping[] mappings) where T : ProcessBase
+        {
+            process.Name = typeof(T).Name + DateTime.Now.Ticks;
+            process.ClientNumber = 1;
+            process.SourceConnectionId = source;
+            process.TargetConnectionId = target;
+            process.Mappings = mappings.ToList();
+            return process;
+        }
+
+        /// <summary>Queues an action and runs it as the job timer does (ExcecuteJob → RunProcess).</summary>
+        VeltevikAction Run(int processId, ActionStartTypes startType, params VeltevikParam[] values)
+        {
+            VeltevikAction action = S.GET_Action(S.ADD_Action(processId, startType, DateTime.Now, values.ToList()));
+            typeof(GarriVio).GetMethod("ExcecuteJob", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(F.ServerClass, new object[] { action, F.ServerClass.GET_Process(processId) });
+            ServerFixture.WaitFor(() => S.GET_Action(action.ID).Status != ActionStatus.InProgress && S.GET_Action(action.ID).Status != ActionStatus.Pending);
+            ServerFixture.WaitFor(() => S.GET_ProcessStatus(processId).ProcessId == 0);
+            return S.GET_Action(action.ID);
+        }
+
+        string Log(int processId)
+        {
+            return string.Join("\n", S.GET_LogsResult(processId: processId, MaxCount: 1000, StartIndex: 0).LogList.Select(l => l.LogMessage));
+        }
+
+        [Fact]
+        public void Addresses_to_accounts_and_back()
+        {
+            Sql(ErpDb, "INSERT INTO KHKAdressen (Mandant, Adresse, Matchcode, Name1, Ort) VALUES (1, 1, 'ALPHA', 'Alpha GmbH', 'Berlin')");
+            Sql(ErpDb, "INSERT INTO KHKAdressen (Mandant, Adresse, Matchcode, Name1, Ort) VALUES (1, 2, 'BETA', 'Beta AG', 'Bonn')");
+            OL_Adresse_SF_Account toCrm = Configure(new OL_Adresse_SF_Account(), Erp, Crm,
+                Map("adressen.Name1", "account.Name"), Map("adressen.Ort", "account.BillingCity"));
+            int p = S.SAVE_Process(toCrm);
+
+            Assert.Equal(ActionStatus.Complete, Run(p, ActionStartTypes.Scheduled).Status);
+            DataTable accounts = Sql(CrmDb, "SELECT * FROM crm_account ORDER BY veltevik_refid1__c");
+            Assert.Equal(new[] { "Alpha GmbH", "Beta AG" }, accounts.Rows.Cast<DataRow>().Select(r => (string)r["Name"]));
+            Assert.All(accounts.Rows.Cast<DataRow>(), r => Assert.Equal("Linked", r["veltevik_status1__c"]));
+            string alpha = (string)accounts.Rows[0]["Id"], beta = (string)accounts.Rows[1]["Id"];
+            VeltevikDataMapping mapping = S.GET_DataMapping_BySourceId(p, "1");
+            Assert.Equal(alpha, mapping.TargetRecordId);
+
+            // a second scheduled run writes only the address changed since the first
+            Sql(ErpDb, "UPDATE KHKAdressen SET Name1 = @p0 WHERE Adresse = 1", "Alpha Neu GmbH");
+            object betaModified = accounts.Rows[1]["LastModifiedDate"];
+            Thread.Sleep(1100);
+            VeltevikAction second = Run(p, ActionStartTypes.Scheduled);
+            Assert.Equal(ActionStatus.Complete, second.Status);
+            Assert.Equal("1", second.SuccessfullRecordIds.Single().Value.ToString());
+            accounts = Sql(CrmDb, "SELECT * FROM crm_account ORDER BY veltevik_refid1__c");
+            Assert.Equal("Alpha Neu GmbH", accounts.Rows[0]["Name"]);
+            Assert.Equal(betaModified, accounts.Rows[1]["LastModifiedDate"]);
+            Assert.NotEmpty(S.GET_IntData_List_ByMappingId(mapping.ID, null));
+
+            // ad hoc by id
+            VeltevikAction adhoc = Run(p, ActionStartTypes.AdHoc, new VeltevikParam("Adressen", "2"));
+            Assert.Equal("2", adhoc.SuccessfullRecordIds.Single().Value.ToString());
+
+            // the account was changed in the CRM after the last synchronisation: a conflict, skipped (the default conflict action)
+            Thread.Sleep(1100);
+            Sql(CrmDb, "UPDATE crm_account SET Phone = @p0, LastModifiedDate = @p1 WHERE Id = @p2", "030 1", DateTime.Now, alpha);
+            Sql(ErpDb, "UPDATE KHKAdressen SET Ort = @p0 WHERE Adresse = 1", "Potsdam");
+            VeltevikAction conflict = Run(p, ActionStartTypes.Scheduled);
+            Assert.Equal("1", conflict.SkippedRecordIds.Single().Value.ToString());
+            Assert.Equal("Berlin", Sql(CrmDb, "SELECT BillingCity FROM crm_account WHERE Id = @p0", alpha).Rows[0][0]);
+            ServerFixture.WaitFor(() => Log(p).Contains("höheres Änderungsdatum im Ziel"));
+            Assert.Contains("höheres Änderungsdatum im Ziel", Log(p));
+
+            // back: the changed account goes to its address
+            SF_Account_OL_Adresse toErp = Configure(new SF_Account_OL_Adresse(), Crm, Erp, Map("account.Name", "adressen.Name1"));
+            int back = S.SAVE_Process(toErp);
+            Sql(CrmDb, "UPDATE crm_account SET Name = @p0, LastModifiedDate = @p1 WHERE Id = @p2", "Beta Neu AG", DateTime.Now, beta);
+            VeltevikAction backRun = Run(back, ActionStartTypes.Scheduled);
+            Assert.Equal(ActionStatus.Complete, backRun.Status);
+            Assert.Equal("Beta Neu AG", Sql(ErpDb, "SELECT Name1 FROM KHKAdressen WHERE Adresse = 2").Rows[0][0]);
+        }
+
+        /// <summary>ERP address 1 and its CRM account, linked by a first run of the address process.</summary>
+        string LinkedAccount()
+        {
+            Sql(ErpDb, "INSERT INTO KHKAdressen (Mandant, Adresse, Matchcode, Name1) VALUES (1, 1, 'ALPHA', 'Alpha GmbH')");
+            int p = S.SAVE_Process(Configure(new OL_Adresse_SF_Account(), Erp, Crm, Map("adressen.Name1", "account.Name")));
+            Assert.Equal(ActionStatus.Complete, Run(p, ActionStartTypes.Scheduled).Status);
+            return S.GET_DataMapping_BySourceId(p, "1").TargetRecordId;
+        }
+
+        [Fact]
+        public void Contacts_to_the_crm_and_back()
+        {
+            string account = LinkedAccount();
+            Sql(ErpDb, "INSERT INTO KHKAnsprechpartner (Mandant, Nummer, Adresse, Ansprechpartner, Vorname, Nachname) VALUES (1, 7, 1, 'Anna Muster', 'Anna', 'Muster')");
+            int p = S.SAVE_Process(Configure(new OL_Ansprechpartner_SF_Contact(), Erp, Crm, Map("ansprechpartner.Vorname", "contact.FirstName"), Map("ansprechpartner.Nachname", "contact.LastName")));
+
+            VeltevikAction first = Run(p, ActionStartTypes.Scheduled);
+            Assert.Equal(ActionStatus.Complete, first.Status);
+            DataTable contact = Sql(CrmDb, "SELECT * FROM crm_contact");
+            Assert.Equal("Muster", contact.Rows[0]["LastName"]);
+            Assert.Equal(account, contact.Rows[0]["AccountId"]);
+            string id = (string)contact.Rows[0]["Id"];
+            Assert.Equal(id, S.GET_DataMapping_BySourceId(p, "7").TargetRecordId);
+
+            Sql(ErpDb, "UPDATE KHKAnsprechpartner SET Nachname = @p0 WHERE Nummer = 7", "Beispiel");
+            Thread.Sleep(1100);
+            Assert.Equal("7", Run(p, ActionStartTypes.Scheduled).SuccessfullRecordIds.Single().Value.ToString());
+            Assert.Equal("Beispiel", Sql(CrmDb, "SELECT LastName FROM crm_contact WHERE Id = @p0", id).Rows[0][0]);
+
+            // back: the contact changed in the CRM goes to its ERP contact
+            int back = S.SAVE_Process(Configure(new SF_Contact_OL_Ansprechpartner(), Crm, Erp, Map("contact.FirstName", "ansprechpartner.Vorname")));
+            Sql(CrmDb, "UPDATE crm_contact SET FirstName = @p0, LastModifiedDate = @p1 WHERE Id = @p2", "Anne", DateTime.Now, id);
+            VeltevikAction backRun = Run(back, ActionStartTypes.Scheduled);
+            Assert.Equal(ActionStatus.Complete, backRun.Status);
+            Assert.Equal("Anne", Sql(ErpDb, "SELECT Vorname FROM KHKAnsprechpartner WHERE Nummer = 7").Rows[0][0]);
+        }
+
+        [Fact]
+        public void Turnover_of_linked_addresses()
+        {
+            string account = LinkedAccount();
+            Sql(ErpDb, "INSERT INTO KHKKontokorrent (Mandant, Kto, KtoArt, Adresse, Matchcode) VALUES (1, 'D10001', 'D', 1, 'ALPHA')");
+            int p = S.SAVE_Process(Configure(new OL_Adresse_SF_VeltevikTurnover(), Erp, Crm, Map("adressen.Matchcode", "sisturnover__c.Name")));
+
+            VeltevikAction run = Run(p, ActionStartTypes.Scheduled);
+            Assert.Equal(ActionStatus.Complete, run.Status);
+            DataTable turnover = Sql(CrmDb, "SELECT * FROM crm_sisturnover__c");
+            Assert.Equal(account, turnover.Rows.Cast<DataRow>().Single()["Account__c"]);
+            Assert.Equal("ALPHA", turnover.Rows[0]["Name"]);
+            Assert.Equal("1", turnover.Rows[0]["veltevik_refid1__c"]);
+        }
+
+        [Fact]
+        public void Articles_price_list_entries_and_events_stop_at_the_licence_check()
+        {
+            foreach (ProcessBase process in new ProcessBase[] { new OL_Artikel_SF_Product2(), new OL_Preislitenartikel_SF_PricebookEntry(), new OL_SF_Event() })
+            {
+                int p = S.SAVE_Process(Configure(process, Erp, Crm));
+                Assert.Equal(ActionStatus.Failed, Run(p, ActionStartTypes.Scheduled).Status);
+                ServerFixture.WaitFor(() => Log(p).Contains("Lizenz"));
+                Assert.Contains("Lizenz", Log(p));
+            }
+            Assert.Empty(Sql(CrmDb, "SELECT * FROM crm_product2").Rows);
+        }
+
+        [Fact]
+        public void Plugins_and_a_data_service_through_the_crm_connection()
+        {
+            Assert.Contains(S.GET_Process_Assembly_List(), f => f.EndsWith("SF_OL_Processes.dll"));
+            Assert.Contains(S.GET_Connection_Assembly_List(), f => f.EndsWith("VeltevikConnections.dll"));
+            Assert.Contains(VeltevikGlobalConfig.Instance.GetConnectionTypes(), c => c is OLConnection && c.ConnectionType == ConnectionTypes.OL);
+            Assert.Contains(VeltevikGlobalConfig.Instance.GetConnectionTypes(), c => c is SFConnection && c.ConnectionType == ConnectionTypes.SF);
+            Assert.Contains(VeltevikGlobalConfig.Instance.GetDataServiceTypes(), d => d is SF_DataService);
+            Assert.All(VeltevikGlobalConfig.Instance.GetProcessTypes().Where(t => t.GetType().Assembly == typeof(OLSF).Assembly),
+                t => Assert.Contains(ConnectionTypes.SF, new[] { t.SourceType, t.TargetType }));
+
+            string account = LinkedAccount();
+            int processId = S.GET_Process_List().Single(x => x is OL_Adresse_SF_Account && x.SourceConnectionId == Erp).ID;
+            SF_DataService service = new SF_DataService() { Name = "Accounts", Process = new VELTEVIK.Types.PropertyGridEditors.ProcessChoice(processId, "Adressen"), SourceConnectionId = Crm, TargetConnectionId = Crm };
+            service.Query = new VeltevikQuery(QueryTypes.SQL, "SELECT Name FROM crm_account WHERE Id = @TargetRecordId", new List<VeltevikQuerySchemaColumn>() { new VeltevikQuerySchemaColumn("Name") { Caption = "Name", Display = true } });
+            int id = S.SAVE_DataService(service);
+
+            S.START_DataService(id, ServiceActionStartTypes.Single);
+            VeltevikServiceAction action = S.GET_ServiceAction_List(id).Single();
+            typeof(GarriVio).GetMethod("ExcecuteDataService", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(F.ServerClass, new object[] { action, VeltevikDatabaseWrapper.Instance.GetDataServiceById(id, loadAssociates: true) });
+            ServerFixture.WaitFor(() => S.GET_ServiceAction_List(id).Single().Status == ServiceActionStatus.Complete);
+            Assert.Equal("Alpha GmbH", S.GET_ServiceData(id, account).Rows.Single()["Name"].Value);
+        }
+    }
+}
