@@ -19,7 +19,7 @@ namespace VelbeRo.OL.SData.Shared
     /// ParentKey to associate child resources.
     /// </summary>
 
-    public class SimpleResourceDatasource : IResourceDataSource
+    public class SimpleResourceDatasource : VelbeRo.OL.SData.CyneVo.Interface.IResourceDataSource
     {
         /// <summary>
         /// Keyed by child resource name; each value lists the parent key fields that link it to

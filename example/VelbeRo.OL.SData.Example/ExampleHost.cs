@@ -20,7 +20,8 @@ namespace VelbeRo.OL.SData.Example
     /// </summary>
     public partial class ExampleHost
     {
-        public const string Dataset = "OLExample";
+        /// <summary>The example database (ERP_DATABASE, default OLExample); it is also the dataset of the URLs.</summary>
+        public static string Dataset => Environment.GetEnvironmentVariable("ERP_DATABASE") ?? "OLExample";
 
         private readonly SDataScope _scope = new SDataScope();
         private readonly Dictionary<string, List<ISDataEndpoint>> _endpoints = new Dictionary<string, List<ISDataEndpoint>>(StringComparer.OrdinalIgnoreCase);
@@ -59,8 +60,8 @@ namespace VelbeRo.OL.SData.Example
         /// <summary>Creates the example database with its ERP-like tables and a few articles (change tracking on).</summary>
         public static void Setup()
         {
-            Execute(ConnectionString("master"), "IF NOT EXISTS (SELECT name FROM sys.databases WHERE name = @p0) CREATE DATABASE OLExample", Dataset);
-            Execute(ConnectionString(Dataset), "ALTER DATABASE OLExample SET CHANGE_TRACKING = ON");
+            Execute(ConnectionString("master"), "IF NOT EXISTS (SELECT name FROM sys.databases WHERE name = @p0) CREATE DATABASE " + Dataset, Dataset);
+            Execute(ConnectionString(Dataset), "ALTER DATABASE " + Dataset + " SET CHANGE_TRACKING = ON");
             Execute(ConnectionString(Dataset), "IF EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @p0) DROP TABLE KHKArtikel", "KHKArtikel");
             Execute(ConnectionString(Dataset), "CREATE TABLE KHKArtikel (Mandant smallint NOT NULL, Artikelnummer varchar(20) NOT NULL, Bezeichnung1 varchar(50) NULL, "
                 + "Preis decimal(18, 2) NULL, Aktiv smallint NOT NULL DEFAULT (-1), Geaendert datetime NULL, CONSTRAINT PK_KHKArtikel PRIMARY KEY (Mandant, Artikelnummer))");

@@ -16,8 +16,8 @@ namespace VelbeRo.OL.SData.CustomData.Tests
         {
             ExampleHost.Setup();
             Host = new ExampleHost(Path.GetDirectoryName(new Uri(typeof(ExampleHost).Assembly.CodeBase).LocalPath), ExampleHost.ConnectionString(ExampleHost.Dataset));
-            Custom = "http://localhost/sdata/ol/" + Host.Contracts.Single(c => !c.Contains("Tracking")) + "/" + ExampleHost.Dataset + "/";
-            Tracking = "http://localhost/sdata/ol/" + Host.Contracts.Single(c => c.Contains("Tracking")) + "/" + ExampleHost.Dataset + "/";
+            Custom = "http://localhost/sdata/ol/" + "SISOLSageCRMCustomDataResources" + "/" + ExampleHost.Dataset + "/";
+            Tracking = "http://localhost/sdata/ol/" + "SISOLSageCRMCustomDataTrackingResources" + "/" + ExampleHost.Dataset + "/";
         }
 
         public ExampleHost Host { get; }

@@ -8,10 +8,10 @@ using Sagede.Shared.SData;
 using Sagede.Shared.SData.MetaData;
 using Sagede.Shared.SData.Schema;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper;
-using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Factories;
+using VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.InternalLogger;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceHandler;
-using VelbeRo.OL.SData.SageCRMBasisBelegService.SchemaHandler;
+using VelbeRo.OL.SData.SageCRMIntegration.SchemaHandler;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.ServiceHandler;
 
 namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ContractProvider

@@ -6,12 +6,8 @@ using System.Web;
 
 using Sagede.Shared.SData.Schema;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper;
-using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Attributes;
-using IServiceProvider = Sagede.Shared.Core.IServiceProvider;
 using Sagede.Shared.SData;
 using Sagede.Core.Data;
-using Sagede.OfficeLine.Data.DataContracts.Select;
-using Sagede.OfficeLine.Data.Entities.SelectBuilder;
 
 namespace VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsGeneric
 {

@@ -1,7 +1,7 @@
 using System;
 using Sagede.Core.Data;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper;
-using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Attributes;
+using VelbeRo.OL.SData.SageCRMIntegration.Helper.Attributes;
 using Sagede.Shared.SData.Schema;
 
 namespace VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsServiceDTO

@@ -2,7 +2,7 @@ using System.Web;
 
 using Sagede.Core.Data;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper;
-using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Attributes;
+using VelbeRo.OL.SData.SageCRMIntegration.Helper.Attributes;
 
 namespace VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsServiceDTO
 {

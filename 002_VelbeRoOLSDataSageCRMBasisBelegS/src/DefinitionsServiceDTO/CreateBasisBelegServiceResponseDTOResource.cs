@@ -1,7 +1,6 @@
 using System.Web;
 
 using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper;
-using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Attributes;
 
 using Sagede.Core.Data;
 

@@ -1,7 +1,7 @@
 using System.Linq;
 using Sagede.Shared.SData.Schema;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper;
-using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Attributes;
+using VelbeRo.OL.SData.SageCRMIntegration.Helper.Attributes;
 
 namespace VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsServiceDTO
 {

@@ -1,6 +1,6 @@
 using System.Linq;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper;
-using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Attributes;
+using VelbeRo.OL.SData.SageCRMIntegration.Helper.Attributes;
 using Sagede.Shared.SData.Schema;
 
 namespace VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsServiceDTO

@@ -1,7 +1,6 @@
 using System.Web;
 using Sagede.Core.Data;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper;
-using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Attributes;
 
 namespace VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsServiceDTO
 {

@@ -3,6 +3,7 @@ using Sagede.Core.Data;
 using Sagede.OfficeLine.Data;
 using Sagede.OfficeLine.Engine;
 using Sagede.Shared.Data.Expressions;
+using Sagede.Core.Expressions;
 using Sagede.Shared.Data.Provider.MsSql;
 using Sagede.Shared.SData;
 using Sagede.Shared.SData.Schema;
@@ -10,8 +11,8 @@ using Sagede.Shared.SData.Serialization;
 using System;
 using System.Collections.Generic;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper;
-using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Factories;
-using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Extensions;
+using VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories;
+using VelbeRo.OL.SData.SageCRMIntegration.Helper.Extensions;
 
 namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceHandler
 {              

@@ -6,7 +6,7 @@ using Sagede.OfficeLine.Wawi.BelegEngine;
 using Sagede.OfficeLine.Wawi.Tools;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsServiceDTO;
 using VelbeRo.OL.SData.SageCRMBasisBelegService.InternalLogger;
-using VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Extensions;
+using VelbeRo.OL.SData.Shared.Extensions;
 using Sagede.Core.Tools;
 using Sagede.OfficeLine.Shared;
 using Sagede.Shared.SData.Schema;

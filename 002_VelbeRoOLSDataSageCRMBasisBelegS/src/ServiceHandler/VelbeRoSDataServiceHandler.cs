@@ -66,7 +66,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ServiceHandler
                 // Handle Schema invalidate
                 if (StringHelper.AreEqual(ServiceDefinition.Name, "InvalidateSchema"))
                 {
-                   return SDataHelpers.CreateSchemaInvalidateResponse();
+                   return Helpers.CreateSchemaInvalidateResponse();
                 }
 
                 DataContainer executeResult = null;

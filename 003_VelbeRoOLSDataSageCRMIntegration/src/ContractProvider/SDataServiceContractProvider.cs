@@ -18,6 +18,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ContractProvider
    /// Contract provider for the service endpoints. It registers the intermediate, schema, resource
    /// and service handlers and builds one versioned schema from ServiceFactory.
    /// </summary>
+   [System.ComponentModel.Composition.Export(typeof(ISDataContractProvider))]
    internal class SDataServiceContractProvider : ISDataContractProvider, ISDataEndpointCatalog, ISchemaProvider
    {
       #region Implementation of ISDataContractProvider

@@ -17,6 +17,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ContractProvider
    /// Contract provider for separately defined resources. It has no service endpoint, and its
    /// schema is built from SpecificResourceFactory, which gets no Mandant.
    /// </summary>
+   [System.ComponentModel.Composition.Export(typeof(ISDataContractProvider))]
    internal class SDataSpecificContractProvider : ISDataContractProvider, ISDataEndpointCatalog, ISchemaProvider
    {
       #region Implementation of ISDataContractProvider

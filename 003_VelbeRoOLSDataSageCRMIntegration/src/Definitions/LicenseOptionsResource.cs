@@ -1,11 +1,7 @@
 namespace VelbeRo.OL.SData.SageCRMIntegration.Definitions
 {
 using System;
-using Sagede.OfficeLine.QueryEngine;
-using Sagede.Shared.SData.Constraints;
-using Sagede.Shared.SData.DataResources;
 using Sagede.Shared.SData.Schema;
-using VelbeRo.OL.SData.SageCRMIntegration.Adapter;
 using VelbeRo.OL.SData.SageCRMIntegration.Helper;
 
 /// <summary>
@@ -15,7 +11,7 @@ using VelbeRo.OL.SData.SageCRMIntegration.Helper;
 public class LicenseOptionsResource : AbstractSpecificResource
 {
     public LicenseOptionsResource()
-        : base("LicenseOptions", "LicenseOptions", canCreateList: true)
+        : base("LicenseOptions", "LicenseOptions", createList: true)
     {
         // With both write verbs turned off, clients can only read this resource.
         CanPost = false;

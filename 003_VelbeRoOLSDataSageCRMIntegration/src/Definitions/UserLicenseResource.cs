@@ -1,11 +1,7 @@
 namespace VelbeRo.OL.SData.SageCRMIntegration.Definitions
 {
 using System;
-using Sagede.OfficeLine.QueryEngine;
-using Sagede.Shared.SData.Constraints;
-using Sagede.Shared.SData.DataResources;
 using Sagede.Shared.SData.Schema;
-using VelbeRo.OL.SData.SageCRMIntegration.Adapter;
 using VelbeRo.OL.SData.SageCRMIntegration.Helper;
 using VelbeRo.OL.SData.SageCRMIntegration.Helper.Attributes;
 
@@ -16,7 +12,7 @@ using VelbeRo.OL.SData.SageCRMIntegration.Helper.Attributes;
 public class UserLicenseResource : AbstractSpecificResource
 { 
     public UserLicenseResource()
-        : base("UserLicense", "UserLicense", canCreateList: true)
+        : base("UserLicense", "UserLicense", createList: true)
     {
         // Writes are turned off for the whole resource. The per-property CanPost = false settings
         // below repeat that rule for each field.

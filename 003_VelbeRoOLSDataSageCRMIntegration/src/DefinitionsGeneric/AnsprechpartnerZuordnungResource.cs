@@ -3,29 +3,10 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGeneric
 	using System;
 	using System.Collections.Generic;
 	using VelbeRo.OL.SData.Shared;
-	using Sagede.OfficeLine.Data.Devices.Main.DevicesRecordSets;
-	using Sagede.Shared.ServiceModel.Data;
-	using Sagede.Shared.Core.Contracts;
-	using Sagede.Shared.Core.Configurations;
-	using Sagede.OfficeLine.Data.Service.SDataRecordSets;
-	using Sagede.Shared.Core.Service.Main;
-	using Sagede.Shared.Data.Provider.MsSql.Enumerator;
 	using Sagede.OfficeLine.Data.Entities.Main;
-	using Sagede.OfficeLine.Data.Main.Constants;
 	using Sagede.Shared.Data;
-	using Sagede.Shared.Data.Columns;
-	using Sagede.Shared.Data.Conditions;
-	using Sagede.Shared.Data.Queries;
-	using Sagede.Shared.Data.Stores;
 	using System.Text;
-	using Sagede.Shared.SData.Context;
-	using Sagede.Shared.SData.Contracts;
-	using Sagede.Shared.SData.Interfaces;
 	using Sagede.Shared.SData.Schema;
-	using Sagede.Shared.SData.Service;
-	using Sagede.Shared.SData.Service.Query;
-	using Sagede.Shared.SData.Service.Schema;
-	using Sagede.Shared.SData.Utils;
 	using System.Linq;
 
 	/// <summary>
@@ -49,7 +30,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGeneric
 		/// <summary>
 		/// This value is computed in the data source query, so it is read-only.
 		/// </summary>
-		[VelbeRo.OL.SData.Shared.Attributes.QueryComputedColumnAttribute]
+		[VelbeRo.OL.SData.SageCRMIntegration.Helper.Attributes.QueryComputedColumnAttribute]
 		public PropertyDefinition SYS_CHANGE_VERSION
 		{
 			get 
@@ -79,7 +60,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGeneric
 			}
 		}
 
-		public bool IsMandantInDependentTan
+		public bool IsMandantInDependedTan
 		{
 			get 
 			{

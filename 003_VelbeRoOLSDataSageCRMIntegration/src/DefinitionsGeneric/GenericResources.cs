@@ -1,8 +1,6 @@
 using VelbeRo.OL.SData.SageCRMIntegration.Helper;
 using VelbeRo.OL.SData.SageCRMIntegration.Helper.Attributes;
-using VelbeRo.OL.SData.SageCRMIntegration.SchemaDefinitions;
 using Sagede.OfficeLine.Data;
-using Sagede.Shared.Core.Data;
 using Sagede.Shared.SData.Schema;
 using System;
 using System.Collections.Generic;
@@ -235,7 +233,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGeneric
             }
         }
 
-        public bool IsMandantInDependedTAN
+        public bool IsMandantInDependedTan
         {
             get
             {
@@ -866,7 +864,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGeneric
             }
         }
 
-        public bool IsMandantInDependedTAN
+        public bool IsMandantInDependedTan
         {
             get
             {

@@ -105,7 +105,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGeneric
             };}
         }
 
-        public bool IsMandantInDependedTAN {get{return false;}}
+        public bool IsMandantInDependedTan {get{return false;}}
 
         public string ResourceDataSourceQueryOrTable
         {

@@ -108,7 +108,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGeneric
         /// <summary>
         /// False means Mandant is not taken from the request context for this resource.
         /// </summary>
-        public bool IsMandantInDependedTAN
+        public bool IsMandantInDependedTan
         {
             get
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Sagede.Shared.SData.Schema;
-using Sagede.Shared.SData.Schema.Builder;
 
 using VelbeRo.OL.SData.Shared;
 
@@ -64,7 +63,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGenericTracking
       }
     }
 
-    public Boolean IsMandantInDependentTan
+    public Boolean IsMandantInDependedTan
     {
       get
       {
@@ -137,7 +136,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGenericTracking
       }
     }
 
-    public Boolean IsMandantInDependentTan
+    public Boolean IsMandantInDependedTan
     {
       get
       {
@@ -207,7 +206,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGenericTracking
       }
     }
 
-    public Boolean IsMandantInDependentTan
+    public Boolean IsMandantInDependedTan
     {
       get
       {
@@ -272,7 +271,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGenericTracking
       }
     }
 
-    public Boolean IsMandantInDependentTan
+    public Boolean IsMandantInDependedTan
     {
       get
       {
@@ -343,7 +342,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGenericTracking
       }
     }
 
-    public Boolean IsMandantInDependentTan
+    public Boolean IsMandantInDependedTan
     {
       get
       {
@@ -429,7 +428,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGenericTracking
       }
     }
 
-    public Boolean IsMandantInDependentTan
+    public Boolean IsMandantInDependedTan
     {
       get
       {
@@ -514,7 +513,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGenericTracking
       }
     }
 
-    public Boolean IsMandantInDependentTan
+    public Boolean IsMandantInDependedTan
     {
       get
       {
@@ -582,7 +581,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGenericTracking
       }
     }
 
-    public Boolean IsMandantInDependentTan
+    public Boolean IsMandantInDependedTan
     {
       get
       {
@@ -633,7 +632,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGenericTracking
       }
     }
 
-    public Boolean IsMandantInDependentTan
+    public Boolean IsMandantInDependedTan
     {
       get
       {
@@ -682,7 +681,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGenericTracking
       }
     }
 
-    public Boolean IsMandantInDependentTan
+    public Boolean IsMandantInDependedTan
     {
       get
       {

@@ -1,5 +1,4 @@
 using Sagede.Shared.SData.Schema;
-using Sagede.Shared.SData.Schema.Builder;
 
  
 

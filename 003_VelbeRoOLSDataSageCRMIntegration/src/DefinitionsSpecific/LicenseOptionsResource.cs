@@ -2,26 +2,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsSpecific
 {
 	using System;
 	using VelbeRo.OL.SData.Shared;
-	using Sagede.OfficeLine.Data.Devices.Main.DevicesRecordSets;
-	using Sagede.Shared.ServiceModel.Data;
-	using Sagede.Shared.Core.Contracts;
-	using Sagede.Shared.Core.Configurations;
-	using Sagede.OfficeLine.Data.Service.SDataRecordSets;
-	using Sagede.Shared.Core.Service.Main;
-	using Sagede.Shared.Data.Provider.MsSql.Enumerator;
 	using Sagede.OfficeLine.Data.Entities.Main;
-	using Sagede.OfficeLine.Data.Main.Constants;
 	using Sagede.Shared.Data;
-	using Sagede.Shared.Data.Columns;
-	using Sagede.Shared.Data.Conditions;
-	using Sagede.Shared.Data.Queries;
-	using Sagede.Shared.Data.Stores;
-	using Sagede.Shared.SData.Context;
-	using Sagede.Shared.SData.Contracts;
 	using Sagede.Shared.SData.Schema;
-	using Sagede.Shared.SData.Service;
-	using Sagede.Shared.SData.Service.Schema;
-	using Sagede.Shared.SData.Utils;
 	/// <summary>
 	/// Read-only resource for license options: the client can search it, but it cannot post or put.
 	/// </summary>

@@ -2,26 +2,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsSpecific
 {
 	using System;
 	using VelbeRo.OL.SData.Shared;
-	using Sagede.OfficeLine.Data.Devices.Main.DevicesRecordSets;
-	using Sagede.Shared.ServiceModel.Data;
-	using Sagede.Shared.Core.Contracts;
-	using Sagede.Shared.Core.Configurations;
-	using Sagede.OfficeLine.Data.Service.SDataRecordSets;
-	using Sagede.Shared.Core.Service.Main;
-	using Sagede.Shared.Data.Provider.MsSql.Enumerator;
 	using Sagede.OfficeLine.Data.Entities.Main;
-	using Sagede.OfficeLine.Data.Main.Constants;
 	using Sagede.Shared.Data;
-	using Sagede.Shared.Data.Columns;
-	using Sagede.Shared.Data.Conditions;
-	using Sagede.Shared.Data.Queries;
-	using Sagede.Shared.Data.Stores;
-	using Sagede.Shared.SData.Context;
-	using Sagede.Shared.SData.Contracts;
 	using Sagede.Shared.SData.Schema;
-	using Sagede.Shared.SData.Service;
-	using Sagede.Shared.SData.Service.Schema;
-	using Sagede.Shared.SData.Utils;
 	/// <summary>
 	/// Read-only resource for user licenses: searchable, with no post or put.
 	/// </summary>
@@ -156,7 +139,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsSpecific
 		/// The attribute and the definition both declare OneToMany; they should stay in step when
 		/// either one is changed.
 		/// </summary>
-		[VelbeRo.OL.SData.Shared.Attributes.RelationshipAttribute(Relationship.OneToMany)]
+		[VelbeRo.OL.SData.SageCRMIntegration.Helper.Attributes.RelationshipAttribute(Relationship.OneToMany)]
 		public PropertyDefinition LicenseOptions
 		{
 			get 

@@ -14,7 +14,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
     using Helper;
     using VelbeRo.OL.SData.SageCRMIntegration.Helper.Extensions;
     using VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories;
-    using VelbeRo.OL.SData.SageCRMIntegration.Helper.Validator;
+    using VelbeRo.OL.SData.Shared.Validator;
     using VelbeRo.OL.SData.SageCRMIntegration.ResourceController;
     using Sagede.Core.Data;
     using Sagede.Core.Expressions;

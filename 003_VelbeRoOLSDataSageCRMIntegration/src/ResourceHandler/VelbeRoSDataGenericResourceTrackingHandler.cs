@@ -3,8 +3,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
     using Helper;
     using Helper.Extensions;
     using Helper.Factories;
-    using Helper.Validator;
-    using Sage.Diagnostics;
+    using VelbeRo.OL.SData.Shared.Validator;
     using Sagede.ApplicationServer.OfficeLine;
     using Sagede.Core.Data;
     using Sagede.Core.Expressions;
@@ -12,10 +11,8 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
     using Sagede.OfficeLine.Data;
     using Sagede.OfficeLine.Data.Schema;
     using Sagede.OfficeLine.Engine;
-    using Sagede.OfficeLine.ServiceModel.SData;
     using Sagede.Shared.Data.Expressions;
     using Sagede.Shared.Data.Provider.MsSql;
-    using Sagede.Shared.OfficeLine.CRM.SData;
     using Sagede.Shared.SData;
     using Sagede.Shared.SData.Schema;
     using Sagede.Shared.SData.Serialization;

@@ -11,13 +11,10 @@ using Sagede.OfficeLine.Data;
 using Sagede.OfficeLine.Engine;
 using Sagede.ApplicationServer.OfficeLine;
 using Sagede.Shared.Data.Expressions;
-using Sagede.Shared.Data.Configuration;
 using Sagede.Shared.Data.Provider.MsSql;
 using VelbeRo.OL.SData.SageCRMIntegration.Helper;
 using VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories;
 using VelbeRo.OL.SData.SageCRMIntegration.Helper.Extensions;
-using VelbeRo.OL.SData.SageCRMIntegration.Serializer;
-using VelbeRo.OL.SData.SageCRMIntegration.Helper.Expressions;
 
 namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
 {

@@ -11,14 +11,11 @@ using Sagede.OfficeLine.Data;
 using Sagede.OfficeLine.Engine;
 using Sagede.ApplicationServer.OfficeLine;
 using Sagede.Shared.Data.Expressions;
-using Sagede.Shared.Data.Configuration;
 using Sagede.Shared.Data.Provider.MsSql;
 using VelbeRo.OL.SData.SageCRMIntegration.Helper;
 using VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories;
 using VelbeRo.OL.SData.SageCRMIntegration.Helper.Extensions;
-using VelbeRo.OL.SData.SageCRMIntegration.Serializer;
-using VelbeRo.OL.SData.SageCRMIntegration.Helper.Expressions;
-using VelbeRo.OL.SData.SageCRMIntegration.Admin;
+using VelbeRo.OL.SData.SageCRMIntegration.SpecificResourceController;
 
 namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
 {
@@ -38,8 +35,12 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                     request.RequestContext.ParsedUri.Contract, request.RequestContext.ParsedUri.Dataset)
                         .ResourceDefinitions.TryGetByPluralName(request.RequestContext.ParsedUri.ResourceCollection)).Name;
 
-                // The result set passed to the response stays null here.
+                // The result set stays null here, but for UserLicense (its controller).
                 DataContainerSet resultSet = null;
+                if (resourceCollectionName == "UserLicense")
+                {
+                    resultSet = new UserLicenseOptionsController(mandant, mandant.Benutzer.Name, base.ResourceKindDefinition).LoginPossible();
+                }
 
                 // These settings are built but not passed to the response below, so the options
                 // set on them have no effect on this item response.
@@ -69,6 +70,10 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                         .ResourceDefinitions.TryGetByPluralName(request.RequestContext.ParsedUri.ResourceCollection)).Name;
 
                 DataContainerSet resultSet = null;
+                if (resourceCollectionName == "UserLicense")
+                {
+                    resultSet = new UserLicenseOptionsController(mandant, mandant.Benutzer.Name, base.ResourceKindDefinition).LoginPossible();
+                }
 
                 SerializationSettings settings = new SerializationSettings(base.ContractDefinition, base.ResourceKindDefinition, request.RequestContext.ParsedUri);
                 settings.SetOption(SerializationOptions.IncludeTotalCount, true);

@@ -5,7 +5,6 @@ using Sagede.Shared.SData.Url;
 using Sagede.Shared.SData.Schema;
 using System.Net;
 using System.Xml.Schema;
-using Sagede.Shared.SData.Query;
 using Sagede.Shared.SData.Handler;
 
 namespace VelbeRo.OL.SData.SageCRMIntegration.SchemaHandler

@@ -3,7 +3,6 @@ using Sagede.Core.Data;
 using Sagede.Core.Tools;
 using Sagede.Shared.SData;
 using Sagede.Shared.SData.Handler;
-using Sagede.Shared.SData.Query;
 using Sagede.Shared.SData.Schema;
 using Sagede.Shared.SData.Serialization;
 using Sagede.Shared.SData.Syndication;

@@ -147,7 +147,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ContractProvider
                 // Fills the schema from the resource definitions in this assembly for the current
                 // Mandant. The version is assigned only after this succeeds, so a failed build
                 // never leaves a half-versioned contract.
-                SingletonBase<GenericResourceFactory>.Instance.StartBuildAll(schema, ServiceContext.Current.Mandant,
+                SingletonBase<GenericCustomResourceFactory>.Instance.StartBuildAll(schema, ServiceContext.Current.Mandant,
                   GetType().Assembly);
 
                 cdef.Version = version;

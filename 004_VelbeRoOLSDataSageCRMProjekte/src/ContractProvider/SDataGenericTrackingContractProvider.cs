@@ -97,7 +97,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ContractProvider
                 // This builds every tracking resource definition found in this assembly into
                 // schemaDefinition for the current Mandant. The version and schema are assigned
                 // only after the build succeeds.
-                GenericResourceTrackingFactory.Instance.StartBuildAll(schemaDefinition, ServiceContext.Current.Mandant, GetType().Assembly);
+                GenericCustomResourceTrackingFactory.Instance.StartBuildAll(schemaDefinition, ServiceContext.Current.Mandant, GetType().Assembly);
 
                 contractDefinition.Version = version;
                 contractDefinition.AddSchema(schemaDefinition);

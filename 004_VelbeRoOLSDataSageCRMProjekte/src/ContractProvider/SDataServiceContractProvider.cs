@@ -19,6 +19,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ContractProvider
     /// SDataServiceContractProvider stellt die VELTEVIK Serviceanbindung OL bereit.
     /// 
     /// </summary>
+    [System.ComponentModel.Composition.Export(typeof(ISDataContractProvider))]
     public class SDataServiceContractProvider : ISDataContractProvider, ISDataEndpointCatalog, ISchemaProvider
     {
         /// <summary>

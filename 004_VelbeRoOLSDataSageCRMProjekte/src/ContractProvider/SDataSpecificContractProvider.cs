@@ -18,6 +18,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ContractProvider
     ///  SDataSpecificContractProvider stellt die Service Resourcen für Sonderabfragen bereit, die nicht direkt auf den generellen
     /// tabellenbasierten Ansatz von SData passen.
     /// </summary>
+    [System.ComponentModel.Composition.Export(typeof(ISDataContractProvider))]
     public class SDataSpecificContractProvider : ISDataContractProvider, ISDataEndpointCatalog, ISchemaProvider
     {
         /// <summary>

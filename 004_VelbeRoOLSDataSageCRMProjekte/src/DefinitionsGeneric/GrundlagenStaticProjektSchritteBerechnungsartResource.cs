@@ -4,9 +4,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsGeneric
     using VelbeRo.OL.SData.Shared.Attributes;
     using Sagede.Core.Data;
     using Sagede.Shared.Data;
-    using Sagede.Shared.Data.Classes;
     using Sagede.Shared.SData.Schema;
-    using Sagede.Shared.SData.Schema.Core;
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;

@@ -2,12 +2,9 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsServiceDTO
 {
 using Sagede.Core.Data;
 using Sagede.Shared.Data;
-using Sagede.Shared.Core.Data.Schema;
-using Sagede.Shared.Data.Classes;
 using Sagede.Shared.SData.Schema;
 using VelbeRo.OL.SData.Shared;
 using VelbeRo.OL.SData.Shared.Attributes;
-using VelbeRo.OL.SData.Shared.Processing;
 
     /// <summary>
     /// Resourcenklasse für die Servicedefinition "CreateBasisBelegServiceResponse". 

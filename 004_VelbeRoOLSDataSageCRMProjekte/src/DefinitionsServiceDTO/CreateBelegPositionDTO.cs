@@ -3,12 +3,9 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsServiceDTO
     using System;
     using System.Linq;
     using Sagede.Core.Data;
-    using Sagede.Shared.Core.Data.Schema;
     using Sagede.Shared.Data;
-    using Sagede.Shared.Data.Classes;
     using Sagede.Shared.SData.Schema;
     using VelbeRo.OL.SData.Shared;
-    using VelbeRo.OL.SData.Shared.Processing;
     using VelbeRo.OL.SData.Shared.Attributes;
 
     /// <summary>

@@ -1,12 +1,10 @@
 namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceHandler
 {
     using System;
-    using VelbeRo.OL.SData.Shared.RuleEngine;
 
     using SData.Shared;
 
     using Sagede.ApplicationServer.OfficeLine;
-    using Sagede.ApplicationServer.OfficeLine.Core;
     using Sagede.Core.Data;
     using Sagede.Shared.Data;
     using Sagede.Shared.SData;
@@ -61,8 +59,8 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceHandler
                 else if (kindName == "CreateZeiterfassungItemServiceResponseSample")
                     dc = GetSampleObject("CreateZeiterfassungItemServiceResponseSample", resourceDefinitions);
 
-                // With GetSampleObject as shown returning null for every class name, this check is
-                // what decides the response, so every request here ends in an error response.
+                // GetSampleObject knows only the CreateBasisBeleg samples; for the other six kinds
+                // it returns null, and this check turns the request into an error response.
                 if (dc == null)
                     throw new ArgumentNullException("dc", "Service Resource implementation is missing!");
 
@@ -178,10 +176,19 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceHandler
 
         /// <summary>
         /// Receives the resource kind name and the contract's resource definitions; it returns null
-        /// for every input, which the callers treat as a missing implementation.
+        /// for a kind without a DTO, which the callers treat as a missing implementation.
         /// </summary>
         private DataContainer GetSampleObject(string className, ResourceDefinitionCollection resourceDefinitions)
         {
+            switch (className)
+            {
+                case "CreateBasisBelegServiceResponseSample":
+                    return new DefinitionsServiceDTO.CreateBasisBelegServiceResponseDTO();
+
+                case "CreateBasisBelegServiceRequestSample":
+                    return new DefinitionsServiceDTO.CreateBasisBelegServiceRequestDTO(resourceDefinitions);
+            }
+
             return null;
         }
     }

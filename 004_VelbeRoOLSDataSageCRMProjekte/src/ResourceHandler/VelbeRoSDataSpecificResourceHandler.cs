@@ -6,7 +6,6 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceHandler
     using Sagede.Shared.SData;
     using Sagede.Shared.SData.Schema;
     using Sagede.Shared.SData.Serialization;
-    using Sagede.Shared.SData.Services;
     using VelbeRo.OL.SData.Shared.InternalLogger;
     using Sagede.ApplicationServer.OfficeLine;
     using Sagede.Core.Data;

@@ -16,7 +16,7 @@ namespace VelbeRo.OL.SData.Shared.Attributes
         public IDictionary<string, bool> AttributePropertySet { get; } = new Dictionary<string, bool>
         {
             { "CanFilter", false }, { "CanGet", false }, { "CanPost", false }, { "CanPut", false }, { "CanSort", false },
-            { "DefaultValue", false }, { "IsNillable", false }, { "IsReadOnly", false }, { "IsUniqueKey", false },
+            { "DefaultValue", false }, { "IsMandatory", false }, { "IsNillable", false }, { "IsReadOnly", false }, { "IsUniqueKey", false },
             { "Label", false }, { "Name", false }
         };
 
@@ -26,6 +26,7 @@ namespace VelbeRo.OL.SData.Shared.Attributes
         public bool CanPut { get => Get<bool>(); set => Set(value); }
         public bool CanSort { get => Get<bool>(); set => Set(value); }
         public string DefaultValue { get => Get<string>(); set => Set(value); }
+        public bool IsMandatory { get => Get<bool>(); set => Set(value); }
         public bool IsNillable { get => Get<bool>(); set => Set(value); }
         public bool IsReadOnly { get => Get<bool>(); set => Set(value); }
         public bool IsUniqueKey { get => Get<bool>(); set => Set(value); }

@@ -344,8 +344,8 @@ namespace VelbeRo.OL.SData.Shared.ResourceController
             // Geschlecht muss '1' oder '2' oder Null sein
             if (newData.ContainsField("Geschlecht") && newData["Geschlecht"] != null)
             {
-                if (newData["Geschlecht"] == null || Convert.ToInt32(newData["Geschlecht"]) < 0 
-                    || Convert.ToInt32(newData["Geschlecht"]) > 1)
+                if (newData["Geschlecht"] == null || Convert.ToInt32(newData["Geschlecht"]) < 1 
+                    || Convert.ToInt32(newData["Geschlecht"]) > 2)
                     throw new ArgumentException(String.Format("Wert von Geschlecht muss 1=männlich, 2=weiblich oder NULL sein."), "Geschlecht");
             }
 

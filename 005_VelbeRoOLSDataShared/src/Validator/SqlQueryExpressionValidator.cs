@@ -8,26 +8,17 @@ using Sagede.Shared.Data.Provider;
 namespace VelbeRo.OL.SData.Shared.Validator
 {
     /// <summary>
-    /// Holds the generated SQL, a validity flag and the error details of one translation.
-    /// </summary>
-    public class SqlValidatorResult
-    {
-        public string SqlResult { get; set; }
-        public bool IsValid { get; set; }
-        public string ErrorMessage { get; set; }
-        public Exception InternalException { get; set; }
-    }
-
-    /// <summary>
-    /// Turns a query expression tree into SQL text. Each Visit returns true on success and reports
-    /// problems (null parts, literal types it cannot write) by throwing, which ValidateAndGetSqlString
-    /// turns into an invalid result.
+    /// Turns a query expression tree into SQL text appended to the given StringBuilder. Each Visit
+    /// returns true on success and reports problems by throwing.
     /// </summary>
     public class SqlQueryExpressionValidator : ExpressionVisitor
     {
-        protected readonly SqlDialect _dialect;
-        protected readonly StringBuilder _stringBuilder;
-        protected readonly Func<string, string> _formatParameterInSql = name => "?" + name;
+        private readonly SqlDialect _dialect;
+        private readonly StringBuilder _stringBuilder;
+        /// <summary>
+        /// By default a parameter renders as a question mark plus its name, for example ?id.
+        /// </summary>
+        private readonly Func<string, string> _formatParameterInSql = DefaultFormatParameterName;
 
         public SqlQueryExpressionValidator(StringBuilder stringBuilder, SqlDialect dialect, Func<string, string> formatParameterInSql)
         {
@@ -39,19 +30,35 @@ namespace VelbeRo.OL.SData.Shared.Validator
             }
         }
 
-        public virtual string GetSqlString(IExpression expression)
+        private static string DefaultFormatParameterName(string name)
+        {
+            return "?" + name;
+        }
+
+        public string GetSqlString(IExpression expression)
+        {
+            return GetSqlString(expression, _dialect, _formatParameterInSql);
+        }
+
+        public static string GetSqlString(IExpression expression, SqlDialect dialect, Func<string, string> formatParameterInSql)
         {
             var stringBuilder = new StringBuilder();
-            new SqlQueryExpressionValidator(stringBuilder, _dialect, _formatParameterInSql).Visit(expression);
+            // A fresh builder is used for each call, so nested renders such as function arguments
+            // do not write into the caller's builder.
+            new SqlQueryExpressionValidator(stringBuilder, dialect, formatParameterInSql).Visit(expression);
+
             return stringBuilder.ToString();
         }
 
         public static SqlValidatorResult ValidateAndGetSqlString(IExpression expression, SqlDialect dialect, Func<string, string> formatParameterInSql = null)
         {
             var stringBuilder = new StringBuilder();
-            var result = new SqlValidatorResult();
+            SqlValidatorResult result = new SqlValidatorResult();
+
             try
             {
+                // If this throws, IsValid stays false and SqlResult keeps the partial SQL written
+                // before the failure.
                 result.IsValid = new SqlQueryExpressionValidator(stringBuilder, dialect, formatParameterInSql).Visit(expression);
                 result.SqlResult = stringBuilder.ToString();
             }
@@ -62,32 +69,39 @@ namespace VelbeRo.OL.SData.Shared.Validator
                 result.InternalException = exc;
             }
 
-            return result;
-        }
 
-        protected static Exception NullExpression(string name, string where)
-        {
-            return new ArgumentNullException(name, $"{where}: An expression is null. The received uri query request is not valid.");
+            return result;
         }
 
         public override bool Visit(IExpression expression)
         {
             if (expression == null)
             {
-                throw NullExpression("expression", nameof(Visit));
+                throw new ArgumentNullException("expression", $"{nameof(Visit)}: An expression is null. The received uri query request is not valid.");
             }
 
-            if (expression is BinaryOperatorExpression binaryOperatorExpression)
+            // Binary and logical nodes are dispatched here. All other node types go to the base
+            // visitor.
+            if (expression is BinaryOperatorExpression)
             {
-                return VisitBinaryOperator(binaryOperatorExpression);
+                return VisitBinaryOperator((BinaryOperatorExpression)expression);
             }
 
             if (expression is LogicalOperatorExpression logicalOperatorExpression)
             {
-                return VisitLogical(logicalOperatorExpression);
+                try
+                {
+                    return VisitLogical(logicalOperatorExpression);
+                }
+                catch (Exception)
+                {
+                    throw;
+                }
             }
-
-            return base.Visit(expression);
+            else
+            {
+                return base.Visit(expression);
+            }
         }
 
         public override bool VisitBetween(BetweenExpression expression)
@@ -97,48 +111,53 @@ namespace VelbeRo.OL.SData.Shared.Validator
             Visit(expression.LowerBound);
             _stringBuilder.Append(" AND ");
             Visit(expression.UpperBound);
+
             return true;
         }
 
         public override bool VisitBinaryOperator(BinaryOperatorExpression expression)
         {
-            WriteBinary(expression, expression.Operator);
-            return true;
-        }
-
-        /// <summary>
-        /// Every binary operation is parenthesised, for example (a = 1). After a failure, null operands
-        /// are reported by name, right checked before left.
-        /// </summary>
-        protected void WriteBinary(BinaryOperatorExpression expression, string op)
-        {
             try
             {
+                // Every binary operation is parenthesised so the tree's grouping survives, for
+                // example (a = 1).
                 _stringBuilder.Append("(");
                 Visit(expression.Left);
-                _stringBuilder.Append(" ").Append(op).Append(" ");
+                _stringBuilder.Append(" ").Append(expression.Operator).Append(" ");
                 Visit(expression.Right);
                 _stringBuilder.Append(")");
             }
             catch (Exception)
             {
-                if (expression.Right == null)
+                // After a failure, null operands are reported with their own parameter name, right
+                // checked before left. Any other error is rethrown unchanged.
+                if (expression == null)
                 {
-                    throw NullExpression("expression.Right", nameof(VisitBinaryOperator));
+                    throw new ArgumentNullException("expression", $"{nameof(VisitBinaryOperator)}: An expression is null. The received uri query request is not valid.");
                 }
-
+                if (expression.Right== null)
+                {
+                    throw new ArgumentNullException("expression.Right", $"{nameof(VisitBinaryOperator)}: An expression is null. The received uri query request is not valid.");
+                }
                 if (expression.Left == null)
                 {
-                    throw NullExpression("expression.Left", nameof(VisitBinaryOperator));
+                    throw new ArgumentNullException("expression.Left", $"{nameof(VisitBinaryOperator)}: An expression is null. The received uri query request is not valid.");
                 }
-
                 throw;
             }
+
+            return true;
         }
 
         public override bool VisitCase(CaseExpression expression)
         {
+            if (expression == null)
+            {
+                throw new ArgumentNullException("expression", $"{nameof(VisitCase)} An expression is null. The received uri query request is not valid.");
+            }
+
             _stringBuilder.Append("CASE");
+
             if (expression.TestPart != null)
             {
                 _stringBuilder.Append(" ");
@@ -160,14 +179,23 @@ namespace VelbeRo.OL.SData.Shared.Validator
             }
 
             _stringBuilder.Append(" END ");
+
             return true;
         }
 
         public override bool VisitField(FieldExpression expression)
         {
+            if (expression == null)
+            {
+                throw new ArgumentNullException("expression", $"{nameof(VisitField)}: An expression is null. The received uri query request is not valid.");
+            }
+
+            // The resource is quoted separately from the field name, giving a qualified form such
+            // as Resource.Name with each part quoted by the dialect.
             if (!string.IsNullOrEmpty(expression.Resource))
             {
-                _stringBuilder.Append(_dialect.QuoteIdentifier(expression.Resource)).Append(".");
+                _stringBuilder.Append(_dialect.QuoteIdentifier(expression.Resource));
+                _stringBuilder.Append(".");
             }
 
             // A star is emitted unquoted and returns early, so any alias is ignored.
@@ -177,6 +205,7 @@ namespace VelbeRo.OL.SData.Shared.Validator
                 return true;
             }
 
+            // When a literal is attached, its value is rendered in place of the column name.
             if (expression.LiteralExpression == null)
             {
                 _stringBuilder.Append(_dialect.QuoteIdentifier(expression.Name));
@@ -188,6 +217,7 @@ namespace VelbeRo.OL.SData.Shared.Validator
 
             if (!string.IsNullOrEmpty(expression.Alias))
             {
+
                 _stringBuilder.Append(" AS ").Append(_dialect.QuoteIdentifier(expression.Alias));
             }
 
@@ -197,39 +227,39 @@ namespace VelbeRo.OL.SData.Shared.Validator
         public override bool VisitFunction(FunctionExpression expression)
         {
             var functionTemplate = _dialect.GetFunctionTemplate(expression.Name);
-            var arguments = expression.Arguments.Select(GetSqlString).ToList();
+            // Each argument is rendered to its own string with this visitor's dialect and
+            // parameter format before the template fills them in.
+            var arguments = expression.Arguments.Select(argument => GetSqlString(argument)).ToList();
             if (string.IsNullOrEmpty(expression.Alias))
             {
                 functionTemplate.RenderTo(_stringBuilder, arguments);
             }
             else
             {
+                // An aliased function is wrapped in parentheses before AS.
                 _stringBuilder.Append("(");
                 functionTemplate.RenderTo(_stringBuilder, arguments);
                 _stringBuilder.Append(") AS ").Append(_dialect.QuoteIdentifier(expression.Alias));
             }
-
             return true;
         }
 
         public override bool VisitIn(InExpression expression)
         {
+            var active = false;
             _stringBuilder.Append("(");
             Visit(expression.Test);
             _stringBuilder.Append(" IN (");
-            var first = true;
+            // The comma goes only between arguments. An empty argument list gives (x IN ()).
             foreach (var argument in expression.Arguments)
             {
-                if (!first)
-                {
+                if (active)
                     _stringBuilder.Append(", ");
-                }
-
-                first = false;
+                else active = true;
                 Visit(argument);
             }
-
             _stringBuilder.Append("))");
+
             return true;
         }
 
@@ -238,6 +268,7 @@ namespace VelbeRo.OL.SData.Shared.Validator
             _stringBuilder.Append("(");
             Visit(expression.Operant);
             _stringBuilder.Append(" IS NOT NULL)");
+
             return true;
         }
 
@@ -246,6 +277,7 @@ namespace VelbeRo.OL.SData.Shared.Validator
             _stringBuilder.Append("(");
             Visit(expression.Operant);
             _stringBuilder.Append(" IS NULL)");
+
             return true;
         }
 
@@ -253,104 +285,123 @@ namespace VelbeRo.OL.SData.Shared.Validator
         {
             _stringBuilder.Append("(");
             Visit(expression.Test);
+
             _stringBuilder.Append(" LIKE ");
-            // The raw pattern is escaped first, then the wildcards are added, then it is quoted.
+            // The dialect formats the raw pattern first, then wildcards are added by match mode,
+            // then the whole pattern is quoted. For example, Start with abc gives abc%.
             var pattern = _dialect.FormatLikePattern(expression.Pattern);
             switch (expression.Matchmode)
             {
-                case LikeMatchmode.Left:
+                case LikeMatchmode.Start:
                     pattern = pattern + "%";
                     break;
-                case LikeMatchmode.Right:
+                case LikeMatchmode.End:
                     pattern = "%" + pattern;
                     break;
-                case LikeMatchmode.Both:
+                case LikeMatchmode.Anywhere:
                     pattern = "%" + pattern + "%";
                     break;
             }
-
-            _stringBuilder.Append(_dialect.FormatStringLiteral(pattern, false)).Append(")");
+            pattern = _dialect.FormatStringLiteral(pattern, false);
+            _stringBuilder.Append(pattern);
+            _stringBuilder.Append(")");
             return true;
         }
 
         public override bool VisitLiteral(LiteralExpression expression)
         {
-            var value = expression.Value;
-            var valueType = expression.ValueType;
-            if (value == null)
+            // A null value renders as NULL whatever the declared type.
+            if (expression.Value == null)
             {
                 _stringBuilder.Append("NULL");
-            }
-            else if (valueType == typeof(string))
-            {
-                _stringBuilder.Append(_dialect.FormatStringLiteral(Convert.ToString(value), expression.AllowEmpty));
-            }
-            else if (valueType == typeof(int) || valueType == typeof(uint) || valueType == typeof(short) || valueType == typeof(ushort) || valueType == typeof(long) || valueType == typeof(ulong))
-            {
-                _stringBuilder.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
-            }
-            else if (valueType == typeof(double) || valueType == typeof(float))
-            {
-                _stringBuilder.Append(Convert.ToDouble(value).ToString(CultureInfo.InvariantCulture));
-            }
-            else if (valueType == typeof(decimal))
-            {
-                _stringBuilder.Append(Convert.ToDecimal(value).ToString(CultureInfo.InvariantCulture));
-            }
-            else if (valueType == typeof(bool))
-            {
-                _stringBuilder.Append(Convert.ToBoolean(value).ToString());
-            }
-            else if (valueType == typeof(DateTime))
-            {
-                _stringBuilder.Append(_dialect.FormatDateLiteral((DateTime)value));
-            }
-            else if (valueType == typeof(TimeSpan))
-            {
-                _stringBuilder.Append(_dialect.FormatTimeLiteral((TimeSpan)value));
-            }
-            else
-            {
-                // Any other value type, such as Guid, is refused.
-                throw new NotImplementedException();
+                return true;
             }
 
-            return true;
+            var valueType = expression.ValueType;
+
+            if (valueType == typeof(string))
+            {
+                _stringBuilder.Append(_dialect.FormatStringLiteral(Convert.ToString(expression.Value), expression.AllowEmpty));
+                return true;
+            }
+            if (valueType == typeof(int) || valueType == typeof(uint) || valueType == typeof(short) || valueType == typeof(ushort) ||
+                valueType == typeof(long) || valueType == typeof(ulong))
+            {
+                _stringBuilder.Append(Convert.ToInt32(expression.Value).ToString());
+                return true;
+            }
+            if (valueType == typeof(double) || valueType == typeof(float))
+            {
+                // Invariant culture keeps the decimal separator a dot, so 1.5 never renders as
+                // 1,5.
+                _stringBuilder.Append(Convert.ToDouble(expression.Value).ToString(CultureInfo.InvariantCulture));
+                return true;
+            }
+            if (valueType == typeof(decimal))
+            {
+                _stringBuilder.Append(Convert.ToDecimal(expression.Value).ToString(CultureInfo.InvariantCulture));
+                return true;
+            }
+            if (valueType == typeof(bool))
+            {
+                // A bool renders as the text True or False.
+                _stringBuilder.Append(Convert.ToBoolean(expression.Value).ToString());
+                return true;
+            }
+            if (valueType == typeof(DateTime))
+            {
+                _stringBuilder.Append(_dialect.FormatDateLiteral((DateTime)expression.Value));
+                return true;
+            }
+            if (valueType == typeof(TimeSpan))
+            {
+                _stringBuilder.Append(_dialect.FormatTimeLiteral((TimeSpan)expression.Value));
+                return true;
+            }
+
+            // Any other value type, such as Guid, throws here. ValidateAndGetSqlString turns that
+            // into an error result.
+            throw new NotImplementedException();
         }
 
         public override bool VisitLogical(LogicalOperatorExpression expression)
         {
-            // The operator goes only between children: (a AND b); no children give ().
+            var active = false;
             _stringBuilder.Append("(");
-            for (var i = 0; i < expression.Children.Count; i++)
+
+            if (expression == null)
             {
-                if (expression.Children[i] == null)
+                throw new ArgumentNullException("expression", $"{nameof(VisitLogical)}: An expression is null. The received uri query request is not valid.");
+            }
+
+            foreach (var expression2 in expression.Children)
+            {
+                if (expression2 == null)
                 {
-                    throw NullExpression("expression", nameof(VisitLogical));
+                    throw new ArgumentNullException("expression2", "An expression is null. The received uri query request is not valid.");
                 }
 
-                if (i > 0)
+                // The operator is written only between children, so a and b joined by AND give (a
+                // AND b), and no children give ().
+                if (active)
                 {
                     _stringBuilder.Append(" ").Append(expression.Operator).Append(" ");
                 }
-
-                VisitChild(expression, i);
+                else active = true;
+                Visit(expression2);
             }
-
             _stringBuilder.Append(")");
-            return true;
-        }
 
-        protected virtual void VisitChild(LogicalOperatorExpression expression, int index)
-        {
-            Visit(expression.Children[index]);
+            return true;
         }
 
         public override bool VisitNot(NotExpression expression)
         {
+            // NOT wraps its operand in its own parentheses so it applies to the whole operand.
             _stringBuilder.Append("( NOT (");
             Visit(expression.Operant);
             _stringBuilder.Append("))");
+
             return true;
         }
 
@@ -358,12 +409,16 @@ namespace VelbeRo.OL.SData.Shared.Validator
         {
             Visit(expression.Field);
             _stringBuilder.Append(expression.Descending ? " desc" : " asc");
+
             return true;
         }
 
         public override bool VisitParameter(ParameterExpression expression)
         {
-            _stringBuilder.Append(_formatParameterInSql(expression.Name));
+            // The name passes through the configured formatter, which is the constructor argument
+            // or the ?name default.
+            _stringBuilder.Append(_formatParameterInSql.Invoke(expression.Name));
+
             return true;
         }
 
@@ -372,7 +427,24 @@ namespace VelbeRo.OL.SData.Shared.Validator
             _stringBuilder.Append("(");
             Visit(expression.Operant);
             _stringBuilder.Append(")");
+
             return true;
         }
     }
+
+    /// <summary>
+    /// Carries the same fields as a validation result, plus the tracking synchronization version.
+    /// </summary>
+    public class TrackingSqlValidatorResult
+    {
+        public string SqlResult { get; set; }
+        public bool IsValid { get; set; }
+        public string ErrorMessage { get; set; }
+        public Exception InternalException { get; set; }
+
+        public bool HasTrackingLastSynchronizationVersion { get; set; }
+
+        public int LastSynchronizationVersion { get; set; }
+    }
+
 }

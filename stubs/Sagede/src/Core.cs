@@ -69,7 +69,12 @@ namespace Sagede.Core.Data
         public T GetValue<T>(string name)
         {
             var value = this[name];
-            return value == null || value is DBNull ? default(T) : (T)value;
+            if (value == null || value is DBNull || value is T) return value == null || value is DBNull ? default(T) : (T)value;
+
+            // A value read from a payload (text, a JSON number) is converted to the field's type.
+            var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+            return (T)(type == typeof(DateTime) && value is string text ? DateTime.Parse(text, System.Globalization.CultureInfo.InvariantCulture)
+                : type.IsEnum ? Enum.ToObject(type, value) : Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public void FillChild(string name, IDataContainerElement child) => _children[name] = child;
@@ -82,6 +87,39 @@ namespace Sagede.Core.Data
         public T GetChild<T>(string name) where T : class, IDataContainerElement
         {
             return _children.TryGetValue(name, out var child) ? child as T : null;
+        }
+
+        /// <summary>The child set of that name; without one, the factory's set is stored and returned.</summary>
+        public T GetChild<T>(string name, Func<T> create) where T : class, IDataContainerElement
+        {
+            var child = GetChild<T>(name);
+            if (child == null) _children[name] = child = create();
+            return child;
+        }
+
+        public void SetChild<T>(T child, string name) where T : IDataContainerElement => _children[name] = child;
+
+        /// <summary>
+        /// The child set of that name as T: a set read from a payload is taken over into the factory's T (its
+        /// records wrapped in T's record type); without one, the factory's set is stored and returned.
+        /// </summary>
+        public T GetChildEx<T>(string name, Func<T> create) where T : class, IDataContainerElement
+        {
+            _children.TryGetValue(name, out var child);
+            if (child is T typed) return typed;
+            var result = create();
+            if (child is DataContainerSet records && result is DataContainerSet set) set.AddRange(records.Select(set.Wrap).ToList());
+            _children[name] = result;
+            return result;
+        }
+
+        /// <summary>Takes over the fields, children and key of another container.</summary>
+        public void CreateFrom(IDataContainerElement source)
+        {
+            if (!(source is DataContainer other)) return;
+            foreach (var field in other._fields) this[field.Key] = field.Value;
+            foreach (var child in other._children) _children[child.Key] = child.Value;
+            KeyValue = other.KeyValue;
         }
 
     }
@@ -108,6 +146,19 @@ namespace Sagede.Core.Data
         public long? TotalResults { get; set; }
 
         public DataContainer TryGetItem(int index) => index >= 0 && index < Count ? this[index] : null;
+
+        public DataContainer GetItem(int index) => this[index];
+
+        /// <summary>The paging figures of the feed (as the Syndication extension).</summary>
+        public void SetSDataPagingInfo(int startIndex, int itemsPerPage, long totalResults)
+        {
+            StartIndex = startIndex;
+            ItemsPerPage = itemsPerPage;
+            TotalResults = totalResults;
+        }
+
+        /// <summary>A record of this set's type made from a record read from a payload (typed sets wrap it).</summary>
+        internal virtual DataContainer Wrap(DataContainer record) => record;
     }
 }
 
@@ -116,6 +167,12 @@ namespace Sagede.Core.Tools
     public static class StringHelper
     {
         public static bool EqualsIgnCase(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>Names compared without regard to case (003).</summary>
+        public static bool AreEqual(this string a, string b) => EqualsIgnCase(a, b);
+
+        /// <summary>The text without the given characters at its start and end: "*ab*" less "*" is "ab".</summary>
+        public static string TrimChar(string value, string characters) => (value ?? string.Empty).Trim(characters.ToCharArray());
 
         /// <summary>The text as a T-SQL string literal: 'it''s'.</summary>
         public static string ToSqlString(this string value) => "'" + (value ?? string.Empty).Replace("'", "''") + "'";
@@ -145,7 +202,7 @@ namespace Sagede.Core.Diagnostics
 
 namespace Sagede.Core.Logging
 {
-    public enum LoggingLevel { Verbose, Information, Warning, Error, Critical }
+    public enum LoggingLevel { Verbose, Information, Warning, Error, Critical, Detail = Verbose }
 
     public interface ILogger
     {

@@ -12,9 +12,9 @@ using Sagede.Shared.Data.Provider;
 
 namespace Sagede.OfficeLine.Data
 {
-    public enum GenericCommandBehaviour { Default, SequentialAccess, VersionLess }
+    public enum GenericCommandBehaviour { Default, SequentialAccess, VersionLess, ThreadBinding, AllowNullParameters }
 
-    public enum GenericReaderBehaviour { Default, DisposeCommand }
+    public enum GenericReaderBehaviour { Default, DisposeCommand, CheckEmpty, Buffered, SequentialAccess, SingleResult }
 
     public interface IGenericReader : IDisposable
     {
@@ -76,7 +76,13 @@ namespace Sagede.OfficeLine.Data
         private readonly string _connectionString;
         private SqlConnection _connection;
 
-        public GenericConnection(string connectionString) => _connectionString = connectionString;
+        public GenericConnection(string connectionString)
+        {
+            _connectionString = connectionString;
+            Lookup = new Lookup(this);
+        }
+
+        public Lookup Lookup { get; }
 
         internal SqlTransaction Transaction { get; private set; }
 
@@ -376,11 +382,19 @@ namespace Sagede.OfficeLine.Data.Entities.Main
     using System.Collections.Generic;
     using Sagede.OfficeLine.Data.Schema;
 
-    /// <summary>The ERP's own catalogue of its main entity tables: the stand-in knows none of them.</summary>
+    /// <summary>
+    /// The ERP's own catalogue of its main entity tables: the stand-in knows the four that the plug-ins'
+    /// resource controllers write (accounts, cost centres, projects, staff), their columns read from the
+    /// current Mandant's database; no TAN column.
+    /// </summary>
     public class MainEntityTableInfo
     {
+        private static readonly string[] Known = { "KHKKontokorrent", "KHKKostenstellen", "KHKProjekte", "KHKMitarbeiter" };
+
         public static MainEntityTableInfo Instance { get; } = new MainEntityTableInfo();
 
-        public ITableInfo GetTableInfo(string table) => throw new KeyNotFoundException("No main entity table info for " + table);
+        public ITableInfo GetTableInfo(string table) => System.Array.IndexOf(Known, table) >= 0
+            ? Sagede.ApplicationServer.OfficeLine.ServiceContext.Current.Mandant.MainDevice.SchemaInfoProvider.GetTableInfo(table)
+            : throw new KeyNotFoundException("No main entity table info for " + table);
     }
 }

@@ -28,6 +28,9 @@ namespace Sagede.OfficeLine.Engine
         public short Id { get; }
         public GenericDevice MainDevice { get; }
         public MandantIndependent MultiUserServiceMainMandantIndependent { get; } = new MandantIndependent();
+        public Benutzer Benutzer { get; } = new Benutzer();
+        public PeriodenManager PeriodenManager { get; } = new PeriodenManager();
+        public MandantLicense License { get; } = new MandantLicense();
 
         /// <summary>TAN numbers of this company, per table.</summary>
         public int GetTan(string table) => MainDevice.GetTan(Id + ":" + table);

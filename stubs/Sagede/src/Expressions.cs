@@ -124,7 +124,8 @@ namespace Sagede.Core.Expressions
     }
 
     /// <summary>Where the wildcards go around the pattern: Left = starts with, Right = ends with, Both = contains.</summary>
-    public enum LikeMatchmode { Exact, Left, Right, Both }
+    /// <summary>The plug-ins name the modes two ways (005: Left/Right/Both, 003: Default or Start/End/Anywhere); both sets are served.</summary>
+    public enum LikeMatchmode { Exact, Left, Right, Both, Default = Left, Start = Left, End = Right, Anywhere = Both }
 
     public class LikeExpression : ExpressionBase
     {
@@ -230,7 +231,8 @@ namespace Sagede.Core.Expressions
             }
         }
 
-        public abstract bool VisitBinaryOperator(BinaryOperatorExpression expression);
+        /// <summary>Not abstract: a visitor may handle binary operators in its own Visit (003's tracking validator).</summary>
+        public virtual bool VisitBinaryOperator(BinaryOperatorExpression expression) => throw new NotSupportedException("Binary operator " + expression);
         public abstract bool VisitLogical(LogicalOperatorExpression expression);
         public abstract bool VisitField(FieldExpression expression);
         public abstract bool VisitLiteral(LiteralExpression expression);

@@ -19,7 +19,7 @@ using Sagede.Shared.Web;
 
 namespace Sagede.Shared.SData.MetaData
 {
-    public enum SchemaContentType { Application, Atom }
+    public enum SchemaContentType { Application, Atom, ReadWriteContract, Odata, JsonSchema, Native, SDataSchema }
 
     public interface ISchemaInfo
     {
@@ -66,7 +66,14 @@ namespace Sagede.Shared.SData.Serialization
     public enum SerializationOptions
     {
         None = 0, UseInternalName = 1, InnerContent = 2, EnrichUnmappedMetadataProperties = 4, ConvertForLastChangedByUser = 8,
-        PrintType = 16, PrintId = 32, PrintReferenceUrl = 64
+        PrintType = 16, PrintId = 32, PrintReferenceUrl = 64,
+        UseLabels = 128, UseLightResult = 256, SerializeViewComplete = 512, IncludeProperties = 1024, IncludeTypeDefinition = 2048, IncludeLinks = 4096,
+        // 003's options
+        IncludeSchemaInLinks = 8192, IncludeSDataNamespace = 16384, IncludeXsi10References = 32768, AlternatePrimaryKey = 65536, ElementValueText = 131072,
+        AttributeValueSdataUri = 262144, IncludeTotalCount = 524288, IncludeTotalResults = 1048576, UseAutoCompleteUri = 2097152,
+        UseLookupPropertyAttributeNameForDictionaryMetaProperties = 4194304, IndentJson = 8388608, EmitJsonEmptyCollections = 16777216,
+        // 002's options
+        SerializeFull = 33554432, DisplayExpanded = 67108864, ResolveReferences = 134217728
     }
 
     public class SerializationSettings
@@ -77,6 +84,15 @@ namespace Sagede.Shared.SData.Serialization
             Resource = resource;
             Uri = uri;
             Options = options;
+        }
+
+        public SerializationSettings(ContractDefinition contract, ServiceDefinition service, SDataUri uri) : this(contract, (ResourceDefinition)null, uri)
+        {
+        }
+
+        /// <summary>Settings for a resource given as its element definition (002).</summary>
+        public SerializationSettings(ContractDefinition contract, ElementDefinition element, SDataUri uri) : this(contract, element as ResourceDefinition, uri)
+        {
         }
 
         public ContractDefinition Contract { get; }
@@ -173,6 +189,7 @@ namespace Sagede.Shared.SData.Serialization
 
         public static object ToJson(IDataContainerElement element)
         {
+            if (element == null) return null; // a handler that answers no content (003's service and specific handlers)
             if (element is DataContainerSet set)
             {
                 var items = set.Select(ToJson).ToList();
@@ -227,7 +244,8 @@ namespace Sagede.Shared.SData
     {
         public static readonly SDataFilter AllEntitiesFilter = new UriFilter(u => u.UrlType == SDataUrlType.Dataset);
         public static readonly SDataFilter SchemaFilter = new UriFilter(u => u.UrlType == SDataUrlType.ContractSchema);
-        public static readonly SDataFilter ResourceFilter = new UriFilter(u => u.ResourceCollection.Length > 0 && u.UrlType != SDataUrlType.ContractSchema);
+        public static readonly SDataFilter ResourceFilter = new UriFilter(u => u.ResourceCollection.Length > 0 && u.UrlType != SDataUrlType.ContractSchema && u.ResourceCollection != "$service");
+        public static readonly SDataFilter ServiceFilter = new UriFilter(u => u.ResourceCollection == "$service");
 
         public int Priority { get; private set; }
 
@@ -325,7 +343,7 @@ namespace Sagede.Shared.SData
     {
         public SDataRequest(SDataUri uri, HttpMethod method, string contentType, Stream content)
         {
-            RequestContext = new SDataRequestContext { ParsedUri = uri, HttpMethod = method, ContentType = contentType ?? "application/json" };
+            RequestContext = new WebRequestContext { ParsedUri = uri, HttpMethod = method, ContentType = contentType ?? "application/json" };
             ContentStream = content ?? new MemoryStream();
         }
 
@@ -374,7 +392,7 @@ namespace Sagede.Shared.SData
         /// <summary>The body as JSON (or what a writer action writes), null without one.</summary>
         protected virtual object Body => Diagnoses.Items.Count == 0 ? null : new Dictionary<string, object> { { "$diagnoses", Diagnoses.Items.Select(d => new Dictionary<string, object> { { "severity", d.Severity }, { "message", d.Message } }).ToList() } };
 
-        public static SDataResponse CreateEmptyResponse(HttpStatusCode status = HttpStatusCode.OK) => new SDataEmptyResponse(status);
+        public static SDataEmptyResponse CreateEmptyResponse(HttpStatusCode status = HttpStatusCode.OK) => new SDataEmptyResponse(status);
 
         public static SDataResponse CreateWriterActionResponse(Action<TextWriter> writer) => new SDataResponse { _writer = writer };
 

@@ -10,9 +10,14 @@ using System.Xml.Schema;
 
 namespace Sagede.Shared.SData.Schema
 {
-    public enum BatchingMode { None, SyncOnly, Async, SyncOrAsync }
-    public enum Relationship { Kind, Embedded, Left, Right, Reference, Association, Parent, Child }
-    public enum InvocationMode { Sync, Async, SyncOrAsync }
+    public enum BatchingMode { None, SyncOnly, Async, SyncOrAsync, MultipleAndSingle, Never, Generic }
+    /// <summary>Embedded: a list of another resource kind inside a resource (005's factories build these); 004's service DTOs name their child lists ManyToOne and AggregationAssociation.</summary>
+    public enum Relationship { Kind, Embedded, Left, Right, Reference, Association, Parent, Child, Complex, MD, ChildToParent, LinkTo, ByReference, ByValue, None, One2OneOrMore, ManyToOne = Embedded, AggregationAssociation = Embedded,
+        /// <summary>003 names the child (kind) relationship OneToMany: its factories build a child list only for Kind.</summary>
+        OneToMany = Kind,
+        /// <summary>002 names its service DTOs' child lists Children (with OneToMany): a child list, so Kind as well.</summary>
+        Children = Kind }
+    public enum InvocationMode { Sync, Async, SyncOrAsync, Create, PreferSynchronous, Sequential }
 
     public abstract class ElementDefinition
     {
@@ -126,6 +131,9 @@ namespace Sagede.Shared.SData.Schema
     {
         /// <summary>The resource of that plural name (ignoring case), or null.</summary>
         public ResourceDefinition TryGetByPluralName(string pluralName) => this.FirstOrDefault(r => string.Equals(r.PluralName, pluralName, StringComparison.OrdinalIgnoreCase));
+
+        /// <summary>The resource of that name (ignoring case); false without one.</summary>
+        public bool TryGetByName(string name, out ResourceDefinition resource) => (resource = this.FirstOrDefault(r => string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase))) != null;
     }
 
     public class ServiceDefinition : ElementDefinition
@@ -140,7 +148,9 @@ namespace Sagede.Shared.SData.Schema
 
     public class ServiceDefinitionCollection : List<ServiceDefinition>
     {
-        public ServiceDefinition FindByPath(string path) => this.FirstOrDefault(s => string.Equals(s.Path ?? s.Name, path, StringComparison.OrdinalIgnoreCase));
+        /// <summary>The service of a URL's path; a schema's path may name the $service folder in front ("$service/X").</summary>
+        public ServiceDefinition FindByPath(string path) => this.FirstOrDefault(s => string.Equals(s.Path ?? s.Name, path, StringComparison.OrdinalIgnoreCase)
+            || string.Equals(s.Path, "$service/" + path, StringComparison.OrdinalIgnoreCase));
     }
 
     public class SchemaDefinition
@@ -240,6 +250,25 @@ namespace Sagede.Shared.SData.Schema
                         var listSequence = new XmlSchemaSequence();
                         listSequence.Items.Add(new XmlSchemaElement { Name = resource.Name, MinOccurs = 0, MaxOccursString = "unbounded", SchemaTypeName = element.SchemaTypeName });
                         schema.Items.Add(new XmlSchemaComplexType { Name = resource.Name + "--list", Particle = listSequence });
+                    }
+                }
+
+                // Services (003): an element per service operation and the complex types of its request and response.
+                foreach (var service in definition.ServiceDefinitions)
+                {
+                    var element = new XmlSchemaElement { Name = service.Name, SchemaTypeName = new XmlQualifiedName(service.Name + "--request", definition.TargetNamespace) };
+                    element.UnhandledAttributes = Attributes(doc, ("role", "serviceOperation"), ("path", service.Path), ("invocationMode", service.InvocationMode),
+                        ("batchingMode", service.BatchingMode), ("hasTemplate", service.HasTemplate));
+                    schema.Items.Add(element);
+                    foreach (var (suffix, type) in new[] { ("--request", service.RequestType), ("--response", service.ResponseType) })
+                    {
+                        var sequence = new XmlSchemaSequence();
+                        foreach (var property in type.Properties ?? new PropertyDefinitionCollection())
+                        {
+                            sequence.Items.Add(new XmlSchemaElement { Name = property.Name, MinOccurs = 0, SchemaTypeName = new XmlQualifiedName((property.Type as BasicType)?.Name ?? property.Type?.Name ?? "string", property.Type is BasicType ? XmlSchema.Namespace : definition.TargetNamespace) });
+                        }
+
+                        schema.Items.Add(new XmlSchemaComplexType { Name = service.Name + suffix, Particle = sequence });
                     }
                 }
 

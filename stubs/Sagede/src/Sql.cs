@@ -95,15 +95,6 @@ namespace Sagede.Shared.Data.Expressions
         public void Add(IExpression expression) => Expression.Children.Add(expression);
     }
 
-    public class SortCriteria
-    {
-        public List<OrderExpression> Items { get; } = new List<OrderExpression>();
-
-        public void AddAscending(FieldExpression field) => Items.Add(new OrderExpression(field, false));
-
-        public void AddDescending(FieldExpression field) => Items.Add(new OrderExpression(field, true));
-    }
-
     public class SqlSelectStatement
     {
         public List<string> Fields { get; } = new List<string>();
@@ -132,6 +123,9 @@ namespace Sagede.Shared.Data.Expressions
         private readonly SqlDialect _dialect;
 
         public SqlStatementSqlStringBuilder(SqlDialect dialect) => _dialect = dialect;
+
+        /// <summary>003 passes a parameter formatter as well (null: the default).</summary>
+        public SqlStatementSqlStringBuilder(SqlDialect dialect, Func<string, string> formatParameter) => _dialect = dialect;
 
         public string GetSqlString(SqlSelectStatement statement)
         {

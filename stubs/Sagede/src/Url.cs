@@ -10,7 +10,8 @@ using Sagede.Core.Expressions;
 
 namespace Sagede.Shared.Web
 {
-    public enum HttpMethod { Get, Post, Put, Delete }
+    /// <summary>003 spells GET in capitals; both names are one value.</summary>
+    public enum HttpMethod { Get, Post, Put, Delete, GET = Get }
 }
 
 namespace Sagede.Shared.SData.Url
@@ -19,12 +20,16 @@ namespace Sagede.Shared.SData.Url
     {
         Unknown, Dataset, ContractSchema, ResourceCollection, Resource, Property, Template, Batch,
         CollectionEntry, EntityName, ResourceCount, CollectionEntryCount,
-        Query, QuerySet, Service, Tunnel, DataResource, ContentNode
+        Query, QuerySet, Service, Tunnel, DataResource, ContentNode,
+        Entities, FilteredEntities, NamedResource, Entry,
+        // 003's names: Schema is the $schema URL; the others are switch cases it serializes for
+        QuerySchema, SubProjectResourceSet, SubProjectResource, ServiceProject, Schema = ContractSchema
     }
 
-    public enum SDataQuerySchemaType { None, Contract, ResourceKind, Service, NamedQuery }
+    /// <summary>003 names ResourceKind Resource and NamedQuery Query.</summary>
+    public enum SDataQuerySchemaType { None, Contract, ResourceKind, Service, NamedQuery, SubSchema, Resource = ResourceKind, Query = NamedQuery }
 
-    public enum SDataPartialUrlType { ContractUrl }
+    public enum SDataPartialUrlType { ContractUrl, BasisServiceFolder, BaseUri, Service }
 
     public class SDataSchemaQueryInfo
     {
@@ -107,7 +112,7 @@ namespace Sagede.Shared.SData.Url
                     default:
                         var match = Segment.Match(segment);
                         PropertySegments.Add(new SDataUriSegment { Text = match.Groups["text"].Value, Parameter = match.Groups["parameter"].Value });
-                        UrlType = SDataUrlType.Property;
+                        UrlType = ResourceCollection == "$service" ? SDataUrlType.Service : SDataUrlType.Property;
                         break;
                 }
             }
@@ -125,6 +130,7 @@ namespace Sagede.Shared.SData.Url
         public SDataSchemaQueryInfo SchemaQueryInfo { get; } = new SDataSchemaQueryInfo();
         public string NamedQueryPath => PropertySegments.FirstOrDefault()?.Text;
         public string ServicePath => PropertySegments.FirstOrDefault()?.Text;
+        public string TrackingID => HttpUtility.ParseQueryString(Uri.Query)["trackingID"];
 
         /// <summary>
         /// Whether the URL is of the given type; the entry and entity-name types of filters stand for
@@ -136,6 +142,11 @@ namespace Sagede.Shared.SData.Url
             {
                 case SDataUrlType.CollectionEntry: return UrlType == SDataUrlType.Resource || UrlType == SDataUrlType.Property;
                 case SDataUrlType.EntityName: return UrlType == SDataUrlType.ResourceCollection || UrlType == SDataUrlType.Template || UrlType == SDataUrlType.Batch;
+                // 004's names: a collection, a collection with a where-clause, a named part of a collection, an addressed entry.
+                case SDataUrlType.Entities: return UrlType == SDataUrlType.ResourceCollection;
+                case SDataUrlType.FilteredEntities: return UrlType == SDataUrlType.ResourceCollection && SDataQueryParameters.Where != null;
+                case SDataUrlType.NamedResource: return UrlType == SDataUrlType.Template || UrlType == SDataUrlType.Batch;
+                case SDataUrlType.Entry: return UrlType == SDataUrlType.Resource || UrlType == SDataUrlType.Property;
                 default: return UrlType == type;
             }
         }
@@ -144,7 +155,7 @@ namespace Sagede.Shared.SData.Url
         {
             var path = Uri.AbsolutePath;
             var index = path.IndexOf("/" + Dataset, StringComparison.Ordinal);
-            return new Uri(Uri, path.Substring(0, index) + "/");
+            return new Uri(Uri, path.Substring(0, index) + "/" + (type == SDataPartialUrlType.BasisServiceFolder || type == SDataPartialUrlType.Service ? Dataset + "/$service/" : type == SDataPartialUrlType.BaseUri ? Dataset + "/" : ""));
         }
 
         public override string ToString() => Uri.ToString();

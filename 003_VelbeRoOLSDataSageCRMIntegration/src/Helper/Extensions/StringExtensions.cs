@@ -11,7 +11,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Extensions
         /// <param name="character">Letter to check for</param>
         /// <param name="breakUntil">Break loop at this value</param>
         /// <returns>Count of character occurances in string until break at param:breakUntil limit</returns>
-        public static int CharOccurence(this string check, char character, int breakUntil)
+        public static int CharOccurence(this string check, char character, int breakUntil = 0)
         {
             // Counting stops early when breakUntil is positive; zero or less counts the whole
             // string.

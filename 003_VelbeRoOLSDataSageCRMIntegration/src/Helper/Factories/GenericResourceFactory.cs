@@ -30,7 +30,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
             var markerResourceType = typeof(IGenericResourceMarker);
             // Scans every loaded assembly once at construction; templates in assemblies loaded
             // later are not seen. GetTypes throws if any assembly cannot load all of its types.
-            this._types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(s => s.GetTypes()).Where(p => markerResourceType.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
+            this._types = AppDomain.CurrentDomain.GetAssemblies().Where(a => a == typeof(GenericResourceFactory).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == typeof(GenericResourceFactory).Assembly.GetName().Name)) /* 003 and the parts built on 003's Helper (002) only: the markers are 005's now, shared with the other parts */.SelectMany(s => s.GetTypes()).Where(p => markerResourceType.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
         }
 
         public void StartBuildAll(SchemaDefinition schema, Mandant mandant)
@@ -99,17 +99,12 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                     var kindNameType = schema.Types.FirstOrDefault(t => t.Name == kindName + "--list"); //'kundenTPostaladdress' 
                     if (kindNameType == null)
                     {
-                        // The child template is found by a substring match on the class name, so
-                        // the first type whose name contains kindName is used, which depends on
-                        // the order of _types.
-                        var resType = this._types.FirstOrDefault(res => res.Name.Contains(kindName));
+                        // The child template is the class named after the child resource (as in ResourceDataSource).
+                        var resType = this._types.FirstOrDefault(res => res.Name == kindName + "Resource");
                         if (resType != null)
                         {
                             object resInstance = Activator.CreateInstance(resType);
-                            // PluralName is read through the parent's type but invoked on the
-                            // child instance, so both template classes must declare a compatible
-                            // PluralName property or reflection throws.
-                            string newResourcePluralname = resourceInstance.GetType().GetProperty("PluralName").GetValue(resInstance, null).ToString();
+                            string newResourcePluralname = resInstance.GetType().GetProperty("PluralName").GetValue(resInstance, null).ToString();
                             DevInternalLogger.LogVerbose(() => string.Format("{0}: Dive deeper to build childresource '{1}'.", "GenericResourceFactory", newResourcePluralname));
 
                             var childParentFields = resourceInstance.GetPropValue<Dictionary<string, ParentToChildFields>>("ChildResourcesParentToChildFields").FirstOrDefault(kvp => kvp.Key == newResourcePluralname);

@@ -34,7 +34,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
             // The query is lazy, so the assembly scan runs again every time _types is enumerated.
             // GetTypes throws ReflectionTypeLoadException if any loaded assembly has a type that
             // cannot be loaded.
-            _types = AppDomain.CurrentDomain.GetAssemblies()
+            _types = AppDomain.CurrentDomain.GetAssemblies().Where(a => a == typeof(ServiceFactory).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == typeof(ServiceFactory).Assembly.GetName().Name)) /* 003 and the parts built on 003's Helper (002) only: the markers are 005's now, shared with the other parts */
                               .SelectMany(s => s.GetTypes())
                               .Where(p => typeofServiceMarker.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
         }
@@ -44,7 +44,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
             var typeofServiceMarker = typeof(IServiceResourceMarker);
             // Same lazy scan as the service catalog; BuildSingleResources enumerates it again for
             // every child lookup.
-            _resourcetypes = AppDomain.CurrentDomain.GetAssemblies()
+            _resourcetypes = AppDomain.CurrentDomain.GetAssemblies().Where(a => a == typeof(ServiceFactory).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == typeof(ServiceFactory).Assembly.GetName().Name)) /* 003 and the parts built on 003's Helper (002) only: the markers are 005's now, shared with the other parts */
                                       .SelectMany(s => s.GetTypes())
                                       .Where(p => typeofServiceMarker.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
 
@@ -226,7 +226,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
 
                         if (definitionattribute.HasRelationship)
                         {
-                            buildPropertyDefinition.Relationship = definitionattribute.Relationship;
+                            buildPropertyDefinition.Relationship = (Relationship) definitionattribute.Relationship;
                         }
 
                         if (prop.PropertyType == typeof(Guid)) // Guid
@@ -295,7 +295,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
 
                         if (definitionattribute.HasRelationship)
                         {
-                            buildPropertyDefinition.Relationship = definitionattribute.Relationship;
+                            buildPropertyDefinition.Relationship = (Relationship) definitionattribute.Relationship;
                         }
 
                         if (prop.PropertyType == typeof(Guid)) // Guid
@@ -462,7 +462,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
 
                         if (definitionattribute.HasRelationship)
                         {
-                            buildPropertyDefinition.Relationship = definitionattribute.Relationship;
+                            buildPropertyDefinition.Relationship = (Relationship) definitionattribute.Relationship;
                         }
 
                         if (prop.PropertyType == typeof(Guid)) // Guid
@@ -538,7 +538,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
 
                         if (definitionattribute.HasRelationship)
                         {
-                            buildPropertyDefinition.Relationship = definitionattribute.Relationship;
+                            buildPropertyDefinition.Relationship = (Relationship) definitionattribute.Relationship;
                         }
 
                         if (prop.PropertyType == typeof(Guid)) // Guid

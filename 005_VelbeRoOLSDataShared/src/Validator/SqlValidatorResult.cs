@@ -1,6 +1,6 @@
 using System;
 
-namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Validator
+namespace VelbeRo.OL.SData.Shared.Validator
 {
     /// <summary>
     /// Holds the generated SQL, a validity flag and the error details of one translation.
