@@ -344,6 +344,7 @@ namespace VELTEVIK.Types
             HasChanged = false;
             Params = new List<VeltevikParam>();
             Mappings = new List<VeltevikMapping>();
+            ConversionSteps = new List<OperationBase>();
             ColumnsForBasic = new List<string>();
             Action = new VeltevikAction();
             ClientNumber = 1;

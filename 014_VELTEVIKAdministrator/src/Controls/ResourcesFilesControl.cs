@@ -107,7 +107,7 @@ namespace VELTEVIK.Administrator.Controls
             NewMenu.Tag = ResourceFile;
 
             //E um arquivo de processo
-            if (ResourceFile.ResourceFileType == ResourceFileTypes.ProcessFile)
+            if (ResourceFile.ResourceFileType == ResourceFileTypes.ProcessTemplate)
             {
 
                 NewMenu.MenuItems.Add(new MenuItem(GlobalLocalizedStrings.Localize("MENU_ResourceNewProcess"), File_NewProcess_Click) { Tag = ResourceFile });
@@ -115,7 +115,7 @@ namespace VELTEVIK.Administrator.Controls
             }
 
             //E um arquivo de dataservice
-            if (ResourceFile.ResourceFileType == ResourceFileTypes.DataServiceFile)
+            if (ResourceFile.ResourceFileType == ResourceFileTypes.ServiceTemplate)
             {
 
                 NewMenu.MenuItems.Add(new MenuItem(GlobalLocalizedStrings.Localize("MENU_ResourceNewDataservice"), File_NewService_Click) { Tag = ResourceFile });
@@ -166,7 +166,7 @@ namespace VELTEVIK.Administrator.Controls
 
 
             //E um arquivo de processo
-            if (ResourceFile.ResourceFileType == ResourceFileTypes.ProcessFile && NewProcessByResourceFile != null && ResourceFile.ProcessTemplate != null)
+            if (ResourceFile.ResourceFileType == ResourceFileTypes.ProcessTemplate && NewProcessByResourceFile != null && ResourceFile.ProcessTemplate != null)
             {
 
                 NewProcessByResourceFile(this, ResourceFile.ProcessTemplate.Copy());
@@ -174,7 +174,7 @@ namespace VELTEVIK.Administrator.Controls
             }
 
             //E um arquivo de dataservice
-            if (ResourceFile.ResourceFileType == ResourceFileTypes.DataServiceFile && NewDataServiceByResourceFile != null && ResourceFile.DataServiceTemplate != null)
+            if (ResourceFile.ResourceFileType == ResourceFileTypes.ServiceTemplate && NewDataServiceByResourceFile != null && ResourceFile.DataServiceTemplate != null)
             {
 
 

@@ -30,7 +30,7 @@ namespace VELTEVIK.Administrator.Forms
             foreach (string remoteFile in Server.ServiceProxy.GET_Connection_Assembly_List())
             {
                 FileInfo rfi = new FileInfo(remoteFile);
-                string localFile = t.FullName.TrimEnd('\\') + @"\" + rfi.Name;
+                string localFile = Path.Combine(t.FullName.TrimEnd('\\') + @"\", rfi.Name);
                 DownloadFile(remoteFile, localFile);
                 OnLocalMessage(new VeltevikMessageFeedback("Download " + rfi.Name));
             }

@@ -6,10 +6,10 @@ using Hik.Communication.ScsServices.Client;
 using System.Windows.Forms;
 
 using VELTEVIK.ClientServer.Interfaces;
-using VELTEVIK.ClientServer.Messaging;
 using VELTEVIK.Common.Licence;
 using VELTEVIK.Types;
 using VELTEVIK.Types.PropertyGridEditors;
+using VELTEVIK.DataConversion.Controls;
 using VELTEVIK.Types.Delegates;
 
 namespace VELTEVIK.Administrator.Forms
@@ -162,11 +162,11 @@ namespace VELTEVIK.Administrator.Forms
             {
                 DataServiceBase service = (DataServiceBase)((MenuItem)sender).Tag;
 
-                List<ServiceAction> activeActions = Server.ServiceProxy.GET_ServiceAction_List( service.ID, ServiceActionStatus.Active,null,null,null,null,null,null,null);
+                List<VeltevikServiceAction> activeActions = Server.ServiceProxy.GET_ServiceAction_List( service.ID, ServiceActionStatus.InProgress,null,null,null,null,null,null,null);
                 if (activeActions.Count > 0)
                     throw new Exception(GlobalLocalizedStrings.Localize("ERR_DeactivateServiceSchedules"));
 
-                Server.ServiceProxy.DELETE_ServiceActions(service.ID, null, ServiceActionStatus.Scheduled, null, null, null, "");
+                Server.ServiceProxy.DELETE_ServiceActions(service.ID, null, ServiceActionStatus.Pending, null, null, null, "");
                 Server.ServiceProxy.SAVE_DataServiceScheduled(service.ID, false);
                 service.IsScheduled = false;
                 service.HasScheduledActions = false;
@@ -191,7 +191,7 @@ namespace VELTEVIK.Administrator.Forms
                 if (service.ServerConstraint != null)
                     targetServerGuid = service.ServerConstraint.ServerGuid;
 
-                Server.ServiceProxy.ADD_ServiceAction(service.ID, ServiceActionStartTypes.StartNow, DateTime.Now, null, targetServerGuid);
+                Server.ServiceProxy.ADD_ServiceAction(service.ID, ServiceActionStartTypes.Single, DateTime.Now, null, targetServerGuid);
                 OnLocalMessage(new VeltevikMessageDebugInfo(GlobalLocalizedStrings.Localize("MSG_ActionCreated")));
                 OnResult(string.Format(GlobalLocalizedStrings.Localize("MSG_ServiceScheduled"), service.ToString()));
             }
@@ -207,7 +207,7 @@ namespace VELTEVIK.Administrator.Forms
             {
                 DataServiceBase service = (DataServiceBase)((MenuItem)sender).Tag;
 
-                List<VeltevikColumn> cols = new List<VeltevikColumn>() { new VeltevikColumn("DataMapping", ColumnTypes.Text) };
+                List<VeltevikColumn> cols = new List<VeltevikColumn>() { new VeltevikColumn("DataMapping", ColumnTypes.String) };
                 ParameterPrompt frm = new ParameterPrompt(cols);
                 if (frm.ShowDialog() == DialogResult.OK)
                 {
@@ -220,7 +220,7 @@ namespace VELTEVIK.Administrator.Forms
 
                     VeltevikParam param = new VeltevikParam("DataMapping", cols[0].Value.ToVeltevikString());
 
-                    Server.ServiceProxy.ADD_ServiceAction(service.ID, ServiceActionStartTypes.StartProcess, DateTime.Now, new List<VeltevikParam>{ param }, targetServerGuid);
+                    Server.ServiceProxy.ADD_ServiceAction(service.ID, ServiceActionStartTypes.AdHoc, DateTime.Now, new List<VeltevikParam>{ param }, targetServerGuid);
                     OnLocalMessage(new VeltevikMessageDebugInfo(GlobalLocalizedStrings.Localize("MSG_ActionCreated")));
                     OnResult(string.Format(GlobalLocalizedStrings.Localize("MSG_ServiceScheduled"), service.ToString()));
                 }
@@ -246,7 +246,7 @@ namespace VELTEVIK.Administrator.Forms
                         {
                             if (service.ServiceSchedule.Active)
                             {
-                                List<ServiceAction> scheduledActions = Server.ServiceProxy.GET_ServiceAction_List( service.ID, ServiceActionStatus.Scheduled, ServiceActionStartTypes.Scheduled, null, null, null, null, null, null);
+                                List<VeltevikServiceAction> scheduledActions = Server.ServiceProxy.GET_ServiceAction_List( service.ID, ServiceActionStatus.Pending, ServiceActionStartTypes.Scheduled, null, null, null, null, null, null);
                                 if (scheduledActions.Count <= 0)
                                 {
                                     service.ServiceSchedule.Validate(true);
@@ -294,11 +294,11 @@ namespace VELTEVIK.Administrator.Forms
                 {
                     foreach (DataServiceBase service in DataServiceList)
                     {
-                        List<ServiceAction> activeActions = Server.ServiceProxy.GET_ServiceAction_List( service.ID, ServiceActionStatus.Active, null, null, null, null, null, null, null);
+                        List<VeltevikServiceAction> activeActions = Server.ServiceProxy.GET_ServiceAction_List( service.ID, ServiceActionStatus.InProgress, null, null, null, null, null, null, null);
                         if (activeActions.Count > 0)
                             throw new Exception(GlobalLocalizedStrings.Localize("ERR_DeactivateServiceSchedules"));
 
-                        Server.ServiceProxy.DELETE_ServiceActions(service.ID, null, ServiceActionStatus.Scheduled, null, null, null, "");
+                        Server.ServiceProxy.DELETE_ServiceActions(service.ID, null, ServiceActionStatus.Pending, null, null, null, "");
                         Server.ServiceProxy.SAVE_DataServiceScheduled(service.ID, false);
                         service.IsScheduled = false;
                         service.HasScheduledActions = false;
@@ -333,7 +333,7 @@ namespace VELTEVIK.Administrator.Forms
                         if (service.ServerConstraint != null)
                             targetServerGuid = service.ServerConstraint.ServerGuid;
 
-                        Server.ServiceProxy.ADD_ServiceAction(service.ID, ServiceActionStartTypes.StartNow, DateTime.Now, null, targetServerGuid);
+                        Server.ServiceProxy.ADD_ServiceAction(service.ID, ServiceActionStartTypes.Single, DateTime.Now, null, targetServerGuid);
                         OnLocalMessage(new VeltevikMessageDebugInfo(GlobalLocalizedStrings.Localize("MSG_ActionCreated")));
                         OnLocalMessage(new VeltevikMessageMessage(string.Format(GlobalLocalizedStrings.Localize("MSG_ServiceScheduled"), service.ToString())));
                     }

@@ -6,10 +6,9 @@ using Hik.Communication.ScsServices.Client;
 using Hik.Communication.ScsServices.Service;
 
 using VELTEVIK.ClientServer.Interfaces;
-using VELTEVIK.Client;
 using VELTEVIK.Types;
 using VELTEVIK.Types.DataConversion;
-using VELTEVIK.Messaging;
+using VELTEVIK.DataConversion.Controls;
 using System.IO;
 using VELTEVIK.Administrator.Controls;
 using VELTEVIK.Common;
@@ -618,7 +617,7 @@ namespace VELTEVIK.Administrator.Forms
                         {
                             if (Proc.ProcessSchedule.Active)
                             {
-                                int CountActions = Server.ServiceProxy.GET_Action_List(Proc.ID, null, ActionStatus.Waiting, ActionStartTypes.Scheduled, null, null, null, null, null, null).Count;
+                                int CountActions = Server.ServiceProxy.GET_Action_List(Proc.ID, null, ActionStatus.Pending, ActionStartTypes.Scheduled, null, null, null, null, null, null).Count;
 
                                 // An existing waiting scheduled action means the schedule is
                                 // already running, so no duplicate action is queued.
@@ -718,7 +717,7 @@ namespace VELTEVIK.Administrator.Forms
                         {
                             serverguid = Proc.ServerConstraint.ServerGuid;
                         }
-                        Server.ServiceProxy.ADD_Action(Proc.ID, ActionStartTypes.Manual, DateTime.Now, null, serverguid);
+                        Server.ServiceProxy.ADD_Action(Proc.ID, ActionStartTypes.Single, DateTime.Now, null, serverguid);
                         OnLocalMessage(new VeltevikMessageDebugInfo(GlobalLocalizedStrings.Localize("MSG_ActionCreated")));
 
                         OnLocalMessage(new VeltevikMessageMessage(String.Format(GlobalLocalizedStrings.Localize("MSG_ProcessScheduled"), Proc.ToString())));

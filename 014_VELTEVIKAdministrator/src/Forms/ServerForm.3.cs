@@ -9,13 +9,9 @@ using VELTEVIK.ClientServer;
 using VELTEVIK.ClientServer.Interfaces;
 using VELTEVIK.Common;
 using VELTEVIK.Types;
-using VELTEVIK.Types.Logging;
-using VELTEVIK.Types.Proxy;
-using VELTEVIK.Types.Json;
 using VELTEVIK.Common.Licence;
 using System.IO.Compression;
 using System.Diagnostics;
-using VELTEVIK.Common.Custom;
 using VELTEVIK.Administrator.Controls;
 
 namespace VELTEVIK.Administrator.Forms

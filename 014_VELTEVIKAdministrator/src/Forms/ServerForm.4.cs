@@ -3,23 +3,14 @@ namespace VELTEVIK.Administrator.Forms
 	using System;
 	using System.Windows.Forms;
 	using VELTEVIK.Administrator.Controls;
-	using VeltevikAdministrator;
 	using System.Collections.Generic;
 	using VELTEVIK.Types;
-	using VELTEVIK.Types.Enumerations;
-	using VELTEVIK.Types.DataObjects;
 	using VELTEVIK.Types.Delegates;
 	using System.Threading;
 	using System.Reflection;
 
-	using Scs.Communication;
-	using VELTEVIK.Common.Information;
 	using VELTEVIK.Common;
 	using VELTEVIK.Common.Licence;
-	using VELTEVIK.DataControl;
-	using VELTEVIK.Administrator.Forms.Wizards;
-	using VELTEVIK.Common.Exceptions;
-	using VELTEVIK.Common.Errors;
 	using VELTEVIK.Common.Controls;
 	using System.Timers;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Hik.Communication.ScsServices.Client;
-using VELTEVIK.Administrator.Action;
 using VELTEVIK.Administrator.Controls;
 using VELTEVIK.ClientServer;
 using VELTEVIK.ClientServer.Interfaces;
@@ -414,7 +413,7 @@ namespace VELTEVIK.Administrator.Forms
 
 					// Changed-data views are added only when either side uses SQL Server change
 					// tracking, and only inside the two-connection branch above.
-					if (proc.SourceType == ConnectionTypes.SourceSqlServerWithChangeTracking || proc.TargetType == ConnectionTypes.SourceSqlServerWithChangeTracking)
+					if (proc.SourceType == ConnectionTypes.SQL || proc.TargetType == ConnectionTypes.SQL)
 					{
 						var NodeProcessChangedData = new TreeNode(proc.ToString(), 12, 12);
 						var cdControl = new ChangedDataViewerControl(Server);

@@ -368,7 +368,7 @@ namespace VELTEVIK.Administrator.Forms
                         var acts = this.Server.ServiceProxy.GET_Action_List(
                              process.ID,
                              new int?(),
-                             new ActionStatus?(ActionStatus.Pending_Execution),
+                             new ActionStatus?(ActionStatus.Pending),
                              new ActionStartTypes?(ActionStartTypes.Scheduled),
                              new DateTime?(), new DateTime?(), new bool?(),
                              new int?(), new int?(), null);
@@ -541,7 +541,7 @@ namespace VELTEVIK.Administrator.Forms
                 if (service.ServiceSchedule != null && service.ServiceSchedule.Active)
                 {
                     var acts = this.Server.ServiceProxy.GET_ServiceAction_List(_service.ID,
-                                         ServiceActionStatus.Pending_Execution,
+                                         ServiceActionStatus.Pending,
                                          ServiceActionStartTypes.Scheduled,
                                          new DateTime?(), new DateTime?(), new bool?(),
                                          new int?(), new int?(), null);

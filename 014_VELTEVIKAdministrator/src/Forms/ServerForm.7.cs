@@ -14,7 +14,6 @@ using Hik.Communication.Scs.Communication.EndPoints.Tcp;
 using Hik.Communication.Scs.Client;
 using Hik.Communication.Scs.Communication.Messengers;
 using Hik.Communication.ScsServices.Client;
-using Scs.Communication.Messages;
 using Hik.Communication.ScsServices.Communication.Messages;
 
 using VELTEVIK.ClientServer.Interfaces;
@@ -25,9 +24,7 @@ using VELTEVIK.Types;
 using VELTEVIK.ClientServer;
 using VELTEVIK.Common;
 using VELTEVIK.Common.Licence;
-using VELTEVIK.Administrator.Helpers;
 using VELTEVIK.Administrator.Classes;
-using VELTEVIK.Common.Assemblies;
 
 #endregion
 namespace VELTEVIK.Administrator.Forms
@@ -381,7 +378,7 @@ namespace VELTEVIK.Administrator.Forms
 				try
 				{
 					// Running actions prevent deactivation
-					if (Server.ServiceProxy.GET_Action_List(process.ID, null, ActionStatus.Running, null, null, null, null, null, null, null).Count > 0)
+					if (Server.ServiceProxy.GET_Action_List(process.ID, null, ActionStatus.InProgress, null, null, null, null, null, null, null).Count > 0)
 						throw new Exception(GlobalLocalizedStrings.Localize("ERR_DeactivateProcessSchedules"));
 
 					// Remove pending actions
@@ -409,7 +406,7 @@ namespace VELTEVIK.Administrator.Forms
 				try
 				{
 					// Running actions prevent deactivation
-					if (Server.ServiceProxy.GET_ServiceAction_List(dataService.ID, ServiceActionStatus.Running, null, null, null, null, null, null, null).Count > 0)
+					if (Server.ServiceProxy.GET_ServiceAction_List(dataService.ID, ServiceActionStatus.InProgress, null, null, null, null, null, null, null).Count > 0)
 						throw new Exception(GlobalLocalizedStrings.Localize("ERR_DeactivateServiceSchedules"));
 
 					// Remove pending actions

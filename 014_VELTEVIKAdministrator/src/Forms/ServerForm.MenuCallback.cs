@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using VELTEVIK.Forms;
+using VELTEVIK.DataConversion.Controls;
 using VELTEVIK.Types;
 using VELTEVIK.Types.PropertyGridEditors;
 using Hik.Communication.ScsServices.Client;
@@ -136,12 +136,12 @@ namespace VELTEVIK.Administrator.Forms
                 ProcessBase p = (ProcessBase)((MenuItem)sender).Tag;
                 // Unscheduling is refused while any scheduled-status action exists for the
                 // process. The operator must cancel those first.
-                if (Server.ServiceProxy.GET_Action_List(p.ID, null, ActionStatus.Scheduled, null, null, null, null, null, null, null).Count > 0)
+                if (Server.ServiceProxy.GET_Action_List(p.ID, null, ActionStatus.InProgress, null, null, null, null, null, null, null).Count > 0)
                     throw new Exception(GlobalLocalizedStrings.Localize("ERR_DeactivateProcessSchedules"));
 
                 // Only waiting actions are removed. The empty string is passed as the last filter
                 // argument exactly as the server API expects it.
-                Server.ServiceProxy.DELETE_Actions(p.ID, null, ActionStatus.Waiting, null, null, null, "");
+                Server.ServiceProxy.DELETE_Actions(p.ID, null, ActionStatus.Pending, null, null, null, "");
                 Server.ServiceProxy.SAVE_ProcessScheduled(p.ID, false);
                 p.IsScheduled = false;
                 p.HasScheduledActions = false;
@@ -210,7 +210,7 @@ namespace VELTEVIK.Administrator.Forms
                     if (proc.ServerConstraint != null)
                         serverGuid = proc.ServerConstraint.ServerGuid;
 
-                    Server.ServiceProxy.ADD_Action(proc.ID, ActionStartTypes.SingleWithParameters, DateTime.Now, new List<VeltevikParam>() { p }, serverGuid);
+                    Server.ServiceProxy.ADD_Action(proc.ID, ActionStartTypes.AdHoc, DateTime.Now, new List<VeltevikParam>() { p }, serverGuid);
                     OnLocalMessage(new VeltevikMessageDebugInfo(GlobalLocalizedStrings.Localize("MSG_ActionCreated")));
                     OnResult(string.Format(GlobalLocalizedStrings.Localize("MSG_ProcessScheduled"), proc.ToString()));
                 }
@@ -277,7 +277,7 @@ namespace VELTEVIK.Administrator.Forms
                     OnLocalError(new Exception(GlobalLocalizedStrings.Localize("ERR_DynamicMethod")));
                     return;
                 }
-                VeltevikColumn col = new VeltevikColumn(pi.Name, ColumnTypes.STRING);
+                VeltevikColumn col = new VeltevikColumn(pi.Name, ColumnTypes.String);
                 veltevikColumnList.Add(col);
             }
 
@@ -318,7 +318,7 @@ namespace VELTEVIK.Administrator.Forms
                             if (p.ProcessSchedule.Active)
                             {
                                 //Existing scheduled actions need to be cancelled first
-                                if (Server.ServiceProxy.GET_Action_List(p.ID, null, ActionStatus.Waiting, ActionStartTypes.Scheduled, null, null, null, null, null, null).Count <= 0)
+                                if (Server.ServiceProxy.GET_Action_List(p.ID, null, ActionStatus.Pending, ActionStartTypes.Scheduled, null, null, null, null, null, null).Count <= 0)
                                 {
                                     p.ProcessSchedule.Validate(true);
 
@@ -369,77 +369,11 @@ namespace VELTEVIK.Administrator.Forms
             {
                 try
                 {
-                    List<string> ProcessIDsSql = new List<string>();
-                    foreach (ProcessBase p in ProcessList)
-                        ProcessIDsSql.Add(p.ID.ToString());
-
-                    VeltevikQueryCollection qc;
-
-
-
-                    // The filter text differs between the two branches only in identifier quoting:
-                    // square brackets for SQL Server, double quotes for the other database. Any
-                    // new column reference must be quoted in both branches, or the query fails on
-                    // one of the two databases.
-                    if (VeltevikGlobalConfig.Instance.DatabaseTypeName == "MS_SQL_SERVER")
-                    {
-
-                        string[] columns = new string[]{"a.Process_ID"};
-                        string[] columns2 = new string[]{"count(*) as [count]"};
-                        // Status 0 is treated here as a pending action. The IDs come from ints, so
-                        // the IN list holds only digits and commas. An empty ProcessList would
-                        // yield "in ()", which the database rejects; the outer catch then reports
-                        // it and no schedule is touched.
-                        string where = $"a.[Status]=0 and a.Process_ID in ({string.Join(",", ProcessIDsSql)})";
-                        string groupby = "a.Process_ID";
-                        string having = "count(*)>0";
-
-                        qc = Server.ServiceProxy.GET_VeltevikQueryCollection("Action", columns, where, "", groupby, having,
-                          "", 1, -1, false,
-                              null, null, null
-                              , "", 0,
-                              "c",
-                              JoinTypes.INNER,
-                              "Process",
-                              columns2,
-                              AggregateTypes.COUNT,
-                              "[Property_ID]", false,
-                              true, true, false);
-                    
-                    }
-                    else   // Oracle
-                    {
-
-                        string[] columns = new string[]{"a.Process_ID"};  
-                        string[] columns2 = new string[]{"count(*) as \"count\""};
-                        string where = $"a.\"Status\"=0 and a.Process_ID in ({string.Join(",", ProcessIDsSql)})";
-                        string groupby = "a.Process_ID";
-                        string having = "count(*)>0";
-
-                qc = Server.ServiceProxy.GET_VeltevikQueryCollection("Action", columns, where, "", groupby, having,
-                  "", 1, -1, false,
-                     null, null, null
-                  , "", 0,
-                      "c", 
-                      JoinTypes.INNER,
-                      "Process",
-                      columns2,
-                      AggregateTypes.COUNT,
-                          "\"Property_ID\"",
-                      false,
-                      true, true, false);
-
-                    }
-
-
-                    // Each result row holds one process ID in column 0. Only processes that still
-                    // have status-0 actions are returned, because of the having clause.
-                    VeltevikQueryResult qr = Server.ServiceProxy.QUERY_VeltevikQueryCollection(qc);
-
+                    // Processes of the list that still have pending actions (status 0) in the queue.
                     List<int> ProcessIDs = new List<int>();
-                    
-                    foreach (VeltevikDataRow dr in qr.ResultValues.Rows)
-                        ProcessIDs.Add((int)dr[0]);
+                    foreach (ProcessBase p in ProcessList)
+                        if (Server.ServiceProxy.GET_Action_List(p.ID, null, ActionStatus.Pending, null, null, null, null, null, null, null).Count > 0)
+                            ProcessIDs.Add(p.ID);
 
                     OnAction(GlobalLocalizedStrings.Localize("MSG_DeactivateSchedules"));
                     foreach (ProcessBase p in ProcessList)
@@ -449,15 +383,15 @@ namespace VELTEVIK.Administrator.Forms
                                 // A process that still has waiting scheduled actions is skipped
                                 // entirely and keeps its scheduled flag. Only processes without
                                 // such actions are unscheduled.
-                                if (Server.ServiceProxy.GET_Action_List(p.ID, null, ActionStatus.Waiting, ActionStartTypes.Scheduled, null, null, null, null, null, null).Count <= 0)
+                                if (Server.ServiceProxy.GET_Action_List(p.ID, null, ActionStatus.Pending, ActionStartTypes.Scheduled, null, null, null, null, null, null).Count <= 0)
                                 {
-                                    // Pending actions are deleted only when the grouped query
+                                    // Pending actions are deleted only when the queue query
                                     // found some, which saves a server call per process. The
                                     // scheduled flag is cleared either way.
                                     if (ProcessIDs.Contains(p.ID))
                                     {
                                         OnLocalMessage(new VeltevikMessageFeedback(string.Format(GlobalLocalizedStrings.Localize("MSG_DeactivateSchedules") + " '{0}' (ID={1})", p.ToString(), p.ID)));
-                                        Server.ServiceProxy.DELETE_Actions(p.ID, null, ActionStatus.Waiting, null, null, null, "");
+                                        Server.ServiceProxy.DELETE_Actions(p.ID, null, ActionStatus.Pending, null, null, null, "");
                                     }
                                     Server.ServiceProxy.SAVE_ProcessScheduled(p.ID, false);
                                     p.IsScheduled = false;
@@ -756,7 +690,7 @@ namespace VELTEVIK.Administrator.Forms
                             if (d.ServiceSchedule.Active)
                             {
                                 //Existing scheduled actions need to be cancelled first
-                                if (Server.ServiceProxy.GET_ServiceAction_List(d.ID, ServiceActionStatus.Waiting, ServiceActionStartTypes.Scheduled, null, null, null, null, null, null).Count <= 0)
+                                if (Server.ServiceProxy.GET_ServiceAction_List(d.ID, ServiceActionStatus.Pending, ServiceActionStartTypes.Scheduled, null, null, null, null, null, null).Count <= 0)
                                 {
                                     d.ServiceSchedule.Validate(true);
 
@@ -808,35 +742,15 @@ namespace VELTEVIK.Administrator.Forms
                     OnAction(GlobalLocalizedStrings.Localize("MSG_DeactivateSchedules"));
                     foreach (DataServiceBase d in DataServiceInstances)
                     {
-                        // This runs one count query per data service, with a single-row limit.
-                        // Only the SQL Server quoting style is used here, unlike the process
-                        // variant.
-                        VeltevikQueryResult qr = Server.ServiceProxy.QUERY_VeltevikQueryCollection(Server.ServiceProxy.GET_VeltevikQueryCollection(
-                                "DataServiceAction",
-                                new string[] { "DataService_ID" },
-                                "[Status]=0 and [DataService_ID]=" + d.ID,
-                                "", "", "",
-                                "", 1, 1, false,
-                                null, null, null
-                                , "", 0,
-                                "C",
-                                JoinTypes.INNER,
-                                "DataService",
-                                new string[] { "count(*) as [count]" },
-                                AggregateTypes.COUNT,
-                                "[Property_ID]",
-                                false,
-                                true, true, false));
+                        // Pending actions (status 0) of this data service in the queue.
+                        int CountPending = Server.ServiceProxy.GET_ServiceAction_List(d.ID, ServiceActionStatus.Pending, null, null, null, null, null, null, null).Count;
 
-                        if (Server.ServiceProxy.GET_ServiceAction_List(d.ID, ServiceActionStatus.Waiting, ServiceActionStartTypes.Scheduled, null, null, null, null, null, null).Count <= 0)
+                        if (Server.ServiceProxy.GET_ServiceAction_List(d.ID, ServiceActionStatus.Pending, ServiceActionStartTypes.Scheduled, null, null, null, null, null, null).Count <= 0)
                         {
-                            // The row at index 0 is read without checking the row count. The
-                            // aggregate count query is expected to always return one row, possibly
-                            // with 0.
-                            if ((int)qr.ResultValues.Rows[0][0] > 0)
+                            if (CountPending > 0)
                             {
                                 OnLocalMessage(new VeltevikMessageFeedback(string.Format(GlobalLocalizedStrings.Localize("MSG_DeactivateSchedules") + " '{0}' (ID={1})", d.ToString(), d.ID)));
-                                Server.ServiceProxy.DELETE_DataServiceActions(d.ID, null, ServiceActionStatus.Waiting, null, null, null, "");
+                                Server.ServiceProxy.DELETE_ServiceActions(d.ID, null, ServiceActionStatus.Pending, null, null, null, "");
                             }
                             Server.ServiceProxy.SAVE_DataServiceScheduled(d.ID, false);
                             d.IsScheduled = false;

@@ -20,7 +20,6 @@ using VELTEVIK.Common.Controls;
 using VELTEVIK.Common.Licence;
 using VELTEVIK.Types;
 using VELTEVIK.Types.Delegates;
-using VELTEVIK.Types.Messages;
 using VELTEVIK.ClientServer.Classes;
 
 namespace VELTEVIK.Administrator.Forms
@@ -193,7 +192,7 @@ namespace VELTEVIK.Administrator.Forms
             Message.Sender = "SERVER";
             // Server messages at or below the Debug level are mirrored to the local console and
             // log. All messages go to the server console and log.
-            if (Message.Level <= MessageLevel.Debug)
+            if (Message.Level <= Const.MessageLevels.Debug)
                 OnLocalMessages(new List<VeltevikMessage>() { Message });
             OUTPUT_TO_SERVER_CONSOLE(new List<VeltevikMessage>() { Message });
             OUTPUT_TO_SERVER_LOGFILE(new List<VeltevikMessage>() { Message });
@@ -237,7 +236,7 @@ namespace VELTEVIK.Administrator.Forms
 
             // Only messages at or below the Debug level also go to the local output, sorted by
             // creation time across all processes.
-            List<VeltevikMessage> messages = Messages.Where(m => m.Level <= MessageLevel.Debug).OrderBy(m => m.CreatedDate).ToList();
+            List<VeltevikMessage> messages = Messages.Where(m => m.Level <= Const.MessageLevels.Debug).OrderBy(m => m.CreatedDate).ToList();
             if (messages.Count > 0)
                 OnLocalMessages(messages);
 
@@ -293,7 +292,7 @@ namespace VELTEVIK.Administrator.Forms
                 OUTPUT_TO_DATASERVICE_LOGFILE(ServiceId, Messages.Where(m => m.ServiceId == ServiceId).OrderBy(m => m.CreatedDate).ToList());
             }
 
-            List<VeltevikMessage> messages = Messages.Where(m => m.Level <= MessageLevel.Debug).OrderBy(m => m.CreatedDate).ToList();
+            List<VeltevikMessage> messages = Messages.Where(m => m.Level <= Const.MessageLevels.Debug).OrderBy(m => m.CreatedDate).ToList();
             if (messages.Count > 0)
                 OnLocalMessages(messages);
 

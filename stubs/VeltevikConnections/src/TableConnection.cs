@@ -104,6 +104,18 @@ namespace VeltevikConnections
         /// <summary>The value a new record gets as its key.</summary>
         protected abstract object NewKey(SqlConnection Connection, TableDef Def);
 
+        [NonSerialized]
+        VELTEVIK.Common.Controls.DefaultConnectionControl _configControl;
+
+        /// <summary>The settings page of the Administrator's property dialog: the connection's properties in a grid.</summary>
+        public override VELTEVIK.Types.Interfaces.IVeltevikConfigControl<ConnectionBase> GetConfigControl()
+        {
+            return _configControl ?? (_configControl = new VELTEVIK.Common.Controls.DefaultConnectionControl(this));
+        }
+
+        /// <summary>The plug-in's name in the Administrator's tree.</summary>
+        public override string AdapterName { get { return GetType().Name; } }
+
         protected SqlConnection Open(string database = null)
         {
             SqlConnection connection = new SqlConnection(new SqlConnectionStringBuilder()

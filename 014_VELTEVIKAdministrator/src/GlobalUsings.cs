@@ -1,0 +1,2 @@
+global using Const = VELTEVIK.Types.Const;
+global using Delegates = VELTEVIK.Types.Delegates;

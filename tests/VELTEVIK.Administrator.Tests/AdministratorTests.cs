@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using VELTEVIK.Administrator.Classes;
+using VELTEVIK.Administrator.Controls;
+using VELTEVIK.Administrator.Forms;
+using VELTEVIK.Common;
+using VELTEVIK.Types;
+using VELTEVIK.Types.Const;
+using Xunit;
+
+namespace VELTEVIK.Administrator.Tests
+{
+    /// <summary>What the Administrator decides itself: the tree nodes and pages it shows for the server's objects,
+    /// where the server's messages go, and what its property dialog does on OK. No server is needed.</summary>
+    public class AdministratorTests
+    {
+        public AdministratorTests()
+        {
+            Display.Ensure();
+            VeltevikGlobalConfig.Instance.RunOnServer = false;
+            VeltevikGlobalConfig.Instance.LogSupressLogFiles = true;
+        }
+
+        static ProcessBase Process(int id, bool scheduled, bool hasActions)
+        {
+            ProcessBase p = new ProcessBase() { ID = id, Name = "Process " + id, IsScheduled = scheduled, HasScheduledActions = hasActions };
+            p.SetLocalObject(false);
+            return p;
+        }
+
+        static DataServiceBase Service(int id, bool scheduled, bool hasActions)
+        {
+            DataServiceBase s = new DataServiceBase() { ID = id, Name = "Service " + id, IsScheduled = scheduled, HasScheduledActions = hasActions };
+            s.SetLocalObject(false);
+            return s;
+        }
+
+        static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        static string ConsoleText(Control control)
+        {
+            return control.Controls.OfType<OutputConsole>().Single().Text;
+        }
+
+        static string Field(ServerForm form, string name)
+        {
+            return ((OutputConsole)typeof(ServerForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text;
+        }
+
+        [Fact]
+        public void TreeNodes_ShowScheduleState_AndKeepOneTracingPagePerObject()
+        {
+            using (ServerForm form = new ServerForm())
+            {
+                TreeNode queued = (TreeNode)Call(form, "GetProcessTreeNode", Process(1, true, true));
+                TreeNode noQueue = (TreeNode)Call(form, "GetProcessTreeNode", Process(2, true, false));
+                TreeNode off = (TreeNode)Call(form, "GetProcessTreeNode", Process(3, false, false));
+                Assert.Equal(new[] { 6, 10, 7 }, new[] { queued.ImageIndex, noQueue.ImageIndex, off.ImageIndex });
+                Assert.IsType<ProcessTracingControl>(queued.Tag);
+                // A rebuilt tree reuses the page of the same process, so its console is kept.
+                Assert.Same(queued.Tag, ((TreeNode)Call(form, "GetProcessTreeNode", Process(1, false, false))).Tag);
+
+                TreeNode service = (TreeNode)Call(form, "GetDataServiceTreeNode", Service(1, true, true));
+                TreeNode serviceOff = (TreeNode)Call(form, "GetDataServiceTreeNode", Service(2, false, false));
+                Assert.Equal(new[] { 8, 9 }, new[] { service.ImageIndex, serviceOff.ImageIndex });
+                Assert.IsType<DataServiceTracingControl>(service.Tag);
+                Assert.NotSame(queued.Tag, service.Tag);
+            }
+        }
+
+        [Fact]
+        public void TracingPage_ShowsStatusOfTheCurrentInstance()
+        {
+            ProcessBase process = Process(4, false, false);
+            process.ProcessStatus = new VeltevikProcessStatus() { ProcessId = 4, CountTotal = 10, CountSuccessful = 7, CountFailed = 2, CountRemaining = 1 };
+            ProcessTracingControl page = new ProcessTracingControl(null, process);
+            string[] texts = page.Controls.OfType<Label>().Select(l => l.Text).ToArray();
+            Assert.Contains(texts, t => t.EndsWith("Process 4 (ID=4)"));
+            Assert.Contains(texts, t => t.Contains(": 10") && t.Contains(": 7") && t.Contains(": 2") && t.Contains(": 1"));
+
+            // After a reload the page shows the instance the form holds now.
+            ProcessBase reloaded = Process(4, true, true);
+            reloaded.Name = "Renamed";
+            page.GetObjectMethod = id => id == 4 ? reloaded : null;
+            page.Refresh();
+            Assert.Same(reloaded, page.Tag);
+            Assert.Contains(page.Controls.OfType<Label>(), l => l.Text.EndsWith("Renamed (ID=4)"));
+        }
+
+        [Fact]
+        public void ProcessMessages_GoToTheProcessConsole_OtherwiseToTheLocalOne()
+        {
+            using (ServerForm form = new ServerForm())
+            {
+                ProcessTracingControl page = (ProcessTracingControl)((TreeNode)Call(form, "GetProcessTreeNode", Process(5, false, false))).Tag;
+                Call(form, "Process_Messages", new List<VeltevikMessage>()
+                {
+                    new VeltevikMessage(MessageLevels.Message, "first of 5") { ProcessId = 5, CreatedDate = DateTime.Now },
+                    new VeltevikMessage(MessageLevels.Message, "for 99") { ProcessId = 99, CreatedDate = DateTime.Now }
+                });
+                Assert.Contains("first of 5", ConsoleText(page));
+                Assert.DoesNotContain("for 99", ConsoleText(page));
+                Assert.Contains("for 99", Field(form, "localConsole"));
+            }
+        }
+
+        [Fact]
+        public void ServerMessages_AreFilteredByLevel_AndMarkedAsServer()
+        {
+            using (ServerForm form = new ServerForm())
+            {
+                Call(form, "Server_Message", new VeltevikMessage(MessageLevels.Message, "shown"));
+                Call(form, "Server_Message", new VeltevikMessage(MessageLevels.DebugInfo, "too detailed"));
+                string server = Field(form, "serverConsole");
+                Assert.Contains("shown", server);
+                Assert.Contains("SERVER", server);
+                Assert.DoesNotContain("too detailed", server);
+                // Up to the debug level, server messages are also written to the local output.
+                Assert.Contains("shown", Field(form, "localConsole"));
+                Assert.DoesNotContain("too detailed", Field(form, "localConsole"));
+            }
+        }
+
+        [Fact]
+        public void PropertyDialog_ValidatesThenSaves_AndKeepsTheSavedId()
+        {
+            VeltevikUserConfig user = new VeltevikUserConfig(new VeltevikUser() { Name = "n", Logon = "l" });
+            List<string> steps = new List<string>();
+            using (ClassPropertyForm<VeltevikUserConfig> form = new ClassPropertyForm<VeltevikUserConfig>(user))
+            {
+                form.ValidateMethod = u => { steps.Add("validate"); return null; };
+                form.SaveMethod = (u, progress) => { steps.Add("save " + u.Logon); progress("saving"); return 42; };
+                Call(form, "btnOK_Click", form, EventArgs.Empty);
+                Assert.Equal(new[] { "validate", "save l" }, steps);
+                Assert.Equal(42, user.ID);
+                Assert.Equal(DialogResult.OK, form.DialogResult);
+            }
+
+            // A save that returns no ID (the global configuration) leaves the object's ID alone.
+            using (ClassPropertyForm<VeltevikUserConfig> form = new ClassPropertyForm<VeltevikUserConfig>(user) { SaveMethod = (u, progress) => 0 })
+            {
+                Call(form, "btnOK_Click", form, EventArgs.Empty);
+                Assert.Equal(42, user.ID);
+            }
+        }
+
+        [Fact]
+        public void RecordPages_FilterOnTheirProcess()
+        {
+            IntDataViewerControl intData = new IntDataViewerControl(null);
+            DataMappingViewerControl mappings = new DataMappingViewerControl(null);
+            ChangedDataViewerControl changed = new ChangedDataViewerControl(null);
+            Assert.Equal("", intData.GetWhereClause());
+            Assert.Equal("", mappings.GetWhereClause());
+            intData.ForProcessId = 7;
+            mappings.ForProcessId = 7;
+            changed.ForProcessId = 7;
+            Assert.Equal("data_mappingid IN (SELECT map_id FROM DataMapping WHERE map_procid = 7)", intData.GetWhereClause());
+            Assert.Equal("map_procid = 7", mappings.GetWhereClause());
+            Assert.Equal("chan_procid = 7", changed.GetWhereClause());
+        }
+
+        [Fact]
+        public void Client_RaisesOneStatusEventPerState_InOrder()
+        {
+            VeltevikClient client = new VeltevikClient();
+            List<int> seen = new List<int>();
+            client.ProcessStatusChanged += s => seen.Add(s.ProcessId);
+            client.OnProcessStates(new List<VeltevikProcessStatus>() { new VeltevikProcessStatus() { ProcessId = 2 }, new VeltevikProcessStatus() { ProcessId = 1 } });
+            Assert.Equal(new[] { 2, 1 }, seen);
+        }
+    }
+}
