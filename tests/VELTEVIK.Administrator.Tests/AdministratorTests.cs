@@ -7,6 +7,7 @@ using VELTEVIK.Administrator.Classes;
 using VELTEVIK.Administrator.Controls;
 using VELTEVIK.Administrator.Forms;
 using VELTEVIK.Common;
+using VELTEVIK.DataConversion.Tests;
 using VELTEVIK.Types;
 using VELTEVIK.Types.Const;
 using Xunit;

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Hik.Communication.ScsServices.Client;
 using VELTEVIK.ClientServer.Interfaces;
 using VELTEVIK.Common;
-using VELTEVIK.Common.Controls;
 using VELTEVIK.Types;
 using VELTEVIK.Types.Delegates;
 
@@ -18,9 +16,7 @@ namespace VELTEVIK.Administrator.Controls
     /// </summary>
     public class ActionQueueControl : UserControl
     {
-        private IScsServiceClient<IGarriVio> ServiceClient;
-        private DynamicListView<VeltevikAction> DynamicActionList;
-        public List<VeltevikAction> ActionList = new List<VeltevikAction>();
+        private RecordList<VeltevikAction> Queue;
 
         public int? ForProcessId = null;
         public List<ProcessBase> ProcessList = null;
@@ -30,12 +26,21 @@ namespace VELTEVIK.Administrator.Controls
 
         public ActionQueueControl(IScsServiceClient<IGarriVio> serviceClient)
         {
-            ServiceClient = serviceClient;
+            Queue = new RecordList<VeltevikAction>(this, GlobalLocalizedStrings.Localize("CAPT_ProcessQueue"),
+                () => serviceClient.ServiceProxy.GET_Action_List(ForProcessId, null, null, null, null, null, null, 500, 0, "act_id DESC"), () => RefreshActionList, QueueColumns());
+            Queue.View.GroupMember = "ProcessName";
+            Queue.NameRecords(() => ProcessList, (action, p) => p.ID == action.ProcessId, (action, name) => action.ProcessName = name);
+            Queue.DeleteMethod = action => serviceClient.ServiceProxy.DELETE_Actions(null, action.ID, null, null, null, null, "");
+            // After a delete the tree reloads whether the processes still have scheduled actions.
+            Queue.AfterDelete = actions => { if (RefreshProcessHasScheduledActions != null) RefreshProcessHasScheduledActions(this, actions.Select(a => a.ProcessId).Distinct().ToList()); };
+            Queue.AddDeleteAndProperties(action => new VELTEVIK.Administrator.Forms.ClassPropertyForm<VeltevikActionViewer>(new VeltevikActionViewer(action, serviceClient)).ShowDialog());
+            Controls.Add(Queue.View);
+        }
 
-            DynamicActionList = new DynamicListView<VeltevikAction>();
-            DynamicActionList.GetDataMethod = () => { return ActionList; };
-            DynamicActionList.GroupMember = "ProcessName";
-            DynamicActionList.ColumnMember.AddRange(new List<KeyValuePair<string, string>>()
+        /// <summary>The columns of the process queue and of the data service queue.</summary>
+        internal static KeyValuePair<string, string>[] QueueColumns()
+        {
+            return new KeyValuePair<string, string>[]
             {
                 new KeyValuePair<string, string>("ID", "ID"),
                 new KeyValuePair<string, string>("Status", "StatusName"),
@@ -44,77 +49,18 @@ namespace VELTEVIK.Administrator.Controls
                 new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_ActionExecuteDate"), "ExecuteDate"),
                 new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_ActionFinishDate"), "FinishDate"),
                 new KeyValuePair<string, string>("Server", "ServerName")
-            });
-            DynamicActionList.BeforeItemRefresh = (action, li) =>
-            {
-                if (ProcessList != null)
-                {
-                    ProcessBase p = ProcessList.Find(item => item.ID == action.ProcessId);
-                    if (p != null)
-                        action.ProcessName = p.ToString();
-                }
             };
-            DynamicActionList.GetContexMenuDelegate = action => new ContextMenu(new MenuItem[]
-            {
-                new MenuItem(GlobalLocalizedStrings.Localize("MENU_Delete"), (s, e) => DeleteActions(new List<VeltevikAction>() { action })),
-                new MenuItem("-"),
-                new MenuItem(GlobalLocalizedStrings.Localize("MENU_Properties"), (s, e) => ShowProperties(action))
-            });
-            DynamicActionList.GetMultiContexMenuDelegate = actions => new ContextMenu(new MenuItem[]
-            {
-                new MenuItem(GlobalLocalizedStrings.Localize("MENU_Delete"), (s, e) => DeleteActions(actions))
-            });
-            DynamicActionList.MultiSelect = true;
-            DynamicActionList.ItemDoubleClick = ShowProperties;
-            DynamicActionList.Dock = DockStyle.Fill;
-            DynamicActionList.Title = GlobalLocalizedStrings.Localize("CAPT_ProcessQueue");
-            Controls.Add(DynamicActionList);
         }
 
         public void SetProcessName(string Name)
         {
-            if (!string.IsNullOrEmpty(Name))
-                DynamicActionList.Title += " - " + Name;
+            Queue.SetContextName(Name);
         }
 
         public override void Refresh()
         {
-            Task.Factory.StartNew(() =>
-            {
-                if (RefreshActionList != null) RefreshActionList(this, false);
-                try
-                {
-                    ActionList = ServiceClient.ServiceProxy.GET_Action_List(ForProcessId, null, null, null, null, null, null, 500, 0, "act_id DESC");
-                    DynamicActionList.Refresh();
-                }
-                catch { }
-                finally
-                {
-                    if (RefreshActionList != null) RefreshActionList(this, true);
-                }
-            });
+            Queue.Refresh();
             base.Refresh();
-        }
-
-        /// <summary>
-        /// Deletes the actions on the server, then reports their processes so that the tree
-        /// reloads whether they still have scheduled actions.
-        /// </summary>
-        private void DeleteActions(List<VeltevikAction> Actions)
-        {
-            Task.Factory.StartNew(() =>
-            {
-                foreach (VeltevikAction action in Actions)
-                    ServiceClient.ServiceProxy.DELETE_Actions(null, action.ID, null, null, null, null, "");
-                if (RefreshProcessHasScheduledActions != null)
-                    RefreshProcessHasScheduledActions(this, Actions.Select(a => a.ProcessId).Distinct().ToList());
-                Refresh();
-            });
-        }
-
-        private void ShowProperties(VeltevikAction Action)
-        {
-            new VELTEVIK.Administrator.Forms.ClassPropertyForm<VeltevikActionViewer>(new VeltevikActionViewer(Action, ServiceClient)).ShowDialog();
         }
     }
 }

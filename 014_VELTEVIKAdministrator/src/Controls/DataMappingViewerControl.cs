@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Hik.Communication.ScsServices.Client;
 using VELTEVIK.ClientServer.Interfaces;
 using VELTEVIK.Common;
-using VELTEVIK.Common.Controls;
 using VELTEVIK.Types;
 using VELTEVIK.Types.Delegates;
 
@@ -16,9 +14,7 @@ namespace VELTEVIK.Administrator.Controls
     /// </summary>
     public class DataMappingViewerControl : UserControl
     {
-        private IScsServiceClient<IGarriVio> ServiceClient;
-        private DynamicListView<VeltevikDataMapping> DynamicList;
-        public List<VeltevikDataMapping> DataList = new List<VeltevikDataMapping>();
+        private RecordList<VeltevikDataMapping> Records;
 
         public int? ForProcessId = null;
         public List<ProcessBase> ProcessList = null;
@@ -27,50 +23,24 @@ namespace VELTEVIK.Administrator.Controls
 
         public DataMappingViewerControl(IScsServiceClient<IGarriVio> serviceClient)
         {
-            ServiceClient = serviceClient;
-
-            DynamicList = new DynamicListView<VeltevikDataMapping>();
-            DynamicList.GetDataMethod = () => { return DataList; };
-            DynamicList.GroupMember = "ProcessName";
-            DynamicList.ColumnMember.AddRange(new List<KeyValuePair<string, string>>()
-            {
+            Records = new RecordList<VeltevikDataMapping>(this, GlobalLocalizedStrings.Localize("CAPT_DataMapping"),
+                () => serviceClient.ServiceProxy.GET_DataMapping_List(GetWhereClause(), 500, 0, "map_lastsyncdate DESC"), () => RefreshMappingList,
                 new KeyValuePair<string, string>("ID", "ID"),
                 new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_MappingSourceRecordId"), "SourceRecordId"),
                 new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_MappingTargetRecordId"), "TargetRecordId"),
                 new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_MappingLastSyncDate"), "LastSyncDate"),
                 new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_MappingTargetIsDeleted"), "TargetIsDeletedName"),
-                new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_Description"), "Description")
-            });
-            DynamicList.BeforeItemRefresh = (item, li) =>
-            {
-                if (ProcessList != null)
-                {
-                    ProcessBase p = ProcessList.Find(proc => proc.ID == item.ProcessId);
-                    if (p != null)
-                        item.ProcessName = p.ToString();
-                }
-            };
-            DynamicList.GetContexMenuDelegate = item => new ContextMenu(new MenuItem[]
-            {
-                new MenuItem(GlobalLocalizedStrings.Localize("MENU_Delete"), (s, e) => DeleteItems(new List<VeltevikDataMapping>() { item })),
-                new MenuItem("-"),
-                new MenuItem(GlobalLocalizedStrings.Localize("MENU_Properties"), (s, e) => ShowProperties(item))
-            });
-            DynamicList.GetMultiContexMenuDelegate = items => new ContextMenu(new MenuItem[]
-            {
-                new MenuItem(GlobalLocalizedStrings.Localize("MENU_Delete"), (s, e) => DeleteItems(items))
-            });
-            DynamicList.MultiSelect = true;
-            DynamicList.ItemDoubleClick = ShowProperties;
-            DynamicList.Dock = DockStyle.Fill;
-            DynamicList.Title = GlobalLocalizedStrings.Localize("CAPT_DataMapping");
-            Controls.Add(DynamicList);
+                new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_Description"), "Description"));
+            Records.View.GroupMember = "ProcessName";
+            Records.NameRecords(() => ProcessList, (item, p) => p.ID == item.ProcessId, (item, name) => item.ProcessName = name);
+            Records.DeleteMethod = item => serviceClient.ServiceProxy.DELETE_DataMapping(item.ID);
+            Records.AddDeleteAndProperties(item => new VELTEVIK.Administrator.Forms.ClassPropertyForm<VeltevikDataMappingViewer>(new VeltevikDataMappingViewer(item) { ServiceClient = serviceClient }).ShowDialog());
+            Controls.Add(Records.View);
         }
 
         public void SetContextName(string Name)
         {
-            if (!string.IsNullOrEmpty(Name))
-                DynamicList.Title += " - " + Name;
+            Records.SetContextName(Name);
         }
 
         /// <summary>The process filter of the list, empty for all processes.</summary>
@@ -81,36 +51,8 @@ namespace VELTEVIK.Administrator.Controls
 
         public override void Refresh()
         {
-            Task.Factory.StartNew(() =>
-            {
-                if (RefreshMappingList != null) RefreshMappingList(this, false);
-                try
-                {
-                    DataList = ServiceClient.ServiceProxy.GET_DataMapping_List(GetWhereClause(), 500, 0, "map_lastsyncdate DESC");
-                    DynamicList.Refresh();
-                }
-                catch { }
-                finally
-                {
-                    if (RefreshMappingList != null) RefreshMappingList(this, true);
-                }
-            });
+            Records.Refresh();
             base.Refresh();
-        }
-
-        private void DeleteItems(List<VeltevikDataMapping> Items)
-        {
-            Task.Factory.StartNew(() =>
-            {
-                foreach (VeltevikDataMapping item in Items)
-                    ServiceClient.ServiceProxy.DELETE_DataMapping(item.ID);
-                Refresh();
-            });
-        }
-
-        private void ShowProperties(VeltevikDataMapping Item)
-        {
-            new VELTEVIK.Administrator.Forms.ClassPropertyForm<VeltevikDataMappingViewer>(new VeltevikDataMappingViewer(Item) { ServiceClient = ServiceClient }).ShowDialog();
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Hik.Communication.ScsServices.Client;
 using VELTEVIK.ClientServer.Interfaces;
-using VELTEVIK.Common.Controls;
 using VELTEVIK.Types;
 using VELTEVIK.Types.Delegates;
 
@@ -18,10 +17,9 @@ namespace VELTEVIK.Administrator.Controls
     public class ServiceMappingViewerControl : UserControl
     {
         private IScsServiceClient<IGarriVio> ServiceClient;
-        private DynamicListView<VeltevikDataMapping> DynamicMappingList;
+        private RecordList<VeltevikDataMapping> Mappings;
         private ListView ContentList = new ListView() { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
         private SplitContainer Split = new SplitContainer() { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
-        public List<VeltevikDataMapping> MappingList = new List<VeltevikDataMapping>();
 
         public int ProcessId;
         public int ServiceId;
@@ -34,32 +32,26 @@ namespace VELTEVIK.Administrator.Controls
         {
             ServiceClient = serviceClient;
 
-            DynamicMappingList = new DynamicListView<VeltevikDataMapping>();
-            DynamicMappingList.GetDataMethod = () => { return MappingList; };
-            DynamicMappingList.ColumnMember.AddRange(new List<KeyValuePair<string, string>>()
-            {
+            Mappings = new RecordList<VeltevikDataMapping>(this, GlobalLocalizedStrings.Localize("CAPT_DataMapping"),
+                () => ServiceClient.ServiceProxy.GET_DataMapping_List("map_procid = " + ProcessId, 500, 0, "map_lastsyncdate DESC"), () => RefreshMappingList,
                 new KeyValuePair<string, string>("ID", "ID"),
                 new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_MappingSourceRecordId"), "SourceRecordId"),
                 new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_MappingTargetRecordId"), "TargetRecordId"),
-                new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_MappingLastSyncDate"), "LastSyncDate")
-            });
-            DynamicMappingList.ItemDoubleClick = mapping => ShowContent(mapping.TargetRecordId);
-            DynamicMappingList.GetContexMenuDelegate = mapping => new ContextMenu(new MenuItem[]
+                new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_MappingLastSyncDate"), "LastSyncDate"));
+            Mappings.View.ItemDoubleClick = mapping => ShowContent(mapping.TargetRecordId);
+            Mappings.View.GetContexMenuDelegate = mapping => new ContextMenu(new MenuItem[]
             {
                 new MenuItem(GlobalLocalizedStrings.Localize("CAPT_DataserviceResult"), (s, e) => ShowContent(mapping.TargetRecordId))
             });
-            DynamicMappingList.Dock = DockStyle.Fill;
-            DynamicMappingList.Title = GlobalLocalizedStrings.Localize("CAPT_DataMapping");
 
-            Split.Panel1.Controls.Add(DynamicMappingList);
+            Split.Panel1.Controls.Add(Mappings.View);
             Split.Panel2.Controls.Add(ContentList);
             Controls.Add(Split);
         }
 
         public void SetContextName(string Name)
         {
-            if (!string.IsNullOrEmpty(Name))
-                DynamicMappingList.Title += " - " + Name;
+            Mappings.SetContextName(Name);
         }
 
         public override void Refresh()
@@ -71,20 +63,7 @@ namespace VELTEVIK.Administrator.Controls
             }
             else
             {
-                Task.Factory.StartNew(() =>
-                {
-                    if (RefreshMappingList != null) RefreshMappingList(this, false);
-                    try
-                    {
-                        MappingList = ServiceClient.ServiceProxy.GET_DataMapping_List("map_procid = " + ProcessId, 500, 0, "map_lastsyncdate DESC");
-                        DynamicMappingList.Refresh();
-                    }
-                    catch { }
-                    finally
-                    {
-                        if (RefreshMappingList != null) RefreshMappingList(this, true);
-                    }
-                });
+                Mappings.Refresh();
             }
             base.Refresh();
         }

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Hik.Communication.ScsServices.Client;
 using VELTEVIK.ClientServer.Interfaces;
 using VELTEVIK.Common;
-using VELTEVIK.Common.Controls;
 using VELTEVIK.Types;
 using VELTEVIK.Types.Delegates;
 
@@ -18,8 +17,7 @@ namespace VELTEVIK.Administrator.Controls
     public class VeltevikUserControl : UserControl
     {
         private IScsServiceClient<IGarriVio> ServiceClient;
-        private DynamicListView<VeltevikUser> DynamicUserList;
-        public List<VeltevikUser> UserList = new List<VeltevikUser>();
+        private RecordList<VeltevikUser> Users;
 
         public ReturnValueDelegateWithProgress<int, VeltevikUserConfig> SaveMethod { get; set; }
         public ReturnValueDelegate<Exception, VeltevikUserConfig> ValidateMethod { get; set; }
@@ -30,10 +28,7 @@ namespace VELTEVIK.Administrator.Controls
         {
             ServiceClient = serviceClient;
 
-            DynamicUserList = new DynamicListView<VeltevikUser>();
-            DynamicUserList.GetDataMethod = () => { return UserList; };
-            DynamicUserList.ColumnMember.AddRange(new List<KeyValuePair<string, string>>()
-            {
+            Users = new RecordList<VeltevikUser>(this, GlobalLocalizedStrings.Localize("CAPT_VeltevikUser"), () => ServiceClient.ServiceProxy.GET_User_List(null), () => RefreshUserList,
                 new KeyValuePair<string, string>("ID", "ID"),
                 new KeyValuePair<string, string>("Name", "Name"),
                 new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_UserLogon"), "Logon"),
@@ -41,9 +36,8 @@ namespace VELTEVIK.Administrator.Controls
                 new KeyValuePair<string, string>("E-Mail", "Emailaddress"),
                 new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_Language"), "LanguageName"),
                 new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_LastLogon"), "LastLogon"),
-                new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_LastAddress"), "LastAddress")
-            });
-            DynamicUserList.GetContexMenuDelegate = user => new ContextMenu(new MenuItem[]
+                new KeyValuePair<string, string>(GlobalLocalizedStrings.Localize("COL_LastAddress"), "LastAddress"));
+            Users.View.GetContexMenuDelegate = user => new ContextMenu(new MenuItem[]
             {
                 new MenuItem(user.IsActive ? "Deactivate" : "Activate", (s, e) => RunAndRefresh(() => ServiceClient.ServiceProxy.SET_ACTIVE_User(user.ID, !user.IsActive))),
                 new MenuItem(GlobalLocalizedStrings.Localize("MENU_Delete"), (s, e) =>
@@ -54,28 +48,13 @@ namespace VELTEVIK.Administrator.Controls
                 new MenuItem("-"),
                 new MenuItem(GlobalLocalizedStrings.Localize("MENU_Properties"), (s, e) => ShowProperties(user))
             });
-            DynamicUserList.ItemDoubleClick = ShowProperties;
-            DynamicUserList.Dock = DockStyle.Fill;
-            DynamicUserList.Title = GlobalLocalizedStrings.Localize("CAPT_VeltevikUser");
-            Controls.Add(DynamicUserList);
+            Users.View.ItemDoubleClick = ShowProperties;
+            Controls.Add(Users.View);
         }
 
         public override void Refresh()
         {
-            Task.Factory.StartNew(() =>
-            {
-                if (RefreshUserList != null) RefreshUserList(this, false);
-                try
-                {
-                    UserList = ServiceClient.ServiceProxy.GET_User_List(null);
-                    DynamicUserList.Refresh();
-                }
-                catch { }
-                finally
-                {
-                    if (RefreshUserList != null) RefreshUserList(this, true);
-                }
-            });
+            Users.Refresh();
             base.Refresh();
         }
 
