@@ -75,13 +75,7 @@ namespace VelbeRo.OL.SData.Example
             };
             foreach (var table in tables)
             {
-                var name = table.Substring(0, table.IndexOf(' '));
-                Execute(db, "IF EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @p0) DROP TABLE " + name, name);
-                Execute(db, "CREATE TABLE " + table);
-                if (name.StartsWith("KHK", StringComparison.Ordinal) && !name.StartsWith("KHKStat", StringComparison.Ordinal))
-                {
-                    Execute(db, "ALTER TABLE " + name + " ENABLE CHANGE_TRACKING");
-                }
+                RecreateTable(db, table, table.StartsWith("KHK", StringComparison.Ordinal) && !table.StartsWith("KHKStat", StringComparison.Ordinal));
             }
 
             Execute(db, "IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @p0) CREATE TABLE KHKMandantenPerioden (Mandant smallint NOT NULL, Jahr int NOT NULL, "

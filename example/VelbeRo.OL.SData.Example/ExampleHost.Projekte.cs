@@ -16,8 +16,7 @@ namespace VelbeRo.OL.SData.Example
         {
             if (database != Dataset)
             {
-                Execute(ConnectionString("master"), "IF NOT EXISTS (SELECT name FROM sys.databases WHERE name = @p0) CREATE DATABASE " + database, database);
-                Execute(ConnectionString(database), "ALTER DATABASE " + database + " SET CHANGE_TRACKING = ON");
+                CreateDatabase(database);
             }
 
             var db = ConnectionString(database);
@@ -42,10 +41,7 @@ namespace VelbeRo.OL.SData.Example
             };
             foreach (var table in tables)
             {
-                var name = table.Substring(0, table.IndexOf(' '));
-                Execute(db, "IF EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @p0) DROP TABLE " + name, name);
-                Execute(db, "CREATE TABLE " + table);
-                Execute(db, "ALTER TABLE " + name + " ENABLE CHANGE_TRACKING");
+                RecreateTable(db, table, true);
             }
 
             Execute(db, "IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @p0) BEGIN CREATE TABLE KHKGruppen (Mandant smallint NOT NULL, Typ int NOT NULL, "

@@ -60,14 +60,10 @@ namespace VelbeRo.OL.SData.Example
         /// <summary>Creates the example database with its ERP-like tables and a few articles (change tracking on).</summary>
         public static void Setup()
         {
-            Execute(ConnectionString("master"), "IF NOT EXISTS (SELECT name FROM sys.databases WHERE name = @p0) CREATE DATABASE " + Dataset, Dataset);
-            Execute(ConnectionString(Dataset), "ALTER DATABASE " + Dataset + " SET CHANGE_TRACKING = ON");
-            Execute(ConnectionString(Dataset), "IF EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @p0) DROP TABLE KHKArtikel", "KHKArtikel");
-            Execute(ConnectionString(Dataset), "CREATE TABLE KHKArtikel (Mandant smallint NOT NULL, Artikelnummer varchar(20) NOT NULL, Bezeichnung1 varchar(50) NULL, "
-                + "Preis decimal(18, 2) NULL, Aktiv smallint NOT NULL DEFAULT (-1), Geaendert datetime NULL, CONSTRAINT PK_KHKArtikel PRIMARY KEY (Mandant, Artikelnummer))");
-            Execute(ConnectionString(Dataset), "ALTER TABLE KHKArtikel ENABLE CHANGE_TRACKING");
-            Execute(ConnectionString(Dataset), "IF EXISTS (SELECT * FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @p0) DROP TABLE KHKArtikelNotizen", "KHKArtikelNotizen");
-            Execute(ConnectionString(Dataset), "CREATE TABLE KHKArtikelNotizen (ID int IDENTITY(1, 1) NOT NULL PRIMARY KEY, Mandant smallint NOT NULL, Artikelnummer varchar(20) NOT NULL, Notiz nvarchar(200) NULL)");
+            CreateDatabase(Dataset);
+            RecreateTable(ConnectionString(Dataset), "KHKArtikel (Mandant smallint NOT NULL, Artikelnummer varchar(20) NOT NULL, Bezeichnung1 varchar(50) NULL, "
+                + "Preis decimal(18, 2) NULL, Aktiv smallint NOT NULL DEFAULT (-1), Geaendert datetime NULL, CONSTRAINT PK_KHKArtikel PRIMARY KEY (Mandant, Artikelnummer))", true);
+            RecreateTable(ConnectionString(Dataset), "KHKArtikelNotizen (ID int IDENTITY(1, 1) NOT NULL PRIMARY KEY, Mandant smallint NOT NULL, Artikelnummer varchar(20) NOT NULL, Notiz nvarchar(200) NULL)", false);
             var rows = new[] { new object[] { 1, "A-100", "Schraube M4", 0.10m }, new object[] { 1, "A-200", "Mutter M4", 0.05m }, new object[] { 1, "B-100", "Winkel", 2.50m }, new object[] { 2, "A-100", "Other company's screw", 0.20m } };
             foreach (var row in rows)
             {
@@ -84,7 +80,26 @@ namespace VelbeRo.OL.SData.Example
         static partial void SetupProjekte();
         static partial void SetupBasisBeleg();
 
-        private static void Execute(string connectionString, string sql, params object[] values)
+        /// <summary>Creates the database when it is missing, with change tracking on.</summary>
+        public static void CreateDatabase(string database)
+        {
+            Execute(ConnectionString("master"), "IF NOT EXISTS (SELECT name FROM sys.databases WHERE name = @p0) CREATE DATABASE " + database, database);
+            Execute(ConnectionString(database), "ALTER DATABASE " + database + " SET CHANGE_TRACKING = ON");
+        }
+
+        /// <summary>Drops the table when it exists and creates it from its definition ("Name (columns…)"), change tracking on when asked.</summary>
+        private static void RecreateTable(string connectionString, string definition, bool changeTracking)
+        {
+            var name = definition.Substring(0, definition.IndexOf(' '));
+            Execute(connectionString, "IF EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @p0) DROP TABLE " + name, name);
+            Execute(connectionString, "CREATE TABLE " + definition);
+            if (changeTracking)
+            {
+                Execute(connectionString, "ALTER TABLE " + name + " ENABLE CHANGE_TRACKING");
+            }
+        }
+
+        public static void Execute(string connectionString, string sql, params object[] values)
         {
             using (var connection = new SqlConnection(connectionString))
             using (var command = new SqlCommand(sql, connection))

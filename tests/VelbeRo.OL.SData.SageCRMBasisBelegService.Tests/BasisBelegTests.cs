@@ -20,26 +20,15 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.Tests
 
         public DatabaseFixture()
         {
-            Execute(ExampleHost.ConnectionString("master"), "IF NOT EXISTS (SELECT name FROM sys.databases WHERE name = @p0) CREATE DATABASE " + Database, Database);
-            Execute(Db, "IF EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @p0) DROP TABLE KHKArtikel", "KHKArtikel");
-            Execute(Db, "CREATE TABLE KHKArtikel (Mandant smallint NOT NULL, Artikelnummer varchar(20) NOT NULL, Bezeichnung1 varchar(50) NULL, Preis decimal(18, 2) NULL, "
+            ExampleHost.CreateDatabase(Database);
+            ExampleHost.Execute(Db, "IF EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @p0) DROP TABLE KHKArtikel", "KHKArtikel");
+            ExampleHost.Execute(Db, "CREATE TABLE KHKArtikel (Mandant smallint NOT NULL, Artikelnummer varchar(20) NOT NULL, Bezeichnung1 varchar(50) NULL, Preis decimal(18, 2) NULL, "
                 + "CONSTRAINT PK_KHKArtikel PRIMARY KEY (Mandant, Artikelnummer))");
-            Execute(Db, "INSERT INTO KHKArtikel (Mandant, Artikelnummer, Bezeichnung1, Preis) VALUES (1, 'A-100', 'Schraube M4', 0.10), (1, 'B-100', 'Winkel', 2.50)");
+            ExampleHost.Execute(Db, "INSERT INTO KHKArtikel (Mandant, Artikelnummer, Bezeichnung1, Preis) VALUES (@p0, @p1, @p2, @p3), (@p0, @p4, @p5, @p6)", 1, "A-100", "Schraube M4", 0.10m, "B-100", "Winkel", 2.50m);
             ExampleHost.SetupBasisBeleg(Db);
         }
 
         public string Db => ExampleHost.ConnectionString(Database);
-
-        public static void Execute(string connectionString, string sql, params object[] values)
-        {
-            using (var connection = new SqlConnection(connectionString))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                for (var i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
-        }
 
         public object Scalar(string sql, params object[] values)
         {

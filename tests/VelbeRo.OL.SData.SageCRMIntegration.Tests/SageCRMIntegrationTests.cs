@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -162,25 +161,14 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Tests
         [Fact]
         public void UserLicense_fails_without_a_licence_server_address()
         {
-            Execute("DELETE FROM GarviTraSysProperties WHERE PropertyName = @p0", "SolutionServer");
+            ExampleHost.Execute(ExampleHost.ConnectionString(ExampleHost.Dataset), "DELETE FROM GarviTraSysProperties WHERE PropertyName = @p0", "SolutionServer");
             try
             {
                 Assert.Contains("Error LicenseValidation", Send("GET", Specific, "UserLicense", status: HttpStatusCode.InternalServerError));
             }
             finally
             {
-                Execute("INSERT INTO GarviTraSysProperties (PropertyName, Value) VALUES (@p0, @p1)", "SolutionServer", _f.LicenceServer.Address);
-            }
-        }
-
-        private static void Execute(string sql, params object[] values)
-        {
-            using (var connection = new SqlConnection(ExampleHost.ConnectionString(ExampleHost.Dataset)))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                for (var i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
-                connection.Open();
-                command.ExecuteNonQuery();
+                ExampleHost.Execute(ExampleHost.ConnectionString(ExampleHost.Dataset), "INSERT INTO GarviTraSysProperties (PropertyName, Value) VALUES (@p0, @p1)", "SolutionServer", _f.LicenceServer.Address);
             }
         }
     }

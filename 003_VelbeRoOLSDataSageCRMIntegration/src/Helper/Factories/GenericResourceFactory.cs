@@ -30,7 +30,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
             var markerResourceType = typeof(IGenericResourceMarker);
             // Scans every loaded assembly once at construction; templates in assemblies loaded
             // later are not seen. GetTypes throws if any assembly cannot load all of its types.
-            this._types = AppDomain.CurrentDomain.GetAssemblies().Where(a => a == typeof(GenericResourceFactory).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == typeof(GenericResourceFactory).Assembly.GetName().Name)) /* 003 and the parts built on 003's Helper (002) only: the markers are 005's now, shared with the other parts */.SelectMany(s => s.GetTypes()).Where(p => markerResourceType.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
+            this._types = FactoryAssemblies.Loaded().SelectMany(s => s.GetTypes()).Where(p => markerResourceType.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
         }
 
         public void StartBuildAll(SchemaDefinition schema, Mandant mandant)

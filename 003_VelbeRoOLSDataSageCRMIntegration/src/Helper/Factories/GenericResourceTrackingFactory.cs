@@ -33,7 +33,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
             // after construction are then included, and a GetTypes failure surfaces at use rather
             // than here.
             _types =
-                AppDomain.CurrentDomain.GetAssemblies().Where(a => a == typeof(GenericResourceTrackingFactory).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == typeof(GenericResourceTrackingFactory).Assembly.GetName().Name)) /* 003 and the parts built on 003's Helper (002) only: the markers are 005's now, shared with the other parts */
+                FactoryAssemblies.Loaded()
                     .SelectMany((Func<Assembly, IEnumerable<Type>>) (s => s.GetTypes()))
                     .Where(p => marker.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
         }

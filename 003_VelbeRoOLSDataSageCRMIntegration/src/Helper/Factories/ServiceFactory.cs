@@ -34,7 +34,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
             // The query is lazy, so the assembly scan runs again every time _types is enumerated.
             // GetTypes throws ReflectionTypeLoadException if any loaded assembly has a type that
             // cannot be loaded.
-            _types = AppDomain.CurrentDomain.GetAssemblies().Where(a => a == typeof(ServiceFactory).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == typeof(ServiceFactory).Assembly.GetName().Name)) /* 003 and the parts built on 003's Helper (002) only: the markers are 005's now, shared with the other parts */
+            _types = FactoryAssemblies.Loaded()
                               .SelectMany(s => s.GetTypes())
                               .Where(p => typeofServiceMarker.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
         }
@@ -44,7 +44,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
             var typeofServiceMarker = typeof(IServiceResourceMarker);
             // Same lazy scan as the service catalog; BuildSingleResources enumerates it again for
             // every child lookup.
-            _resourcetypes = AppDomain.CurrentDomain.GetAssemblies().Where(a => a == typeof(ServiceFactory).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == typeof(ServiceFactory).Assembly.GetName().Name)) /* 003 and the parts built on 003's Helper (002) only: the markers are 005's now, shared with the other parts */
+            _resourcetypes = FactoryAssemblies.Loaded()
                                       .SelectMany(s => s.GetTypes())
                                       .Where(p => typeofServiceMarker.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
 

@@ -24,7 +24,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
             var type = typeof(ISpecificResourceMarker);
             // Scans every loaded assembly; the query is lazy, so it is re-evaluated each time
             // _types is enumerated, and only assemblies loaded at that moment are seen.
-            _types = AppDomain.CurrentDomain.GetAssemblies().Where(a => a == typeof(SpecificResourceFactory).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == typeof(SpecificResourceFactory).Assembly.GetName().Name)) /* 003 and the parts built on 003's Helper (002) only: the markers are 005's now, shared with the other parts */.SelectMany(s => s.GetTypes())
+            _types = FactoryAssemblies.Loaded().SelectMany(s => s.GetTypes())
                 .Where(p => type.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
         }
 
