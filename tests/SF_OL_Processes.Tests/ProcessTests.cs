@@ -94,8 +94,8 @@ namespace SF_OL_Processes.Tests
         [Fact]
         public void Addresses_to_accounts_and_back()
         {
-            Sql(ErpDb, "INSERT INTO KHKAdressen (Mandant, Adresse, Matchcode, Name1, Ort) VALUES (1, 1, 'ALPHA', 'Alpha GmbH', 'Berlin')");
-            Sql(ErpDb, "INSERT INTO KHKAdressen (Mandant, Adresse, Matchcode, Name1, Ort) VALUES (1, 2, 'BETA', 'Beta AG', 'Bonn')");
+            Sql(ErpDb, "INSERT INTO KHKAdressen (Mandant, Adresse, Matchcode, Name1, Ort) VALUES (@p0, @p1, @p2, @p3, @p4)", 1, 1, "ALPHA", "Alpha GmbH", "Berlin");
+            Sql(ErpDb, "INSERT INTO KHKAdressen (Mandant, Adresse, Matchcode, Name1, Ort) VALUES (@p0, @p1, @p2, @p3, @p4)", 1, 2, "BETA", "Beta AG", "Bonn");
             OL_Adresse_SF_Account toCrm = Configure(new OL_Adresse_SF_Account(), Erp, Crm,
                 Map("adressen.Name1", "account.Name"), Map("adressen.Ort", "account.BillingCity"));
             int p = S.SAVE_Process(toCrm);
@@ -109,7 +109,7 @@ namespace SF_OL_Processes.Tests
             Assert.Equal(alpha, mapping.TargetRecordId);
 
             // a second scheduled run writes only the address changed since the first
-            Sql(ErpDb, "UPDATE KHKAdressen SET Name1 = @p0 WHERE Adresse = 1", "Alpha Neu GmbH");
+            Sql(ErpDb, "UPDATE KHKAdressen SET Name1 = @p0 WHERE Adresse = @p1", "Alpha Neu GmbH", 1);
             object betaModified = accounts.Rows[1]["LastModifiedDate"];
             Thread.Sleep(1100);
             VeltevikAction second = Run(p, ActionStartTypes.Scheduled);
@@ -127,7 +127,7 @@ namespace SF_OL_Processes.Tests
             // the account was changed in the CRM after the last synchronisation: a conflict, skipped (the default conflict action)
             Thread.Sleep(1100);
             Sql(CrmDb, "UPDATE crm_account SET Phone = @p0, LastModifiedDate = @p1 WHERE Id = @p2", "030 1", DateTime.Now, alpha);
-            Sql(ErpDb, "UPDATE KHKAdressen SET Ort = @p0 WHERE Adresse = 1", "Potsdam");
+            Sql(ErpDb, "UPDATE KHKAdressen SET Ort = @p0 WHERE Adresse = @p1", "Potsdam", 1);
             VeltevikAction conflict = Run(p, ActionStartTypes.Scheduled);
             Assert.Equal("1", conflict.SkippedRecordIds.Single().Value.ToString());
             Assert.Equal("Berlin", Sql(CrmDb, "SELECT BillingCity FROM crm_account WHERE Id = @p0", alpha).Rows[0][0]);
@@ -140,13 +140,13 @@ namespace SF_OL_Processes.Tests
             Sql(CrmDb, "UPDATE crm_account SET Name = @p0, LastModifiedDate = @p1 WHERE Id = @p2", "Beta Neu AG", DateTime.Now, beta);
             VeltevikAction backRun = Run(back, ActionStartTypes.Scheduled);
             Assert.Equal(ActionStatus.Complete, backRun.Status);
-            Assert.Equal("Beta Neu AG", Sql(ErpDb, "SELECT Name1 FROM KHKAdressen WHERE Adresse = 2").Rows[0][0]);
+            Assert.Equal("Beta Neu AG", Sql(ErpDb, "SELECT Name1 FROM KHKAdressen WHERE Adresse = @p0", 2).Rows[0][0]);
         }
 
         /// <summary>ERP address 1 and its CRM account, linked by a first run of the address process.</summary>
         string LinkedAccount()
         {
-            Sql(ErpDb, "INSERT INTO KHKAdressen (Mandant, Adresse, Matchcode, Name1) VALUES (1, 1, 'ALPHA', 'Alpha GmbH')");
+            Sql(ErpDb, "INSERT INTO KHKAdressen (Mandant, Adresse, Matchcode, Name1) VALUES (@p0, @p1, @p2, @p3)", 1, 1, "ALPHA", "Alpha GmbH");
             int p = S.SAVE_Process(Configure(new OL_Adresse_SF_Account(), Erp, Crm, Map("adressen.Name1", "account.Name")));
             Assert.Equal(ActionStatus.Complete, Run(p, ActionStartTypes.Scheduled).Status);
             return S.GET_DataMapping_BySourceId(p, "1").TargetRecordId;
@@ -156,7 +156,7 @@ namespace SF_OL_Processes.Tests
         public void Contacts_to_the_crm_and_back()
         {
             string account = LinkedAccount();
-            Sql(ErpDb, "INSERT INTO KHKAnsprechpartner (Mandant, Nummer, Adresse, Ansprechpartner, Vorname, Nachname) VALUES (1, 7, 1, 'Anna Muster', 'Anna', 'Muster')");
+            Sql(ErpDb, "INSERT INTO KHKAnsprechpartner (Mandant, Nummer, Adresse, Ansprechpartner, Vorname, Nachname) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", 1, 7, 1, "Anna Muster", "Anna", "Muster");
             int p = S.SAVE_Process(Configure(new OL_Ansprechpartner_SF_Contact(), Erp, Crm, Map("ansprechpartner.Vorname", "contact.FirstName"), Map("ansprechpartner.Nachname", "contact.LastName")));
 
             VeltevikAction first = Run(p, ActionStartTypes.Scheduled);
@@ -167,7 +167,7 @@ namespace SF_OL_Processes.Tests
             string id = (string)contact.Rows[0]["Id"];
             Assert.Equal(id, S.GET_DataMapping_BySourceId(p, "7").TargetRecordId);
 
-            Sql(ErpDb, "UPDATE KHKAnsprechpartner SET Nachname = @p0 WHERE Nummer = 7", "Beispiel");
+            Sql(ErpDb, "UPDATE KHKAnsprechpartner SET Nachname = @p0 WHERE Nummer = @p1", "Beispiel", 7);
             Thread.Sleep(1100);
             Assert.Equal("7", Run(p, ActionStartTypes.Scheduled).SuccessfullRecordIds.Single().Value.ToString());
             Assert.Equal("Beispiel", Sql(CrmDb, "SELECT LastName FROM crm_contact WHERE Id = @p0", id).Rows[0][0]);
@@ -177,14 +177,14 @@ namespace SF_OL_Processes.Tests
             Sql(CrmDb, "UPDATE crm_contact SET FirstName = @p0, LastModifiedDate = @p1 WHERE Id = @p2", "Anne", DateTime.Now, id);
             VeltevikAction backRun = Run(back, ActionStartTypes.Scheduled);
             Assert.Equal(ActionStatus.Complete, backRun.Status);
-            Assert.Equal("Anne", Sql(ErpDb, "SELECT Vorname FROM KHKAnsprechpartner WHERE Nummer = 7").Rows[0][0]);
+            Assert.Equal("Anne", Sql(ErpDb, "SELECT Vorname FROM KHKAnsprechpartner WHERE Nummer = @p0", 7).Rows[0][0]);
         }
 
         [Fact]
         public void Turnover_of_linked_addresses()
         {
             string account = LinkedAccount();
-            Sql(ErpDb, "INSERT INTO KHKKontokorrent (Mandant, Kto, KtoArt, Adresse, Matchcode) VALUES (1, 'D10001', 'D', 1, 'ALPHA')");
+            Sql(ErpDb, "INSERT INTO KHKKontokorrent (Mandant, Kto, KtoArt, Adresse, Matchcode) VALUES (@p0, @p1, @p2, @p3, @p4)", 1, "D10001", "D", 1, "ALPHA");
             int p = S.SAVE_Process(Configure(new OL_Adresse_SF_VeltevikTurnover(), Erp, Crm, Map("adressen.Matchcode", "sisturnover__c.Name")));
 
             VeltevikAction run = Run(p, ActionStartTypes.Scheduled);
