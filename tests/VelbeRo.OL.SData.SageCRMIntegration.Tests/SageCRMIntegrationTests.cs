@@ -132,6 +132,13 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Tests
         }
 
         [Fact]
+        public void Where_on_a_resource_without_Mandant_filters_and_a_bad_one_is_refused()
+        {
+            Assert.Equal("SEPA Mandate", Assert.Single(Feed(Generic, "GrundlagenStaticApAdrBelegartenZuordnungTyp?where=TypBelegart eq 3"))["Belegart"]);
+            Send("GET", Generic, "GrundlagenStaticApAdrBelegartenZuordnungTyp?where=TypBelegart eq", status: HttpStatusCode.BadRequest);
+        }
+
+        [Fact]
         public void Tracking_feed_returns_the_changes_since_a_version()
         {
             var version = Convert.ToInt64(Feed(Tracking, "Tracking_Current_Version")[0]["Tracking_Current_Version"]);

@@ -280,6 +280,11 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                             whereFragment.Add(new FieldExpression("Mandant").Eq(new LiteralExpression(mandant.Id)));
                         }
                     }
+
+                    if (whereFragment.IsEmpty && request.RequestContext.ParsedUri.SDataQueryParameters.WhereExpression != null)
+                    {
+                        whereFragment.Add(request.RequestContext.ParsedUri.SDataQueryParameters.WhereExpression);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -691,6 +696,11 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                         {
                             whereFragment.Add(new FieldExpression("Mandant").Eq(new LiteralExpression(mandant.Id)));
                         }
+                    }
+
+                    if (whereFragment.IsEmpty && request.RequestContext.ParsedUri.SDataQueryParameters.WhereExpression != null)
+                    {
+                        whereFragment.Add(request.RequestContext.ParsedUri.SDataQueryParameters.WhereExpression);
                     }
 
 
