@@ -232,5 +232,12 @@ namespace SF_OL_Processes.Tests
             ServerFixture.WaitFor(() => S.GET_ServiceAction_List(id).Single().Status == ServiceActionStatus.Complete);
             Assert.Equal("Alpha GmbH", S.GET_ServiceData(id, account).Rows.Single()["Name"].Value);
         }
+
+        [Fact]
+        public void Query_tab_columns_of_the_erp_connection()
+        {
+            VeltevikQueryResult schema = S.GET_DataServiceSchema(Erp, new VeltevikQuery(QueryTypes.SQL, "SELECT Adresse, Name1, GeaendertAm FROM KHKAdressen WHERE Adresse = @SourceRecordId", null));
+            Assert.Equal(new[] { "Adresse Integer", "Name1 String", "GeaendertAm Datetime" }, schema.SchemaColumns.Select(c => c.Name + " " + c.ColumnType));
+        }
     }
 }

@@ -416,9 +416,8 @@ namespace VeltevikConnections
         }
 
         /// <summary>Runs the query's SQL on the end system's database; the mapping's ids are the parameters @SourceRecordId and @TargetRecordId.</summary>
-        public override VeltevikQueryResult GetQueryData(VeltevikQuery Query, VeltevikDataMapping DataMapping)
+        DataTable RunQuery(VeltevikQuery Query, VeltevikDataMapping DataMapping)
         {
-            VeltevikQueryResult result = new VeltevikQueryResult() { QueryDate = DateTime.Now };
             using (SqlConnection connection = Open())
             using (SqlCommand command = new SqlCommand(Query.Statement, connection))
             {
@@ -428,15 +427,37 @@ namespace VeltevikConnections
                     command.Parameters.AddWithValue("@TargetRecordId", DataMapping == null ? (object)DBNull.Value : DataMapping.TargetRecordId);
                 DataTable table = new DataTable();
                 using (SqlDataAdapter adapter = new SqlDataAdapter(command)) adapter.Fill(table);
-                foreach (DataRow r in table.Rows)
-                {
-                    VeltevikRow row = new VeltevikRow();
-                    foreach (DataColumn column in table.Columns)
-                        row.Columns.Add(new VeltevikColumn(column.ColumnName, ColumnTypes.String, r[column] == DBNull.Value ? null : r[column].ToString()));
-                    result.Rows.Add(row);
-                }
-                result.TotalRowCount = result.Rows.Count;
+                return table;
             }
+        }
+
+        static ColumnTypes TypeOf(DataColumn Column)
+        {
+            return VeltevikUtils.GetColumnType(Type.GetTypeCode(Column.DataType));
+        }
+
+        /// <summary>The result columns of the query (run without a mapping) with their names and types.</summary>
+        public override VeltevikQueryResult GetQuerySchema(VeltevikQuery Query)
+        {
+            VeltevikQueryResult result = new VeltevikQueryResult() { QueryDate = DateTime.Now };
+            foreach (DataColumn column in RunQuery(Query, null).Columns)
+                result.SchemaColumns.Add(new VeltevikQuerySchemaColumn(column.ColumnName, TypeOf(column)));
+            return result;
+        }
+
+        /// <summary>The query's rows.</summary>
+        public override VeltevikQueryResult GetQueryData(VeltevikQuery Query, VeltevikDataMapping DataMapping)
+        {
+            VeltevikQueryResult result = new VeltevikQueryResult() { QueryDate = DateTime.Now };
+            DataTable table = RunQuery(Query, DataMapping);
+            foreach (DataRow r in table.Rows)
+            {
+                VeltevikRow row = new VeltevikRow();
+                foreach (DataColumn column in table.Columns)
+                    row.Columns.Add(new VeltevikColumn(column.ColumnName, ColumnTypes.String, r[column] == DBNull.Value ? null : r[column].ToString()));
+                result.Rows.Add(row);
+            }
+            result.TotalRowCount = result.Rows.Count;
             return result;
         }
     }
