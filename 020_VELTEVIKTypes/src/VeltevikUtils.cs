@@ -878,7 +878,7 @@ namespace VELTEVIK.Types
             {
                 foreach (string orderPart in orderBy.Split(','))
                 {
-                    string name = orderPart.Substring(0, orderPart.IndexOf(' '));
+                    string name = orderPart.Split(' ')[0];
                     int columnIndex = SchemaColumns.FindIndex(c => c.Name.ToLower() == name.ToLower());
                     if (columnIndex < 0)
                         continue;

@@ -5,6 +5,8 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using ElreRix;
+using ElreRix.Kendo;
 using VELTEVIK.ClientServer.Interfaces;
 using VELTEVIK.Common;
 using VELTEVIK.Server;
@@ -223,13 +225,7 @@ namespace SF_OL_Processes.Tests
             int processId = S.GET_Process_List().Single(x => x is OL_Adresse_SF_Account && x.SourceConnectionId == Erp).ID;
             SF_DataService service = new SF_DataService() { Name = "Accounts", Process = new VELTEVIK.Types.PropertyGridEditors.ProcessChoice(processId, "Adressen"), SourceConnectionId = Crm, TargetConnectionId = Crm };
             service.Query = new VeltevikQuery(QueryTypes.SQL, "SELECT Name FROM crm_account WHERE Id = @TargetRecordId", new List<VeltevikQuerySchemaColumn>() { new VeltevikQuerySchemaColumn("Name") { Caption = "Name", Display = true } });
-            int id = S.SAVE_DataService(service);
-
-            S.START_DataService(id, ServiceActionStartTypes.Single);
-            VeltevikServiceAction action = S.GET_ServiceAction_List(id).Single();
-            typeof(GarriVio).GetMethod("ExcecuteDataService", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(F.ServerClass, new object[] { action, VeltevikDatabaseWrapper.Instance.GetDataServiceById(id, loadAssociates: true) });
-            ServerFixture.WaitFor(() => S.GET_ServiceAction_List(id).Single().Status == ServiceActionStatus.Complete);
+            int id = RunService(service);
             Assert.Equal("Alpha GmbH", S.GET_ServiceData(id, account).Rows.Single()["Name"].Value);
         }
 
@@ -238,6 +234,53 @@ namespace SF_OL_Processes.Tests
         {
             VeltevikQueryResult schema = S.GET_DataServiceSchema(Erp, new VeltevikQuery(QueryTypes.SQL, "SELECT Adresse, Name1, GeaendertAm FROM KHKAdressen WHERE Adresse = @SourceRecordId", null));
             Assert.Equal(new[] { "Adresse Integer", "Name1 String", "GeaendertAm Datetime" }, schema.SchemaColumns.Select(c => c.Name + " " + c.ColumnType));
+        }
+
+        /// <summary>Saves the data service and runs it once as the data-service timer does (ExcecuteDataService).</summary>
+        int RunService(SF_DataService service)
+        {
+            int id = S.SAVE_DataService(service);
+            S.START_DataService(id, ServiceActionStartTypes.Single);
+            VeltevikServiceAction action = S.GET_ServiceAction_List(id).Single();
+            typeof(GarriVio).GetMethod("ExcecuteDataService", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(F.ServerClass, new object[] { action, VeltevikDatabaseWrapper.Instance.GetDataServiceById(id, loadAssociates: true) });
+            ServerFixture.WaitFor(() => S.GET_ServiceAction_List(id).Single().Status == ServiceActionStatus.Complete);
+            return id;
+        }
+
+        const string AddressQuery = "SELECT Name1, GeaendertAm FROM KHKAdressen WHERE Mandant = 1";
+
+        /// <summary>A data service over three ERP addresses with these columns of AddressQuery, run once; its rows are kept for the target T1.</summary>
+        int AddressService(params VeltevikQuerySchemaColumn[] columns)
+        {
+            foreach (object[] a in new[] { new object[] { 1, "Beta AG", new DateTime(2024, 1, 15) }, new object[] { 2, "Alpha GmbH", new DateTime(2024, 1, 17) }, new object[] { 3, "Gamma KG", new DateTime(2024, 2, 20) } })
+                Sql(ErpDb, "INSERT INTO KHKAdressen (Mandant, Adresse, Name1, GeaendertAm) VALUES (1, @p0, @p1, @p2)", a);
+            int processId = S.SAVE_Process(Configure(new OL_Adresse_SF_Account(), Erp, Crm));
+            S.ADD_DataMapping(new VeltevikDataMapping() { ProcessId = processId, SourceRecordId = "1", TargetRecordId = "T1" });
+            return RunService(new SF_DataService() { Name = "Addresses" + DateTime.Now.Ticks, DisplayMode = DisplayModes.DETAIL, Process = new VELTEVIK.Types.PropertyGridEditors.ProcessChoice(processId, "Adressen"),
+                SourceConnectionId = Erp, TargetConnectionId = Crm, Query = new VeltevikQuery(QueryTypes.SQL, AddressQuery, columns.ToList()) });
+        }
+
+        [Fact]
+        public void Service_data_read_without_sort_follows_an_ascending_default_sort_column()
+        {
+            int id = AddressService(new VeltevikQuerySchemaColumn("Name1") { DefaultSortBy = true }, new VeltevikQuerySchemaColumn("GeaendertAm", ColumnTypes.Datetime));
+            // as the Administrator's result view asks
+            Assert.Equal(new object[] { "Alpha GmbH", "Beta AG", "Gamma KG" }, S.GET_ServiceData(id, "T1", 500, 0).Rows.Select(r => r["Name1"].Value));
+        }
+
+        [Fact]
+        public void Site_groups_service_data_by_a_date_column()
+        {
+            int id = AddressService(new VeltevikQuerySchemaColumn("Name1"), new VeltevikQuerySchemaColumn("GeaendertAm", ColumnTypes.Datetime));
+            // ReadFocusService's rows: a date column keeps the value that the server answers
+            List<Dictionary<string, object>> rows = S.GET_ServiceData(id, "T1").Rows.Select(r => new Dictionary<string, object>() { { "GeaendertAm", r["GeaendertAm"].Value } }).ToList();
+            ReadFocusService page = new ReadFocusService();
+            typeof(ReadFocusService).GetField("Columns", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page, new List<SchemaColumn>() { new SchemaColumn() { Name = "GeaendertAm", ColumnType = ColumnTypes.Datetime } });
+
+            List<Dictionary<string, object>> weeks = page.GetGrouping(new List<GroupingInfo>() { new GroupingInfo() { GroupOn = "GeaendertAm", GroupOrder = "asc" } }, rows);
+            Assert.Equal(new object[] { new DateTime(2024, 1, 15), new DateTime(2024, 2, 19) }, weeks.ConvertAll(w => w["value"]));
+            Assert.Equal(new[] { 2, 1 }, weeks.ConvertAll(w => ((List<Dictionary<string, object>>)w["items"]).Count));
         }
     }
 }

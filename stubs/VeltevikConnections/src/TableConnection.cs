@@ -445,7 +445,7 @@ namespace VeltevikConnections
             return result;
         }
 
-        /// <summary>The query's rows.</summary>
+        /// <summary>The query's rows, each value of its own type with the matching column type.</summary>
         public override VeltevikQueryResult GetQueryData(VeltevikQuery Query, VeltevikDataMapping DataMapping)
         {
             VeltevikQueryResult result = new VeltevikQueryResult() { QueryDate = DateTime.Now };
@@ -454,7 +454,7 @@ namespace VeltevikConnections
             {
                 VeltevikRow row = new VeltevikRow();
                 foreach (DataColumn column in table.Columns)
-                    row.Columns.Add(new VeltevikColumn(column.ColumnName, ColumnTypes.String, r[column] == DBNull.Value ? null : r[column].ToString()));
+                    row.Columns.Add(new VeltevikColumn(column.ColumnName, TypeOf(column), r[column] == DBNull.Value ? null : r[column]));
                 result.Rows.Add(row);
             }
             result.TotalRowCount = result.Rows.Count;
