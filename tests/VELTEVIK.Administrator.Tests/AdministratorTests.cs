@@ -10,6 +10,7 @@ using VELTEVIK.Common;
 using VELTEVIK.DataConversion.Tests;
 using VELTEVIK.Types;
 using VELTEVIK.Types.Const;
+using VELTEVIK.Types.Interfaces;
 using Xunit;
 
 namespace VELTEVIK.Administrator.Tests
@@ -149,6 +150,29 @@ namespace VELTEVIK.Administrator.Tests
                 Call(form, "btnOK_Click", form, EventArgs.Empty);
                 Assert.Equal(42, user.ID);
             }
+        }
+
+        /// <summary>A data service on the first commit's SQL data service, with its schedule page and save hook.</summary>
+        class SqlService : DataServiceSql { }
+
+        [Fact]
+        public void SchedulePage_Deactivated_SavesAsNoSchedule()
+        {
+            SqlService service = new SqlService();
+            IVeltevikConfigControl<DataServiceBase> page = service.GetScheduleControl();
+            Func<string, RadioButton> choice = name => (RadioButton)((Control)page).Controls.Find(name, true).Single();
+            // A new service shows "Deactivated"; OK calls the page's BeforeSave as the property dialog does.
+            Assert.True(choice("rbDeactivated").Checked);
+            page.BeforeSave();
+            Assert.Null(service.ServiceSchedule);
+
+            choice("bRunDaily").Checked = true;
+            page.BeforeSave();
+            Assert.Equal(TaskSchedulerTriggerTypes.daily, service.ServiceSchedule.TriggerType);
+
+            choice("rbDeactivated").Checked = true;
+            page.BeforeSave();
+            Assert.Null(service.ServiceSchedule);
         }
 
         [Fact]

@@ -20,7 +20,8 @@ namespace VELTEVIK.Common.Controls
             this.SetSchedule = SetSchedule;
             DisplayName = GlobalLocalizedStrings.Localize("CAPT_Schedule");
             Controls.Add(MainControl);
-            MainControl.Changed += () => OnValueChanged("Schedule", MainControl.Schedule);
+            // "Deactivated" (trigger type none) reaches the object as no schedule, which the save hooks skip.
+            MainControl.Changed += () => { SetSchedule(SelectedObject, MainControl.Schedule.TriggerType == TaskSchedulerTriggerTypes.none ? null : MainControl.Schedule); OnValueChanged("Schedule", MainControl.Schedule); };
             this.SelectedObject = SelectedObject;
         }
 
@@ -28,9 +29,7 @@ namespace VELTEVIK.Common.Controls
         {
             if (SelectedObject == null)
                 return;
-            if (GetSchedule(SelectedObject) == null)
-                SetSchedule(SelectedObject, new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.none));
-            MainControl.Schedule = GetSchedule(SelectedObject);
+            MainControl.Schedule = GetSchedule(SelectedObject) ?? new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.none);
         }
     }
 
