@@ -21,7 +21,7 @@ namespace VELTEVIK.Common.Controls
             DisplayName = GlobalLocalizedStrings.Localize("CAPT_Schedule");
             Controls.Add(MainControl);
             // "Deactivated" (trigger type none) reaches the object as no schedule, which the save hooks skip.
-            MainControl.Changed += () => { SetSchedule(SelectedObject, MainControl.Schedule.TriggerType == TaskSchedulerTriggerTypes.none ? null : MainControl.Schedule); OnValueChanged("Schedule", MainControl.Schedule); };
+            MainControl.Changed += () => { SetSchedule(this.SelectedObject, MainControl.Schedule.TriggerType == TaskSchedulerTriggerTypes.none ? null : MainControl.Schedule); OnValueChanged("Schedule", MainControl.Schedule); };
             this.SelectedObject = SelectedObject;
         }
 
