@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using VELTEVIK.DataConversion;
 using VELTEVIK.DataConversion.Operations;
 using VELTEVIK.Types;
@@ -184,6 +186,40 @@ public class S : ICSScript { public Dictionary<string, object> InputValues { get
             Assert.Equal(new[] { 1, 2, 3 }, conv.Steps.Select(s => s.Order));
             conv.MoveDown(3);
             Assert.Equal(new OperationBase[] { b, c, a }, conv.Steps);
+        }
+
+        [Fact]
+        public void DryRun_EditedInputIsListedAndRunComputesFromIt()
+        {
+            Display.Ensure();
+            var upper = new UpperLowerCaseOperation { Name = "s", Order = 1, TargetColumns = { Col("a") } };
+            upper.CaseList.Add(new UpperLowerCaseOperation.CaseSet("a", "upper"));
+            var errors = new List<Exception>();
+            using (var form = new VELTEVIK.DataConversion.Controls.DryRunForm { Converter = new VeltevikDataConverter(new List<OperationBase> { upper }), InputColumns = new List<VeltevikSchemaColumn> { Col("a") } })
+            {
+                form.Error += errors.Add;
+                form.Show();
+                var inputs = (ListView)form.Controls.Find("lv_inputs", true)[0];
+                var outputs = (ListView)form.Controls.Find("lv_outputs", true)[0];
+                inputs.Items[0].Selected = true;
+                // The user types the new value into the dialog as soon as it shows, then OK.
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    var dialog = Application.OpenForms.OfType<VELTEVIK.DataConversion.Controls.InsertInputForm>().FirstOrDefault(f => f.Visible);
+                    if (dialog == null) return;
+                    timer.Stop();
+                    dialog.Value = "abc";
+                    dialog.DialogResult = DialogResult.OK;
+                };
+                timer.Start();
+                typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(inputs, new object[] { EventArgs.Empty });
+                Assert.Empty(errors);
+                Assert.Equal("abc", inputs.Items[0].SubItems[1].Text);
+                ((Button)form.Controls.Find("bt_start", true)[0]).PerformClick();
+                for (int i = 0; i < 100 && outputs.Items.Count == 0; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                Assert.Equal("ABC", outputs.Items[0].SubItems[1].Text);
+            }
         }
 
         [Fact]

@@ -124,18 +124,20 @@ namespace VELTEVIK.DataConversion.Controls
                 if (e.KeyChar == '\r' && lv_inputs.SelectedIndices != null && lv_inputs.SelectedIndices.Count != 0)
                 {
 
+                    // Taken before the dialog: under Mono, showing it refreshes (rebuilds) the list.
+                    ListViewItem selected = lv_inputs.Items[lv_inputs.SelectedIndices[0]];
                     InsertInputForm frm = new InsertInputForm();
-                    frm.Value = lv_inputs.Items[lv_inputs.SelectedIndices[0]].SubItems[1].Text;
+                    frm.Value = selected.SubItems[1].Text;
 
                     if (frm.ShowDialog() == DialogResult.OK)
                     {
-                        if (InputValues.ContainsKey(lv_inputs.Items[lv_inputs.SelectedIndices[0]].Tag.ToVeltevikString()))
+                        if (InputValues.ContainsKey(selected.Tag.ToVeltevikString()))
                         {
-                            InputValues[lv_inputs.Items[lv_inputs.SelectedIndices[0]].Tag.ToVeltevikString()] = frm.Value;
+                            InputValues[selected.Tag.ToVeltevikString()] = frm.Value;
                         }
                         else
                         {
-                            InputValues.Add(lv_inputs.Items[lv_inputs.SelectedIndices[0]].Tag.ToVeltevikString(), frm.Value);
+                            InputValues.Add(selected.Tag.ToVeltevikString(), frm.Value);
                         }
                         Refresh();
                     }
@@ -155,18 +157,20 @@ namespace VELTEVIK.DataConversion.Controls
                 if (lv_inputs.SelectedIndices != null && lv_inputs.SelectedIndices.Count != 0)
                 {
 
+                    // Taken before the dialog: under Mono, showing it refreshes (rebuilds) the list.
+                    ListViewItem selected = lv_inputs.Items[lv_inputs.SelectedIndices[0]];
                     InsertInputForm frm = new InsertInputForm();
-                    frm.Value = lv_inputs.Items[lv_inputs.SelectedIndices[0]].SubItems[1].Text;
+                    frm.Value = selected.SubItems[1].Text;
 
                     if (frm.ShowDialog() == DialogResult.OK)
                     {
-                        if (InputValues.ContainsKey(lv_inputs.Items[lv_inputs.SelectedIndices[0]].Tag.ToVeltevikString()))
+                        if (InputValues.ContainsKey(selected.Tag.ToVeltevikString()))
                         {
-                            InputValues[lv_inputs.Items[lv_inputs.SelectedIndices[0]].Tag.ToVeltevikString()] = frm.Value;
+                            InputValues[selected.Tag.ToVeltevikString()] = frm.Value;
                         }
                         else
                         {
-                            InputValues.Add(lv_inputs.Items[lv_inputs.SelectedIndices[0]].Tag.ToVeltevikString(), frm.Value);
+                            InputValues.Add(selected.Tag.ToVeltevikString(), frm.Value);
                         }
                         Refresh();
                     }

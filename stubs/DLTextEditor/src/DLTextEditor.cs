@@ -1,6 +1,7 @@
 // Stand-in for the DLTextEditor library (a text-area control and its document), which is not
 // served: only the members that the project calls, written from its callers. The text area is a
-// plain multi-line TextBox in a fixed-width font that edits the document's text.
+// plain multi-line TextBox in a fixed-width font that edits the document's text, docked on a Panel
+// (on a plain Control, Mono keeps the docked TextBox one line high).
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -42,7 +43,7 @@ namespace DLTextEditor.Document
 namespace DLTextEditor
 {
     /// <summary>Edits the text of a DefaultDocumentAggregator</summary>
-    public class TextAreaControl : Control
+    public class TextAreaControl : Panel
     {
         private readonly TextBox TextBox = new TextBox() { Multiline = true, ScrollBars = ScrollBars.Both, WordWrap = false, AcceptsTab = true, Dock = DockStyle.Fill, Font = new Font(FontFamily.GenericMonospace, 9F) };
 
