@@ -315,7 +315,7 @@ namespace ElreRix
                 if ((Column != null) && (Column.ColumnType == ColumnTypes.Date || Column.ColumnType == ColumnTypes.Datetime))
                 {
 
-                    GroupMember = Data.Select<Dictionary<string, object>, string>(o => o[GroupOn] == null || o[GroupOn].ToVeltevikString() == "" ? "" : YearWeekOfDateTime(((DateTime)o[GroupOn]))).Distinct().OrderBy(o => o).ToList();
+                    GroupMember = Data.Select<Dictionary<string, object>, string>(o => o[GroupOn] == null || o[GroupOn].ToVeltevikString() == "" ? "" : YearWeekOfDateTime(((DateTime)o[GroupOn]))).Distinct().OrderBy(o => DateTimeOfYearWeek(o)).ToList();
                 }
                 else
                 {
@@ -330,7 +330,7 @@ namespace ElreRix
                 if ((Column != null) && (Column.ColumnType == ColumnTypes.Date || Column.ColumnType == ColumnTypes.Datetime))
                 {
 
-                    GroupMember = Data.Select<Dictionary<string, object>, string>(o => o[GroupOn] == null || o[GroupOn].ToVeltevikString() == "" ? "" : YearWeekOfDateTime(((DateTime)o[GroupOn]))).Distinct().OrderByDescending(o => o).ToList();
+                    GroupMember = Data.Select<Dictionary<string, object>, string>(o => o[GroupOn] == null || o[GroupOn].ToVeltevikString() == "" ? "" : YearWeekOfDateTime(((DateTime)o[GroupOn]))).Distinct().OrderByDescending(o => DateTimeOfYearWeek(o)).ToList();
                 }
                 else
                 {

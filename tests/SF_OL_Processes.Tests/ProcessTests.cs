@@ -5,10 +5,14 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using ElreRix;
 using ElreRix.Kendo;
+using VELTEVIK.Administrator.Controls;
+using VELTEVIK.Administrator.Forms;
 using VELTEVIK.ClientServer.Interfaces;
 using VELTEVIK.Common;
+using VELTEVIK.DataConversion.Tests;
 using VELTEVIK.Server;
 using VELTEVIK.Server.Tests;
 using VELTEVIK.Types;
@@ -253,7 +257,7 @@ namespace SF_OL_Processes.Tests
         /// <summary>A data service over three ERP addresses with these columns of AddressQuery, run once; its rows are kept for the target T1.</summary>
         int AddressService(params VeltevikQuerySchemaColumn[] columns)
         {
-            foreach (object[] a in new[] { new object[] { 1, "Beta AG", new DateTime(2024, 1, 15) }, new object[] { 2, "Alpha GmbH", new DateTime(2024, 1, 17) }, new object[] { 3, "Gamma KG", new DateTime(2024, 2, 20) } })
+            foreach (object[] a in new[] { new object[] { 1, "Beta AG", new DateTime(2024, 1, 15) }, new object[] { 2, "Alpha GmbH", new DateTime(2024, 1, 17) }, new object[] { 3, "Gamma KG", new DateTime(2024, 3, 12) } })
                 Sql(ErpDb, "INSERT INTO KHKAdressen (Mandant, Adresse, Name1, GeaendertAm) VALUES (1, @p0, @p1, @p2)", a);
             int processId = S.SAVE_Process(Configure(new OL_Adresse_SF_Account(), Erp, Crm));
             S.ADD_DataMapping(new VeltevikDataMapping() { ProcessId = processId, SourceRecordId = "1", TargetRecordId = "T1" });
@@ -279,8 +283,58 @@ namespace SF_OL_Processes.Tests
             typeof(ReadFocusService).GetField("Columns", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page, new List<SchemaColumn>() { new SchemaColumn() { Name = "GeaendertAm", ColumnType = ColumnTypes.Datetime } });
 
             List<Dictionary<string, object>> weeks = page.GetGrouping(new List<GroupingInfo>() { new GroupingInfo() { GroupOn = "GeaendertAm", GroupOrder = "asc" } }, rows);
-            Assert.Equal(new object[] { new DateTime(2024, 1, 15), new DateTime(2024, 2, 19) }, weeks.ConvertAll(w => w["value"]));
+            // weeks 3 and 11 in date order, not as the texts "2024-11" < "2024-3"
+            Assert.Equal(new object[] { new DateTime(2024, 1, 15), new DateTime(2024, 3, 11) }, weeks.ConvertAll(w => w["value"]));
             Assert.Equal(new[] { 2, 1 }, weeks.ConvertAll(w => ((List<Dictionary<string, object>>)w["items"]).Count));
+            weeks = page.GetGrouping(new List<GroupingInfo>() { new GroupingInfo() { GroupOn = "GeaendertAm", GroupOrder = "desc" } }, rows);
+            Assert.Equal(new object[] { new DateTime(2024, 3, 11), new DateTime(2024, 1, 15) }, weeks.ConvertAll(w => w["value"]));
+        }
+
+        /// <summary>Saves the service again with this change, as the Administrator's property dialog does.</summary>
+        void Change(int id, Action<DataServiceBase> change)
+        {
+            DataServiceBase service = S.GET_DataService(id);
+            change(service);
+            S.SAVE_DataService(service);
+        }
+
+        [Fact]
+        public void Ad_hoc_service_data_counts_all_rows_of_the_query()
+        {
+            int id = AddressService(new VeltevikQuerySchemaColumn("Name1") { DefaultSortBy = true });
+            Change(id, s => s.AlwaysAdHoc = true);
+            VeltevikQueryResult page = S.GET_ServiceData(id, "T1", 2, 0);
+            Assert.Equal(new object[] { "Alpha GmbH", "Beta AG" }, page.Rows.Select(r => r["Name1"].Value));
+            Assert.Equal(3, page.TotalRowCount);
+        }
+
+        [Fact]
+        public void Administrator_shows_the_results_of_a_service_with_a_rights_group()
+        {
+            Display.Ensure();
+            int id = AddressService(new VeltevikQuerySchemaColumn("Name1") { DefaultSortBy = true });
+            Change(id, s => s.PermissionGroup = "web");
+            using (ServerForm form = new ServerForm())
+            {
+                // as the Administrator builds its tree after loading the server's services
+                ServerForm.DataServiceInstances = S.GET_DataService_List();
+                Func<string, FieldInfo> field = name => typeof(ServerForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+                field("Server").SetValue(form, F.Connection);
+                IntPtr handle = ((Control)field("treeView1").GetValue(form)).Handle;
+                field("ServerInfo").SetValue(form, new VELTEVIK.ClientServer.Classes.HostInfo());
+                typeof(ServerForm).GetMethod("InitTreeView", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                typeof(ServerForm).GetMethod("Refresh_TreeNode_DataServices", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                TreeNode store = (TreeNode)field("NodeDataServiceStore").GetValue(form);
+                // a service node, or one under its adapter's node when more than two services share the adapter
+                ServiceMappingViewerControl viewer = store.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>().Prepend(n))
+                    .Select(n => n.Tag).OfType<ServiceMappingViewerControl>().Single(v => v.ServiceId == id);
+                IntPtr viewerHandle = viewer.Handle;
+                // "Load results" of the mapping's target T1
+                typeof(ServiceMappingViewerControl).GetMethod("ShowContent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(viewer, new object[] { "T1" });
+                ListView content = (ListView)typeof(ServiceMappingViewerControl).GetField("ContentList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer);
+                for (int i = 0; i < 200 && content.Items.Count == 0; i++) { Application.DoEvents(); Thread.Sleep(50); }
+                Assert.Equal(new[] { "Alpha GmbH", "Beta AG", "Gamma KG" }, content.Items.Cast<ListViewItem>().Select(item => item.Text));
+            }
         }
     }
 }

@@ -23,6 +23,7 @@ namespace VELTEVIK.Administrator.Controls
 
         public int ProcessId;
         public int ServiceId;
+        public string PermissionGroup;
         public bool IsGlobalService = false;
 
         public event LocalEventDelegate<bool> RefreshMappingList;
@@ -76,7 +77,7 @@ namespace VELTEVIK.Administrator.Controls
                 if (GetServiceContent != null) GetServiceContent(this, false);
                 try
                 {
-                    VeltevikQueryResult result = ServiceClient.ServiceProxy.GET_ServiceData(ServiceId, TargetId, 500, 0);
+                    VeltevikQueryResult result = ServiceClient.ServiceProxy.GET_ServiceData(ServiceId, TargetId, 500, 0, null, null, null, null, "," + PermissionGroup + ",");
                     Invoke(new MethodInvoker(() => FillContent(result)));
                 }
                 catch (Exception ex)

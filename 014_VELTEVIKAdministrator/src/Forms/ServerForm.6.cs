@@ -203,6 +203,7 @@ namespace VELTEVIK.Administrator.Forms
                         trackingControlservicem.GetServiceContent += ServiceMappingControl_GetServiceContent;
                         trackingControlservicem.ProcessId = service.Process.ID;
                         trackingControlservicem.ServiceId = service.ID;
+                        trackingControlservicem.PermissionGroup = service.PermissionGroup;
                         trackingControlservicem.SetContextName(service.ToString());
                         // The match is on a substring of the full type name, so any type whose
                         // name contains one of these texts, subclasses included, is marked as a

@@ -445,7 +445,7 @@ namespace VeltevikConnections
             return result;
         }
 
-        /// <summary>The query's rows, each value of its own type with the matching column type.</summary>
+        /// <summary>The query's rows, each value of its own type with the matching column type; the total is the first value of the count statement, if one is set.</summary>
         public override VeltevikQueryResult GetQueryData(VeltevikQuery Query, VeltevikDataMapping DataMapping)
         {
             VeltevikQueryResult result = new VeltevikQueryResult() { QueryDate = DateTime.Now };
@@ -457,7 +457,8 @@ namespace VeltevikConnections
                     row.Columns.Add(new VeltevikColumn(column.ColumnName, TypeOf(column), r[column] == DBNull.Value ? null : r[column]));
                 result.Rows.Add(row);
             }
-            result.TotalRowCount = result.Rows.Count;
+            result.TotalRowCount = string.IsNullOrEmpty(Query.CountStatement) ? result.Rows.Count
+                : Convert.ToInt32(RunQuery(new VeltevikQuery() { Statement = Query.CountStatement }, DataMapping).Rows[0][0]);
             return result;
         }
     }
