@@ -320,6 +320,7 @@ namespace SF_OL_Processes.Tests
                 ServerForm.DataServiceInstances = S.GET_DataService_List();
                 Func<string, FieldInfo> field = name => typeof(ServerForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
                 field("Server").SetValue(form, F.Connection);
+                // the tree's and the viewer's handles, so that their Invoke calls run
                 IntPtr handle = ((Control)field("treeView1").GetValue(form)).Handle;
                 field("ServerInfo").SetValue(form, new VELTEVIK.ClientServer.Classes.HostInfo());
                 typeof(ServerForm).GetMethod("InitTreeView", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);

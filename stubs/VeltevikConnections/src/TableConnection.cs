@@ -415,15 +415,15 @@ namespace VeltevikConnections
             return saved;
         }
 
-        /// <summary>Runs the query's SQL on the end system's database; the mapping's ids are the parameters @SourceRecordId and @TargetRecordId.</summary>
-        DataTable RunQuery(VeltevikQuery Query, VeltevikDataMapping DataMapping)
+        /// <summary>Runs a query's SQL on the end system's database; the mapping's ids are the parameters @SourceRecordId and @TargetRecordId.</summary>
+        DataTable RunQuery(string Statement, VeltevikDataMapping DataMapping)
         {
             using (SqlConnection connection = Open())
-            using (SqlCommand command = new SqlCommand(Query.Statement, connection))
+            using (SqlCommand command = new SqlCommand(Statement, connection))
             {
-                if (Query.Statement.IndexOf("@SourceRecordId", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (Statement.IndexOf("@SourceRecordId", StringComparison.OrdinalIgnoreCase) >= 0)
                     command.Parameters.AddWithValue("@SourceRecordId", DataMapping == null ? (object)DBNull.Value : DataMapping.SourceRecordId);
-                if (Query.Statement.IndexOf("@TargetRecordId", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (Statement.IndexOf("@TargetRecordId", StringComparison.OrdinalIgnoreCase) >= 0)
                     command.Parameters.AddWithValue("@TargetRecordId", DataMapping == null ? (object)DBNull.Value : DataMapping.TargetRecordId);
                 DataTable table = new DataTable();
                 using (SqlDataAdapter adapter = new SqlDataAdapter(command)) adapter.Fill(table);
@@ -440,7 +440,7 @@ namespace VeltevikConnections
         public override VeltevikQueryResult GetQuerySchema(VeltevikQuery Query)
         {
             VeltevikQueryResult result = new VeltevikQueryResult() { QueryDate = DateTime.Now };
-            foreach (DataColumn column in RunQuery(Query, null).Columns)
+            foreach (DataColumn column in RunQuery(Query.Statement, null).Columns)
                 result.SchemaColumns.Add(new VeltevikQuerySchemaColumn(column.ColumnName, TypeOf(column)));
             return result;
         }
@@ -449,7 +449,7 @@ namespace VeltevikConnections
         public override VeltevikQueryResult GetQueryData(VeltevikQuery Query, VeltevikDataMapping DataMapping)
         {
             VeltevikQueryResult result = new VeltevikQueryResult() { QueryDate = DateTime.Now };
-            DataTable table = RunQuery(Query, DataMapping);
+            DataTable table = RunQuery(Query.Statement, DataMapping);
             foreach (DataRow r in table.Rows)
             {
                 VeltevikRow row = new VeltevikRow();
@@ -458,7 +458,7 @@ namespace VeltevikConnections
                 result.Rows.Add(row);
             }
             result.TotalRowCount = string.IsNullOrEmpty(Query.CountStatement) ? result.Rows.Count
-                : Convert.ToInt32(RunQuery(new VeltevikQuery() { Statement = Query.CountStatement }, DataMapping).Rows[0][0]);
+                : Convert.ToInt32(RunQuery(Query.CountStatement, DataMapping).Rows[0][0]);
             return result;
         }
     }
