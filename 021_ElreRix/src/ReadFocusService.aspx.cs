@@ -387,6 +387,8 @@ namespace ElreRix
 
         public string YearWeekOfDateTime(DateTime Date)
         {
+            // the Thursday of the date's week holds the week's year and number, also at New Year
+            Date = Date.AddDays(3 - ((int)Date.DayOfWeek + 6) % 7);
             return Date.Year.ToVeltevikString() + "-" + CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(Date, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday).ToVeltevikString();
         }
 

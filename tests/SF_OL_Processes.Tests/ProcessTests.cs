@@ -279,15 +279,17 @@ namespace SF_OL_Processes.Tests
             int id = AddressService(new VeltevikQuerySchemaColumn("Name1"), new VeltevikQuerySchemaColumn("GeaendertAm", ColumnTypes.Datetime));
             // ReadFocusService's rows: a date column keeps the value that the server answers
             List<Dictionary<string, object>> rows = S.GET_ServiceData(id, "T1").Rows.Select(r => new Dictionary<string, object>() { { "GeaendertAm", r["GeaendertAm"].Value } }).ToList();
+            // days at New Year whose week belongs to the other year
+            rows.AddRange(new[] { new DateTime(2021, 1, 1), new DateTime(2024, 12, 30), new DateTime(2025, 1, 1) }.Select(d => new Dictionary<string, object>() { { "GeaendertAm", d } }));
             ReadFocusService page = new ReadFocusService();
             typeof(ReadFocusService).GetField("Columns", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page, new List<SchemaColumn>() { new SchemaColumn() { Name = "GeaendertAm", ColumnType = ColumnTypes.Datetime } });
 
             List<Dictionary<string, object>> weeks = page.GetGrouping(new List<GroupingInfo>() { new GroupingInfo() { GroupOn = "GeaendertAm", GroupOrder = "asc" } }, rows);
-            // weeks 3 and 11 in date order, not as the texts "2024-11" < "2024-3"
-            Assert.Equal(new object[] { new DateTime(2024, 1, 15), new DateTime(2024, 3, 11) }, weeks.ConvertAll(w => w["value"]));
-            Assert.Equal(new[] { 2, 1 }, weeks.ConvertAll(w => ((List<Dictionary<string, object>>)w["items"]).Count));
+            // weeks in date order, not as the texts "2024-11" < "2024-3"; 2021-01-01 in week 53 of 2020, 2024-12-30 and 2025-01-01 in one week
+            Assert.Equal(new object[] { new DateTime(2020, 12, 28), new DateTime(2024, 1, 15), new DateTime(2024, 3, 11), new DateTime(2024, 12, 30) }, weeks.ConvertAll(w => w["value"]));
+            Assert.Equal(new[] { 1, 2, 1, 2 }, weeks.ConvertAll(w => ((List<Dictionary<string, object>>)w["items"]).Count));
             weeks = page.GetGrouping(new List<GroupingInfo>() { new GroupingInfo() { GroupOn = "GeaendertAm", GroupOrder = "desc" } }, rows);
-            Assert.Equal(new object[] { new DateTime(2024, 3, 11), new DateTime(2024, 1, 15) }, weeks.ConvertAll(w => w["value"]));
+            Assert.Equal(new object[] { new DateTime(2024, 12, 30), new DateTime(2024, 3, 11), new DateTime(2024, 1, 15), new DateTime(2020, 12, 28) }, weeks.ConvertAll(w => w["value"]));
         }
 
         /// <summary>Saves the service again with this change, as the Administrator's property dialog does.</summary>
