@@ -995,6 +995,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 		private DataContainer UpdateSingleResource(Mandant mandant, SimpleResourceDatasource dataSourceConfig, DataContainer data, ResourceDefinition resource, IDictionary<string, string> uriKeys, bool isPropertySDataUrlType, ContractDefinition contract)
 		{
 			DataContainer dataContainerResult;
+			bool transactionOpen = false;
 			try
 			{
 				GenericRowSet rowset = new GenericRowSet();
@@ -1042,7 +1043,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 					else if (resource.Properties[key.Key].Type == BasicType.BasicBooleanType)
 					{
 						value = Convert.ToBoolean(key.Value) ? -1 : 0;
-						parameters.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + key.Key, Value = key.Value, ValueType = typeof(short) }); // parametrisiert
+						parameters.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + key.Key, Value = value, ValueType = typeof(short) }); // parametrisiert
 					}
 					else
 					{
@@ -1057,6 +1058,8 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 
 				rowsetAdapter.Fill(rowset, query);
 
+				((GenericDevice)mandant.MainDevice).GenericConnection.BeginTransaction();
+				transactionOpen = true;
 				foreach (var tableGroup in rowset.Columns.Where(tablefilter => !String.IsNullOrWhiteSpace(tablefilter.BaseTableName)).GroupBy(col => col.BaseTableName))
 				{
 					switch (tableGroup.Key)
@@ -1129,6 +1132,11 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 						}
 					}
 
+					if (setPart.Length == 0)
+					{
+						continue;
+					}
+
 					sqlScript.AppendFormat("WITH CHANGE_TRACKING_CONTEXT(0x{0})", BitConverter.ToString(Encoding.UTF8.GetBytes("VelbeRo_sdata")).Replace("-", ""));
 					sqlScript.AppendLine();
 					sqlScript.AppendFormat("UPDATE {0} set {1} ", tableGroup.Key, setPart);
@@ -1141,19 +1149,21 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 						cmdUpdate.UseEnhancedTimeout = true;
 						cmdUpdate.CommandText = sqlScript.ToString();
 						cmdUpdate.AppendInParameterWithParameterValues(parameters);
-						((GenericDevice)mandant.MainDevice).GenericConnection.BeginTransaction();
 						var result1 = cmdUpdate.ExecuteNonQuery();
-						((GenericDevice)mandant.MainDevice).GenericConnection.CommitTransaction();
 						DevInternalLogger.LogVerbose(()=>$"{nameof(UpdateSingleResource)}: record delete result: {result1}. Executed Query: {cmdUpdate.DynamicSql}");
 					}
 					catch (Exception ex)
 					{
 						((GenericDevice)mandant.MainDevice).GenericConnection.RollbackTransaction();
+						transactionOpen = false;
 						DevInternalLogger.LogError($"{nameof(UpdateSingleResource)}: {ex}");
 						result = false;
 						throw;
 					}
 				}
+
+				((GenericDevice)mandant.MainDevice).GenericConnection.CommitTransaction();
+				transactionOpen = false;
 
 				string sqlStringDevCloud = $"Select * from ({dataSourceConfig.ResourceDataSourceQueryOrTable}) as Datasource Where {wherePart};";
 				GenericRowSet sqlResult = new GenericRowSet();
@@ -1187,6 +1197,10 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 			}
 			catch (Exception)
 			{
+				if (transactionOpen)
+				{
+					((GenericDevice)mandant.MainDevice).GenericConnection.RollbackTransaction();
+				}
 				throw;
 			}
 			return dataContainerResult;
@@ -1642,7 +1656,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
                                             else if (column.IsUserTableColumnTanDependent(resource, this.GetType().Assembly.GetName().Name, SingletonBase<GenericCustomResourceFactory>.Instance.IsUserTableColumnTanDependent))
                                             {
                                                 int olTan = dataSourceConfig.IsMandantInDependentTan ? mandant.MainDevice.GetTan(tableGroup.Key) : mandant.GetTan(tableGroup.Key);
-                                                fieldValueObject = column.DataType == typeof(string) ? $"'{olTan}'" : olTan.ToString();
+                                                fieldValueObject = olTan.ToString();
                                             }
                                             else
                                             {
@@ -2146,7 +2160,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 					else if (resource.Properties[key.Key].Type == BasicType.BasicBooleanType)
 					{
 						value = Convert.ToBoolean(key.Value) ? -1 : 0;
-						parameters.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + key.Key, Value = key.Value, ValueType = typeof(short) }); // parametrisiert
+						parameters.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + key.Key, Value = value, ValueType = typeof(short) }); // parametrisiert
 					}
 					else
 					{
