@@ -106,9 +106,9 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
                 try
                 {
                     // The tenant filter applies only when the resource defines a "Mandant"
-                    // property. It is ANDed with the caller's where clause, so a client filter
-                    // cannot widen the result beyond the current tenant.
-                    if (resourceDefinition.Properties.Any(prop => prop.Name == "Mandant"))
+                    // property in any letter case. It is ANDed with the caller's where clause, so
+                    // a client filter cannot widen the result beyond the current tenant.
+                    if (IsResourceProperty(resourceDefinition, "Mandant"))
                     {
                         if (request.RequestContext.ParsedUri.SDataQueryParameters.WhereExpression != null)
                         {
@@ -214,8 +214,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
                 {
                     var sortCriteria = new SortCriteria();
                     // Entries are split on commas. A trailing " asc" or " desc" is matched
-                    // case-insensitively, but the cut point is found with an ordinal search, so
-                    // "Name DESC" fails to find " desc" and throws.
+                    // case-insensitively and cut off by its length.
                     foreach (
                         var sort in request.RequestContext.ParsedUri.SDataQueryParameters.OrderBy.Split(new[] {','}))
                     {
@@ -225,12 +224,12 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
                         var sortingDescending = " desc";
                         if (sort.EndsWith(sortingAscending, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            sorting = sort.Substring(0, sort.IndexOf(sortingAscending, StringComparison.Ordinal));
+                            sorting = sort.Substring(0, sort.Length - sortingAscending.Length);
                             sortingNr = 1;
                         }
                         else if (sort.EndsWith(sortingDescending, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            sorting = sort.Substring(0, sort.IndexOf(sortingDescending, StringComparison.Ordinal));
+                            sorting = sort.Substring(0, sort.Length - sortingDescending.Length);
                             sortingNr = 2;
                         }
                         else
@@ -407,7 +406,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
                 var queryRestriction = new RestrictionCriteria(true);
                 try
                 {
-                    if (resourceDefinition.Properties.Any(prop => prop.Name == "Mandant"))
+                    if (IsResourceProperty(resourceDefinition, "Mandant"))
                     {
                         if (request.RequestContext.ParsedUri.SDataQueryParameters.WhereExpression != null)
                         {
@@ -520,12 +519,12 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
                         var sortingDescending = " desc";
                         if (sort.EndsWith(sortingAscending, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            sorting = sort.Substring(0, sort.IndexOf(sortingAscending, StringComparison.Ordinal));
+                            sorting = sort.Substring(0, sort.Length - sortingAscending.Length);
                             sortingNr = 1;
                         }
                         else if (sort.EndsWith(sortingDescending, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            sorting = sort.Substring(0, sort.IndexOf(sortingDescending, StringComparison.Ordinal));
+                            sorting = sort.Substring(0, sort.Length - sortingDescending.Length);
                             sortingNr = 2;
                         }
                         else
@@ -738,11 +737,13 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 
             try
             {
-                // TOP(0) returns the column metadata without any rows. The datasource is always
-                // wrapped as a sub-select here, so a plain table name must also be valid inside
-                // parentheses.
-                var query = string.Format("Select Top(0) * from ({0}) as Datasource",
-                    resourceDataSource.ResourceDataSourceQueryOrTable);
+                // TOP(0) returns the column metadata without any rows. As in GetItem, three or
+                // more spaces wrap the datasource as a sub-select; otherwise it is a table name.
+                var query = resourceDataSource.ResourceDataSourceQueryOrTable.CharOccurence(' ') >= 3
+                    ? string.Format("Select Top(0) * from ({0}) as Datasource",
+                        resourceDataSource.ResourceDataSourceQueryOrTable)
+                    : string.Format("Select Top(0) * from {0} as Datasource",
+                        resourceDataSource.ResourceDataSourceQueryOrTable);
                 provider.Fill(genericRowSet, query);
                 var dataContainer = new DataContainer();
                 for (var i = 0; i < genericRowSet.Columns.Count; i++)
@@ -844,8 +845,11 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
             if (string.IsNullOrEmpty(resourceDataSource.ResourceDataSourceQueryOrTable))
                 throw new Exception("Datasource definition is empty!");
 
-            var query = string.Format("Select Top(0) * from ({0}) as Datasource",
-                resourceDataSource.ResourceDataSourceQueryOrTable);
+            var query = resourceDataSource.ResourceDataSourceQueryOrTable.CharOccurence(' ') >= 3
+                ? string.Format("Select Top(0) * from ({0}) as Datasource",
+                    resourceDataSource.ResourceDataSourceQueryOrTable)
+                : string.Format("Select Top(0) * from {0} as Datasource",
+                    resourceDataSource.ResourceDataSourceQueryOrTable);
             provider.Fill(dataSet, query);
             var dataContainer = new DataContainer();
             for (var i = 0; i < dataSet.Columns.Count; i++)
