@@ -482,7 +482,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsServiceDTO
         [PropertyDefinition(IsMandatory = false, IsNillable = true)]
         public bool? HatBruttopreise
         {
-            get { return GetValue<bool>("HatBruttopreise"); }
+            get { return GetValue<bool?>("HatBruttopreise"); }
             set { this["HatBruttopreise"] = value; }
         }
 
@@ -509,7 +509,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsServiceDTO
         [PropertyDefinition(IsMandatory = false, IsNillable = true)]
         public short? Besteuerungsart
         {
-            get { return GetValue<short>("Besteuerungsart"); }
+            get { return GetValue<short?>("Besteuerungsart"); }
             set { this["Besteuerungsart"] = value; }
         }
        
