@@ -139,7 +139,8 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Factories
                     if (complextypealreadyinocollection == null)
 	                {
                         //Class name of resource in namespace has to be like the resourceclass passed as entity name including a "Resource" in the name...
-                        var typeinfoforinstancecreation = _types.FirstOrDefault(res => res.Name.Contains(kindName));
+                        var typeinfoforinstancecreation = _types.FirstOrDefault(res => res.Name.Equals(kindName + "Resource"))
+                            ?? _types.FirstOrDefault(res => res.Name.Contains(kindName));
 
                         if (typeinfoforinstancecreation != null)
                         {
