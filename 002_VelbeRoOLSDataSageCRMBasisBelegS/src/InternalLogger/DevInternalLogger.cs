@@ -61,9 +61,8 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.InternalLogger
         /// <param name="data">The data.</param>
         internal static void LogError(string data)
         {
-            // Even without arguments the text goes through string.Format, so any literal braces in
-            // it must be escaped or this throws a FormatException.
-            Logger.Error(string.Format(CultureInfo.InvariantCulture, data));
+            // Without arguments the text is logged as is, so literal braces need no escaping.
+            Logger.Error(data);
         }
 
         /// <summary>
@@ -73,9 +72,8 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.InternalLogger
         /// <param name="data">The data.</param>
         internal static void LogError(string context, string data)
         {
-            // Literal braces in data must be escaped here too, because it is still passed through
-            // string.Format.
-            Logger.Error(string.Format(CultureInfo.InvariantCulture, data), context);
+            // Literal braces in data need no escaping here either, because it is logged as is.
+            Logger.Error(data, context);
         }
 
         /// <summary>
