@@ -47,7 +47,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceController
       ITableInfo tableInfo = null;
       List<ColumnInfo> columnInfos = null;
       List<ParameterFieldValueTypeItem> parameterValues = new List<ParameterFieldValueTypeItem>();
-      bool setPropertysByContainer = propertyResourceKeys == null || propertyResourceKeys.Count == 0;
+      bool setPropertysByContainer = propertyResourceKeys != null && propertyResourceKeys.Count > 0;
       bool hasOwningIdentityColumn = false;
       const string TableName = "KHKKontokorrent";
 
@@ -363,7 +363,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceController
     {
       int maxlength;
       // find free number
-      string stKto = data.ContainsField("Kto") ? data["Kto"].ToString() : string.Empty;
+      string stKto = data.ContainsField("Kto") ? Convert.ToString(data["Kto"]) : string.Empty;
 
       //Default for Kto Art ist D (Debitor)
       string stKtoArt = data.ContainsField("KtoArt") ? data["KtoArt"].ToString() : "D";
