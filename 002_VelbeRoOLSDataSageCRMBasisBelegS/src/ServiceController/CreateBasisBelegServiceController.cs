@@ -545,7 +545,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ServiceController
                     }
                     // A line's own delivery date gives its week. Otherwise the line takes the
                     // header date and week.
-                    if (position.Liefertermin != null && !requestBeleg.Liefertermin.Equals(DateTime.MinValue))
+                    if (position.Liefertermin != null && !position.Liefertermin.Equals(DateTime.MinValue))
                     {
                         bp.Liefertermin = position.Liefertermin.Value;
                         bp.Lieferwoche = CalendarWeekDIN1355.FromDate(bp.Liefertermin).ToInt32;
