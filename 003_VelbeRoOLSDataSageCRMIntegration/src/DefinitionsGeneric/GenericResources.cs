@@ -28,7 +28,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGeneric
             CanPagePrevious = true;
         }
         /// <summary>
-        /// Mandant is part of the unique key, so the same Artikelnummer can exist once per Mandant.
+        /// Mandant is part of the unique key, so the same item group can exist once per Mandant.
         /// </summary>
         public PropertyDefinition Mandant
         {
@@ -57,7 +57,49 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGeneric
             {
                 return new PropertyDefinition
                 {
-                    Name = "Artikelnummer",
+                    Name = "Artikelgruppe",
+                    Type = BasicType.BasicStringType,
+                    CanPost = true,
+                    IsMandatory = true,
+                    IsUniqueKey = true,
+                    CanGet = true,
+                    IsNillable = false,
+                    CanFilter = true,
+                    CanGroup = true,
+                    CanSort = true,
+                    Relationship = Relationship.None
+                };
+            }
+        }
+
+        public PropertyDefinition Hauptartikelgruppe
+        {
+            get
+            {
+                return new PropertyDefinition
+                {
+                    Name = "Hauptartikelgruppe",
+                    Type = BasicType.BasicStringType,
+                    CanPost = true,
+                    IsMandatory = true,
+                    IsUniqueKey = true,
+                    CanGet = true,
+                    IsNillable = false,
+                    CanFilter = true,
+                    CanGroup = true,
+                    CanSort = true,
+                    Relationship = Relationship.None
+                };
+            }
+        }
+
+        public PropertyDefinition VaterArtikelgruppe
+        {
+            get
+            {
+                return new PropertyDefinition
+                {
+                    Name = "VaterArtikelgruppe",
                     Type = BasicType.BasicStringType,
                     CanPost = true,
                     IsMandatory = true,
