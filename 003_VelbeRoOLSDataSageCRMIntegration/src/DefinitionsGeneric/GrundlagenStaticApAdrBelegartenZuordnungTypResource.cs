@@ -77,7 +77,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.DefinitionsGeneric
 				Template.Append("union ");
 				Template.Append("Select 4002 as TypBelegart, 'Auftragsbelege' as Belegart, 'Abf' as App ");
 				Template.Append("union ");
-				Template.Append("Select 4003 as TypBelegart, 'Auftragsbelege' as Belegart, 'Abf' as App ");
+				Template.Append("Select 4003 as TypBelegart, 'Lieferscheinbelege' as Belegart, 'Abf' as App ");
 				Template.Append("union ");
 				Template.Append("Select 4004 as TypBelegart, 'Rechnungsbelege' as Belegart, 'Abf' as App ");
 				Template.Append("union ");
