@@ -24,12 +24,12 @@ namespace VelbeRo.OL.SData.SageCRMIntegration
         }
 
         /// <summary>
-        /// Still routed through string.Format, so a message containing literal braces throws a
-        /// FormatException here.
+        /// Not routed through string.Format, so a message containing literal braces is written
+        /// as it is.
         /// </summary>
         internal static void LogError(string data)
         {
-            Logger.Error(string.Format(CultureInfo.InvariantCulture, data));
+            Logger.Error(data);
         }
 
         internal static void LogInformation(string message)
