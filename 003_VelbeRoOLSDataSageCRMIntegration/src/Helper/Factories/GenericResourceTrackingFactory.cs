@@ -128,10 +128,11 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                     //Proves if kind resource already exists
                     if (ops == null)
                     {
-                        // Matching is by substring of the class name, so the first type whose name
-                        // contains kindName is used. Enumeration order decides between several
-                        // candidates.
-                        var childInstance = _types.FirstOrDefault(res => res.Name.Contains(kindName));
+                        // A class named "<kindName>Resource" is preferred. Otherwise matching is by
+                        // substring of the class name, and enumeration order decides between
+                        // several candidates.
+                        var childInstance = _types.FirstOrDefault(res => res.Name == kindName + "Resource")
+                                            ?? _types.FirstOrDefault(res => res.Name.Contains(kindName));
 
                         if (childInstance != null)
                         {
