@@ -395,7 +395,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                         if (schematype==null)
                         {
                             // Noch nicht existent, wird angelegt. 
-                            Type childtype = _resourcetypes.FirstOrDefault(res => res.Name.Contains(kindName));
+                            Type childtype = _resourcetypes.Where(res => res.Name.Contains(kindName))
+                                                           .OrderBy(res => kindName.Equals(res.GetProperty("Name")?.GetValue(Activator.CreateInstance(res), null) as string) ? 0 : 1)
+                                                           .FirstOrDefault();
 
                             if (childtype != null)
                             {
