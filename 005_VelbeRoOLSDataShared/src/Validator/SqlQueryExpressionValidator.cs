@@ -327,7 +327,7 @@ namespace VelbeRo.OL.SData.Shared.Validator
             if (valueType == typeof(int) || valueType == typeof(uint) || valueType == typeof(short) || valueType == typeof(ushort) ||
                 valueType == typeof(long) || valueType == typeof(ulong))
             {
-                _stringBuilder.Append(Convert.ToInt32(expression.Value).ToString());
+                _stringBuilder.Append(Convert.ToDecimal(expression.Value).ToString(CultureInfo.InvariantCulture));
                 return true;
             }
             if (valueType == typeof(double) || valueType == typeof(float))
