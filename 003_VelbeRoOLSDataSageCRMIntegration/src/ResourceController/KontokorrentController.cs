@@ -324,8 +324,8 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceController
         {
             int inputMaskNumber;
 
-            string queryOldKto = data.ContainsField("Kto") ? data["Kto"].ToString() : string.Empty;
-            string queryKtoType = data.ContainsField("KtoArt") ? data["KtoArt"].ToString() : "D";
+            string queryOldKto = data.ContainsField("Kto") ? Convert.ToString(data["Kto"]) : string.Empty;
+            string queryKtoType = data.ContainsField("KtoArt") ? Convert.ToString(data["KtoArt"]) : "D";
             if (string.IsNullOrEmpty(queryKtoType))
                 queryKtoType = "D";
 
