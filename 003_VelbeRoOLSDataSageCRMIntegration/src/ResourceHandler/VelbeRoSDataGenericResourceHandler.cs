@@ -905,7 +905,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                         var keyvalue = keyvalueList.Split(new string[] { ":=" }, System.StringSplitOptions.RemoveEmptyEntries);
                         if (resourceDefinition.Properties.FirstOrDefault(r => r.Name == keyvalue[0]) != null)
                         {
-                            keyValues.Add(keyvalue[0], keyvalue[1]);
+                            keyValues.Add(keyvalue[0], keyvalue[0].ToLower() == "mandant" ? mandant.Id.ToString() : keyvalue[1]);
                         }
                     }
                 }
@@ -919,13 +919,14 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                             var keyvalue = keyvalueList.Split(new string[] { ":=" }, System.StringSplitOptions.RemoveEmptyEntries);
                             if (resourceDefinition.Properties.FirstOrDefault(r => r.Name == keyvalue[0]) != null)
                             {
-                                keyValues.Add(keyvalue[0], keyvalue[1]);
+                                keyValues.Add(keyvalue[0], keyvalue[0].ToLower() == "mandant" ? mandant.Id.ToString() : keyvalue[1]);
                             }
                         }
                     }
                 }
 
 
+                var transactionStarted = false;
                 try
                 {
 
@@ -978,6 +979,8 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
 
                     var groupTableFilter = resultTable.Columns.Where(tablefilter => !string.IsNullOrWhiteSpace(tablefilter.BaseTableName)).GroupBy(col => col.BaseTableName);
 
+                    ((GenericDevice)mandant.MainDevice).GenericConnection.BeginTransaction();
+                    transactionStarted = true;
                     foreach (var baseGroup in groupTableFilter)
                     {
                         var resultColumns = baseGroup.ToList();
@@ -1030,6 +1033,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                             columnKeyFields.AppendFormat("{0} = @{1} ", singleResultColumn.Name, singleResultColumn.Name);
                         }
 
+                        if (columnKeyFields.Length == 0)
+                            continue;
+
 
                         //Update Command (UPDATE)
                         query.AppendFormat("UPDATE {0} set {1} ", baseGroup.Key, columnKeyFields);
@@ -1044,16 +1050,18 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                             commandInsertAutoNumberValues.CommandText = query.ToString();
                             commandInsertAutoNumberValues.AppendInParameterWithParameterValues(parameters);
 
-                            ((GenericDevice)mandant.MainDevice).GenericConnection.BeginTransaction();
                             commandInsertAutoNumberValues.ExecuteNonQuery();
-                            ((GenericDevice)mandant.MainDevice).GenericConnection.CommitTransaction();
                         }
                         catch (Exception)
                         {
                             ((GenericDevice)mandant.MainDevice).GenericConnection.RollbackTransaction();
+                            transactionStarted = false;
                             throw;
                         }
                     }
+
+                    ((GenericDevice)mandant.MainDevice).GenericConnection.CommitTransaction();
+                    transactionStarted = false;
 
                     var commandGetResult = ((GenericDevice)mandant.MainDevice).GenericConnection.CreateSqlStringCommand();
                     commandGetResult.CommandText = string.Format("Select * from ({0}) as Datasource Where {1}", resDefinition.ResourceDataSourceQueryOrTable, keyClauseKeys);
@@ -1089,6 +1097,8 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                 }
                 catch (Exception)
                 {
+                    if (transactionStarted)
+                        ((GenericDevice)mandant.MainDevice).GenericConnection.RollbackTransaction();
                     throw;
                 }
 
@@ -1372,6 +1382,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                         ITableInfo mainTable = null;
                         var parameterList = new List<ParameterFieldValueTypeItem>();
                         var noneIdentityColumns = new List<ColumnInfo>();
+                        var isIdentityGroup = false;
 
                         var tableName = baseGroup.Key;
                         if (tableName == "KHKKontokorrent")
@@ -1388,6 +1399,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                             columnFields.Append(tResult.FieldPart);
                             columnValueFields.Append(tResult.FieldPartValues);
                             resultBuilderExecutedFields = tResult.IsOwningIdentityColumn;
+                            isIdentityGroup = tResult.IsOwningIdentityColumn;
                             parameterList = tResult.ParameterValues;
                         }
                         else
@@ -1546,6 +1558,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                                 if (singleResultColumn.IsAutoIncrement && resultBuilderExecutedFields == false)
                                 {
                                     resultBuilderExecutedFields = true;
+                                    isIdentityGroup = true;
                                     if (whereClauseKeys.Length > 0)
                                         whereClauseKeys.Append("and ");
                                     whereClauseKeys.AppendFormat("{0}=@{1} ", singleResultColumn.Name, "NewAutoID");
@@ -1712,11 +1725,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                                         }
                                     }
 
-                                    if (columnFields.Length > 0)
-                                        columnFields.Append(", ");
+                                    columnFields.Append(columnFields.Length == 0 ? "(" : ", ");
 
-                                    if (columnValueFields.Length > 0)
-                                        columnValueFields.Append(", ");
+                                    columnValueFields.Append(columnValueFields.Length == 0 ? " Values(" : ", ");
 
                                     columnFields.AppendFormat("{0}", singleResultColumn.Name);
                                     columnValueFields.AppendFormat("@{0}", singleResultColumn.Name);
@@ -1790,7 +1801,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
 
                         query.AppendFormat("INSERT INTO {0} {1} {2}", baseGroup.Key, columnFields, columnValueFields);
 
-                        if (resultBuilderExecutedFields)
+                        if (isIdentityGroup)
                         {
                             query.AppendLine();
                             query.Append(" SELECT @NewAutoID = SCOPE_IDENTITY() ");
@@ -1804,7 +1815,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                             commandInsertAutoNumberValues.UseEnhancedTimeout = true;
                             commandInsertAutoNumberValues.CommandText = query.ToString();
                             commandInsertAutoNumberValues.AppendInParameterWithParameterValues(parameterList);
-                            if (resultBuilderExecutedFields)
+                            if (isIdentityGroup)
                             {
                                 commandInsertAutoNumberValues.AppendOutParameter("NewAutoID", typeof(Int32));
                             }
@@ -1812,7 +1823,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                             ((GenericDevice)mandant.MainDevice).GenericConnection.BeginTransaction();
                             commandInsertAutoNumberValues.ExecuteNonQuery();
                             ((GenericDevice)mandant.MainDevice).GenericConnection.CommitTransaction();
-                            if (resultBuilderExecutedFields)
+                            if (isIdentityGroup)
                             {
                                 newAutoNumberValue =
                                     Convert.ToInt32(commandInsertAutoNumberValues.GetParameterValue("NewAutoID"));
