@@ -374,6 +374,10 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                                 new FieldExpression("Mandant").Eq(new LiteralExpression(mandant.Id)));
                         }
                     }
+                    else if (request.RequestContext.ParsedUri.SDataQueryParameters.WhereExpression != null)
+                    {
+                        restrictionCriteria.Add(request.RequestContext.ParsedUri.SDataQueryParameters.WhereExpression);
+                    }
                 }
                 catch (Exception generalexception)
                 {
@@ -452,12 +456,12 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
 
                         if (currFilter.EndsWith(ascCheck, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldName = currFilter.Substring(0, currFilter.IndexOf(ascCheck, StringComparison.Ordinal));
+                            fieldName = currFilter.Substring(0, currFilter.LastIndexOf(ascCheck, StringComparison.InvariantCultureIgnoreCase));
                             sortOrder = 1;
                         }
                         else if (currFilter.EndsWith(descCheck, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldName = currFilter.Substring(0, currFilter.IndexOf(descCheck, StringComparison.Ordinal));
+                            fieldName = currFilter.Substring(0, currFilter.LastIndexOf(descCheck, StringComparison.InvariantCultureIgnoreCase));
                             sortOrder = 2;
                         }
                         else
@@ -646,7 +650,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
             {
                 // Top(1) is only used to get the column schema of the source. Column values are
                 // never taken from the row, and an empty result still gives the column list.
-                var query = string.Format("Select Top(1) * from ({0}) as Datasource", datasource.ResourceDataSourceQueryOrTable);
+                var query = datasource.ResourceDataSourceQueryOrTable.CharOccurence(' ') >= 3
+                    ? string.Format("Select Top(1) * from ({0}) as Datasource", datasource.ResourceDataSourceQueryOrTable)
+                    : string.Format("Select Top(1) * from {0}", datasource.ResourceDataSourceQueryOrTable);
                 rowSetAdapter.Fill(data, query);
 
                 var resourceDataContainerTemplate = new DataContainer();
@@ -739,7 +745,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                 throw new Exception("Datasource definition is empty!");
             }
 
-            var query = String.Format("Select Top(1) * from ({0}) as Datasource", datasource.ResourceDataSourceQueryOrTable);
+            var query = datasource.ResourceDataSourceQueryOrTable.CharOccurence(' ') >= 3
+                ? String.Format("Select Top(1) * from ({0}) as Datasource", datasource.ResourceDataSourceQueryOrTable)
+                : String.Format("Select Top(1) * from {0}", datasource.ResourceDataSourceQueryOrTable);
             rowSetAdapter.Fill(data, query);
 
 
