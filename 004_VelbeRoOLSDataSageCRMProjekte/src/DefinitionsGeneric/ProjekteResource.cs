@@ -126,14 +126,14 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsGeneric
             get   
             {   
                 var query = new StringBuilder();  
-                // Unlike the other resources this query is not wrapped in parentheses, so whatever
-                // uses it must accept a plain select here.
-                query.Append("Select Proj.*, ");  
+                // Like the other resources this query is wrapped in parentheses, so that it can be
+                // used as a derived table.
+                query.Append("(Select Proj.*, ");  
                 query.Append("ISNULL((Select C.SYS_CHANGE_VERSION from CHANGETABLE(CHANGES dbo.KHKProjekte, 0) C ");  
                 // The change row is matched on Mandant and Projektnummer; a project without a
                 // tracked change gets version 0.
                 query.Append("where C.Mandant = Proj.Mandant and C.Projektnummer = Proj.Projektnummer),0) as SYS_CHANGE_VERSION ");  
-                query.Append(" from KHKProjekte Proj ");  
+                query.Append(" from KHKProjekte Proj) ");  
                 return query.ToString();   
             }  
         }  
