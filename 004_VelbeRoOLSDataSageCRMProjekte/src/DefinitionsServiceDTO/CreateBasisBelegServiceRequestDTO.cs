@@ -532,7 +532,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsServiceDTO
 		[PropertyDefinition(IsMandatory = false, IsNillable = true)]
 	    public Nullable<bool> HatBruttopreise
 		{
-			get { return GetValue<bool>("HatBruttopreise"); }
+			get { return GetValue<Nullable<bool>>("HatBruttopreise"); }
 			set { this["HatBruttopreise"] = value; }
 		}
 		#endregion
