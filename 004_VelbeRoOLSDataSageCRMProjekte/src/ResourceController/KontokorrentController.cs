@@ -343,8 +343,8 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
             // Despite its name, sKtoArt holds the Kto value from the request and is passed to the
             // key search as the starting number.
             string sKtoArt = data.ContainsField("Kto") ? data["Kto"].ToString() : string.Empty;
-            // KtoArt is read only when Kto is present; without Kto the type falls back to D.
-            string sKundenArt = data.ContainsField("Kto") ? data["KtoArt"].ToString() : "D";
+            // KtoArt is read when present; without KtoArt the type falls back to D.
+            string sKundenArt = data.ContainsField("KtoArt") ? data["KtoArt"].ToString() : "D";
             if (string.IsNullOrEmpty(sKundenArt))
                 sKundenArt = "D"; // Wird ein leerer Kontoart Parameter im Sdata Request mitgegeben, so wird KtoArt=D als default gesetzt
 
