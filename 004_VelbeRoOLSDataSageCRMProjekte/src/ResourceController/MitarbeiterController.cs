@@ -408,7 +408,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
         {
             int maskType;
             InputMask mask = _mandant.GetInputMask(421);
-            string nr = data.ContainsField("Nummer") ? data["Nummer"].ToString() : string.Empty;
+            string nr = data.ContainsField("Nummer") ? Convert.ToString(data["Nummer"]) : string.Empty;
 
             if (!data.ContainsField("Nummer"))
             {
@@ -478,8 +478,8 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
 
             if (validatedData.ContainsField("ExterneNummer"))
             {//Validate if "ExterneNummer" is not already assigned
-                // Null or negative values become 0, and 0 is then checked for uniqueness like any
-                // other value.
+                // Null or negative values become 0, which means no external number and is not
+                // checked for uniqueness.
                 if (validatedData["ExterneNummer"] == null || Convert.ToInt32(validatedData["ExterneNummer"]) < 0)
                     validatedData["ExterneNummer"] = 0;
 
@@ -487,7 +487,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
 
                 int externalNumber = Convert.ToInt32(validatedData["ExterneNummer"]);
                 string holdingNummer;
-                if (ValidExterneNummer(mitarbeiterNummer, externalNumber, out holdingNummer) == false)
+                if (externalNumber != 0 && ValidExterneNummer(mitarbeiterNummer, externalNumber, out holdingNummer) == false)
                 {
                     throw new ArgumentException(string.Format("ExterneNummer '{0}' ist bereits einem anderen Mitarbeiter '{1}' zugewiesen.", externalNumber, holdingNummer), "ExterneNummer");
                 }
