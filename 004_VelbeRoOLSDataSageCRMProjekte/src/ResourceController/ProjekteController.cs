@@ -395,7 +395,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
 
             var mask = _mandant.GetInputMask(Sagede.OfficeLine.Shared.InputMaskType.Projektnummer);
 
-            var projektnummer = data.ContainsField("Projektnummer") ? data["Projektnummer"].ToString() : string.Empty;
+            var projektnummer = data.ContainsField("Projektnummer") ? Convert.ToString(data["Projektnummer"]) : string.Empty;
 
             // A missing Projektnummer field is an error. A present but empty field means a number
             // is generated.
@@ -419,7 +419,8 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
             if (!FreeClassNumber.EvaluateNextFreeKey(_mandant, projektnummer, "Projektnummer", _table, where, presets, ref number))
                 return string.Empty;
 
-            if (number.Length > 0 && Math.Abs(Convert.ToDouble(number.Substring(2))) < double.Epsilon)
+            double numericPart;
+            if (number.Length > mask.Presets.Length && double.TryParse(number.Substring(mask.Presets.Length), out numericPart) && Math.Abs(numericPart) < double.Epsilon)
                 number = string.Concat(number.Substring(0, number.Length - 1), "1");
 
             return number;
