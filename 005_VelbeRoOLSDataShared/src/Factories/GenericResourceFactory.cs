@@ -496,9 +496,8 @@ namespace VelbeRo.OL.SData.Shared.Factories
             if (!_assembliesUserTableTanColumnCatalog[assemblyName].ContainsKey(resourceName))
                 return false;
 
-            // The stored value is a single property name, so this is a substring test on a string,
-            // not a list lookup: "Field" matches a stored "UserField".
-            return _assembliesUserTableTanColumnCatalog[assemblyName][resourceName].Contains(columnName);
+            // The stored value is a single property name, so the column name must equal it exactly.
+            return _assembliesUserTableTanColumnCatalog[assemblyName][resourceName].Equals(columnName);
         }
         #endregion Helper
     }
