@@ -61,16 +61,16 @@ namespace VelbeRo.OL.SData.Shared.Factories
             }
 
             var masterFullName = masterSdataContractAssembly.GetName().Name;
-            // Add throws if the name is already present. A repeat call happens when the cached
+            // An existing entry is replaced. A repeat call happens when the cached
             // type list for this assembly is empty, because StartBuildAll then calls this method
             // again.
-            _assembliesUserTableTanColumnCatalog.Add(masterFullName, new ConcurrentDictionary<string, string>());
+            _assembliesUserTableTanColumnCatalog[masterFullName] = new ConcurrentDictionary<string, string>();
 
             Type typeMarkerInterface = typeof(IGenericResourceTrackingMarker);
             // The query is lazy. It runs again each time the cached sequence is enumerated.
             IEnumerable<Type> types = masterSdataContractAssembly.GetTypes().Where(p => typeMarkerInterface.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
 
-            _assembliesTypes.Add(masterFullName, types);
+            _assembliesTypes[masterFullName] = types;
         }
 
         /// <summary>
@@ -192,18 +192,17 @@ namespace VelbeRo.OL.SData.Shared.Factories
                         if (newTypeResource != null)
                         {
                             object newresourceInstance = Activator.CreateInstance(newTypeResource);
-                            // The PropertyInfo comes from the parent's type but is read on the
-                            // child instance. This only works if both types resolve "PluralName"
-                            // to the same declared property, for example from a shared base class.
-                            string newResourcePluralname = resourceInstance.GetType().GetProperty("PluralName").GetValue(newresourceInstance, null).ToString();
-                            DevInternalLogger.LogVerbose(() => $"{nameof(GenericResourceTrackingFactory)}: Dive deeper to build childresource '{resourceInstance.GetType().GetProperty("PluralName").GetValue(newresourceInstance, null)}'.");
+                            // The PropertyInfo comes from the child's own type and is read on the
+                            // child instance.
+                            string newResourcePluralname = newresourceInstance.GetType().GetProperty("PluralName").GetValue(newresourceInstance, null).ToString();
+                            DevInternalLogger.LogVerbose(() => $"{nameof(GenericResourceTrackingFactory)}: Dive deeper to build childresource '{newresourceInstance.GetType().GetProperty("PluralName").GetValue(newresourceInstance, null)}'.");
 
                             //Searching for parenttochildfield. Needed for the creation of a EntityRelationshipDefinition.
                             KeyValuePair<string, ParentToChildFields> kv = resourceInstance.GetPropValue<Dictionary<string, ParentToChildFields>>(nameof(IGenericResourceDeclaration.ChildResourcesParentToChildFields)).FirstOrDefault(kvp => kvp.Key == newResourcePluralname);
                             ParentToChildFields currp2cField = kv.Key == null ? null : kv.Value;
 
                             BuildSingleResources(newresourceInstance, schema, mandant, currp2cField, types, masterAssemblyName);
-                            DevInternalLogger.LogVerbose(() => $"{nameof(GenericResourceTrackingFactory)}: building childresource '{resourceInstance.GetType().GetProperty("PluralName").GetValue(newresourceInstance, null)}' finished. Now build master resource '{resourceInstance.GetType().GetProperty("PluralName").GetValue(resourceInstance, null)}' properties.");
+                            DevInternalLogger.LogVerbose(() => $"{nameof(GenericResourceTrackingFactory)}: building childresource '{newresourceInstance.GetType().GetProperty("PluralName").GetValue(newresourceInstance, null)}' finished. Now build master resource '{resourceInstance.GetType().GetProperty("PluralName").GetValue(resourceInstance, null)}' properties.");
                         }
                         else
                         {
