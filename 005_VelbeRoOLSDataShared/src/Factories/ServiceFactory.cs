@@ -74,7 +74,7 @@ namespace VelbeRo.OL.SData.Shared.Factories
             var serviceClasses = masterSdataContractAssembly.GetTypes().Where(
                 p => serviceMarkerType.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
 
-            _assembliesTypes.Add(assemblyName, serviceClasses);
+            _assembliesTypes[assemblyName] = serviceClasses;
         }
 
         private void BuildResourceCatalog(Assembly masterSdataContractAssembly)
@@ -88,17 +88,17 @@ namespace VelbeRo.OL.SData.Shared.Factories
             }
 
             var assemblyName = masterSdataContractAssembly.GetName().Name;
-            // This also creates an empty column catalog for the assembly. Add throws if the
-            // assembly name is already present.
-            _assembliesUserTableTanColumnCatalog.Add(assemblyName,
-                new ConcurrentDictionary<string, string>());
+            // This also creates an empty column catalog for the assembly, replacing any existing
+            // entry for the same assembly name.
+            _assembliesUserTableTanColumnCatalog[assemblyName] =
+                new ConcurrentDictionary<string, string>();
 
             //Build ResourceMarker classes
             var resourceMarkerType = typeof (IServiceResourceMarker);
             var resourceClasses = masterSdataContractAssembly.GetTypes().Where(
                 p => resourceMarkerType.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
 
-            _assembliesResourceTypes.Add(assemblyName, resourceClasses);
+            _assembliesResourceTypes[assemblyName] = resourceClasses;
         }
 
         /// <summary>
@@ -339,8 +339,10 @@ namespace VelbeRo.OL.SData.Shared.Factories
                     }
                     else
                     {
-                        var attribute = prop.GetCustomAttributes(typeof (PropertyDefinitionAttribute), true)[0] as
+                        var attribute = prop.GetCustomAttributes(typeof (PropertyDefinitionAttribute), true).FirstOrDefault() as
                             PropertyDefinitionAttribute;
+                        if (attribute == null)
+                            continue;
 
                         var buildPropertyDefinition = new PropertyDefinition
                         {
@@ -630,8 +632,10 @@ namespace VelbeRo.OL.SData.Shared.Factories
                     }
                     else
                     {
-                        var attribute = prop.GetCustomAttributes(typeof (PropertyDefinitionAttribute), true)[0] as
+                        var attribute = prop.GetCustomAttributes(typeof (PropertyDefinitionAttribute), true).FirstOrDefault() as
                             PropertyDefinitionAttribute;
+                        if (attribute == null)
+                            continue;
 
                         var buildPropertyDefinition = new PropertyDefinition
                         {
