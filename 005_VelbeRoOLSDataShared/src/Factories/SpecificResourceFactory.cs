@@ -180,15 +180,13 @@ namespace VelbeRo.OL.SData.Shared.Factories
 						if (resourceType != null)
 						{
 							object newresourceInstance = Activator.CreateInstance(resourceType);
-							// The child's plural name is read through the parent's PropertyInfo.
-							// This works only when both templates declare PluralName in the same
-							// type; otherwise GetValue throws a target mismatch.
-							DevInternalLogger.LogVerbose(() => $"{nameof(SpecificResourceFactory)}: Dive deeper to build childresource '{resourceInstance.GetType().GetProperty(nameof(SchemaType.PluralName)).GetValue(newresourceInstance, null)}'.");
+							// The child's plural name is read through the child's own PropertyInfo.
+							DevInternalLogger.LogVerbose(() => $"{nameof(SpecificResourceFactory)}: Dive deeper to build childresource '{newresourceInstance.GetType().GetProperty(nameof(SchemaType.PluralName)).GetValue(newresourceInstance, null)}'.");
 							// Recursion depth follows the chain of embedded relationships. A cycle
 							// is stopped only because the child's "--list" type exists once its
 							// build completes.
 							this.BuildSingleResources(newresourceInstance, schema, types);
-							DevInternalLogger.LogVerbose(() => $"{nameof(SpecificResourceFactory)}: building childresource '{resourceInstance.GetType().GetProperty(nameof(SchemaType.PluralName)).GetValue(newresourceInstance, null)}' finished. Now build master resource '{resourceInstance.GetType().GetProperty(nameof(SchemaType.PluralName)).GetValue(resourceInstance, null)}' properties.");
+							DevInternalLogger.LogVerbose(() => $"{nameof(SpecificResourceFactory)}: building childresource '{newresourceInstance.GetType().GetProperty(nameof(SchemaType.PluralName)).GetValue(newresourceInstance, null)}' finished. Now build master resource '{resourceInstance.GetType().GetProperty(nameof(SchemaType.PluralName)).GetValue(resourceInstance, null)}' properties.");
 						}
 						else
 						{
@@ -228,9 +226,8 @@ namespace VelbeRo.OL.SData.Shared.Factories
 									&& ((IList<object>)prop.GetCustomAttributes(typeof(PropertyDefinitionOverrideDataresourcePartsAttribute), false)).Any()
 									&& prop.Name == realproperty.Name);
 
-							// CanGet falls back to true, not to its current value, so a template's
-							// CanGet=false is lost unless the override attribute sets it.
-							realproperty.CanGet = this.ResolvePropertyOverrideValue<bool>(overrideFlaggedpropertyInfo, true, nameof(realproperty.CanGet));
+							// CanGet falls back to its current value unless the override attribute sets it.
+							realproperty.CanGet = this.ResolvePropertyOverrideValue<bool>(overrideFlaggedpropertyInfo, realproperty.CanGet, nameof(realproperty.CanGet));
 							realproperty.CanPut = this.ResolvePropertyOverrideValue<bool>(overrideFlaggedpropertyInfo, realproperty.CanPut, nameof(realproperty.CanPut));
 							realproperty.IsReadOnly = this.ResolvePropertyOverrideValue<bool>(overrideFlaggedpropertyInfo, realproperty.IsReadOnly, nameof(realproperty.IsReadOnly));
 							realproperty.IsUniqueKey = this.ResolvePropertyOverrideValue<bool>(overrideFlaggedpropertyInfo, realproperty.IsUniqueKey, nameof(realproperty.IsUniqueKey));
