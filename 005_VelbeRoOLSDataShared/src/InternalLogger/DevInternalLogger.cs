@@ -41,9 +41,9 @@ namespace VelbeRo.OL.SData.Shared.InternalLogger
         /// <param name="data">log message string</param>
         public static void LogError(string data)
         {
-            // Calling Format with no arguments still handles braces, so a message with "{" or "}"
-            // that is not a valid placeholder throws.
-            Logger.Error(string.Format(CultureInfo.InvariantCulture, data));
+            // The message is passed as is, since Format with no arguments still handles braces
+            // and a message with "{" or "}" that is not a valid placeholder would throw.
+            Logger.Error(data);
         }
         /// <summary>
         /// Log message with Logginglevel Information.
