@@ -3,6 +3,7 @@ using Sagede.OfficeLine.Data;
 using Sagede.OfficeLine.Engine;
 using Sagede.Core.Tools;
 using System.Text;
+using System.Globalization;
 using VelbeRo.OL.SData.Shared.InternalLogger;
 
 namespace VelbeRo.OL.SData.Shared.OfficeLine
@@ -45,8 +46,8 @@ namespace VelbeRo.OL.SData.Shared.OfficeLine
                     if (sqlReader.Read())
                     {
                         // All brackets are removed, e.g. "((0))" gives "0"; a null COLUMN_DEFAULT
-                        // may fail here.
-                        string val_COLUMN_DEFAULT = sqlReader.GetString("COLUMN_DEFAULT").Replace("(", "").Replace(")", "");
+                        // gives an empty string.
+                        string val_COLUMN_DEFAULT = Convert.ToString(sqlReader.GetValue("COLUMN_DEFAULT")).Replace("(", "").Replace(")", "");
                         if (val_COLUMN_DEFAULT.Left(1) == "'" && val_COLUMN_DEFAULT.Right(1) == "'")
                         {
                             // Quoted defaults are kept as text with every quote removed, whatever
@@ -66,11 +67,15 @@ namespace VelbeRo.OL.SData.Shared.OfficeLine
                                     // string stands in for them.
                                     sqlObj = "";
                                 }
+                                else if (expectedType == typeof(bool))
+                                {
+                                    sqlObj = Convert.ToInt32(val_COLUMN_DEFAULT, CultureInfo.InvariantCulture) != 0;
+                                }
                                 else
                                 {
-                                    // Uses the current culture and throws if the text does not
+                                    // Uses the invariant culture and throws if the text does not
                                     // convert.
-                                    sqlObj = Convert.ChangeType(val_COLUMN_DEFAULT, expectedType);
+                                    sqlObj = Convert.ChangeType(val_COLUMN_DEFAULT, expectedType, CultureInfo.InvariantCulture);
                                 }
                             }
 
