@@ -439,7 +439,7 @@ namespace VelbeRo.OL.SData.Shared.ResourceController
             // return yields an empty key, which BuildQuery rejects.
             if (OfficeLine.FreeClassNumber.EvaluateNextFreeKey(_mandant, nr, "KstStelle", Table, where, property, ref result))
             {
-                if (result.Length > 0 && Math.Abs(Convert.ToDouble(result.Substring(2))) < double.Epsilon)
+                if (result.Length > 0 && Math.Abs(Convert.ToDouble(result.Substring((property == 104 ? cost : carrier).Presets.Length))) < double.Epsilon)
                 {
                     result = result.Substring(0, result.Length - 1) + "1";
                 }
