@@ -454,7 +454,7 @@ namespace VelbeRo.OL.SData.Shared.ResourceController
             int preset;
             // Input mask 420 holds the allowed project number preset and format.
             InputMask inputMask = _mandant.GetInputMask(420);
-            string Projektnummer = data.ContainsField("Projektnummer") ? data["Projektnummer"].ToString() : string.Empty;
+            string Projektnummer = data.ContainsField("Projektnummer") ? data["Projektnummer"]?.ToString() : string.Empty;
             // The field has to be sent, even as empty or "*"; only then is a number generated.
             if (!data.ContainsField("Projektnummer"))
                 throw new ArgumentException("Pflichttfeld nicht vorhanden." , "Projektnummer");
