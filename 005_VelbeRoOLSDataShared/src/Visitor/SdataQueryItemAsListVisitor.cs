@@ -315,10 +315,10 @@ namespace VelbeRo.OL.SData.Shared.Visitor
 
             if (valueType == typeof(int) || valueType == typeof(uint) || valueType == typeof(short) || valueType == typeof(ushort) || valueType == typeof(long) || valueType == typeof(ulong))
             {
-                // All integer types go through Convert.ToInt32, so a long or ulong outside the
-                // Int32 range throws OverflowException.
-                _stringBuilder.Append(Convert.ToInt32(expression.Value).ToString());
-                _currentQueryItem.Value = Convert.ToInt32(expression.Value).ToString();
+                // All integer types are written in full with the invariant culture, so a long or
+                // ulong outside the Int32 range keeps its value.
+                _stringBuilder.Append(Convert.ToString(expression.Value, CultureInfo.InvariantCulture));
+                _currentQueryItem.Value = Convert.ToString(expression.Value, CultureInfo.InvariantCulture);
                 _currentQueryItem.Valuetype = typeof(Int32);
                 return true;
             }
