@@ -51,10 +51,10 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Factories
             var files = ResolveCustomResourcePlugins();
             _types = new List<Type>();
 
-            // Every loaded assembly is scanned. GetTypes throws when any type in an assembly
-            // cannot be loaded, so a single faulty assembly stops the whole catalog build.
+            // Every loaded assembly is scanned. Types of an assembly that cannot be loaded are
+            // skipped, and the loadable types of that assembly are still used.
             _types.AddRange(AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(s => s.GetTypes())
+                .SelectMany(s => GetLoadableTypes(s))
                 .Where(p => type.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract)
                 );
 
@@ -68,6 +68,18 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Factories
         }
 
 
+
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
+        }
 
         /// <summary>
         /// resolve in current assembly.location the Custom resource plugins
@@ -189,10 +201,11 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Factories
                         // built twice.
                         if (schemaRes == null)
                         {
-                            // The child class is matched by a substring of its type name. The
-                            // first type in _types whose name contains kindName wins, so names
-                            // that overlap can pick the wrong class.
-                            Type newResType = _types.FirstOrDefault(res => res.Name.Contains(kindName));
+                            // The child class is matched by its exact name "<kindName>Resource".
+                            // Only when no such class exists, the first type in _types whose name
+                            // contains kindName is used.
+                            Type newResType = _types.FirstOrDefault(res => res.Name.Equals(kindName + "Resource"))
+                                              ?? _types.FirstOrDefault(res => res.Name.Contains(kindName));
 
                             if (newResType != null)
                             {                               
