@@ -31,15 +31,26 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Factories
             var assemblyNames = ResolveCustomResourcePlugins();
             _types = new List<Type>();
 
-            // Scans every assembly already loaded in the domain; GetTypes throws if any loaded
-            // assembly has types that cannot be resolved, which stops the whole catalog build.
-            _types.AddRange(AppDomain.CurrentDomain.GetAssemblies().SelectMany(s => s.GetTypes()).Where(p => type.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract));
+            // Scans every assembly already loaded in the domain; types that cannot be resolved
+            // in a loaded assembly are skipped.
+            _types.AddRange(AppDomain.CurrentDomain.GetAssemblies().SelectMany(s => GetLoadableTypes(s)).Where(p => type.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract));
 
             foreach (var assemblyName in assemblyNames)
             {
                 // Plugin libraries are loaded from disk only after the domain scan, so a plugin
                 // already loaded can be added twice, and lookups by name return the first match.
                 _types.AddRange(Assembly.LoadFrom(assemblyName).GetTypes().Where(p => type.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract));
+            }
+        }
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null);
             }
         }
         /// <summary>
@@ -141,17 +152,17 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Factories
                     var childResourceInCaseOfMissing = schema.Types.FirstOrDefault(t => t.Name == kindName + "--list");
                     if (childResourceInCaseOfMissing == null)
                     {
-                        // Matches by substring, so the first catalog type whose name contains
-                        // kindName is taken; overlapping names can pick the wrong template.
-                        var childClassType = _types.FirstOrDefault(res => res.Name.Contains(kindName));
+                        // Prefers the class named exactly kindName + "Resource"; otherwise the
+                        // first catalog type whose name contains kindName is taken.
+                        var childClassType = _types.FirstOrDefault(res => res.Name == kindName + "Resource") ?? _types.FirstOrDefault(res => res.Name.Contains(kindName));
                         if (childClassType != null)
                         {
                             var newresource = Activator.CreateInstance(childClassType);
-                            DevInternalLogger.LogVerbose(() => string.Format("GenericCustomResourceTrackingFactory: Dive deeper to build childresource '{0}'.", resource.GetType().GetProperty("PluralName").GetValue(newresource, null).ToString()));
+                            DevInternalLogger.LogVerbose(() => string.Format("GenericCustomResourceTrackingFactory: Dive deeper to build childresource '{0}'.", newresource.GetType().GetProperty("PluralName").GetValue(newresource, null).ToString()));
                             // The child receives the parent's ParentToChildFields so its matching
                             // columns become references back to the parent.
                             BuildSingleResources(newresource, schema, mandant, resource.GetPropValue<List<string>>("ParentToChildFields"));
-                            DevInternalLogger.LogVerbose(() => string.Format("GenericCustomResourceTrackingFactory: building childresource '{0}' finished. Now build master resource '{1}' properties.", resource.GetType().GetProperty("PluralName").GetValue(newresource, null).ToString(), resource.GetType().GetProperty("PluralName").GetValue(resource, null).ToString()));
+                            DevInternalLogger.LogVerbose(() => string.Format("GenericCustomResourceTrackingFactory: building childresource '{0}' finished. Now build master resource '{1}' properties.", newresource.GetType().GetProperty("PluralName").GetValue(newresource, null).ToString(), resource.GetType().GetProperty("PluralName").GetValue(resource, null).ToString()));
                         }
                         else
                         {
