@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using Sagede.Core.Tools;
 using Sagede.OfficeLine.Data;
@@ -53,15 +54,28 @@ namespace VelbeRo.OL.SData.CyneVo.Helper
                     {
                         if (value.ToLower() != "null" && !string.IsNullOrWhiteSpace(value))
                         {
+                            int numericBool;
                             if (expectedType == typeof(Guid))
                             {
                                 // Guid defaults are usually functions such as newid(), which
                                 // cannot be converted, so an empty string is returned.
                                 returnvalue = "";
                             }
+                            else if (expectedType == typeof(Boolean) && int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out numericBool))
+                            {
+                                returnvalue = numericBool != 0;
+                            }
                             else
                             {
-                                returnvalue = Convert.ChangeType(value, expectedType);
+                                try
+                                {
+                                    returnvalue = Convert.ChangeType(value, expectedType, CultureInfo.InvariantCulture);
+                                }
+                                catch (FormatException)
+                                {
+                                    // Function defaults such as getdate() cannot be converted.
+                                    returnvalue = null;
+                                }
                             }
                         }
                         // A column without a usable default that does not allow NULL gets the CLR
