@@ -352,9 +352,9 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Validator
                     || ((valueType == typeof(short) || valueType == typeof(ushort))
                         || (valueType == typeof(long) || valueType == typeof(ulong)))))
             {
-                // Every integer type, including long and ulong, is converted to Int32; values
-                // outside its range make Convert throw an OverflowException.
-                _stringBuilder.Append(Convert.ToInt32(expression.Value).ToString());
+                // Every integer type, including long and ulong, is converted to decimal, which holds
+                // the full range of each, and written with the invariant culture.
+                _stringBuilder.Append(Convert.ToDecimal(expression.Value).ToString(CultureInfo.InvariantCulture));
                 return true;
             }
             else if (valueType == typeof(double) || valueType == typeof(float))
