@@ -158,12 +158,12 @@ namespace VelbeRo.OL.SData.CyneVo
                         // at sdata only 'desc' is supported, but default ascending is OK beside we need to check for xxx asc
                         if (sortfield.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldname = sortfield.Substring(0, sortfield.IndexOf(" asc", StringComparison.Ordinal));
+                            fieldname = sortfield.Substring(0, sortfield.LastIndexOf(" asc", StringComparison.OrdinalIgnoreCase));
                             isSorting = 1;
                         }
                         else if (sortfield.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldname = sortfield.Substring(0, sortfield.IndexOf(" desc", StringComparison.Ordinal));
+                            fieldname = sortfield.Substring(0, sortfield.LastIndexOf(" desc", StringComparison.OrdinalIgnoreCase));
                             isSorting = 2;
                         }
                         else
@@ -336,12 +336,12 @@ namespace VelbeRo.OL.SData.CyneVo
                         // at sdata only 'desc' is supported, but default ascending is OK beside we need to check for xxx asc
                         if (sortfield.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldname = sortfield.Substring(0, sortfield.IndexOf(" asc", StringComparison.Ordinal));
+                            fieldname = sortfield.Substring(0, sortfield.LastIndexOf(" asc", StringComparison.OrdinalIgnoreCase));
                             isSorting = 1;
                         }
                         else if (sortfield.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldname = sortfield.Substring(0, sortfield.IndexOf(" desc", StringComparison.Ordinal));
+                            fieldname = sortfield.Substring(0, sortfield.LastIndexOf(" desc", StringComparison.OrdinalIgnoreCase));
                             isSorting = 2;
                         }
                         else
@@ -957,6 +957,7 @@ namespace VelbeRo.OL.SData.CyneVo
                     }
                 }
 
+                var inTransaction = false;
                 try
                 {
                     var deterMandatoryFields = resourceDefinition.Properties.Where(p => p.IsUniqueKey).Select(p => p.Name).ToList();
@@ -1015,6 +1016,8 @@ namespace VelbeRo.OL.SData.CyneVo
 
                     fill.Fill(grs, sqlForTargetFields);
                     var groupedDataBases = grs.Columns.Where(tablefilter => !String.IsNullOrWhiteSpace(tablefilter.BaseTableName)).GroupBy(col => col.BaseTableName);
+                    ((GenericDevice)mandant.MainDevice).GenericConnection.BeginTransaction();
+                    inTransaction = true;
                     foreach (var baseTableNames in groupedDataBases)
                     {
                         var tableoldColumnsInformation = baseTableNames.ToList();
@@ -1074,6 +1077,8 @@ namespace VelbeRo.OL.SData.CyneVo
                             setPart.AppendFormat("{0} = @{1} ", tempDataBaseInfo.Name, tempDataBaseInfo.Name);
                         }
 
+                        if (setPart.Length == 0)
+                            continue;
                         var query = new StringBuilder();
                         query.AppendFormat("UPDATE {0} set {1} ", baseTableNames.Key, setPart.ToString());
                         query.AppendFormat("Where {0} ", whereConditionParameter.ToString());
@@ -1086,16 +1091,17 @@ namespace VelbeRo.OL.SData.CyneVo
                             command.UseEnhancedTimeout = true;
                             command.CommandText = query.ToString();
                             command.AppendInParameterWithParameterValues(whereParameter);
-                            ((GenericDevice)mandant.MainDevice).GenericConnection.BeginTransaction();
                             var recordsAffected = command.ExecuteNonQuery();
-                            ((GenericDevice)mandant.MainDevice).GenericConnection.CommitTransaction();
                         }
                         catch (Exception)
                         {
+                            inTransaction = false;
                             ((GenericDevice)mandant.MainDevice).GenericConnection.RollbackTransaction();
                             throw;
                         }
                     }
+                    ((GenericDevice)mandant.MainDevice).GenericConnection.CommitTransaction();
+                    inTransaction = false;
 
                     //last command is to read the updated value
                     // handles fields with tablename.fieldname > because a group over tablename i necessary
@@ -1136,6 +1142,8 @@ namespace VelbeRo.OL.SData.CyneVo
                 }
                 catch (Exception)
                 {
+                    if (inTransaction)
+                        ((GenericDevice)mandant.MainDevice).GenericConnection.RollbackTransaction();
                     throw;
                 }
 
@@ -1512,6 +1520,10 @@ namespace VelbeRo.OL.SData.CyneVo
                                 if (queryStringValues.Length == 0)
                                     queryStringValues.Append(" Values(");
                                 queryStringValues.AppendFormat(" {0}", mandant.Id);
+                                if (wherePart.Length > 0)
+                                {
+                                    wherePart.Append("and ");
+                                }
                                 wherePart.AppendFormat("Mandant={0} ", mandant.Id);
                             }
 
@@ -1616,14 +1628,8 @@ namespace VelbeRo.OL.SData.CyneVo
                                 else
                                     whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = fieldname, Value = dataContainer[fieldname], ValueType = ((BasicType)resourceDefinition.Properties[fieldname].Type).SystemType });
                             }
-                            if (queryStringColumns.Length > 0)
-                            {
-                                queryStringColumns.Append(", ");
-                            }
-                            if (queryStringValues.Length > 0)
-                            {
-                                queryStringValues.Append(", ");
-                            }
+                            queryStringColumns.Append(queryStringColumns.Length == 0 ? "(" : ", ");
+                            queryStringValues.Append(queryStringValues.Length == 0 ? " Values(" : ", ");
                             queryStringColumns.AppendFormat("{0}", currenctDataTable.Name);
                             queryStringValues.AppendFormat("@{0}", currenctDataTable.Name);
 
@@ -1669,14 +1675,8 @@ namespace VelbeRo.OL.SData.CyneVo
                                     value = String.Format("'{0}'", column.Value.Replace("'", "''"));
                                 }
 
-                                if (queryStringColumns.Length > 0)
-                                {
-                                    queryStringColumns.Append(", ");
-                                }
-                                if (queryStringValues.Length > 0)
-                                {
-                                    queryStringValues.Append(", ");
-                                }
+                                queryStringColumns.Append(queryStringColumns.Length == 0 ? "(" : ", ");
+                                queryStringValues.Append(queryStringValues.Length == 0 ? " Values(" : ", ");
                                 queryStringColumns.AppendFormat("{0}", tempDataColumn.Name);
                                 queryStringValues.AppendFormat("{0}", value ?? "NULL");
                             }
