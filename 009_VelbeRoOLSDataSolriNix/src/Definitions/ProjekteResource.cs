@@ -79,12 +79,12 @@ namespace VelbeRo.OL.SData.SolriNix.Definitions
             get
             {
                 var dbquery = new StringBuilder();
-                // Unlike the other resources this query is not wrapped in parentheses; any code
-                // that uses it as a derived table must allow for that.
-                dbquery.Append("Select Proj.*, ");
+                // Like the other resources this query is wrapped in parentheses so that it
+                // can be used as a derived table.
+                dbquery.Append("(Select Proj.*, ");
                 dbquery.Append("ISNULL((Select C.SYS_CHANGE_VERSION from CHANGETABLE(CHANGES dbo.KHKProjekte, 0) C ");
                 dbquery.Append("where C.Mandant = Proj.Mandant and C.Projektnummer = Proj.Projektnummer),0) as SYS_CHANGE_VERSION ");
-                dbquery.Append(" from KHKProjekte Proj With(readUncommitted) ");
+                dbquery.Append(" from KHKProjekte Proj With(readUncommitted)) ");
                 return dbquery.ToString();
             }
         }
