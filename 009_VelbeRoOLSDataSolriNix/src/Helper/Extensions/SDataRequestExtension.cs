@@ -27,7 +27,7 @@ namespace VelbeRo.OL.SData.SolriNix.Helper.Extensions
                     request.RequestContext.ParsedUri,
                     request.RequestContext.HttpMethod,
                 new[] { new System.Net.Mime.ContentType(request.RequestContext.ContentType) },
-                    true).ReadFromStream(
+                    true)?.ReadFromStream(
                         request.ContentStream,
                         new object[] { settings });
 
