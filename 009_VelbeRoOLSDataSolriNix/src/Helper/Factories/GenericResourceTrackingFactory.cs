@@ -124,7 +124,8 @@ namespace VelbeRo.OL.SData.SolriNix.Helper.Factories
                         {
                             //find a childresource-class object based on the current "kindName" ot its declared relationship attribute (e.g. '...XXX[KindName="CLIENT"...]').
                             //-> dive deeper
-                            var incorporatedRec2ResTemplateType = _types.FirstOrDefault(candidate => candidate.Name.Contains(kindName));
+                            var incorporatedRec2ResTemplateType = _types.FirstOrDefault(candidate => kindName.Equals(Activator.CreateInstance(candidate, false).GetPropValue<string>("Name")))
+                                                                  ?? _types.FirstOrDefault(candidate => candidate.Name.Contains(kindName));
                             if (incorporatedRec2ResTemplateType != null)
                             {
                                 var recursiveResourceTrackerObj = Activator.CreateInstance(incorporatedRec2ResTemplateType, false);
