@@ -29,10 +29,9 @@ namespace VelbeRo.OL.SData.SolriNix
 
         internal static void LogError(string data)
         {
-            // Even with no arguments the text still goes through string.Format, so literal braces
-            // in the message (such as exception text) can make it throw.
-            Logger.Error(
-            string.Format(CultureInfo.InvariantCulture, data, new object[] { }));
+            // With no arguments the text is logged as is, so literal braces
+            // in the message (such as exception text) are kept.
+            Logger.Error(data);
         }
 
 
