@@ -265,7 +265,7 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.Helper.Factories
                     {
                         // This branch covers plain scalar properties. Linked resources are handled
                         // in the branch above.
-                        var favAttribute = propInfo.GetCustomAttributes(typeof(Helper.Attrib.PropertyDefinitionAttribute), true)[0] as Helper.Attrib.PropertyDefinitionAttribute;
+                        var favAttribute = propInfo.GetCustomAttributes(typeof(Helper.Attrib.PropertyDefinitionAttribute), true).FirstOrDefault() as Helper.Attrib.PropertyDefinitionAttribute;
 
                         PropertyDefinition buildPropertyDefinition = new PropertyDefinition()
                         {
@@ -407,19 +407,20 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.Helper.Factories
                         if (temptype == null)
                         {
                             // find in resource template
-                            var resourcetype = this._resourcetypes.FirstOrDefault(res => res.Name.Contains(kindName));
+                            var resourcetype = this._resourcetypes.FirstOrDefault(res => res.Name.Contains(kindName) && (res.GetProperty("Name")?.GetValue(Activator.CreateInstance(res), null) as string) == kindName)
+                                ?? this._resourcetypes.FirstOrDefault(res => res.Name.Contains(kindName));
                             if (resourcetype != null)
                             {
                                 // build up primary key resource
                                 object newresource = Activator.CreateInstance(resourcetype);
-                                DevInternalLogger.LogVerbose(() => string.Format("SISOLSageCRMBelegServices.ServiceFactory.BuildSingleResources: Dive deeper to build childresource '{0}'.", resourceInstance.GetType().GetProperty("PluralName").GetValue(newresource, null)));
+                                DevInternalLogger.LogVerbose(() => string.Format("SISOLSageCRMBelegServices.ServiceFactory.BuildSingleResources: Dive deeper to build childresource '{0}'.", newresource.GetType().GetProperty("PluralName").GetValue(newresource, null)));
                                 // The child resource is built completely, with its own children,
                                 // before this property is typed. Its list type then exists for the
                                 // lookup below. Two resources referencing each other would recurse
                                 // here, because a resource's list type is only checked before it
                                 // is built.
                                 this.BuildSingleResources(newresource, schema,mandant);
-                                DevInternalLogger.LogVerbose(() => string.Format("SISOLSageCRMBelegServices.ServiceFactory.BuildSingleResources: building childresource '{0}' finished.", resourceInstance.GetType().GetProperty("PluralName").GetValue(newresource, null)) + string.Format(" Now build master resource '{0}' properties.", resourceInstance.GetType().GetProperty("PluralName").GetValue(resourceInstance, null)));
+                                DevInternalLogger.LogVerbose(() => string.Format("SISOLSageCRMBelegServices.ServiceFactory.BuildSingleResources: building childresource '{0}' finished.", newresource.GetType().GetProperty("PluralName").GetValue(newresource, null)) + string.Format(" Now build master resource '{0}' properties.", resourceInstance.GetType().GetProperty("PluralName").GetValue(resourceInstance, null)));
                             }
                             // no one exists throw special exception
                             else
