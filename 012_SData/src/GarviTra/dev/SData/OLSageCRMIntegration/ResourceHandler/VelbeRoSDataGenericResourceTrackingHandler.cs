@@ -247,12 +247,12 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.ResourceHandler
                         int sort = 0; // no sort
                         if (orderitem.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            orderItemName = orderitem.Substring(0, orderitem.IndexOf(" asc", StringComparison.Ordinal));
+                            orderItemName = orderitem.Substring(0, orderitem.LastIndexOf(" asc", StringComparison.InvariantCultureIgnoreCase));
                             sort = 1;
                         }
                         else if (orderitem.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            orderItemName = orderitem.Substring(0, orderitem.IndexOf(" desc", StringComparison.Ordinal));
+                            orderItemName = orderitem.Substring(0, orderitem.LastIndexOf(" desc", StringComparison.InvariantCultureIgnoreCase));
                             sort = 2;
                         }
                         else
@@ -523,12 +523,12 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.ResourceHandler
                         int sort = 0; // no sort
                         if (orderitem.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            orderItemName = orderitem.Substring(0, orderitem.IndexOf(" asc", StringComparison.Ordinal));
+                            orderItemName = orderitem.Substring(0, orderitem.LastIndexOf(" asc", StringComparison.InvariantCultureIgnoreCase));
                             sort = 1;
                         }
                         else if (orderitem.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            orderItemName = orderitem.Substring(0, orderitem.IndexOf(" desc", StringComparison.Ordinal));
+                            orderItemName = orderitem.Substring(0, orderitem.LastIndexOf(" desc", StringComparison.InvariantCultureIgnoreCase));
                             sort = 2;
                         }
                         else
@@ -710,7 +710,9 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.ResourceHandler
             {
                 // TOP(1) is used only to obtain the column metadata with minimal reading. The
                 // row's values are not used, and default values fill the container instead.
-                var sqlst = String.Format("Select Top(1) * from ({0}) as Datasource", res.ResourceDataSourceQueryOrTable);
+                var sqlst = res.ResourceDataSourceQueryOrTable.CharOccurence(' ') >= 3
+                    ? String.Format("Select Top(1) * from ({0}) as Datasource", res.ResourceDataSourceQueryOrTable)
+                    : String.Format("Select Top(1) * from {0} as Datasource", res.ResourceDataSourceQueryOrTable);
 
                 adapter.Fill(returnDataResult, sqlst);
 
