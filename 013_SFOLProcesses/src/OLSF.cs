@@ -510,9 +510,9 @@ namespace SF_OL_Processes
         }
 
         /// <summary>
-        /// Sets the final status. Any child result of Error marks the action Failed. Aborted is
-        /// kept as it is and reported as a user cancel. Only when the action is neither aborted nor
-        /// failed does it become Finished. The action is saved in every case.
+        /// Sets the final status. Any child result of Failed marks the action Failed, unless it
+        /// is Canceled: that is kept as it is and reported as a user cancel. Only when the action is
+        /// neither canceled nor failed does it become Complete. The action is saved in every case.
         /// </summary>
         public void FinishProcessRollback(List<VeltevikJobResult> results)
         {
@@ -522,14 +522,14 @@ namespace SF_OL_Processes
                 {
                     case VeltevikJobResultTypes.Failed:
                         // wenn ein Kindprozess Fehler hatte, dann defintiv fehlerhaft
-                        this.Action.Status = ActionStatus.Failed;
+                        if (this.Action.Status != ActionStatus.Canceled) this.Action.Status = ActionStatus.Failed;
                         break;
                     default:
                         break;
                 }
             }
 
-            // Aborted is checked before Failed, so a user cancel is reported as such even when
+            // Canceled is checked before Failed, so a user cancel is reported as such even when
             // children had errors.
             if (this.Action.Status == ActionStatus.Canceled)
             {
