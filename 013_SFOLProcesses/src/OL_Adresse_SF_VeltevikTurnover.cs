@@ -592,10 +592,10 @@ namespace SF_OL_Processes
                             NextAction.SetParam<ActionStartTypes>(DefaultParamNames.PREVIOUS_STARTTYPE.ToString(), this.Action.StartType);
                             NextAction.SetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), this.Action.ID);
                             NextAction.ExecuteDate = DateTime.Now.AddMinutes(1);
-                            // This checks the next process's constraint but copies this process's
+                            // This checks the next process's constraint and copies its
                             // ServerGuid.
                             if (NextProcess.ServerConstraint != null)
-                                NextAction.ServerGuid = this.ServerConstraint.ServerGuid;
+                                NextAction.ServerGuid = NextProcess.ServerConstraint.ServerGuid;
                             Server.SAVE_Action(NextAction);
                             OnMessage(MessageLevels.Debug, "Der Nachfolgeprozess wurde eingereiht.");
                         }
