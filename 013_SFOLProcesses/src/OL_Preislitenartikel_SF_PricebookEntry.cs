@@ -854,7 +854,7 @@ namespace SF_OL_Processes
 
 							if (MyPostProcess.ServerConstraint != null)
 								{
-								MyAction.ServerGuid = ServerConstraint.ServerGuid;
+								MyAction.ServerGuid = MyPostProcess.ServerConstraint.ServerGuid;
 								}
 							Server.SAVE_Action(MyAction);
 
