@@ -849,8 +849,9 @@ namespace SF_OL_Processes
                 var arrPatterns = new List<string> { SourceObject + ".dbo." + column.Name, SourceObject + "." + column.Name, column.Name };
                 // The value is escaped for SQL before it is inserted. Matching is
                 // case-insensitive, and the pattern must be enclosed in # characters.
+                var value = column.Value.ToVeltevikString().ToEscapedSql();
                 foreach (var pattern in arrPatterns)
-                    whereClause = Regex.Replace(whereClause, (@"\#" + pattern + @"\#"), column.Value.ToVeltevikString().ToEscapedSql(), RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
+                    whereClause = Regex.Replace(whereClause, (@"\#" + Regex.Escape(pattern) + @"\#"), m => value, RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
             }
             foreach (var objectGroup in CurrentSourceObject.ObjectGroups)
                 foreach (var obj in objectGroup.Objects)
@@ -863,8 +864,9 @@ namespace SF_OL_Processes
                             arrPatterns = new List<string> { SourceObject + ".dbo." + objectGroup.Name + "." + obj.LinkType + "." + column.Name, SourceObject + "." + objectGroup.Name + "." + obj.LinkType + "." + column.Name, objectGroup.Name + "." + obj.LinkType + "." + column.Name, obj.LinkType + "." + column.Name };
                         else
                             arrPatterns = new List<string> { SourceObject + ".dbo." + objectGroup.Name + "." + column.Name, SourceObject + "." + objectGroup.Name + "." + column.Name, objectGroup.Name + "." + column.Name };
+                        var value = column.Value.ToVeltevikString().ToEscapedSql();
                         foreach (var pattern in arrPatterns)
-                            whereClause = Regex.Replace(whereClause, (@"\#" + pattern + @"\#"), column.Value.ToVeltevikString().ToEscapedSql(), RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
+                            whereClause = Regex.Replace(whereClause, (@"\#" + Regex.Escape(pattern) + @"\#"), m => value, RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
                     }
             return whereClause;
         }
