@@ -1186,7 +1186,7 @@ namespace SF_OL_Processes
                             postAction.SetParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
                             postAction.ExecuteDate = DateTime.Now.AddMinutes(1);
                             if (pProcess.ServerConstraint != null)
-                                postAction.ServerGuid = this.ServerConstraint.ServerGuid;
+                                postAction.ServerGuid = pProcess.ServerConstraint.ServerGuid;
 
                             Server.SAVE_Action(postAction);
 
@@ -1560,7 +1560,7 @@ namespace SF_OL_Processes
 
             if (PreviousAction.RepeatRecordIds != null && PreviousAction.RepeatRecordIds.Count > 0)
             {
-                List<int> RepeatIds = new List<int>();
+                List<string> RepeatIds = new List<string>();
 
                 PreviousAction.RepeatRecordIds.ForEach(delegate(VeltevikParam o)
                 {
@@ -1571,7 +1571,7 @@ namespace SF_OL_Processes
                         // but a record is loaded again only while its count is at most
                         // MaxRepeatCount.
                         if (o.Name.GetRepeatCount() <= MaxRepeatCount)
-                            RepeatIds.Add(o.Value.ToVeltevikString().ToInt());
+                            RepeatIds.Add(o.Value.ToVeltevikString());
                     }
                 });
 
@@ -1609,13 +1609,13 @@ namespace SF_OL_Processes
 
             if (Action.PlannedRecordIds != null && Action.PlannedRecordIds.Count > 0)
             {
-                List<int> PlannedIds = new List<int>();
+                List<string> PlannedIds = new List<string>();
 
                 Action.PlannedRecordIds.ForEach(delegate(VeltevikParam o)
                 {
                     if (o.Name != null && o.Name.ToLower() == "account")
                     {
-                        PlannedIds.Add(o.Value.ToVeltevikString().ToInt());
+                        PlannedIds.Add(o.Value.ToVeltevikString());
                     }
                 });
 
@@ -1650,13 +1650,13 @@ namespace SF_OL_Processes
 
             if (PreviousAction.FailedRecordIds != null && PreviousAction.FailedRecordIds.Count > 0)
             {
-                List<int> FailedIds = new List<int>();
+                List<string> FailedIds = new List<string>();
 
                 PreviousAction.FailedRecordIds.ForEach(delegate(VeltevikParam o)
                 {
                     if (o.Name != null && o.Name.ToLower() == "account")
                     {
-                        FailedIds.Add(o.Value.ToVeltevikString().ToInt());
+                        FailedIds.Add(o.Value.ToVeltevikString());
                     }
                 });
 
@@ -1702,13 +1702,13 @@ namespace SF_OL_Processes
 
             if (SuccessfullRecordIds.Count > 0)
             {
-                List<int> SuccessfulIds = new List<int>();
+                List<string> SuccessfulIds = new List<string>();
 
                 SuccessfullRecordIds.ForEach(delegate(VeltevikParam o)
                 {
                     if (o.Name != null && o.Name.ToLower() == "account")
                     {
-                        SuccessfulIds.Add(o.Value.ToVeltevikString().ToInt());
+                        SuccessfulIds.Add(o.Value.ToVeltevikString());
                     }
                 });
 
