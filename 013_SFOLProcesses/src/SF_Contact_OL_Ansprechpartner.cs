@@ -1370,7 +1370,7 @@ if (skipReset)
 
                             if (dependendProcess.ServerConstraint != null)
                             {
-                                postAction.ServerGuid = ServerConstraint.ServerGuid;
+                                postAction.ServerGuid = dependendProcess.ServerConstraint.ServerGuid;
                             }
 
                             Server.SAVE_Action(postAction);
@@ -1808,7 +1808,7 @@ mapping = null;
 
             if (PreviousAction.RepeatRecordIds != null && PreviousAction.RepeatRecordIds.Count > 0)
             {
-                List<Int32> RepeatIds = new List<Int32>();
+                List<string> RepeatIds = new List<string>();
                 
                 PreviousAction.RepeatRecordIds.ForEach(o => 
                 {
@@ -1821,7 +1821,7 @@ mapping = null;
                         // still within MaxRepeatCount are loaded again.
                         if (VeltevikUtils.GetRepeatCount(o.Name) <= MaxRepeatCount)
                         {
-                            RepeatIds.Add(o.Value.ToVeltevikString().ToInt());
+                            RepeatIds.Add(o.Value.ToVeltevikString());
                         }
                     }
                 });
@@ -1877,13 +1877,13 @@ while (RepeatIds.Count > 0)
 
             if (Action.PlannedRecordIds != null && Action.PlannedRecordIds.Count > 0)
             {
-                List<Int32> PlannedIds = new List<Int32>();
+                List<string> PlannedIds = new List<string>();
 
                 Action.PlannedRecordIds.ForEach(o =>
                 {
                     if (o.Name != null && o.Name.ToLower() == "contact")
                     {
-                        PlannedIds.Add(o.Value.ToVeltevikString().ToInt());
+                        PlannedIds.Add(o.Value.ToVeltevikString());
                     }
                 });
 
@@ -1934,13 +1934,13 @@ while (PlannedIds.Count > 0)
 
             if (PreviousAction.FailedRecordIds != null && PreviousAction.FailedRecordIds.Count > 0)
             {
-                List<Int32> FailedIds = new List<Int32>();
+                List<string> FailedIds = new List<string>();
 
                 PreviousAction.FailedRecordIds.ForEach(o =>
                 {
                     if (o.Name != null && o.Name.ToLower() == "contact")
                     {
-                        FailedIds.Add(o.Value.ToVeltevikString().ToInt());
+                        FailedIds.Add(o.Value.ToVeltevikString());
                     }
                 });
 
