@@ -297,7 +297,10 @@ namespace VELTEVIK.Administrator.Controls
 
                         this.Invoke(new MethodInvoker(RefreshNavigation));
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(VeltevikUtils.FormatException(ex), "Fehler", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
                     finally
                     {
                         if (this.RefreshLogList != null) this.RefreshLogList(this, true);
