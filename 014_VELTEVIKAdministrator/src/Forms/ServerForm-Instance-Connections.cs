@@ -35,7 +35,7 @@ namespace VELTEVIK.Administrator.Forms
                 OnLocalMessage(new VeltevikMessageFeedback("Download " + rfi.Name));
             }
 
-            VeltevikGlobalConfig.Instance.ConnectionPath += @"temp" + Process.GetCurrentProcess().Id.ToString() + "\\";
+            VeltevikGlobalConfig.Instance.ConnectionPath = t.FullName.TrimEnd('\\') + "\\";
             ConnectionTemplates = VeltevikPluginLoader<ConnectionBase>.LoadPlugins(VeltevikGlobalConfig.Instance.ConnectionPath);
         }
 
