@@ -302,7 +302,7 @@ namespace VELTEVIK.Administrator.Forms
                         Server.ServiceProxy.SAVE_DataServiceScheduled(service.ID, false);
                         service.IsScheduled = false;
                         service.HasScheduledActions = false;
-                        Refresh_TreeNode_DataServices();
+                        this.Invoke(new MethodInvoker(Refresh_TreeNode_DataServices));
                     }
                 }
                 catch (Exception ex)
@@ -349,7 +349,19 @@ namespace VELTEVIK.Administrator.Forms
         private DialogResult ShowDataServiceProperties(DataServiceBase service)
         {
             SetEnabledTo(false);
-            List<GarriVioInfo> Servers = Server.ServiceProxy.GET_ServerInfo_List();
+            List<GarriVioInfo> Servers;
+            DataServiceBase latest = null;
+            try
+            {
+                Servers = Server.ServiceProxy.GET_ServerInfo_List();
+                if (service.ID > 0)
+                    latest = Server.ServiceProxy.GET_DataService(service.ID);
+            }
+            catch
+            {
+                SetEnabledTo(true);
+                throw;
+            }
 
             if (service.ID > 0)
             {
@@ -358,7 +370,7 @@ namespace VELTEVIK.Administrator.Forms
                 int index = DataServiceInstances.FindIndex(delegate(DataServiceBase p) { return p.ID == service.ID; });
                 if (index > -1) { DataServiceInstances.RemoveAt(index); }
 
-                service = Server.ServiceProxy.GET_DataService(service.ID);
+                service = latest;
 
                 //Resolve Process ChoiceProperty linked to local Processes templates
                 if (service.Process != null)
