@@ -45,7 +45,7 @@ namespace VELTEVIK.Administrator.Forms
                 OnLocalMessage(new VeltevikMessageFeedback("Download " + rfi.Name));
             }
 
-            VeltevikGlobalConfig.Instance.ProcessPath += @"temp" + Process.GetCurrentProcess().Id.ToString()+@"\";
+            VeltevikGlobalConfig.Instance.ProcessPath = t.FullName.TrimEnd('\\') + @"\";
             ProcessTemplates = VeltevikPluginLoader<ProcessBase>.LoadPlugins(VeltevikGlobalConfig.Instance.ProcessPath);
             DataServiceTemplates = VeltevikPluginLoader<DataServiceBase>.LoadPlugins(VeltevikGlobalConfig.Instance.ProcessPath);
         }
