@@ -462,7 +462,7 @@ namespace VELTEVIK.Administrator.Forms
                 {
                     OnLocalError(ex);
                 }
-                Refresh_TreeNode_Connections();
+                this.Invoke(new MethodInvoker(Refresh_TreeNode_Connections));
 
             }, true);
         }
@@ -690,7 +690,7 @@ namespace VELTEVIK.Administrator.Forms
                     }
                     catch (Exception ex) { OnLocalError(ex); }
                 }
-                Refresh_TreeNode_Processes();
+                this.Invoke(new MethodInvoker(Refresh_TreeNode_Processes));
                 OnAction(GlobalLocalizedStrings.Localize("Ready"));
             }, true);
         }
