@@ -443,6 +443,8 @@ namespace VELTEVIK.Administrator.Forms
 			}
 
 			// Set expanded nodes
+			treeView1.Invoke(new Action(() =>
+			{
 			foreach (var TreeNode in ProcessesNodes)
 			{
 				if (ExpandedProcessesNodes.Contains(TreeNode.Value.Text))
@@ -474,6 +476,7 @@ namespace VELTEVIK.Administrator.Forms
 					TreeNode.Value.Expand();
 			}
 			((DynamicListView<ProcessBase>)rootNode.Tag).Refresh();
+			}));
 			if (NodeActionQueue != null)
 				((ActionQueueControl)NodeActionQueue.Tag).ProcessList = ProcessInstances;
 			if (NodeProcessLogViewer != null)
