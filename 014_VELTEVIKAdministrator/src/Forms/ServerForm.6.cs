@@ -241,22 +241,22 @@ namespace VELTEVIK.Administrator.Forms
             foreach (var pair in DataServicesNodes)
             {
                 if (expansionListService.Contains(pair.Value.Text))
-                    pair.Value.Expand();
+                    this.treeView1.Invoke((Action)(() => pair.Value.Expand()));
             }
             foreach (var pair in DataServiceQueueNodes)
             {
                 if (expansionListServiceQueue.Contains(pair.Value.Text))
-                    pair.Value.Expand();
+                    this.treeView1.Invoke((Action)(() => pair.Value.Expand()));
             }
             foreach (var pair in DataServiceLogViewerNodes)
             {
                 if (expansionListServiceLog.Contains(pair.Value.Text))
-                    pair.Value.Expand();
+                    this.treeView1.Invoke((Action)(() => pair.Value.Expand()));
             }
             foreach (var pair in DataServiceStoreNodes)
             {
                 if (expansionListServiceMapping.Contains(pair.Value.Text))
-                    pair.Value.Expand();
+                    this.treeView1.Invoke((Action)(() => pair.Value.Expand()));
             }
 
             // The branch roots carry shared controls in their Tag, which are given the refreshed
