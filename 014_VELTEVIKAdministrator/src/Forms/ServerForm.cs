@@ -393,15 +393,23 @@ namespace VELTEVIK.Administrator.Forms
                         
                         if (editConnectionForm.ShowDialog() == DialogResult.OK)
                         {
-                            //refresh connection
-                            int index = ConnectionInstances.FindIndex(item => item.ID == conn.ID);
-                            if (index > -1)
-                                ConnectionInstances.RemoveAt(index);
-                            // The proxy call runs on the UI thread, so the form blocks until the
-                            // server answers.
-                            conn = Server.ServiceProxy.GET_Connection(conn.ID);
-                            ConnectionInstances.Add(conn);
-                            Refresh_TreeNode_Connections();
+                            try
+                            {
+                                //refresh connection
+                                // The proxy call runs on the UI thread, so the form blocks until the
+                                // server answers.
+                                ConnectionBase refreshed = Server.ServiceProxy.GET_Connection(conn.ID);
+                                int index = ConnectionInstances.FindIndex(item => item.ID == conn.ID);
+                                if (index > -1)
+                                    ConnectionInstances.RemoveAt(index);
+                                conn = refreshed;
+                                ConnectionInstances.Add(conn);
+                                Refresh_TreeNode_Connections();
+                            }
+                            catch (Exception exp)
+                            {
+                                OnLocalError(exp);
+                            }
                         }
                     }
                 }
