@@ -33,7 +33,7 @@ namespace VELTEVIK.Common.Classes
         {
             // Placeholders are #name# with no spaces inside; dotted names walk members, so
             // #Order.Customer# reads Customer on Order.
-            MatchCollection matches = Regex.Matches(RowBuilder.ToString(), @"#[^ ]*#");
+            MatchCollection matches = Regex.Matches(RowBuilder.ToString(), @"#[^ #]*#");
             foreach (Match match in matches)
             {
                 // A null data object or any null link in the member path yields an empty string;
