@@ -514,7 +514,7 @@ namespace VELTEVIK.Common.Controls
         {
             VeltevikMapping SelectedMapping = (VeltevikMapping)((MenuItem)sender).Tag;
             Delete_Mapping(SelectedMapping);
-            this.SelectedObject.HasChanged = true;
+            this.SelectedChildObject.HasChanged = true;
             this.LoadMappings();
         }
 
@@ -525,7 +525,7 @@ namespace VELTEVIK.Common.Controls
             {
                 Delete_Mapping(SelectedMapping);
             }
-            this.SelectedObject.HasChanged = true;
+            this.SelectedChildObject.HasChanged = true;
             this.LoadMappings();
         }
 
@@ -582,13 +582,13 @@ namespace VELTEVIK.Common.Controls
             }
             
             // Remove mapping.
-            for (int i = this.SelectedObject.Mappings.Count - 1; i >= 0; i--)
+            for (int i = this.SelectedChildObject.ChildMappings.Count - 1; i >= 0; i--)
             {
                 // The loop runs backwards so RemoveAt does not skip entries. Every entry with the
                 // same source and target path is removed, not only the first.
-                if (SelectedMapping.SourcePath == this.SelectedObject.Mappings[i].SourcePath && SelectedMapping.TargetPath == this.SelectedObject.Mappings[i].TargetPath)
+                if (SelectedMapping.SourcePath == this.SelectedChildObject.ChildMappings[i].SourcePath && SelectedMapping.TargetPath == this.SelectedChildObject.ChildMappings[i].TargetPath)
                 {
-                    this.SelectedObject.Mappings.RemoveAt(i);
+                    this.SelectedChildObject.ChildMappings.RemoveAt(i);
                 }
             }
         }
@@ -632,9 +632,9 @@ namespace VELTEVIK.Common.Controls
             // keeps the source value.
             VeltevikSchemaColumn Target = SelectedMapping.SourceColumn.Copy();
             
-            VeltevikSchemaObject MappingObject = this.SelectedObject.Source.SchemaObjects.Find(item => item.Name.ToLower() == this.SelectedObject.SourceObject.ToLower());
+            VeltevikSchemaObject MappingObject = this.SelectedChildObject.Source.SchemaObjects.Find(item => item.Name.ToLower() == this.SelectedChildObject.SourceObject.ToLower());
             List<VeltevikSchemaColumn> AllColumns = MappingObject.GetAllObjectColumns();
-            VELTEVIK.DataConversion.VeltevikDataConverter Converter = new VELTEVIK.DataConversion.VeltevikDataConverter(this.SelectedObject.ConversionSteps);
+            VELTEVIK.DataConversion.VeltevikDataConverter Converter = new VELTEVIK.DataConversion.VeltevikDataConverter(this.SelectedChildObject.ChildConversionSteps);
             List<VeltevikSchemaColumn> NewColumns = Converter.GetNewColumns();
             AllColumns.AddRange(NewColumns);
 
@@ -717,16 +717,16 @@ namespace VELTEVIK.Common.Controls
             {
                 // Order is one-based and places the new step after all existing ones. With three
                 // steps, the new one gets 4.
-                NewConversion.Order = this.SelectedObject.ConversionSteps.Count + 1;
-                this.SelectedObject.ConversionSteps.Add(NewConversion);
+                NewConversion.Order = this.SelectedChildObject.ChildConversionSteps.Count + 1;
+                this.SelectedChildObject.ChildConversionSteps.Add(NewConversion);
                 SelectedMapping.SourceColumn = Target;
                 // The new path has the same form as the conversion columns listed in LoadTree,
                 // object name plus column name, e.g. "Order.QTY_INT", so the next refresh can look
                 // it up among the source column nodes.
                 SelectedMapping.SourcePath = MappingObject.Name + "." + Target.Name;
-                this.SelectedObject.HasChanged = true;
+                this.SelectedChildObject.HasChanged = true;
                 if (this.ValueChanged != null)
-                    this.ValueChanged("Mappings", this.SelectedObject.Mappings);
+                    this.ValueChanged("ChildMappings", this.SelectedChildObject.ChildMappings);
                 // The trees must be rebuilt so the new output column appears as a source node and
                 // the repointed mapping resolves on refresh.
                 this.LoadParams();
@@ -760,9 +760,9 @@ namespace VELTEVIK.Common.Controls
 
             VeltevikSchemaColumn Target = SelectedMapping.SourceColumn.Copy();
 
-            VeltevikSchemaObject MappingObject = this.SelectedObject.Source.SchemaObjects.Find(item => item.Name.ToLower() == this.SelectedObject.SourceObject.ToLower());
+            VeltevikSchemaObject MappingObject = this.SelectedChildObject.Source.SchemaObjects.Find(item => item.Name.ToLower() == this.SelectedChildObject.SourceObject.ToLower());
             List<VeltevikSchemaColumn> AllColumns = MappingObject.GetAllObjectColumns();
-            VELTEVIK.DataConversion.VeltevikDataConverter Converter = new VELTEVIK.DataConversion.VeltevikDataConverter(this.SelectedObject.ConversionSteps);
+            VELTEVIK.DataConversion.VeltevikDataConverter Converter = new VELTEVIK.DataConversion.VeltevikDataConverter(this.SelectedChildObject.ChildConversionSteps);
             List<VeltevikSchemaColumn> NewColumns = Converter.GetNewColumns();
             AllColumns.AddRange(NewColumns);
 
@@ -781,18 +781,18 @@ namespace VELTEVIK.Common.Controls
             // Only add if not already there.
             if (AllColumns.Find(c => c.Name.ToLower() == (Target.Name.Replace(".", "_") + "_match1").ToLower()) == null)
             {
-                NewConversion.Order = this.SelectedObject.ConversionSteps.Count + 1;
-                this.SelectedObject.ConversionSteps.Add(NewConversion);
+                NewConversion.Order = this.SelectedChildObject.ChildConversionSteps.Count + 1;
+                this.SelectedChildObject.ChildConversionSteps.Add(NewConversion);
             }
 
             // The mapping is repointed even when the step was not added, so fixing the same source
             // column again reuses the existing output column.
             SelectedMapping.SourceColumn = NewCol;
             SelectedMapping.SourcePath = MappingObject.Name + "." + NewCol.Name;
-            this.SelectedObject.HasChanged = true;
+            this.SelectedChildObject.HasChanged = true;
 
             if (this.ValueChanged != null)
-                this.ValueChanged("Mappings", this.SelectedObject.Mappings);
+                this.ValueChanged("ChildMappings", this.SelectedChildObject.ChildMappings);
             this.LoadParams();
         }
         #endregion
@@ -853,8 +853,7 @@ namespace VELTEVIK.Common.Controls
                 btn_remove.Enabled = true;
                 // Update needs both nodes to be found. A mapping whose column is absent from a
                 // tree can only be removed.
-                if (tv_source.SelectedNode != null && tv_target.SelectedNode != null)
-                    btn_update.Enabled = true;
+                btn_update.Enabled = tv_source.SelectedNode != null && tv_target.SelectedNode != null;
 
             }
             else if (this.MappingList.SelectedItems.Count > 1 )
@@ -877,6 +876,7 @@ namespace VELTEVIK.Common.Controls
                 btn_add.Enabled = true;
             else
                 btn_add.Enabled = false;
+            btn_update.Enabled = btn_add.Enabled && this.MappingList.SelectedItems.Count == 1;
         }
 
         private void tv_target_AfterSelect(object sender, TreeViewEventArgs e)
@@ -885,6 +885,7 @@ namespace VELTEVIK.Common.Controls
                 btn_add.Enabled = true;
             else
                 btn_add.Enabled = false;
+            btn_update.Enabled = btn_add.Enabled && this.MappingList.SelectedItems.Count == 1;
         }
 
         private void btn_add_Click(object sender, EventArgs e)
