@@ -111,14 +111,17 @@ namespace VELTEVIK.Common.Controls
         {
             var connections = VeltevikGlobalConfig.Instance.ConnectionTypes;
             var processes = VeltevikGlobalConfig.Instance.ProcessTypes;
+            var operations = VeltevikGlobalConfig.Instance.OperationTypes;
 
-            // This list holds connections and processes only. With 3 connections and 2 processes
-            // it has 7 slots: 0–2 and 3–4, with the two choice types at 5 and 6.
-            Type[] extraTypes = new Type[connections.Count + processes.Count+2];
+            // Same layout as in SetProcess: connections, then operations, then processes,
+            // with the two choice types in the last two slots.
+            Type[] extraTypes = new Type[connections.Count + processes.Count+operations.Count+2];
             for(int i = 0; i < connections.Count;i++)
                 extraTypes[i] = connections[i].GetType();
+            for(int i = 0; i < operations.Count;i++)
+                extraTypes[i+connections.Count] = operations[i].GetType();
             for(int i = 0; i < processes.Count;i++)
-                extraTypes[i+connections.Count] = processes[i].GetType();
+                extraTypes[i+connections.Count+operations.Count] = processes[i].GetType();
 
             extraTypes[extraTypes.Length-2] = typeof(VELTEVIK.Types.PropertyGridEditors.ProcessChoice);
             extraTypes[extraTypes.Length-1] = typeof(VELTEVIK.Types.PropertyGridEditors.ServerChoice);
