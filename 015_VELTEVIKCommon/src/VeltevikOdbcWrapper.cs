@@ -50,7 +50,7 @@ namespace VELTEVIK.Common
         }
 
         /// <summary>
-        /// This overload sets no user or password, and Open adds "Integrated Security" to the
+        /// This overload sets no user or password, and Open requests a trusted connection in the
         /// connection string instead.
         /// </summary>
         public VeltevikOdbcWrapper(string _DSN, OdbcTypes _Driver, string _Server, string _Database)
@@ -131,7 +131,9 @@ namespace VELTEVIK.Common
 
             if (IntegratedSecurity)
             {
-                Csb["Integrated Security"] = true;
+                Csb.Remove("Uid");
+                Csb.Remove("Pwd");
+                Csb["Trusted_Connection"] = "Yes";
             }
 
             Connection.ConnectionString = Csb.ConnectionString;
@@ -533,7 +535,7 @@ namespace VELTEVIK.Common
                                     if (Driver == OdbcTypes.ORACLE && column.Value.ToVeltevikString().Contains("\n"))
                                     {
                                         // oracle CLOB fix
-                                        param.Value = column.Value.ToVeltevikString().Replace("\n", "\r\n");
+                                        param.Value = column.Value.ToVeltevikString().Replace("\r\n", "\n").Replace("\n", "\r\n");
                                     }
                                     else
                                     {
