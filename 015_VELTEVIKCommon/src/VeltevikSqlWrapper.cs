@@ -257,7 +257,8 @@ namespace VELTEVIK.Common
 				// GetChanges and set states for new objects or modified ones
 				DataTable Updates = Existing.GetChanges();
 
-				Adapter.Update(Updates);
+				if (Updates != null)
+					Adapter.Update(Updates);
 
 				Disconnect();
 
