@@ -53,7 +53,7 @@ namespace VELTEVIK.Common
 
 		public VeltevikUserConfig Copy()
 		{
-			return this;
+			return new VeltevikUserConfig(this);
 		}
 
 		#endregion
