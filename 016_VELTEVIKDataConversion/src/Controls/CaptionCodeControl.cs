@@ -373,7 +373,7 @@ namespace VELTEVIK.DataConversion.Controls
                             LVI.Tag = TargetColumn.Name;
 
                             // search if column is missing in inputs
-                            if (InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
+                            if (InputColumns == null || InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
                             {
                                 LVI.ForeColor = Color.Red;
                             }
@@ -389,6 +389,10 @@ namespace VELTEVIK.DataConversion.Controls
             catch (Exception ex)
             {
                 OnError(ex);
+            }
+            finally
+            {
+                Loading = false;
             }
         } 
 
