@@ -283,6 +283,7 @@ namespace VELTEVIK.DataConversion.Controls
 
                 if (CurrentStep < Converter.Steps.Count)
                 {
+                    bt_step.Enabled = false;
                     RunAsynch(() =>
                     {
                         this.Invoke(new MethodInvoker(() =>
@@ -311,7 +312,7 @@ namespace VELTEVIK.DataConversion.Controls
                         }
 
 
-                    });
+                    }).ContinueWith(t => bt_step.Enabled = CurrentStep < Converter.Steps.Count, TaskScheduler.FromCurrentSynchronizationContext());
 
 
                 }
