@@ -95,7 +95,7 @@ namespace VELTEVIK.DataConversion.Controls
                             ListViewItem lvi = new ListViewItem(TargetColumn.Name);
                             lvi.Tag = TargetColumn.Name;
                             // check if the column exists in the input field list
-                            if (this.InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
+                            if (this.InputColumns == null || this.InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
                             {
                                 // A stored column that is missing from the current inputs stays in
                                 // the list but is shown in red.
