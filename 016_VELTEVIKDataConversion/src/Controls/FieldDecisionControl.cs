@@ -126,7 +126,10 @@ namespace VELTEVIK.DataConversion.Controls
                         int maxSize = 0;
                         foreach (ListViewItem lvi in selectedColumnList.Items)
                         {
-                            VeltevikSchemaColumn column = InputColumns.Find(item => item.Name == lvi.Tag.ToString()).Copy();
+                            VeltevikSchemaColumn found = InputColumns.Find(item => item.Name == lvi.Tag.ToString());
+                            if (found == null)
+                                continue;
+                            VeltevikSchemaColumn column = found.Copy();
                             // Order is the list position, so the order the user arranged is what
                             // gets saved. For example, items A, B and C get 0, 1 and 2.
                             column.Order = lvi.Index;
