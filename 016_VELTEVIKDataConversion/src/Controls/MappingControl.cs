@@ -57,7 +57,7 @@ namespace VELTEVIK.DataConversion.Controls
                             var item = new ListViewItem(TargetColumn.Name) { Tag = TargetColumn.Name };
                             // A target column that is not among the current input columns is shown
                             // in red so the user can see it no longer exists upstream.
-                            if (InputColumns.FindIndex(item1 => item1.Equals(TargetColumn)) == -1)
+                            if (InputColumns == null || InputColumns.FindIndex(item1 => item1.Equals(TargetColumn)) == -1)
                             {
                                 item.ForeColor = System.Drawing.Color.Red;
                             }
@@ -437,6 +437,7 @@ namespace VELTEVIK.DataConversion.Controls
                                     var item = new ListViewItem("'" + matchvalue + "'");
                                     item.SubItems.Add("'" + replacevalue + "'");
                                     mappedValuesList.Items.Add(item);
+                                    OnChanges(true);
                                 }
                             }
                         } while (xml.GoToNext());
