@@ -127,10 +127,11 @@ namespace VELTEVIK.DataConversion.Controls
                         // The Tag holds the column name, so the input column is looked up by name.
                         // Its copy takes the list position as its Order, which LoadStep sorts on
                         // to restore the same sequence.
-                        VeltevikSchemaColumn FoundColumn = InputColumns.Find(item => { return item.Name == lvi.Tag.ToString(); }).Copy();
-                        FoundColumn.Order = lvi.Index;
-                        if (InputColumns != null)
+                        VeltevikSchemaColumn FoundColumn = InputColumns.Find(item => { return item.Name == lvi.Tag.ToString(); });
+                        if (InputColumns != null && FoundColumn != null)
                         {
+                            FoundColumn = FoundColumn.Copy();
+                            FoundColumn.Order = lvi.Index;
                             ThisOperation.TargetColumns.Add(FoundColumn);
                             OutColumnLength += FoundColumn.MaxLength;
                             OutColumnLength += tb_separator.Text.Length;
