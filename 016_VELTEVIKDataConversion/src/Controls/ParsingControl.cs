@@ -177,6 +177,7 @@ namespace VELTEVIK.DataConversion.Controls
 							}
 						
 							ThisOperation.NewOutputColumns.Add(newCol);
+							ThisOperation.TargetColumns.Add(s);
 							
 							ThisOperation.ParsingList.Add
 							(
