@@ -154,11 +154,11 @@ namespace VELTEVIK.DataConversion.Controls
                     foreach (ListViewItem lvi in selectedColumnList.Items)
                     {
                         // Columns are matched by name through the row's Tag, so a saved column
-                        // that is no longer among the inputs gives c as null and fails on c.Name
+                        // that is no longer among the inputs gives c as null and is skipped
                         // below.
                         VeltevikSchemaColumn c = InputColumns.Find(item => item.Name == lvi.Tag.ToString());
 
-                        if (this.InputColumns != null)
+                        if (this.InputColumns != null && c != null)
                         {
                             #region TargetColumns
 
