@@ -60,7 +60,7 @@ namespace VELTEVIK.DataConversion.Controls
                             lvi.Tag = TargetColumn.Name;
                             // A stored target column that no longer matches any input column stays
                             // listed but is shown in red, so the user can see it before saving.
-                            if(InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
+                            if(InputColumns == null || InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
                                 lvi.ForeColor = Color.Red;
                             selectedColumnList.Items.Add(lvi);
                         }
