@@ -335,7 +335,7 @@ namespace VELTEVIK.DataConversion.Controls
                     foreach (ListViewItem lvi in this.selectedColumnList.Items)
                     {
                         VeltevikSchemaColumn schemaColumn = InputColumns.Find(item => item.Name == lvi.Tag.ToString());
-                        if (InputColumns != null)
+                        if (schemaColumn != null)
                         {
                             ThisOperation.TargetColumns.Add(schemaColumn);
 
