@@ -370,6 +370,18 @@ namespace VELTEVIK.DataConversion.Controls
                 // Up pairs with MoveDown on the step's Order. After the list is rebuilt, the index
                 // is decremented so the selection follows the step one row higher. The button is
                 // enabled only when Order > 1.
+                if (ChangesExists)
+                {
+                    DialogResult dr = MessageBox.Show(GlobalLocalizedStrings.Localize("CONF_SaveTransformationChanges"), GlobalLocalizedStrings.Localize("CONF_SaveChanges"), MessageBoxButtons.YesNoCancel);
+                    if (dr == DialogResult.Cancel)
+                    {
+                        return;
+                    }
+                    if (dr == DialogResult.Yes)
+                    {
+                        SaveCurrentStep();
+                    }
+                }
                 Converter.MoveDown(Converter.Steps[CurrentStep].Order);
                 OnSave();
                 LoadTask();
@@ -390,6 +402,18 @@ namespace VELTEVIK.DataConversion.Controls
             {
                 // Down pairs with MoveUp, and the index then moves one row lower. The button is
                 // enabled only when Order < Count.
+                if (ChangesExists)
+                {
+                    DialogResult dr = MessageBox.Show(GlobalLocalizedStrings.Localize("CONF_SaveTransformationChanges"), GlobalLocalizedStrings.Localize("CONF_SaveChanges"), MessageBoxButtons.YesNoCancel);
+                    if (dr == DialogResult.Cancel)
+                    {
+                        return;
+                    }
+                    if (dr == DialogResult.Yes)
+                    {
+                        SaveCurrentStep();
+                    }
+                }
                 Converter.MoveUp(Converter.Steps[CurrentStep].Order);
                 OnSave();
                 LoadTask();
