@@ -127,9 +127,12 @@ namespace VELTEVIK.DataConversion.Controls
                         {
                             ThisOperation.TargetColumns.Add(sel);
 
-                            // fill case list
-                            ThisOperation.CaseList.Add(
-                                new Operations.UpperLowerCaseOperation.CaseSet(sel.Name, lvi.SubItems[1].Text));
+                            // fill case list; a row loaded without a case keeps having none
+                            if (lvi.SubItems.Count > 1)
+                            {
+                                ThisOperation.CaseList.Add(
+                                    new Operations.UpperLowerCaseOperation.CaseSet(sel.Name, lvi.SubItems[1].Text));
+                            }
                         }
                     }
                     // Clears the change mark only after a full save; a refused save leaves it set.
