@@ -170,7 +170,7 @@ namespace VELTEVIK.DataConversion.Operations
                                     string RetValue = ",";
                                     ValueList.ForEach(delegate(string v)
                                     {
-                                        RetValue += v + ",";
+                                        RetValue += v.Replace(",", "|;|") + ",";
                                     });
 
                                     r[TargetColumn.Name] = RetValue;
