@@ -67,7 +67,7 @@ namespace VELTEVIK.DataConversion.Operations
                                 // "capital" trims the value, raises only its first character and
                                 // leaves the rest as it is. "  hELLO " becomes "HELLO".
                                 if (cs.CaseType == "capital")
-                                    if (!String.IsNullOrEmpty(row[TargetColumn.Name].ToString()))
+                                    if (!String.IsNullOrWhiteSpace(row[TargetColumn.Name].ToString()))
                                     row[TargetColumn.Name] = row[TargetColumn.Name].ToString().Trim().First().ToString().ToUpper() + new string(row[TargetColumn.Name].ToString().Trim().Skip(1).ToArray());
                             }
 
