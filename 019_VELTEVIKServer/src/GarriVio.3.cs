@@ -56,8 +56,9 @@ namespace VELTEVIK.Server
                     string sheetName = myProcess.ID + " - " + myProcess.Name;
                     if (sheetName.Length > 31)
                     {
-                        sheetName = sheetName.Substring(0, 31).Replace(@"/", @"_").Replace(@"\", @"_").Replace(@"?", @"_").Replace(@"*", @"_").Replace(@":", @"_");
+                        sheetName = sheetName.Substring(0, 31);
                     }
+                    sheetName = sheetName.Replace(@"/", @"_").Replace(@"\", @"_").Replace(@"?", @"_").Replace(@"*", @"_").Replace(@":", @"_").Replace(@"[", @"_").Replace(@"]", @"_");
                     excel.AddSheet(sheetName);
                     excel.Row(1); excel.Column(1);
                     // Header
