@@ -399,9 +399,15 @@ namespace VELTEVIK.Server {
       if (OnlyCurrentServer != null && OnlyCurrentServer.Value) {
         searchExp = searchExp.AddAndWhereClause("dasq_server = '" + this.ServerGuid + "'");
       }
-      List<VeltevikServiceAction> actions = VeltevikDatabaseWrapper.Instance.GetServiceActions(searchExp, MaxCount, StartIndex, orderBy);
+      List<VeltevikServiceAction> actions = VeltevikDatabaseWrapper.Instance.GetServiceActions(searchExp, startType.HasValue ? (Int32?)null : MaxCount, startType.HasValue ? (Int32?)null : StartIndex, orderBy);
       if (startType != null && startType.HasValue) {
         actions = actions.FindAll(a => a.StartType == startType.Value);
+        if (StartIndex.HasValue) {
+          actions = actions.Skip(StartIndex.Value).ToList();
+        }
+        if (MaxCount.HasValue) {
+          actions = actions.Take(MaxCount.Value).ToList();
+        }
       }
       return actions;
     }
