@@ -119,9 +119,10 @@ namespace VELTEVIK.Server
             if (startType == ActionStartTypes.Single && idValues == null)
             {
                 OnServerError(new Exception(string.Format(GlobalLocalizedStrings.Localize("ERR_MissingIdParam"), startType)));
+                return;
             }
 
-            foreach (var idValue in idValues)
+            foreach (var idValue in idValues ?? new List<VeltevikParam>() { null })
             {
                 var action = new VeltevikAction();
 
@@ -547,6 +548,10 @@ namespace VELTEVIK.Server
                     Change.ProcessName = Process.DisplayName;
                 }
 
+                if (i == 0 && Process == null)
+                {
+                    continue;
+                }
                 if (i == 0 && Process != null)
                 {
                     if (Process.TargetObject.ToLower() == "adressen")
