@@ -163,6 +163,15 @@ namespace VELTEVIK.Server
 
 
         /// <summary>
+        /// Prüft, ob die ServiceAction derzeit ausgeführt wird
+        /// </summary>
+        private bool IsServiceActionRunning(int id)
+        {
+            lock (RunningServiceActions) return RunningServiceActions.ContainsKey(id);
+        }
+
+
+        /// <summary>
         /// Stop timer for ControlDataServices
         /// </summary>
         private void StopDataServiceTimer()
@@ -229,7 +238,7 @@ namespace VELTEVIK.Server
                 // Thread-Status Runnning prüfen, nicht veraltete dazu löschen (Bugs).
                 foreach (VeltevikServiceAction ServAct in GET_ServiceAction_List(null, ServiceActionStatus.InProgress, null, null, null, true))
                 {
-                    if (!RunningServiceActions.Keys.Contains(ServAct.ID))
+                    if (!IsServiceActionRunning(ServAct.ID))
                     {
                         VeltevikServiceAction serviceAction = VeltevikDatabaseWrapper.Instance.GetServiceActionsById(ServAct.ID);
                         if (serviceAction != null && serviceAction.Status == ServiceActionStatus.InProgress)
@@ -245,7 +254,7 @@ namespace VELTEVIK.Server
 
                 QueuedDataService = null;
 
-                AvailableThreads = VeltevikGlobalConfig.Instance.MaxConcurrentDataServices - RunningServiceActions.Count;
+                lock (RunningServiceActions) AvailableThreads = VeltevikGlobalConfig.Instance.MaxConcurrentDataServices - RunningServiceActions.Count;
                 if (AvailableThreads > 0)
                 {
                     // Hole Auftrag
@@ -253,7 +262,7 @@ namespace VELTEVIK.Server
                     {
 
                         // Thread with Queued Service starten
-                        if (!RunningServiceActions.Keys.Contains(QueuedServiceAction.ID))
+                        if (!IsServiceActionRunning(QueuedServiceAction.ID))
                         {
                             if (VeltevikDatabaseWrapper.Instance.DataServiceIsRunning(QueuedServiceAction.DataServiceId))
                             {
@@ -319,9 +328,12 @@ namespace VELTEVIK.Server
             Runner.DoWork += (sender, e) => { RunDataService(QueuedDataService); };
 
             //Action,Process und Thread registrieren, Thread ist an processId gebunden
-            RunningServiceActions.Add(QueuedServiceAction.ID, QueuedServiceAction);
-            RunningDataServices.Add(QueuedServiceAction.ID, QueuedDataService);
-            RunningDataServiceThreads.Add(QueuedServiceAction.ID, Runner);
+            lock (RunningServiceActions)
+            {
+                RunningServiceActions.Add(QueuedServiceAction.ID, QueuedServiceAction);
+                RunningDataServices.Add(QueuedServiceAction.ID, QueuedDataService);
+                RunningDataServiceThreads.Add(QueuedServiceAction.ID, Runner);
+            }
 
             Runner.RunWorkerAsync();
         }
@@ -375,6 +387,7 @@ namespace VELTEVIK.Server
                 }
 
                 // Auftrag auf Completed
+                if (dataservice.ServiceAction.Status == ServiceActionStatus.InProgress) dataservice.ServiceAction.Status = ServiceActionStatus.Complete;
                 dataservice.ServiceAction.FinishDate = DateTime.Now;
                 VELTEVIK.Common.VeltevikDatabaseWrapper.Instance.SaveServiceAction(dataservice.ServiceAction);
 
@@ -414,10 +427,13 @@ namespace VELTEVIK.Server
                 dataservice.UnregisterLocalServer();
 
                 // Thread, ServiceAction und JobDefinition aus Prozessliste nehmen
-                BackgroundWorker runner = RunningDataServiceThreads[dataservice.ServiceAction.ID];
-                RunningServiceActions.Remove(dataservice.ServiceAction.ID);
-                RunningDataServices.Remove(dataservice.ServiceAction.ID);
-                RunningDataServiceThreads.Remove(dataservice.ServiceAction.ID);
+                lock (RunningServiceActions)
+                {
+                    BackgroundWorker runner = RunningDataServiceThreads[dataservice.ServiceAction.ID];
+                    RunningServiceActions.Remove(dataservice.ServiceAction.ID);
+                    RunningDataServices.Remove(dataservice.ServiceAction.ID);
+                    RunningDataServiceThreads.Remove(dataservice.ServiceAction.ID);
+                }
 
 
                 //Send message on error
