@@ -298,14 +298,14 @@ namespace VELTEVIK.Types
             VeltevikParam p = _Params.Find(item => item.Name == Name);
             if (p != null && p.Value != null)
             {
-                // Values already of type T are cast directly. For a nullable T the cast is tried
-                // without conversion and throws if the stored type differs.
-                if (p.Value.GetType() == typeof(T) || Nullable.GetUnderlyingType(typeof(T)) != null) return (T)p.Value;
+                // Values already of type T are cast directly. For a nullable T a value of the
+                // underlying type is cast directly; other values are converted to the underlying type.
+                if (p.Value.GetType() == typeof(T) || p.Value.GetType() == Nullable.GetUnderlyingType(typeof(T))) return (T)p.Value;
                 try
                 {
                     // Converts between compatible types, e.g. the string "42" to int 42. A failure
                     // is rethrown with the value, its type and the target type.
-                    return (T)Convert.ChangeType(p.Value, typeof(T));
+                    return (T)Convert.ChangeType(p.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                 }
                 catch (Exception e)
                 {
