@@ -484,7 +484,7 @@ namespace VELTEVIK.Types
                 return defaultValue;
             VeltevikParam Param = _Params.Find(delegate(VeltevikParam item) { return item.Name == Name; });
             if (Param != null && Param.Value != null)
-                if (Param.Value.GetType() == typeof(T) || Nullable.GetUnderlyingType(typeof(T)) != null)
+                if (Param.Value.GetType() == typeof(T) || Param.Value.GetType() == Nullable.GetUnderlyingType(typeof(T)))
                     return (T)Param.Value;
                 else
                     try
@@ -492,7 +492,7 @@ namespace VELTEVIK.Types
                         // Other types go through Convert.ChangeType. Example: the string "42" read
                         // as int gives 42, and "abc" read as int throws the wrapped localized
                         // error.
-                        return (T)Convert.ChangeType(Param.Value, typeof(T));
+                        return (T)Convert.ChangeType(Param.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                     }
                     catch (Exception exp)
                     {
@@ -714,7 +714,10 @@ namespace VELTEVIK.Types
         public void UnregisterRemoteServer()
         {
             if (this.RemoteServer != null)
+            {
                 RemoteServer.Disconnect();
+                RemoteServer = null;
+            }
         }
         public void RegisterLocalServer(IGarriVio server)
         {
