@@ -1910,6 +1910,7 @@ namespace VELTEVIK.Types
             if (RemoteServer != null)
             {
                 RemoteServer.Disconnect();
+                RemoteServer = null;
             }
         }
 
