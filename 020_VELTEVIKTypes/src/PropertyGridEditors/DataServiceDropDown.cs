@@ -67,6 +67,7 @@ namespace VELTEVIK.Types.PropertyGridEditors
             listBox.DataSource = myDataSources;
 			// A fresh BindingContext makes the DataSource bind before the dropdown is shown.
 			listBox.BindingContext = new BindingContext();
+			listBox.SelectedIndex = -1;
 			_editorService.DropDownControl(listBox);
 
 			// Closing the dropdown without choosing leaves SelectedItem null, so the old value is
