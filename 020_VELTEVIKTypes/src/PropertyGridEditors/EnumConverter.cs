@@ -216,8 +216,8 @@ namespace VELTEVIK.Types.PropertyGridEditors
 		{
 			if (value is bool && destinationType == typeof(string))
 			{
-				// Display text is localized, but ConvertFrom compares against the raw English
-				// words.
+				// Display text is localized; ConvertFrom accepts both the localized and the raw
+				// English words.
 				return GlobalLocalizedStrings.Localize(values[((bool)value) ? 1 : 0]);
 			}
 			return base.ConvertTo(context, culture, value, destinationType);
@@ -236,11 +236,11 @@ namespace VELTEVIK.Types.PropertyGridEditors
 		public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
 		{
 			string s = value as string;
-			// An unlocalized "No" or "Yes" maps directly; any other string goes to the base
-			// boolean parsing.
-			if (values[0] == s)
+			// A "No" or "Yes", unlocalized or localized, maps directly; any other string goes to
+			// the base boolean parsing.
+			if (values[0] == s || GlobalLocalizedStrings.Localize(values[0]) == s)
 				return false;
-			if (values[1] == s)
+			if (values[1] == s || GlobalLocalizedStrings.Localize(values[1]) == s)
 				return true;
 			return base.ConvertFrom(context, culture, value);
 		}
