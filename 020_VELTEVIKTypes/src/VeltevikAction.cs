@@ -154,7 +154,7 @@ namespace VELTEVIK.Types
         }
 
         /// <summary>
-        /// If T is nullable, the stored value is cast directly without conversion. Otherwise
+        /// If T is nullable, the stored value is converted to its underlying type. Otherwise
         /// Convert.ChangeType is used, e.g. a stored string "5" read as int gives 5. A failed
         /// conversion is rethrown with the value and both types in the message.
         /// </summary>
@@ -164,13 +164,13 @@ namespace VELTEVIK.Types
             VeltevikParam actionParam = _Params.Find(delegate(VeltevikParam item) { return item.Name == Name; });
             if (actionParam != null && actionParam.Value != null)
             {
-                if (actionParam.Value.GetType() == typeof(T) || Nullable.GetUnderlyingType(typeof(T)) != null)
+                if (actionParam.Value.GetType() == (Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T)))
                 {
                     return (T)actionParam.Value;
                 }
                 try
                 {
-                    return (T)Convert.ChangeType(actionParam.Value, typeof(T));
+                    return (T)Convert.ChangeType(actionParam.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                 }
                 catch (Exception e)
                 {
