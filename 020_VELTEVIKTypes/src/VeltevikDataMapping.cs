@@ -86,7 +86,7 @@ namespace VELTEVIK.Types
         }
 
         /// <summary>
-        /// If T is nullable, the value is cast directly. Otherwise Convert.ChangeType is used, and
+        /// If T is nullable, its underlying type is the conversion target. Convert.ChangeType is used, and
         /// a failure is rethrown with the value and the types. If the parameter is missing or null,
         /// defaultValue is returned.
         /// </summary>
@@ -96,13 +96,14 @@ namespace VELTEVIK.Types
             VeltevikParam mappingParam = _Params.Find(delegate(VeltevikParam item) { return item.Name == Name; });
             if (mappingParam != null && mappingParam.Value != null)
             {
-                if (mappingParam.Value.GetType() == typeof(T) || Nullable.GetUnderlyingType(typeof(T)) != null)
+                Type targetType = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+                if (mappingParam.Value.GetType() == typeof(T) || mappingParam.Value.GetType() == targetType)
                 {
                     return (T)mappingParam.Value;
                 }
                 try
                 {
-                    return (T)Convert.ChangeType(mappingParam.Value, typeof(T));
+                    return (T)Convert.ChangeType(mappingParam.Value, targetType);
                 }
                 catch (Exception e)
                 {
