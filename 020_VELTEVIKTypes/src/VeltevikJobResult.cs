@@ -62,8 +62,9 @@ namespace VELTEVIK.Types
         }
 
         /// <summary>
-        /// If T is nullable, the value is cast without conversion. Otherwise Convert.ChangeType is
-        /// used, and a failed conversion is rethrown with the value and the types. If the parameter
+        /// A value already of type T is cast without conversion. Otherwise Convert.ChangeType is
+        /// used (to the underlying type when T is nullable), and a failed conversion is rethrown
+        /// with the value and the types. If the parameter
         /// is missing or null, defaultValue is returned.
         /// </summary>
         public T GetParam<T>(string Name, T defaultValue = default(T))
@@ -72,13 +73,13 @@ namespace VELTEVIK.Types
             VeltevikParam jobParam = _Params.Find(delegate(VeltevikParam item) { return item.Name == Name; });
             if (jobParam != null && jobParam.Value != null)
             {
-                if (jobParam.Value.GetType() == typeof(T) || Nullable.GetUnderlyingType(typeof(T)) != null)
+                if (jobParam.Value.GetType() == typeof(T) || jobParam.Value is T)
                 {
                     return (T)jobParam.Value;
                 }
                 try
                 {
-                    return (T)Convert.ChangeType(jobParam.Value, typeof(T));
+                    return (T)Convert.ChangeType(jobParam.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                 }
                 catch (Exception e)
                 {
