@@ -235,7 +235,7 @@ namespace VELTEVIK.Types
         }
 
         /// <summary>
-        /// If T is nullable, the value is cast directly. Otherwise Convert.ChangeType is used, and
+        /// If the value already has the type of T or of its underlying type, it is cast directly. Otherwise Convert.ChangeType is used, and
         /// a failure is rethrown with the value and the types. If the parameter is missing or null,
         /// defaultValue is returned.
         /// </summary>
@@ -245,13 +245,14 @@ namespace VELTEVIK.Types
             VeltevikParam objectParam = _Params.Find(delegate(VeltevikParam item) { return item.Name == Name; });
             if (objectParam != null && objectParam.Value != null)
             {
-                if (objectParam.Value.GetType() == typeof(T) || Nullable.GetUnderlyingType(typeof(T)) != null)
+                Type targetType = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+                if (objectParam.Value.GetType() == typeof(T) || objectParam.Value.GetType() == targetType)
                 {
                     return (T)objectParam.Value;
                 }
                 try
                 {
-                    return (T)Convert.ChangeType(objectParam.Value, typeof(T));
+                    return (T)Convert.ChangeType(objectParam.Value, targetType);
                 }
                 catch (Exception e)
                 {
@@ -379,13 +380,13 @@ namespace VELTEVIK.Types
         }
 
         /// <summary>
-        /// The hash is taken from the same id text, but it is case-sensitive, while Equals ignores
-        /// case. Ids that differ only in case are equal but can hash differently.
+        /// The hash is taken from the same id text, ignoring case in the current culture as
+        /// Equals does.
         /// </summary>
         public override int GetHashCode()
         {
             string IdValueText = VeltevikUtils.ColumnListToString(this.IdColumns);
-            return IdValueText.GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(IdValueText);
         }
         #endregion [ Dynamic Params ]
     }
