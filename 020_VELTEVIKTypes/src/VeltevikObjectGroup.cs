@@ -61,7 +61,7 @@ namespace VELTEVIK.Types
             get
             {
                 // True when at least one member has a value; an empty group gives false.
-                if (this.Objects.Find(item => item.HasValue == true) != null)
+                if (this.Objects != null && this.Objects.Find(item => item.HasValue == true) != null)
                     return true;
 
                 return false;
@@ -72,7 +72,7 @@ namespace VELTEVIK.Types
         {
             get
             {
-                if (this.Objects.Find(item => item.IsUpdated == true) != null)
+                if (this.Objects != null && this.Objects.Find(item => item.IsUpdated == true) != null)
                     return true;
 
                 return false;
