@@ -162,17 +162,16 @@ namespace VELTEVIK.Types
 
 			if (P != null && P.Value != null)
 			{
-				// For a nullable T the stored value is cast directly without conversion. A value
-				// stored as a string then fails with InvalidCastException instead of being
-				// converted.
-				if (P.Value.GetType() == typeof(T) || Nullable.GetUnderlyingType(typeof(T)) != null)
+				// For a nullable T the stored value is converted to the underlying type.
+				Type targetType = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+				if (P.Value.GetType() == targetType)
 					return (T)P.Value;
 
 				try
 				{
 					// Conversion example: the string "42" read as int gives 42; "abc" throws the
 					// wrapped, localized error.
-					return (T)Convert.ChangeType(P.Value, typeof(T));
+					return (T)Convert.ChangeType(P.Value, targetType);
 				}
 				catch (Exception Ex)
 				{
