@@ -147,16 +147,15 @@ namespace VELTEVIK.Types {
             var param = _Params.Find(item => item.Name == Name);
             T retVal;
             if ((param != null) && (param.Value != null)) {
-                // A stored value of another type is cast directly when T is nullable, so a
-                // mismatched underlying type throws InvalidCastException here instead of going
-                // through the conversion below.
-                if ((param.Value.GetType() == typeof(T)) || (Nullable.GetUnderlyingType(typeof(T)) != null)) {
+                // A stored value of type T, or of the underlying type when T is nullable, is
+                // cast directly; other values go through the conversion below.
+                if ((param.Value.GetType() == typeof(T)) || (Nullable.GetUnderlyingType(typeof(T)) == param.Value.GetType())) {
                     return (T)param.Value;
                 }
                 try {
                     // Convert.ChangeType needs IConvertible, so for example a stored string "42"
                     // read as int gives 42, but a string read as a custom class throws.
-                    retVal = (T)Convert.ChangeType(param.Value, typeof(T));
+                    retVal = (T)Convert.ChangeType(param.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                 } catch (Exception ex) {
                     // Failed conversions are not swallowed; defaultValue is only used when the
                     // parameter is missing or its value is null.
