@@ -295,7 +295,7 @@ namespace VELTEVIK.Types
                 while (repeatDate <= endOfRepeat)
                 {
                     repeatDate = repeatDate.AddIntervall(Repetition, RepetitionUnit);
-                    if (checkStartDate <= repeatDate)
+                    if (checkStartDate <= repeatDate && repeatDate <= endOfRepeat)
                     {
                         nextDate = repeatDate;
                         break;
@@ -360,14 +360,14 @@ namespace VELTEVIK.Types
                     }
                     else
                     {
-                        nextDate = CheckForRepeatDate(startDate, startDate);
+                        nextDate = CheckForRepeatDate(startDate, GlobalStartDate);
                     }
                     break;
                 case TaskSchedulerTriggerTypes.daily:
                     var planDate = GetLastPlanDate(startDate);
-                    if (startDate.Date == planDate.Date && startDate.TimeOfDay <= GlobalStartDate.TimeOfDay)
+                    if (startDate <= planDate)
                     {
-                        nextDate = startDate.Date.Add(GlobalStartDate.TimeOfDay);
+                        nextDate = planDate;
                     }
                     else if (allowDelay && startDate <= planDate.AddIntervall(MaxDelay, MaxDelayUnit))
                     {
@@ -375,7 +375,7 @@ namespace VELTEVIK.Types
                     }
                     if (nextDate == null)
                     {
-                        nextDate = CheckForRepeatDate(startDate, startDate);                        
+                        nextDate = CheckForRepeatDate(startDate, planDate);
                         if (nextDate == null)
                         {
                             // No slot left on the plan day, so take the following plan date at the
@@ -397,12 +397,20 @@ namespace VELTEVIK.Types
                             firstWeekDate = weekCheckDay.Date.Add(GlobalStartDate.TimeOfDay);
                         }
                         weekCheckDay = weekCheckDay.AddDays(1);
-                        if (weekCheckDay.DayOfWeek == DayOfWeek.Saturday) //sunday < startdate
+                        if (weekCheckDay.DayOfWeek == DayOfWeek.Sunday) //sunday < startdate
                         {
                             break;
                         }
                     }
                     var test = startDate;
+                    // Only weeks a whole number of intervals away from the start week are plan weeks.
+                    var weekShift = ((test.Date.AddDays(-(int)test.DayOfWeek) - GlobalStartDate.Date.AddDays(-(int)GlobalStartDate.DayOfWeek)).Days / 7) % BaseIntervall;
+                    if (weekShift < 0) weekShift += BaseIntervall;
+                    if (weekShift != 0)
+                    {
+                        test = test.Date.AddDays(7 * (BaseIntervall - weekShift) - (int)test.DayOfWeek).Add(GlobalStartDate.TimeOfDay);
+                        firstWeekDate = null;
+                    }
                     while (nextDate == null)
                     {
                         // Scans the rest of the current week; days after the first take the start
@@ -446,7 +454,9 @@ namespace VELTEVIK.Types
                     break;
                 case TaskSchedulerTriggerTypes.monthly:
                     var testDate2 = startDate;
-                    while (nextDate == null)
+                    // The calendar repeats every 400 years, so no match within that span means none at all.
+                    var monthsSearched = 0;
+                    while (nextDate == null && monthsSearched++ < 400 * 12)
                     {
                         // Moving back by the day number gives the last day of the previous month;
                         // one day more is the first day of this month.
