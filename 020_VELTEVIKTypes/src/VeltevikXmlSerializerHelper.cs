@@ -50,7 +50,9 @@ namespace VELTEVIK.Types
 		{
 			// A cached entry matches when its type is equal and it holds at least the requested
 			// referenced types, so an entry built with more types can serve a request with fewer.
-			// The list is static and unlocked, and entries are never removed.
+			// The list is static and guarded by a lock, and entries are never removed.
+			lock (SerializerCache)
+			{
 			VeltevikXmlSerializerHelper existingSerializerCache =
 				SerializerCache.Find(sc => sc.TargetType == targetType && sc.HasAllTypes(referencedTypes));
 
@@ -70,6 +72,7 @@ namespace VELTEVIK.Types
 			else
 			{
 				return existingSerializerCache.Serializer;
+			}
 			}
 		}
 
