@@ -320,6 +320,15 @@ namespace ElreRix.Kendo
                             continue;
                     }
 
+                    if (whereStatement.Length > 0)
+                    {
+                        // Filters are joined with the top-level FilterLogic, and anything other
+                        // than OR joins them with AND. The joiner is written only between filters
+                        // that were actually emitted.
+                        whereStatement.Append(" " + ToSqlLogic(FilterLogic) + " ");
+                        ret.Append(",");
+                    }
+
                     // Each filter is wrapped in parentheses, so the inner AND or OR of a pair
                     // binds before the logic that joins filters.
                     whereStatement.Append("(");
@@ -728,14 +737,6 @@ namespace ElreRix.Kendo
                     // The JSON for each filter is written only when its column was found, so the
                     // JSON holds the same filters as the SQL.
                     ret.Append(Filters[i].ToJsFilter());
-                    if (i < Filters.Count - 1)
-                    {
-                        // Filters are joined with the top-level FilterLogic, and anything other
-                        // than OR joins them with AND. The check uses the full Filters count,
-                        // including filters that were skipped.
-                        whereStatement.Append(" " + ToSqlLogic(FilterLogic) + " ");
-                        ret.Append(",");
-                    }
                 }
             }
             // Closes the array opened above. Both checks use the same Filters.Count, so the
