@@ -162,7 +162,7 @@ namespace ElreRix.Kendo
         {
             if (this.ColumnType == ColumnTypes.Filepath)
             {
-                return "<a href= 'Download.aspx?remotepath=#= encodeURIComponent(" + this.Name + ") #' target='_blank'>" + ColumnValue + "</a>";
+                return "<a href= 'Download.aspx?remotepath=#= encodeURIComponent(" + this.Name + ").replace(/'/g, '%27') #' target='_blank'>" + ColumnValue + "</a>";
             }
             else if (this.DrillService != null && this.DrillService.ID > 0 && !String.IsNullOrEmpty(this.DrillColumn))
             {
