@@ -29,6 +29,8 @@ namespace ElreRix
             Hik.Communication.ScsServices.Client.IScsServiceClient<IGarriVio> VeltevikService = Util.GetServiceClient();
 
             VeltevikService.Connect();
+            try
+            {
 
             // first of all: silent login to enable all further actions
             if (VeltevikService.ServiceProxy.SilentLogin(Properties.Settings.Default.ParamUsername, Properties.Settings.Default.ParamPassword))
@@ -53,6 +55,11 @@ namespace ElreRix
             else
             {
                 e.Authenticated = false;
+            }
+            }
+            finally
+            {
+                VeltevikService.Disconnect();
             }
         }
     }
