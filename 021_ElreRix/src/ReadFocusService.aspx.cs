@@ -249,8 +249,15 @@ namespace ElreRix
 
                         if (Col != null)
                         {
-                            val.Add(Aggregate.Aggregate, Column.GetColumnValue(Col.Value.ToVeltevikString()));
-                            Aggregates.Add(Aggregate.AggregateOn, val);
+                            if (Aggregates.ContainsKey(Aggregate.AggregateOn))
+                            {
+                                val = Aggregates[Aggregate.AggregateOn];
+                            }
+                            else
+                            {
+                                Aggregates.Add(Aggregate.AggregateOn, val);
+                            }
+                            val[Aggregate.Aggregate] = Column.GetColumnValue(Col.Value.ToVeltevikString());
                         }
                     }
                 }
