@@ -1,4 +1,4 @@
-// Stand-in for the ERP SDK's members that part 004 (projects) calls and step 1 did not write: the endpoint
+// Stand-in for the ERP SDK's members that part 004 (projects) calls beyond the other files: the endpoint
 // catalog and schema provider interfaces of the contract providers, typed container sets, and the service
 // handler with its tracking answer (Sagede.Shared.SData.Handler).
 using System;
