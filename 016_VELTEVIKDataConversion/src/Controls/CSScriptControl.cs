@@ -54,6 +54,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (Exception X)
             {
+                Loading = false;
                 OnError(X);
             }
         }
