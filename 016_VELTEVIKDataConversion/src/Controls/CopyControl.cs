@@ -76,7 +76,7 @@ namespace VELTEVIK.DataConversion.Controls
                         ListViewItem lvi = new ListViewItem(new string[] { count.Name, count.Number.ToString() });
                         lvi.Tag = count.Name;
                         // A column missing from the input is shown in red, as in the other editors.
-                        if (InputColumns.FindIndex(item => item.Name == count.Name) == -1)
+                        if (InputColumns == null || InputColumns.FindIndex(item => item.Name == count.Name) == -1)
                             lvi.ForeColor = System.Drawing.Color.Red;
                         selectedColumnList.Items.Add(lvi);
                     }
@@ -85,6 +85,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (Exception X)
             {
+                Loading = false;
                 OnError(X);
             }
         }
