@@ -125,6 +125,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (System.Exception ex)
             {
+                this.Loading = false;
                 this.OnError(ex);
             }
         }
