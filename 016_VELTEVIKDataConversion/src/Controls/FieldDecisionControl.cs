@@ -62,7 +62,7 @@ namespace VELTEVIK.DataConversion.Controls
                             // checks look columns up by it.
                             i.Tag = TargetColumn.Name;
                             //check if it still exists in the input
-                            if (InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
+                            if (InputColumns == null || InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
                                 i.ForeColor = System.Drawing.Color.Red;
 
                             selectedColumnList.Items.Add(i);
@@ -81,6 +81,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (Exception error)
             {
+                Loading = false;
                 OnError(error);
             }
         }
