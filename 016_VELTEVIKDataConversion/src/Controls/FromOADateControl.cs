@@ -63,7 +63,7 @@ namespace VELTEVIK.DataConversion.Controls
               lvi.Tag = TargetColumn.Name;
 
               //the column is no longer an input column
-              if (InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
+              if (InputColumns == null || InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
                 lvi.ForeColor = Color.Red;
 
               selectedColumnList.Items.Add(lvi);
@@ -76,6 +76,7 @@ namespace VELTEVIK.DataConversion.Controls
       }
       catch (Exception Ex)
       {
+        Loading = false;
         OnError(Ex);
       }
     }
