@@ -78,6 +78,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (Exception X)
             {
+                Loading = false;
                 OnError(X);
             }
         }
