@@ -84,6 +84,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (Exception ex)
             {
+                Loading = false;
                 OnError(ex);
             }
         }
