@@ -61,7 +61,7 @@ namespace VELTEVIK.DataConversion.Controls
 
                             // A saved target column that no longer matches any input column is
                             // still listed, but shown in red.
-                            if (InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
+                            if (InputColumns == null || InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
                                 LVI.ForeColor = Color.Red;
 
                             selectedColumnList.Items.Add(LVI);
@@ -83,6 +83,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (Exception exc)
             {
+                Loading = false;
                 OnError(exc);
             }
         }
