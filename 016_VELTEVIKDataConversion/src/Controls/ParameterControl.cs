@@ -71,6 +71,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (Exception X)
             {
+                Loading = false;
                 OnError(X);
             }
         }
