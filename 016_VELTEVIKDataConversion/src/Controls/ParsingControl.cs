@@ -75,7 +75,7 @@ namespace VELTEVIK.DataConversion.Controls
 								ListViewItem lvi = new ListViewItem(Parsing.Name);
 								lvi.Tag = Parsing.Name;
 
-								if (InputColumns.FindIndex(delegate (VeltevikSchemaColumn item) 
+								if (InputColumns == null || InputColumns.FindIndex(delegate (VeltevikSchemaColumn item) 
 									{return item.Equals(Parsing.Name);} ) == -1)
 								{
 									// Red marks a row whose source column is not found among the
@@ -95,7 +95,7 @@ namespace VELTEVIK.DataConversion.Controls
 			
 				Loading = false;
 			}
-			catch (Exception e) { OnError(e); } 
+			catch (Exception e) { Loading = false; OnError(e); } 
 		}
 
 		/// <summary> A step for save data in control. </summary>
