@@ -30,8 +30,8 @@ namespace VELTEVIK.DataConversion.Controls
             try
             {
                 // While Loading is set, the TextChanged handlers do not report changes, because
-                // filling the fields is not a user edit. If an exception happens, it goes to
-                // OnError before the flag is cleared, and Loading stays true.
+                // filling the fields is not a user edit. If an exception happens, the flag is
+                // cleared before it goes to OnError.
                 base.Loading = true;
 
                 if (InputColumns != null)
@@ -61,7 +61,7 @@ namespace VELTEVIK.DataConversion.Controls
                             // Target columns that are no longer among the inputs are still listed,
                             // but in red, so the user can see and remove them. This compares whole
                             // column objects with Equals, not names.
-                            if (InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
+                            if (InputColumns == null || InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
                                 lvi.ForeColor = System.Drawing.Color.Red;
 
                             selectedColumnList.Items.Add(lvi);
@@ -72,6 +72,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (Exception exc)
             {
+                base.Loading = false;
                 OnError(exc);
             }
         }
