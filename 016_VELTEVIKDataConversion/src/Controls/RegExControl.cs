@@ -61,8 +61,7 @@ namespace VELTEVIK.DataConversion.Controls
             try
             {
                 // Loading suppresses change notifications from controls filled programmatically;
-                // it is not reset if an exception is thrown, so later edits would then go
-                // unreported.
+                // the catch block also resets it, so later edits are still reported.
                 this.Loading = true;
                 #region Inputs
                 if (this.InputColumns != null)
@@ -91,7 +90,7 @@ namespace VELTEVIK.DataConversion.Controls
                             lvi.Tag = TargetColumn.Name;
                             // Targets that are no longer among the input columns are kept but
                             // shown in red so the user can see them.
-                            if (this.InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
+                            if (this.InputColumns == null || this.InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
                             {
                                 lvi.ForeColor = Color.Red;
                             }
@@ -116,6 +115,7 @@ namespace VELTEVIK.DataConversion.Controls
             catch (Exception x)
             {
 
+                this.Loading = false;
                 this.OnError(x);
             }
 
