@@ -83,6 +83,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch(Exception e1)
             {
+                Loading = false;
                 OnError(e1);
             }
         }
