@@ -69,7 +69,7 @@ namespace VELTEVIK.DataConversion.Controls
                             // Target columns are matched against the input by Equals here, while
                             // every other check in this control compares by name. A column that is
                             // not found is shown in red.
-                            if (InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
+                            if (InputColumns == null || InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
                             {
                                 lvi.ForeColor = System.Drawing.Color.Red;
                             }
@@ -82,6 +82,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (Exception X)
             {
+                Loading = false;
                 OnError(X);
             }
         }
