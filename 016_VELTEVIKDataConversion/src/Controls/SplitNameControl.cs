@@ -274,7 +274,7 @@ namespace VELTEVIK.DataConversion.Controls
                             // A saved target column that is no longer among the current inputs is
                             // still listed, but in red. The match uses Equals on the column
                             // object, not its name.
-                            if (InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
+                            if (InputColumns == null || InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
                                 i.ForeColor = Color.Red;
                             this.selectedColumnList.Items.Add(i);
                         }
@@ -284,6 +284,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (System.Exception ex)
             {
+                Loading = false;
                 OnError(ex);
             }
         }
