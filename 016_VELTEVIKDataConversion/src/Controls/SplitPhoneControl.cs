@@ -32,7 +32,7 @@ namespace VELTEVIK.DataConversion.Controls
             {
                 // Loading suppresses the change notifications that the TextChanged handlers would
                 // otherwise raise while the fields are filled from the operation. If an exception
-                // is thrown, the catch block does not reset it to false.
+                // is thrown, the catch block resets it to false.
                 this.Loading = true;
                 if (this.InputColumns != null)
                 {
@@ -56,7 +56,7 @@ namespace VELTEVIK.DataConversion.Controls
                             var lvi = new ListViewItem(TargetColumn.Name);
                             lvi.Tag = TargetColumn.Name;
                             // If the Name is not found in Data Flow Source columns, mark is as Red
-                            if(this.InputColumns.FindIndex(item => item.Equals(TargetColumn))==-1)
+                            if(this.InputColumns == null || this.InputColumns.FindIndex(item => item.Equals(TargetColumn))==-1)
                             {
                                 lvi.ForeColor = Color.Red;
                             }
@@ -68,6 +68,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (Exception ex)
             {
+                this.Loading = false;
                 base.OnError(ex);
             }
         }
