@@ -383,7 +383,7 @@ namespace VELTEVIK.DataConversion.Controls
             try
             {
                 // Loading stops tb_name_TextChanged from flagging changes while the saved name is
-                // put into the box. If an exception is thrown, the flag is not reset here.
+                // put into the box. If an exception is thrown, the catch block resets the flag.
                 base.Loading = true;
                 if (base.InputColumns != null)
                 {
@@ -407,7 +407,7 @@ namespace VELTEVIK.DataConversion.Controls
                             comp.Tag = TargetColumn.Name;
                             // Columns saved earlier but no longer among the inputs stay in the
                             // list and are shown in red so the user can spot them.
-                            if (base.InputColumns.FindIndex((item) => item.Equals(TargetColumn)) == -1)
+                            if (base.InputColumns == null || base.InputColumns.FindIndex((item) => item.Equals(TargetColumn)) == -1)
                             {
                                 comp.ForeColor = Color.Red;
                             }
@@ -427,6 +427,7 @@ namespace VELTEVIK.DataConversion.Controls
             }
             catch (Exception exception)
             {
+                base.Loading = false;
                 base.OnError(exception);
             }
         }
