@@ -68,7 +68,7 @@ namespace VELTEVIK.DataConversion.Controls
                             // Match is by Equals on the column object, not by name, so a column
                             // whose name is unchanged but which compares unequal is also shown in
                             // red.
-                            if (InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
+                            if (InputColumns == null || InputColumns.FindIndex(item => item.Equals(TargetColumn)) == -1)
                             {
                                 // column doesn't exist anymore, we show it in red
                                 i.ForeColor = Color.Red;
@@ -77,12 +77,13 @@ namespace VELTEVIK.DataConversion.Controls
                         }
                     }
                 }
-                // Not reset if an exception is thrown above, so later name edits would stop
-                // marking the step as changed.
+                // The catch block resets it too, so later name edits still mark the step as
+                // changed.
                 Loading = false;
             }
             catch (Exception ex)
             {
+                Loading = false;
                 OnError(ex);
             }
         }
