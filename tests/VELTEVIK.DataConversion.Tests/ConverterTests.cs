@@ -41,8 +41,10 @@ namespace VELTEVIK.DataConversion.Tests
             upper.CaseList.AddRange(new[] { new UpperLowerCaseOperation.CaseSet("a", "upper"), new UpperLowerCaseOperation.CaseSet("b", "lower"), new UpperLowerCaseOperation.CaseSet("c", "capital") });
             var trim = new TrimOperation { Order = 1, TargetColumns = { Col("a"), Col("d") } };
             trim.TrimList.AddRange(new[] { new TrimOperation.TrimSet("a", "both", "spaces"), new TrimOperation.TrimSet("d", "start", "0") });
-            var t = Run(Table(new[] { "a", "b", "c", "d" }, new object[] { "  abc ", "XyZ", "  hELLO ", "00120" }), upper, trim);
+            var t = Run(Table(new[] { "a", "b", "c", "d" }, new object[] { "  abc ", "XyZ", "  hELLO ", "00120" }, new object[] { "", "", "   ", "" }), upper, trim);
             Assert.Equal(new object[] { "ABC", "xyz", "HELLO", "120" }, t.Rows[0].ItemArray);
+            // A blank value in a "capital" column is left as it is.
+            Assert.Equal("   ", t.Rows[1]["c"]);
         }
 
         [Fact]
