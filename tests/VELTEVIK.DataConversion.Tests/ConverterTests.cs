@@ -142,10 +142,12 @@ public class S : ICSScript { public Dictionary<string, object> InputValues { get
             var con = new FakeConnection();
             var getData = new GetDataOperation { Connection = "Source", SchemaObject = "company", WhereClause = "comp_id = '#id#'", NewOutputColumns = { Col("GD_comp_name") } };
             var caption = new CaptionCodeOperation { Language = "US;drop", TargetColumns = { Col("t.status"), Col("list") } };
-            var t = Run(Table(new[] { "id", "t.status", "list" }, new object[] { "O'1", "Active", ",Active,Gone," }, new object[] { "O'1", "", "" }), con, getData, caption);
+            var t = Run(Table(new[] { "id", "t.status", "list" }, new object[] { "O'1", "Active", ",Active,Gone," }, new object[] { "O'1", "", "" }, new object[] { "O'1", "", ",x|;|y,Active," }), con, getData, caption);
             Assert.Equal("Acme O'1", t.Rows[0]["GD_comp_name"]);
             Assert.Equal("A", t.Rows[0]["t.status"]);
             Assert.Equal(",A,Gone,", t.Rows[0]["list"]);
+            // An item holding an escaped comma keeps it escaped.
+            Assert.Equal(",x|;|y,A,", t.Rows[2]["list"]);
             // Equal rows reuse the cached result; the language falls back to DE.
             Assert.Equal(new[] { "comp_id = 'O''1'" }, con.Queries.Where(q => q.StartsWith("comp_id")).ToArray());
             Assert.Contains(con.Queries, q => q.Contains("capt_DE") && q.Contains("colp_colname = 'status'"));
