@@ -246,6 +246,21 @@ public class S : ICSScript { public Dictionary<string, object> InputValues { get
                 Assert.False(string.IsNullOrEmpty(Helper.GetTypeCaption(op.OperationType)));
             }
             Assert.Empty(errors);
+            // A saved column that is no longer among the inputs (shown in red) is left out on save.
+            foreach (var op in new OperationBase[] { new MergeOperation(), new FieldDecisionOperation(), new SplitNameOperation() })
+            {
+                op.Name = "n";
+                op.TargetColumns.AddRange(new[] { Col("a"), Col("gone") });
+                op.NewOutputColumns.Add(Col("x"));
+                var editor = op.GetConfigControl();
+                editor.Error += errors.Add;
+                editor.Operation = op;
+                editor.InputColumns = new List<VeltevikSchemaColumn> { Col("a") };
+                editor.LoadStep();
+                editor.SaveStep();
+                Assert.Equal(new[] { "a" }, op.TargetColumns.Select(c => c.Name));
+            }
+            Assert.Empty(errors);
             using (var form = new System.Windows.Forms.Form())
                 form.Controls.Add(new VELTEVIK.DataConversion.Controls.TaskControl { Converter = new VeltevikDataConverter(ops) });
             new VELTEVIK.DataConversion.Controls.DryRunForm().Dispose();
