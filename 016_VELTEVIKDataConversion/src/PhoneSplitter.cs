@@ -256,10 +256,10 @@ namespace VELTEVIK.DataConversion
 
                 string _in = _Input.ToVeltevikString().Trim();
 
-                string before = "";
-                bool had = false;
+                string digits = "";
+                bool hadPrefix = false;
 
-                List<PhoneSplitterCodes> cur = null;
+                List<PhoneSplitterCodes> areaCodes = null;
 
                 string prefix = "";
 
@@ -294,20 +294,20 @@ namespace VELTEVIK.DataConversion
                 {
                     prefix = "+";
                     _in = _in.Substring(1);
-                    had = true;
+                    hadPrefix = true;
                 }
                 // Checked after "+", so "+0049..." removes both prefixes and prefix ends up "00".
                 if (_in.StartsWith("00"))
                 {
                     prefix = "00";
                     _in = _in.Substring(2);
-                    had = true;
+                    hadPrefix = true;
                 }
 
 
 
 
-                if (had)
+                if (hadPrefix)
                 {
                     // Country codes are only matched when an international prefix was present; the
                     // longest code is tried first so that "1" does not win over "1242".
@@ -325,34 +325,34 @@ namespace VELTEVIK.DataConversion
 
                 // Matching is done on digits only, so separators inside the area code do not
                 // prevent a match.
-                before = removeNaN(_in);
+                digits = removeNaN(_in);
 
                 if (!string.IsNullOrEmpty(CountryCode))
                 {
                     // Area codes are searched within the detected country, then the default
                     // country, then all countries; the first match in list order wins, not the
                     // longest.
-                    cur = Codes.FindAll(item => item.CountryCode == CountryCode && !string.IsNullOrEmpty(item.AreaCode));
+                    areaCodes = Codes.FindAll(item => item.CountryCode == CountryCode && !string.IsNullOrEmpty(item.AreaCode));
                 }
                 else if (!string.IsNullOrEmpty(DefaultCountryCode))
                 {
-                    cur = Codes.FindAll(item => item.CountryCode == DefaultCountryCode && !string.IsNullOrEmpty(item.AreaCode));
+                    areaCodes = Codes.FindAll(item => item.CountryCode == DefaultCountryCode && !string.IsNullOrEmpty(item.AreaCode));
                 }
                 else
                 {
-                    cur = Codes.FindAll(item => !string.IsNullOrEmpty(item.AreaCode));
+                    areaCodes = Codes.FindAll(item => !string.IsNullOrEmpty(item.AreaCode));
                 }
 
-                foreach (PhoneSplitterCodes code in cur)
+                foreach (PhoneSplitterCodes code in areaCodes)
                 {
-                    if (before.StartsWith(code.AreaCode))
+                    if (digits.StartsWith(code.AreaCode))
                     {
                         AreaCode = code.AreaCode;
                         Country = code.Country;
 
                         break;
                     }
-                    else if (!before.StartsWith("0") && ("0" + before).StartsWith(code.AreaCode))
+                    else if (!digits.StartsWith("0") && ("0" + digits).StartsWith(code.AreaCode))
                     {
                         AreaCode = code.AreaCode.Substring(1);
                         Country = code.Country;
@@ -366,18 +366,18 @@ namespace VELTEVIK.DataConversion
                 // second pass.
                 if (AreaCode == "" && string.IsNullOrEmpty(CountryCode) && !string.IsNullOrEmpty(DefaultCountryCode))
                 {
-                    cur = Codes.FindAll(item => !string.IsNullOrEmpty(item.AreaCode));
+                    areaCodes = Codes.FindAll(item => !string.IsNullOrEmpty(item.AreaCode));
 
-                    foreach (PhoneSplitterCodes code in cur)
+                    foreach (PhoneSplitterCodes code in areaCodes)
                     {
-                        if (before.StartsWith(code.AreaCode))
+                        if (digits.StartsWith(code.AreaCode))
                         {
                             AreaCode = code.AreaCode;
                             Country = code.Country;
 
                             break;
                         }
-                        else if (!before.StartsWith("0") && ("0" + before).StartsWith(code.AreaCode))
+                        else if (!digits.StartsWith("0") && ("0" + digits).StartsWith(code.AreaCode))
                         {
                             AreaCode = code.AreaCode.Substring(1);
                             Country = code.Country;
