@@ -133,10 +133,10 @@ namespace VELTEVIK.DataConversion.Controls
         if (cb_inputs.SelectedIndex != -1)
         {
           addColumn.Enabled = true;
-          foreach (object oo in selectedColumnList.Items)
+          foreach (object item in selectedColumnList.Items)
           {
             // Add is disabled when the chosen input column is already in the selected list.
-            if (((ListViewItem)oo).Tag.ToString() == (cb_inputs.SelectedValue).ToString())
+            if (((ListViewItem)item).Tag.ToString() == (cb_inputs.SelectedValue).ToString())
             {
               addColumn.Enabled = false;
               break;
@@ -163,9 +163,9 @@ namespace VELTEVIK.DataConversion.Controls
         if (cb_inputs.SelectedIndex != -1)
         {
           bool Exists = false;
-          foreach (object oo in selectedColumnList.Items)
+          foreach (object item in selectedColumnList.Items)
           {
-            if (((ListViewItem)oo).Tag.ToString() == (cb_inputs.SelectedValue).ToString())
+            if (((ListViewItem)item).Tag.ToString() == (cb_inputs.SelectedValue).ToString())
             {
               Exists = true;
               break;
@@ -199,9 +199,9 @@ namespace VELTEVIK.DataConversion.Controls
         for (int i = 0; i < cb_inputs.Items.Count; i++)
         {
           bool Exists = false;
-          foreach (object oo in selectedColumnList.Items)
+          foreach (object item in selectedColumnList.Items)
           {
-            if (((ListViewItem)oo).Tag.ToString() == (InputColumns[i].Name).ToString())
+            if (((ListViewItem)item).Tag.ToString() == InputColumns[i].Name)
             {
               Exists = true;
               break;
@@ -232,9 +232,9 @@ namespace VELTEVIK.DataConversion.Controls
           // indices of lower items still to be checked.
           for (int i = selectedColumnList.Items.Count - 1; i >= 0; i--)
           {
-            foreach (object oo in selectedColumnList.SelectedIndices)
+            foreach (object index in selectedColumnList.SelectedIndices)
             {
-              if ((int)oo == i)
+              if ((int)index == i)
               {
                 selectedColumnList.Items.RemoveAt(i);
                 OnChanges(true);
@@ -247,9 +247,9 @@ namespace VELTEVIK.DataConversion.Controls
           if (cb_inputs.SelectedIndex != -1)
           {
             addColumn.Enabled = true;
-            foreach (object oo in selectedColumnList.Items)
+            foreach (object item in selectedColumnList.Items)
             {
-              if (((ListViewItem)oo).Tag.ToString() == (cb_inputs.SelectedValue).ToString())
+              if (((ListViewItem)item).Tag.ToString() == (cb_inputs.SelectedValue).ToString())
               {
                 addColumn.Enabled = false;
                 break;
