@@ -357,11 +357,11 @@ namespace VELTEVIK.DataConversion.Controls
                     }
                     else if (Converter.Source.ConnectionType == ConnectionTypes.NONE)
                     {
-                        KeyColumns.ForEach(c => myWhereClause = myWhereClause.AddAndWhereClause(c.Name + " = " + ((string)c.Value.ToVeltevikString()).ToHexString()));
+                        KeyColumns.ForEach(c => myWhereClause = myWhereClause.AddAndWhereClause(c.Name + " = " + c.Value.ToVeltevikString().ToHexString()));
                     }
                     else
                     {
-                        KeyColumns.ForEach(c => myWhereClause = myWhereClause.AddAndWhereClause(c.Name + " = '" + ((string)c.Value.ToVeltevikString()).ToEscapedSql() + "'"));
+                        KeyColumns.ForEach(c => myWhereClause = myWhereClause.AddAndWhereClause(c.Name + " = '" + c.Value.ToVeltevikString().ToEscapedSql() + "'"));
                     }
 
 
