@@ -283,7 +283,7 @@ namespace VELTEVIK.DataConversion.Controls
                     #region
                     // Every input gets the same type, expression and match count from the editor;
                     // inputs already listed are skipped rather than overwritten.
-                    for (int icval = 0; icval < this.cb_inputs.Items.Count; icval++)
+                    for (int inputIndex = 0; inputIndex < this.cb_inputs.Items.Count; inputIndex++)
                     {
                         bool bExists = false;
                         foreach (ListViewItem lvi in selectedColumnList.Items)
@@ -291,7 +291,7 @@ namespace VELTEVIK.DataConversion.Controls
                             // Assumes the combo box items are the InputColumns list in the same
                             // order, as bound in LoadStep, so the combo index also indexes
                             // InputColumns.
-                            if (lvi.Tag.ToString() == InputColumns[icval].Name)
+                            if (lvi.Tag.ToString() == InputColumns[inputIndex].Name)
                             {
                                 bExists = true;
                                 break;
@@ -300,8 +300,8 @@ namespace VELTEVIK.DataConversion.Controls
                         if (!bExists)
                         {
 
-                            ListViewItem lvi = new ListViewItem(InputColumns[icval].Name);
-                            lvi.Tag = InputColumns[icval].Name;
+                            ListViewItem lvi = new ListViewItem(InputColumns[inputIndex].Name);
+                            lvi.Tag = InputColumns[inputIndex].Name;
                             if (this.cb_type.SelectedIndex == 0)
                             {
                                 lvi.SubItems.Add("Match");
