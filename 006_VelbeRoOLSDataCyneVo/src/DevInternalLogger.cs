@@ -59,10 +59,8 @@ namespace VelbeRo.OL.SData.CyneVo
         /// <param name="data"> The data. </param>
         internal static void LogError(string data)
         {
-            // This overload still runs the text through string.Format, so braces in the message
-            // must come in pairs or the call throws a FormatException.
-            Logger.Error(string.Format(CultureInfo.InvariantCulture,
-                     data));
+            // The text is logged as is, so braces in the message (such as exception text) are kept.
+            Logger.Error(data);
         }
         
         /// <summary>
@@ -72,10 +70,9 @@ namespace VelbeRo.OL.SData.CyneVo
         /// <param name="data">The data.</param>
         internal static void LogError(string context, string data)
         {
-            // Same brace rule as the overload above; the context goes along as a separate
+            // Logged as is like the overload above; the context goes along as a separate
             // argument.
-            Logger.Error(string.Format(CultureInfo.InvariantCulture,
-                     data), context);
+            Logger.Error(data, context);
         }
 
         /// <summary>
