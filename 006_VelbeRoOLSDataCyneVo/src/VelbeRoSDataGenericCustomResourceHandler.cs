@@ -573,12 +573,12 @@ namespace VelbeRo.OL.SData.CyneVo
                         // at sdata only 'desc' is supported, but default ascending is OK beside we need to check for xxx asc
                         if (sortfield.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldname = sortfield.Substring(0, sortfield.IndexOf(" asc", StringComparison.Ordinal));
+                            fieldname = sortfield.Substring(0, sortfield.LastIndexOf(" asc", StringComparison.OrdinalIgnoreCase));
                             isSorting = 1;
                         }
                         else if (sortfield.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldname = sortfield.Substring(0, sortfield.IndexOf(" desc", StringComparison.Ordinal));
+                            fieldname = sortfield.Substring(0, sortfield.LastIndexOf(" desc", StringComparison.OrdinalIgnoreCase));
                             isSorting = 2;
                         }
                         else
@@ -788,12 +788,12 @@ namespace VelbeRo.OL.SData.CyneVo
                         // at sdata only 'desc' is supported, but default ascending is OK beside we need to check for xxx asc
                         if (sortfield.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldname = sortfield.Substring(0, sortfield.IndexOf(" asc", StringComparison.Ordinal));
+                            fieldname = sortfield.Substring(0, sortfield.LastIndexOf(" asc", StringComparison.OrdinalIgnoreCase));
                             isSorting = 1;
                         }
                         else if (sortfield.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldname = sortfield.Substring(0, sortfield.IndexOf(" desc", StringComparison.Ordinal));
+                            fieldname = sortfield.Substring(0, sortfield.LastIndexOf(" desc", StringComparison.OrdinalIgnoreCase));
                             isSorting = 2;
                         }
                         else
