@@ -1776,9 +1776,9 @@ namespace VelbeRo.OL.SData.CyneVo
 
             try
             {
-                string sqlQueryString = String.Format("Select Top(1) * from ({0}) as Datasource",
-                     genericElementSource.ResourceDataSourceQueryOrTable
-                    );
+                string sqlQueryString = genericElementSource.ResourceDataSourceQueryOrTable.CharOccurence(' ', 3) >= 3
+                    ? String.Format("Select Top(1) * from ({0}) as Datasource", genericElementSource.ResourceDataSourceQueryOrTable)
+                    : String.Format("Select Top(1) * from {0} as Datasource", genericElementSource.ResourceDataSourceQueryOrTable);
                 fill.Fill(grs, sqlQueryString);
 
                 var dataContainer = new DataContainer();
