@@ -853,7 +853,9 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.ResourceHandler
             }
 
             // TOP(1) is again used only for the column metadata of the child source.
-            var sqlst = String.Format("Select Top(1) * from ({0}) as Datasource", res.ResourceDataSourceQueryOrTable);
+            var sqlst = res.ResourceDataSourceQueryOrTable.CharOccurence(' ') >= 3
+                ? String.Format("Select Top(1) * from ({0}) as Datasource", res.ResourceDataSourceQueryOrTable)
+                : String.Format("Select Top(1) * from {0} as Datasource", res.ResourceDataSourceQueryOrTable);
 
             genericRowSetAdapter.Fill(genericRowSetResolver, sqlst);
 
