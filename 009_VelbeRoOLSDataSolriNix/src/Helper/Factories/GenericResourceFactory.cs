@@ -147,25 +147,22 @@ namespace VelbeRo.OL.SData.SolriNix.Helper.Factories
                         // type exists before the navigation property points at it.
                         if (navigationRelationshipType == null)
                         {
-                            // Matches on Contains, so a kind name that is also part of another
-                            // class name can pick the wrong template, whichever comes first in
-                            // enumeration order.
-                            var RESVORLAGE = _types.FirstOrDefault(res => res.Name.Contains(kindName));
+                            // The class named exactly "<kindName>Resource" is taken; only when
+                            // there is none, the first class whose name contains kindName.
+                            var RESVORLAGE = _types.FirstOrDefault(res => res.Name.Equals(kindName + "Resource"))
+                                             ?? _types.FirstOrDefault(res => res.Name.Contains(kindName));
                             if (RESVORLAGE != null)
                             {
                                 // Erzeuge ein Instance vom typ
                                 var newresourcesub = Activator.CreateInstance(RESVORLAGE);
-                                // The PropertyInfo is taken from the parent's type but read on the
-                                // child instance, so the child needs a matching PluralName
-                                // property.
-                                DevInternalLogger.LogVerbose(() => string.Format("GenericResourceFactory: Dive deeper to build childresource '{0}'.", resource.GetType().GetProperty("PluralName").GetValue(newresourcesub, null)));
+                                DevInternalLogger.LogVerbose(() => string.Format("GenericResourceFactory: Dive deeper to build childresource '{0}'.", newresourcesub.GetType().GetProperty("PluralName").GetValue(newresourcesub, null)));
 
                                 // The parent's ParentToChildFields tells the child which of its
                                 // columns become ToParent relationships. A missing value gives
                                 // null, so no relationship is set.
                                 this.BuildSingleResources(newresourcesub, schema, mandant, resource.GetPropValue<List<string>>("ParentToChildFields"));
 
-                                DevInternalLogger.LogVerbose(() => string.Format("GenericResourceFactory: building childresource '{0}' finished. Now build master resource '{1}' properties.", resource.GetType().GetProperty("PluralName").GetValue(newresourcesub, null), resource.GetType().GetProperty("PluralName").GetValue(resource, null)));
+                                DevInternalLogger.LogVerbose(() => string.Format("GenericResourceFactory: building childresource '{0}' finished. Now build master resource '{1}' properties.", newresourcesub.GetType().GetProperty("PluralName").GetValue(newresourcesub, null), resource.GetType().GetProperty("PluralName").GetValue(resource, null)));
 
                             }
                             else
