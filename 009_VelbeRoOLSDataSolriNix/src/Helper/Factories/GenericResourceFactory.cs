@@ -46,11 +46,23 @@ namespace VelbeRo.OL.SData.SolriNix.Helper.Factories
             // template, wherever it is in the loaded assemblies.
             Type resmarker = typeof(IGenericResourceMarker);
             this._types =
-                AppDomain.CurrentDomain.GetAssemblies().SelectMany(s => s.GetTypes()).Where(
+                AppDomain.CurrentDomain.GetAssemblies().SelectMany(s => GetLoadableTypes(s)).Where(
                     p => 
                         resmarker.IsAssignableFrom(p) && 
                         p.IsClass && 
                         !p.IsAbstract);
+        }
+
+        private static IEnumerable<Type> GetLoadableTypes(System.Reflection.Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
 
         /// <summary>
