@@ -32,9 +32,21 @@ namespace VelbeRo.OL.SData.SolriNix.Helper.Factories
 
             // The catalog is every concrete class implementing the marker in any loaded assembly.
             // The query is lazy, so assemblies are scanned again on each enumeration, and
-            // assemblies loaded after this point are still picked up. A type that cannot be loaded
-            // makes GetTypes throw.
-            _types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(s => s.GetTypes()).Where(p => type.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
+            // assemblies loaded after this point are still picked up. Types that cannot be loaded
+            // are skipped.
+            _types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(s => GetLoadableTypes(s)).Where(p => type.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
+        }
+
+        private static IEnumerable<Type> GetLoadableTypes(System.Reflection.Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
         #endregion ctor
 
