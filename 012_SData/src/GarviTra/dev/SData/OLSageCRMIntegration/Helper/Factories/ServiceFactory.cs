@@ -51,7 +51,7 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.Helper.Factories
             // Activator.CreateInstance.
             var consttype = typeof(IServiceMarker);
             _types = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(s => s.GetTypes())
+                .SelectMany(s => GetLoadableTypes(s))
                 .Where(p => consttype.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
         }
 
@@ -65,8 +65,20 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.Helper.Factories
             // resource.
             var consttype = typeof(IServiceResourceMarker);
             _resourcetypes = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(s => s.GetTypes())
+                .SelectMany(s => GetLoadableTypes(s))
                 .Where(p => consttype.IsAssignableFrom(p) && p.IsClass && !p.IsAbstract);
+        }
+
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
 
         /// <summary>
@@ -170,7 +182,7 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.Helper.Factories
             // Types are matched only by their short name, so equally named classes in different
             // namespaces are merged into one property list.
             var types = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(s => s.GetTypes())
+                .SelectMany(s => GetLoadableTypes(s))
                 .Where(p => p.Name == searchforTypeName && p.IsClass && !p.IsAbstract);
 
             var properties = new PropertyDefinitionCollection();
