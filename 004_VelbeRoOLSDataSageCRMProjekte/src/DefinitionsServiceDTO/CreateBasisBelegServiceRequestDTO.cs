@@ -470,7 +470,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsServiceDTO
         [PropertyDefinition(IsMandatory = false, IsNillable = true)]
 		public Nullable<bool> VKVerkaufschanceInSumme
 		{
-            get { return GetValue<bool>("VKVerkaufschanceInSumme"); }
+            get { return GetValue<Nullable<bool>>("VKVerkaufschanceInSumme"); }
             set { this["VKVerkaufschanceInSumme"] = value; }
 		}
         [PropertyDefinition(IsMandatory = false, IsNillable = true)]
