@@ -13,6 +13,7 @@ using Sagede.Shared.SData.Url;
 using Sagede.Shared.Web;
 using VelbeRo.OL.SData.Example;
 using VelbeRo.OL.SData.SageCRMProjekte.ContractProvider;
+using VelbeRo.OL.SData.SageCRMProjekte.DefinitionsServiceDTO;
 using Xunit;
 
 namespace VelbeRo.OL.SData.SageCRMProjekte.Tests
@@ -163,6 +164,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.Tests
             var request = Assert.Single(Feed(Services + "CreateBasisBelegServiceRequestSample"));
             Assert.NotNull(request.GetChild<DataContainerSet>("CreateBelegPositionen"));
             Assert.Single(Feed(Services + "CreateBasisBelegServiceResponseSample"));
+            Assert.Null(new CreateBasisBelegServiceRequestDTO().HatBruttopreise);
             Send("GET", Services + "CreateZeiterfassungItemServiceRequestSample", status: HttpStatusCode.InternalServerError);
         }
     }
