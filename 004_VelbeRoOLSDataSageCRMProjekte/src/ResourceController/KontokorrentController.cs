@@ -376,9 +376,11 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
             {
                 return string.Empty;
             }
-            // When the digits after the first two characters come to zero, the last character
+            // When the digits after the mask's preset come to zero, the last character
             // becomes 1, e.g. D00000 turns into D00001.
-            if (sKey.Length > 0 && Math.Abs(Convert.ToDouble(sKey.Substring(2))) < double.Epsilon)
+            double numericPart;
+            int presetLength = _mandant.GetInputMask(iMask).Presets.Length;
+            if (sKey.Length > presetLength && double.TryParse(sKey.Substring(presetLength), out numericPart) && Math.Abs(numericPart) < double.Epsilon)
             {
                 sKey = sKey.Substring(0, sKey.Length - 1) + "1";
             }
