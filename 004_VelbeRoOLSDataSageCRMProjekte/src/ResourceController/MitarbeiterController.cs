@@ -434,7 +434,8 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
             // signals failure to the caller.
             if (FreeClassNumber.EvaluateNextFreeKey(_mandant, nr, "Nummer", _table, searchFilter, maskType, ref nextFreeKey))
             {
-                if (nextFreeKey.Length > 0 && Math.Abs(Convert.ToDouble(nextFreeKey.Substring(2))) < double.Epsilon)
+                double numericPart;
+                if (nextFreeKey.Length > mask.Presets.Length && double.TryParse(nextFreeKey.Substring(mask.Presets.Length), out numericPart) && Math.Abs(numericPart) < double.Epsilon)
                     nextFreeKey = string.Concat(nextFreeKey.Substring(0, nextFreeKey.Length - 1), "1");
                 return nextFreeKey;
             }
