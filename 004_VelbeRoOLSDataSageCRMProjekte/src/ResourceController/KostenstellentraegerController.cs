@@ -495,7 +495,9 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
             }
             //wenn vom ini der mandant abweichende Startwerte geliefert werden, dann gibt der gleich eine 9 zurück und der BO läuft bei 999999 in einen Überlauf
             //deshalb muss die 9 hier nochmal behandelt werden, dass sie nicht alleine übrigbleibt
-            if (retKey.Length > 0 && Math.Abs(Convert.ToDouble(retKey.Substring(2))) < double.Epsilon)
+            double numericPart;
+            int presetLength = (inputMaskId == 104 ? inputMask : inputMaskRs).Presets.Length;
+            if (retKey.Length > presetLength && double.TryParse(retKey.Substring(presetLength), out numericPart) && Math.Abs(numericPart) < double.Epsilon)
             {
                 retKey = retKey.Substring(0, retKey.Length - 1) + "1";
             }
