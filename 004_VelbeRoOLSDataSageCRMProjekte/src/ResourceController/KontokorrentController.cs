@@ -342,9 +342,9 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
             int iMask;
             // Despite its name, sKtoArt holds the Kto value from the request and is passed to the
             // key search as the starting number.
-            string sKtoArt = data.ContainsField("Kto") ? data["Kto"].ToString() : string.Empty;
+            string sKtoArt = data.ContainsField("Kto") ? Convert.ToString(data["Kto"]) : string.Empty;
             // KtoArt is read when present; without KtoArt the type falls back to D.
-            string sKundenArt = data.ContainsField("KtoArt") ? data["KtoArt"].ToString() : "D";
+            string sKundenArt = data.ContainsField("KtoArt") ? Convert.ToString(data["KtoArt"]) : "D";
             if (string.IsNullOrEmpty(sKundenArt))
                 sKundenArt = "D"; // Wird ein leerer Kontoart Parameter im Sdata Request mitgegeben, so wird KtoArt=D als default gesetzt
 
