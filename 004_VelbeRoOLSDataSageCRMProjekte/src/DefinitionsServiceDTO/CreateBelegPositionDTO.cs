@@ -91,30 +91,30 @@ this.Matchcode = string.Empty;
 			if (_resourceDefinitions == null || !_resourceDefinitions.Any())
 			{
             	// Kindresource, wird als 'echte' Resource benutzt über <<<Prefix>>>service/CreateBelegPosition>>>Childresouce>>>
-				var cvkbpudfc = new CreateVKBelegPositionUserFieldsDTO();
+				var emptyVkUserFields = new CreateVKBelegPositionUserFieldsDTO();
 				// An empty ResourceDefinitionCollection makes the child constructor return before
 				// copying any default values.
-				cvkbpudfc.Add(new CreateVKBelegPositionUserFieldDTO(new ResourceDefinitionCollection()));
-				this.SetChild(cvkbpudfc, "CreateVKBelegPositionUserFields");
+				emptyVkUserFields.Add(new CreateVKBelegPositionUserFieldDTO(new ResourceDefinitionCollection()));
+				this.SetChild(emptyVkUserFields, "CreateVKBelegPositionUserFields");
             	// Kindresource, wird als 'echte' Resource benutzt über <<<Prefix>>>service/CreateBelegPosition>>>Childresouce>>>
-				var cekbpudfc = new CreateEKBelegPositionUserFieldsDTO();
-				cekbpudfc.Add(new CreateEKBelegPositionUserFieldDTO(new ResourceDefinitionCollection()));
-				this.SetChild(cekbpudfc, "CreateEKBelegPositionUserFields");
+				var emptyEkUserFields = new CreateEKBelegPositionUserFieldsDTO();
+				emptyEkUserFields.Add(new CreateEKBelegPositionUserFieldDTO(new ResourceDefinitionCollection()));
+				this.SetChild(emptyEkUserFields, "CreateEKBelegPositionUserFields");
 				// The early return keeps the children below from being set a second time under the
 				// same names.
 				return;
 			}
 			// With definitions present, each child element takes the default values of the
 			// matching named definition.
-			var cvkbpudf = new CreateVKBelegPositionUserFieldsDTO();
-			cvkbpudf.Add(new CreateVKBelegPositionUserFieldDTO(_resourceDefinitions));
-			this.SetChild(cvkbpudf, "CreateVKBelegPositionUserFields");
-			var cekbpudf = new CreateEKBelegPositionUserFieldsDTO();
-			cekbpudf.Add(new CreateEKBelegPositionUserFieldDTO(_resourceDefinitions));
+			var vkUserFields = new CreateVKBelegPositionUserFieldsDTO();
+			vkUserFields.Add(new CreateVKBelegPositionUserFieldDTO(_resourceDefinitions));
+			this.SetChild(vkUserFields, "CreateVKBelegPositionUserFields");
+			var ekUserFields = new CreateEKBelegPositionUserFieldsDTO();
+			ekUserFields.Add(new CreateEKBelegPositionUserFieldDTO(_resourceDefinitions));
 			// The child names given to SetChild must match the names the
 			// CreateVKBelegPositionUserFields and CreateEKBelegPositionUserFields properties read,
 			// or those getters fall back to a new empty set.
-			this.SetChild(cekbpudf, "CreateEKBelegPositionUserFields");
+			this.SetChild(ekUserFields, "CreateEKBelegPositionUserFields");
         }
 
 
