@@ -180,18 +180,18 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Factories
 
 
             // get propertes that are relationships or calculated fields
-            var yolos = resource.GetType().GetProperties().Where(pro => pro.PropertyType == typeof(PropertyDefinition));
+            var definitionProperties = resource.GetType().GetProperties().Where(pro => pro.PropertyType == typeof(PropertyDefinition));
 
-            if (yolos != null)
+            if (definitionProperties != null)
             {
-                foreach (var yolo in yolos)
+                foreach (var definitionProperty in definitionProperties)
                 {
                     // build up childresources if any
-                    if (yolo.GetCustomAttributes(typeof(RelationshipAttribute), false).Any(a => ((RelationshipAttribute)a).HasKindRelationship))
+                    if (definitionProperty.GetCustomAttributes(typeof(RelationshipAttribute), false).Any(a => ((RelationshipAttribute)a).HasKindRelationship))
                     {
                         
                         //Get the type of kind based on the RelationshipAttribute
-                        var kindName = ((PropertyDefinition)yolo.GetValue(resource, null)).Name;
+                        var kindName = ((PropertyDefinition)definitionProperty.GetValue(resource, null)).Name;
                     
                         //try to read the list resource (catalog data)
                         SchemaType schemaRes = schema.Types.FirstOrDefault(t => t.Name == kindName + "--list");
@@ -236,7 +236,7 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Factories
                         }
 
                         // build up properties for 1:n relation
-                        var resPr = (PropertyDefinition)yolo.GetValue(resource, null);
+                        var resPr = (PropertyDefinition)definitionProperty.GetValue(resource, null);
                         // This lookup runs again because the recursive build above may have just
                         // created the "--list" type. The first lookup was taken before that build.
                         schemaRes = schema.Types.FirstOrDefault(t => t.Name == kindName + "--list");
@@ -256,10 +256,10 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Factories
                         // guards only the settings.
                         resDef.Properties.Add(resPr);
                     }
-                    else if (yolo.GetCustomAttributes(typeof(QueryComputedColumnAttribute), false).Any())
+                    else if (definitionProperty.GetCustomAttributes(typeof(QueryComputedColumnAttribute), false).Any())
                     {
                        // build up properties for calculated fields
-                       var resPr = (PropertyDefinition)yolo.GetValue(resource, null);
+                       var resPr = (PropertyDefinition)definitionProperty.GetValue(resource, null);
                         if (resPr != null)
                         {
                            resPr.CanSort = false;
