@@ -161,12 +161,12 @@ namespace VelbeRo.OL.SData.SolriNix.Helper.Factories
                         {
                             // The class named exactly "<kindName>Resource" is taken; only when
                             // there is none, the first class whose name contains kindName.
-                            var RESVORLAGE = _types.FirstOrDefault(res => res.Name.Equals(kindName + "Resource"))
+                            var childTemplateType = _types.FirstOrDefault(res => res.Name.Equals(kindName + "Resource"))
                                              ?? _types.FirstOrDefault(res => res.Name.Contains(kindName));
-                            if (RESVORLAGE != null)
+                            if (childTemplateType != null)
                             {
                                 // Erzeuge ein Instance vom typ
-                                var newresourcesub = Activator.CreateInstance(RESVORLAGE);
+                                var newresourcesub = Activator.CreateInstance(childTemplateType);
                                 DevInternalLogger.LogVerbose(() => string.Format("GenericResourceFactory: Dive deeper to build childresource '{0}'.", newresourcesub.GetType().GetProperty("PluralName").GetValue(newresourcesub, null)));
 
                                 // The parent's ParentToChildFields tells the child which of its
@@ -352,14 +352,14 @@ namespace VelbeRo.OL.SData.SolriNix.Helper.Factories
         {
             DevInternalLogger.LogVerbose(() => string.Format("GenericResourceFactory: Get ResourceDataSource '{0}' .", resourceName));
 
-            var resvorlage = _types.FirstOrDefault(t => t.Name.Equals(resourceName + "Resource"));
+            var templateType = _types.FirstOrDefault(t => t.Name.Equals(resourceName + "Resource"));
 
-            if (resvorlage == null)
+            if (templateType == null)
             {
                 throw new Exception("Resolving of a class based on the resourcename: '" + resourceName + "' >> class: '" + resourceName + "Resource' as its name failed. Declared resourcename has to be included in the class name!");
             }
 
-            var resource = Activator.CreateInstance(resvorlage);
+            var resource = Activator.CreateInstance(templateType);
 
             var ChildResourcesParentToChildFields = resource.GetPropValue<Dictionary<string, ParentToChildFields>>("ChildResourcesParentToChildFields");
 
@@ -385,14 +385,14 @@ namespace VelbeRo.OL.SData.SolriNix.Helper.Factories
                 return (T)originValue;
             }
 
-            var overrideton = (PropertyDefinitionOverrideDataresourcePartsAttribute)overrideFlaggedpropertyInfo
+            var overrideAttribute = (PropertyDefinitionOverrideDataresourcePartsAttribute)overrideFlaggedpropertyInfo
                 .GetCustomAttributes(typeof(PropertyDefinitionOverrideDataresourcePartsAttribute), false).FirstOrDefault();
 
             // Only the attribute members flagged in AttributePropertySet override the value. The
             // indexer needs an entry for propertyName.
-            if (overrideton != null && overrideton.AttributePropertySet[propertyName] == true)
+            if (overrideAttribute != null && overrideAttribute.AttributePropertySet[propertyName] == true)
             {
-                return overrideton.GetPropValue<T>(propertyName);
+                return overrideAttribute.GetPropValue<T>(propertyName);
             }
             else
             {
