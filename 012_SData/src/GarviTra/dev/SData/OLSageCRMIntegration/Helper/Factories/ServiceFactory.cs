@@ -142,7 +142,7 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.Helper.Factories
 
             // The definition name comes from the template's Name value. The request and response
             // DTO types are found by the template's class name instead.
-            var tesDef = schema.CreateServiceDefinition(serviceInstance.GetType().GetProperty("Name").GetValue(serviceInstance, null).ToString());
+            var serviceDefinition = schema.CreateServiceDefinition(serviceInstance.GetType().GetProperty("Name").GetValue(serviceInstance, null).ToString());
 
             foreach (var item in properties)
             {
@@ -152,11 +152,11 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.Helper.Factories
                 if (item.Name != "Name" && item.Name != "RequestPropertyDefinitions" && item.Name != "ResponsePropertyDefinitions")
                 {
                     // try find dest property
-                    PropertyInfo setproperty = tesDef.GetType().GetProperty(item.Name);
+                    PropertyInfo setproperty = serviceDefinition.GetType().GetProperty(item.Name);
 
                     if (setproperty != null && setproperty.CanWrite)
                     {
-                        setproperty.SetValue(tesDef, serviceInstance.GetType().GetProperty(item.Name).GetValue(serviceInstance, null), null);
+                        setproperty.SetValue(serviceDefinition, serviceInstance.GetType().GetProperty(item.Name).GetValue(serviceInstance, null), null);
                     }
                     else
                     {
@@ -166,12 +166,12 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.Helper.Factories
                 else if (item.Name == "RequestPropertyDefinitions")
                 {
                     // request type property
-                    tesDef.RequestType.Properties = this.ResolvePropertyDefinition(serviceInstance.GetType().Name + "RequestDTO", schema);
+                    serviceDefinition.RequestType.Properties = this.ResolvePropertyDefinition(serviceInstance.GetType().Name + "RequestDTO", schema);
                 }
                 else if (item.Name == "ResponsePropertyDefinitions")
                 {
                     // response type property
-                    tesDef.ResponseType.Properties = this.ResolvePropertyDefinition(serviceInstance.GetType().Name + "ResponseDTO", schema);
+                    serviceDefinition.ResponseType.Properties = this.ResolvePropertyDefinition(serviceInstance.GetType().Name + "ResponseDTO", schema);
                 }
             }
 
@@ -356,7 +356,7 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.Helper.Factories
             DevInternalLogger.LogVerbose(() => string.Format("SISOLSageCRMBelegServices.ServiceFactory.BuildSingleResources: build resource '{0}'.", resourceInstance.GetType().GetProperty("PluralName").GetValue(resourceInstance, null)));
 
             // test ob resource UserFieldsResolver 
-            var tester = resourceInstance.GetType().GetCustomAttributes(typeof(Helper.Attrib.UserFieldsSourceAttribute), true).FirstOrDefault() as Helper.Attrib.UserFieldsSourceAttribute;
+            var userFieldsSource = resourceInstance.GetType().GetCustomAttributes(typeof(Helper.Attrib.UserFieldsSourceAttribute), true).FirstOrDefault() as Helper.Attrib.UserFieldsSourceAttribute;
 
             //build up resource with reflection data
             var properties = resourceInstance.GetType().GetProperties().Where(p => p.PropertyType != typeof(PropertyDefinition) && p.GetCustomAttributes(typeof(Helper.Attrib.PropertyDefinitionAttribute), true).Length == 0 && p.GetCustomAttributes(typeof(Helper.Attrib.InternalPropertyAttribute), true).Length == 0);
@@ -392,7 +392,7 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.Helper.Factories
             #endregion
             // Null-conditional access: a template without the attribute, or with an empty or blank
             // table name, uses its own attributed properties.
-            if (!string.IsNullOrWhiteSpace(tester?.SourceTablename))
+            if (!string.IsNullOrWhiteSpace(userFieldsSource?.SourceTablename))
             {
                 this.BuildUserFieldResourceProperties(resourceInstance, resource,mandant);
             }
