@@ -134,14 +134,14 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Factories
                 }
             }
 
-            var properties2 =
+            var definitionProperties =
                 resource.GetType()
                     .GetProperties()
                     .Where(pro => pro.PropertyType == typeof(PropertyDefinition));
 
             //Jetzt auf Kind-Ressource prüfen
-            if(properties2 != null)
-            foreach (var prop in properties2)
+            if(definitionProperties != null)
+            foreach (var prop in definitionProperties)
             {
                 // A child relationship needs the child's "--list" type in the schema before the
                 // property can point at it, so the child is built recursively first.
@@ -172,26 +172,26 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Factories
                         }
                     }
 
-                    var a = (PropertyDefinition)prop.GetValue(resource, null);
+                    var propertyDefinition = (PropertyDefinition)prop.GetValue(resource, null);
 
                     // Looked up again because the recursive call above may have just added the
                     // child list type.
-                    var probType = schema.Types.FirstOrDefault(t => t.Name == kindName + "--list");
-                    if (probType != null)
+                    var listType = schema.Types.FirstOrDefault(t => t.Name == kindName + "--list");
+                    if (listType != null)
                     {
-                        a.Type = probType;
+                        propertyDefinition.Type = listType;
                     }
-                    if(a!= null)
-                    a.CanSort = false;
+                    if(propertyDefinition!= null)
+                    propertyDefinition.CanSort = false;
 
-                    resourceDefinition.Properties.Add(a);
+                    resourceDefinition.Properties.Add(propertyDefinition);
 
                 }
                 else
                 {
-                    var a = (PropertyDefinition)prop.GetValue(resource, null);
-                    if (a != null)
-                        a.CanSort = false;
+                    var propertyDefinition = (PropertyDefinition)prop.GetValue(resource, null);
+                    if (propertyDefinition != null)
+                        propertyDefinition.CanSort = false;
                     resourceDefinition.Properties.Add((PropertyDefinition)prop.GetValue(resource, null));
                 }
             }
