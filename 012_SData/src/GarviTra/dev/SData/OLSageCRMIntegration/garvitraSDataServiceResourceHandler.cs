@@ -194,8 +194,8 @@ namespace garvitra.dev.SData.OLSageCRMIntegration
             // device uses.
             var providerSqlStatementSqlStringBuilder = new SqlStatementSqlStringBuilder(new Sagede.Shared.Data.Provider.MsSql.MsSql2005Dialect(), null);
 
-            var selectStatemenr = new SqlSelectStatement();
-            selectStatemenr.SelectAll();
+            var selectStatement = new SqlSelectStatement();
+            selectStatement.SelectAll();
             var resource = resourceDefinitions.GetByPluralName(ChildResourceName);
             // The data source comes from the resource factory keyed by the plural child name, not
             // from the contract schema.
@@ -210,11 +210,11 @@ namespace garvitra.dev.SData.OLSageCRMIntegration
             // "KHKAdressen" is a table and "select * from X where Y=1" is a query.
             if (Helper.Extensions.StringExtensions.CharOccurence(ds.ResourceDataSourceQueryOrTable, ' ', 3) >= 3)
             {
-                 selectStatemenr.FromFragment = FromFragment.SubSelectQuery(ds.ResourceDataSourceQueryOrTable, "q");
+                 selectStatement.FromFragment = FromFragment.SubSelectQuery(ds.ResourceDataSourceQueryOrTable, "q");
             }
             else
             {
-                 selectStatemenr.FromFragment = FromFragment.Table(ds.ResourceDataSourceQueryOrTable);
+                 selectStatement.FromFragment = FromFragment.Table(ds.ResourceDataSourceQueryOrTable);
             }
 
             // Every parent key becomes an equality test on a field of the same name, joined by the
@@ -225,8 +225,8 @@ namespace garvitra.dev.SData.OLSageCRMIntegration
                 restrictionCriteria.Add(new FieldExpression(kvp.Key).Eq(new LiteralExpression(kvp.Value)));
             }
 
-            selectStatemenr.WhereFragment = restrictionCriteria;
-            var sqlString = providerSqlStatementSqlStringBuilder.GetSqlString(selectStatemenr);
+            selectStatement.WhereFragment = restrictionCriteria;
+            var sqlString = providerSqlStatementSqlStringBuilder.GetSqlString(selectStatement);
             adapter.Fill(result, sqlString);
             // Rows are mapped onto the child resource definition, so column names must match its
             // properties.

@@ -195,8 +195,8 @@ namespace garvitra.dev.SData.OLSageCRMIntegration
             // SQL text is always produced in the MS SQL 2005 dialect.
             var providerSqlStatementSqlStringBuilder = new SqlStatementSqlStringBuilder(new Sagede.Shared.Data.Provider.MsSql.MsSql2005Dialect(), null);
 
-            var selectStatemenr = new SqlSelectStatement();
-            selectStatemenr.SelectAll();
+            var selectStatement = new SqlSelectStatement();
+            selectStatement.SelectAll();
             var resource = resourceDefinitions.GetByPluralName(ChildResourceName);
             Helper.SimpleResourceDatasource ds = Helper.SingletonBase<Helper.Factories.GenericResourceFactory>.Instance.ResourceDataSource(ChildResourceName);
             // A missing or empty data source definition fails the call instead of returning no
@@ -208,11 +208,11 @@ namespace garvitra.dev.SData.OLSageCRMIntegration
             // fewer mark it as a table name.
             if (Helper.Extensions.StringExtensions.CharOccurence(ds.ResourceDataSourceQueryOrTable, ' ', 3) >= 3)
             {
-                 selectStatemenr.FromFragment = FromFragment.SubSelectQuery(ds.ResourceDataSourceQueryOrTable, "q");
+                 selectStatement.FromFragment = FromFragment.SubSelectQuery(ds.ResourceDataSourceQueryOrTable, "q");
             }
             else
             {
-                 selectStatemenr.FromFragment = FromFragment.Table(ds.ResourceDataSourceQueryOrTable);
+                 selectStatement.FromFragment = FromFragment.Table(ds.ResourceDataSourceQueryOrTable);
             }
 
             // Each parent key and value is added as a field-equals-literal condition; an empty
@@ -223,8 +223,8 @@ namespace garvitra.dev.SData.OLSageCRMIntegration
                 restrictionCriteria.Add(new FieldExpression(kvp.Key).Eq(new LiteralExpression(kvp.Value)));
             }
 
-            selectStatemenr.WhereFragment = restrictionCriteria;
-            var sqlString = providerSqlStatementSqlStringBuilder.GetSqlString(selectStatemenr);
+            selectStatement.WhereFragment = restrictionCriteria;
+            var sqlString = providerSqlStatementSqlStringBuilder.GetSqlString(selectStatement);
             adapter.Fill(result, sqlString);
             // Rows are converted using the child resource definition, so column names must match
             // its properties.
