@@ -482,12 +482,12 @@ namespace VelbeRo.OL.SData.CyneVo
                         .Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var keyvalues in filterContent)
                     {
-                        var curentCondition = keyvalues;
-                        if (string.IsNullOrEmpty(curentCondition))
+                        var currentCondition = keyvalues;
+                        if (string.IsNullOrEmpty(currentCondition))
                             continue;
-                        if (curentCondition.Contains(":="))
+                        if (currentCondition.Contains(":="))
                         {
-                            var keyvalue = curentCondition.Split(new[] { ":=" }, StringSplitOptions.RemoveEmptyEntries);
+                            var keyvalue = currentCondition.Split(new[] { ":=" }, StringSplitOptions.RemoveEmptyEntries);
                             if (resourcedefinition.Properties.FirstOrDefault(r => r.Name == keyvalue[0]) == null) continue;
                             crits.Add(new FieldExpression(keyvalue[0]).Eq(new LiteralExpression(keyvalue[1])));
                         }
@@ -506,12 +506,12 @@ namespace VelbeRo.OL.SData.CyneVo
                         var condFilter = childSegment.Parameter.TrimStart(Convert.ToChar("'")).TrimEnd(Convert.ToChar("'")).Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
                         foreach (var keyvalues in condFilter)
                         {
-                            var curentCondition = keyvalues;
-                            if (string.IsNullOrEmpty(curentCondition))
+                            var currentCondition = keyvalues;
+                            if (string.IsNullOrEmpty(currentCondition))
                                 continue;
-                            if (curentCondition.Contains(":="))
+                            if (currentCondition.Contains(":="))
                             {
-                                var keyvalue = curentCondition.Split(new[] { ":=" }, StringSplitOptions.RemoveEmptyEntries);
+                                var keyvalue = currentCondition.Split(new[] { ":=" }, StringSplitOptions.RemoveEmptyEntries);
                                 if (resourcedefinition.Properties.FirstOrDefault(r => r.Name == keyvalue[0]) == null) continue;
                                 crits.Add(new FieldExpression(keyvalue[0]).Eq(new LiteralExpression(keyvalue[1])));
                             }
