@@ -93,7 +93,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ContractProvider
           orderbyPriority = false;
 
           DevInternalLogger.LogVerbose(() => string.Format("{0}.GetEndpoints: {1}.", Name, typeof(VelbeRoSDataGenericResourceHandler).Name));
-          var handlerFactory1 = new SDataHandlerFactoryGeneric<VelbeRoSDataGenericResourceHandler>();
+          var handlerFactory = new SDataHandlerFactoryGeneric<VelbeRoSDataGenericResourceHandler>();
           // Intermediate handler for all-entities requests, so a client can list what this
           // contract offers before asking for a resource.
           retVal.Add(new SDataEndpoint(SDataFilter.AllEntitiesFilter, new SDataHandlerFactoryGeneric<SDataIntermediateResourceHandler>()));
@@ -104,7 +104,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ContractProvider
           var filter = new SDataOrAggregatingFilter(new SDataUriTypeFilter(SDataUrlType.Entities),
               new SDataUriTypeFilter(SDataUrlType.FilteredEntities), new SDataUriTypeFilter(SDataUrlType.NamedResource),
               new SDataUriTypeFilter(SDataUrlType.Entry)).SetPriority(priority);
-          retVal.Add(new SDataEndpoint(filter, handlerFactory1));
+          retVal.Add(new SDataEndpoint(filter, handlerFactory));
 
           return retVal;
         }

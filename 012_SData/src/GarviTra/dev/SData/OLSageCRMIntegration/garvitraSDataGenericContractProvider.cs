@@ -86,13 +86,13 @@ namespace garvitra.dev.SData.OLSageCRMIntegration
             DevInternalLogger.LogVerbose(() => string.Format("SymelorSOLSageCRMIntegration.GetEndpoints: {0}.", "garvitraSDataGenericResourceHandler"));
             // This contract serves plain tables and queries through the non-tracking handler,
             // despite the variable name.
-            var handlSageGenericfksTracking = new SDataHandlerFactoryGeneric<VelbeRoSDataGenericResourceHandler>();
+            var handlerFactory = new SDataHandlerFactoryGeneric<VelbeRoSDataGenericResourceHandler>();
 
             // Order matters while priority ordering is off: the all-entities and schema filters
             // come before the general resource filter.
             result.Add(new SDataEndpoint(SDataFilter.AllEntitiesFilter, new SDataHandlerFactoryGeneric<SDataIntermediateResourceHandler>()));
             result.Add(new SDataEndpoint(SDataFilter.SchemaFilter, new SDataHandlerFactoryGeneric<OLSageCRMIntegrationSchemaHandler>()));
-            result.Add(new SDataEndpoint(SDataFilter.ResourceFilter, handlSageGenericfksTracking));
+            result.Add(new SDataEndpoint(SDataFilter.ResourceFilter, handlerFactory));
 
             return result;
         }

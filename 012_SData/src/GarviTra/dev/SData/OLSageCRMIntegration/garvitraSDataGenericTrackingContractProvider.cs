@@ -88,13 +88,13 @@ namespace garvitra.dev.SData.OLSageCRMIntegration
             DevInternalLogger.LogVerbose(() => string.Format("SymelorSOLSageCRMIntegrationTracking.GetEndpoints: {0}.", "garvitraSDataGenericResourceTrackingHandler"));
             // Resource requests for this contract go to the tracking handler; the plain contract
             // registers the non-tracking handler with the same filter.
-            var handlSageGenericfksTracking = new SDataHandlerFactoryGeneric<VelbeRoSDataGenericResourceTrackingHandler>();
+            var handlerFactory = new SDataHandlerFactoryGeneric<VelbeRoSDataGenericResourceTrackingHandler>();
 
             // Order matters while priority ordering is off: the all-entities and schema filters
             // come before the general resource filter.
             result.Add(new SDataEndpoint(SDataFilter.AllEntitiesFilter, new SDataHandlerFactoryGeneric<SDataIntermediateResourceHandler>()));
             result.Add(new SDataEndpoint(SDataFilter.SchemaFilter, new SDataHandlerFactoryGeneric<OLSageCRMIntegrationSchemaHandler>()));
-            result.Add(new SDataEndpoint(SDataFilter.ResourceFilter, handlSageGenericfksTracking));
+            result.Add(new SDataEndpoint(SDataFilter.ResourceFilter, handlerFactory));
 
             return result;
         }

@@ -213,11 +213,11 @@ namespace garvitra.dev.SData.OLSageCRMIntegration
             DevInternalLogger.LogVerbose(() =>
                 String.Format("{0}.GetEndpoints: {1}.",
                     Name, typeof(VelbeRoSDataGenericResourceTrackingHandler).Name));
-            var resourceFactory1100 = new SDataHandlerFactoryGeneric<VelbeRoSDataGenericResourceTrackingHandler>();
+            var resourceHandlerFactory = new SDataHandlerFactoryGeneric<VelbeRoSDataGenericResourceTrackingHandler>();
 
             endpoints.Add(new SDataEndpoint(SDataFilter.AllEntitiesFilter, new SDataHandlerFactoryGeneric<SDataIntermediateResourceHandler>()));
             endpoints.Add(new SDataEndpoint(SDataFilter.SchemaFilter, new SDataHandlerFactoryGeneric<OlSageCrmIntegrationSchemaHandler>()));
-            endpoints.Add(new SDataEndpoint(SDataFilter.ResourceFilter, resourceFactory1100));
+            endpoints.Add(new SDataEndpoint(SDataFilter.ResourceFilter, resourceHandlerFactory));
             return endpoints;
         }
 
@@ -330,11 +330,11 @@ namespace garvitra.dev.SData.OLSageCRMIntegration
             DevInternalLogger.LogVerbose(() =>
                 String.Format("{0}.GetEndpoints: {1}.",
                     Name, typeof(VelbeRoSDataGenericResourceHandler).Name));
-            var resourceFactory1100 = new SDataHandlerFactoryGeneric<VelbeRoSDataGenericResourceHandler>();
+            var resourceHandlerFactory = new SDataHandlerFactoryGeneric<VelbeRoSDataGenericResourceHandler>();
 
             endpoints.Add(new SDataEndpoint(SDataFilter.AllEntitiesFilter, new SDataHandlerFactoryGeneric<SDataIntermediateResourceHandler>()));
             endpoints.Add(new SDataEndpoint(SDataFilter.SchemaFilter, new SDataHandlerFactoryGeneric<OlSageCrmIntegrationSchemaHandler>()));
-            endpoints.Add(new SDataEndpoint(SDataFilter.ResourceFilter, resourceFactory1100));
+            endpoints.Add(new SDataEndpoint(SDataFilter.ResourceFilter, resourceHandlerFactory));
 
             return endpoints;
         }
@@ -446,11 +446,11 @@ namespace garvitra.dev.SData.OLSageCRMIntegration
             orderbyPriority = false;
             DevInternalLogger.LogVerbose(() => String.Format("SymelorSOLSageCRMIntegrationSpecific.GetEndpoints: {0}.",
                     typeof(VelbeRoSDataSpecificResourceHandler).Name));
-            var resourceFactory1100 = new SDataHandlerFactoryGeneric<VelbeRoSDataSpecificResourceHandler>();
+            var resourceHandlerFactory = new SDataHandlerFactoryGeneric<VelbeRoSDataSpecificResourceHandler>();
 
             endpoints.Add(new SDataEndpoint(SDataFilter.AllEntitiesFilter, new SDataHandlerFactoryGeneric<SDataIntermediateResourceHandler>()));
             endpoints.Add(new SDataEndpoint(SDataFilter.SchemaFilter, new SDataHandlerFactoryGeneric<OlSageCrmIntegrationSchemaHandler>()));
-            endpoints.Add(new SDataEndpoint(SDataFilter.ResourceFilter, resourceFactory1100));
+            endpoints.Add(new SDataEndpoint(SDataFilter.ResourceFilter, resourceHandlerFactory));
             return endpoints;
         }
 
