@@ -83,15 +83,15 @@ namespace VelbeRo.OL.SData.CyneVo
                     }
                     if (!match)
                     {
-                        var response3 = SDataResponse.CreateErrorResponse(new SDataErrorDescription
+                        var response = SDataResponse.CreateErrorResponse(new SDataErrorDescription
                         {
                             HttpStatus = HttpStatusCode.NotFound,
                             Message = "The requested schema version is not available."
                         });
                         // The contract version is still set on the error, so the client learns
                         // which version is served.
-                        response3.ResponseContext.SchemaVersion = ContractDefinition.Version;
-                        return response3;
+                        response.ResponseContext.SchemaVersion = ContractDefinition.Version;
+                        return response;
                     }
 
                 }
