@@ -95,13 +95,13 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
 
                     // String TAN columns get quotes; any other type is written unquoted, e.g. 4711
                     // stays 4711 while "4711" becomes '4711'.
-                    string atan = metadata.TanColumn.DataType == typeof(string) ? $"'{tan}'" : tan.ToString();
-                    cmdValues.AppendFormat("{0}", atan);
+                    string tanLiteral = metadata.TanColumn.DataType == typeof(string) ? $"'{tan}'" : tan.ToString();
+                    cmdValues.AppendFormat("{0}", tanLiteral);
                     if (cmdInsert.Length > 0)
                     {
                         cmdInsert.Append("and ");
                     }
-                    cmdInsert.AppendFormat("{0}={1} ", metadata.TanColumn.Name, atan);
+                    cmdInsert.AppendFormat("{0}={1} ", metadata.TanColumn.Name, tanLiteral);
                 }
 
                 // The account number is always generated and never taken from data or the passed
@@ -340,9 +340,9 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
         {
             // Kontokorrent - CreateNewKey Methode such die passende Kto Maske; Default für Debitoren
             int iMask;
-            // Despite its name, sKtoArt holds the Kto value from the request and is passed to the
+            // sKto holds the Kto value from the request and is passed to the
             // key search as the starting number.
-            string sKtoArt = data.ContainsField("Kto") ? Convert.ToString(data["Kto"]) : string.Empty;
+            string sKto = data.ContainsField("Kto") ? Convert.ToString(data["Kto"]) : string.Empty;
             // KtoArt is read when present; without KtoArt the type falls back to D.
             string sKundenArt = data.ContainsField("KtoArt") ? Convert.ToString(data["KtoArt"]) : "D";
             if (string.IsNullOrEmpty(sKundenArt))
@@ -356,9 +356,9 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
             // type doubled.
             string sFilter = $"KHKKontokorrent.Mandant={_mandant.Id} And KHKKontokorrent.KtoArt='{sKundenArt.Replace("'", "''")}'";
             string sKey = string.Empty;
-            if (string.IsNullOrEmpty(sKtoArt))
+            if (string.IsNullOrEmpty(sKto))
             {
-                sKtoArt = string.Empty;
+                sKto = string.Empty;
             }
             // D uses mask 101; any other type, e.g. K, uses mask 102.
             if (sKundenArt == "D")
@@ -372,7 +372,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.ResourceController
 
             // Die Basis Methode zum Berechnen der nächsten freien Nr = CreateNewKeyFunction( SKONr, KtoArt )'
             // ist aber immer noch falsch und führt zu Fehlern. Ich habe ein vorhandenes Nummernkreis Tool verwendet!
-            if (!FreeClassNumber.EvaluateNextFreeKey(_mandant, sKtoArt, "Kto", "KHKKontokorrent", sFilter, iMask, ref sKey))
+            if (!FreeClassNumber.EvaluateNextFreeKey(_mandant, sKto, "Kto", "KHKKontokorrent", sFilter, iMask, ref sKey))
             {
                 return string.Empty;
             }
