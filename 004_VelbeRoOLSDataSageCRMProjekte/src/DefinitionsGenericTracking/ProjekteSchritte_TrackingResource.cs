@@ -51,7 +51,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsGenericTracking
                 {
                     Name = "LAST_SYNCHRONIZATION_VERSION",
                     Label = "LAST_SYNCHRONIZATION_VERSION",
-                    Type = (SchemaType)BasicType.BasicInt64Type,
+                    Type = BasicType.BasicInt64Type,
                     IsReadOnly = true,
                     IsMandatory = true,
                     IsUniqueKey = true,
@@ -223,7 +223,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsGenericTracking
                 {
                     Name = "LAST_SYNCHRONIZATION_VERSION",
                     Label = "LAST_SYNCHRONIZATION_VERSION",
-                    Type = (SchemaType)BasicType.BasicInt64Type,
+                    Type = BasicType.BasicInt64Type,
                     IsReadOnly = true,
                     IsMandatory = true,
                     IsUniqueKey = true,
@@ -322,7 +322,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsGenericTracking
                 {
                     Name = "LAST_SYNCHRONIZATION_VERSION",
                     Label = "LAST_SYNCHRONIZATION_VERSION",
-                    Type = (SchemaType)BasicType.BasicInt64Type,
+                    Type = BasicType.BasicInt64Type,
                     IsReadOnly = true,
                     IsMandatory = true,
                     IsUniqueKey = true,
@@ -484,7 +484,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsGenericTracking
                 {
                     Name = "LAST_SYNCHRONIZATION_VERSION",
                     Label = "LAST_SYNCHRONIZATION_VERSION",
-                    Type = (SchemaType)BasicType.BasicInt64Type,
+                    Type = BasicType.BasicInt64Type,
                     IsReadOnly = true,
                     IsMandatory = true,
                     IsUniqueKey = true,
@@ -645,7 +645,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsGenericTracking
                 {
                     Name = "LAST_SYNCHRONIZATION_VERSION",
                     Label = "LAST_SYNCHRONIZATION_VERSION",
-                    Type = (SchemaType)BasicType.BasicInt64Type,
+                    Type = BasicType.BasicInt64Type,
                     IsReadOnly = true,
                     IsMandatory = true,
                     IsUniqueKey = true,
@@ -805,7 +805,7 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsGenericTracking
                 {
                     Name = "LAST_SYNCHRONIZATION_VERSION",
                     Label = "LAST_SYNCHRONIZATION_VERSION",
-                    Type = (SchemaType)BasicType.BasicInt64Type,
+                    Type = BasicType.BasicInt64Type,
                     IsReadOnly = true,
                     IsMandatory = true,
                     IsUniqueKey = true,

@@ -40,7 +40,7 @@ namespace VelbeRo.OL.SData.SolriNix.Definitions
                 {
                     Name = "LAST_SYNCHRONIZATION_VERSION",
                     Label = "LAST_SYNCHRONIZATION_VERSION",
-                    Type = (SchemaType)BasicType.BasicInt64Type,
+                    Type = BasicType.BasicInt64Type,
                     IsReadOnly = true,
                     IsMandatory = true,
                     IsUniqueKey = true,

@@ -271,32 +271,32 @@ namespace VelbeRo.OL.SData.SolriNix.Helper.Factories
                         {
                             // Short columns go through the helper, which looks at the base table
                             // and column and may report them as a boolean type instead.
-                            propertydef.Type = (SchemaType)BasicType.FromType(OlDataTableHelper.CheckColumnForKHKBooleanType(mandant, column.BaseTableName, column.Name, column.DataType));
+                            propertydef.Type = BasicType.FromType(OlDataTableHelper.CheckColumnForKHKBooleanType(mandant, column.BaseTableName, column.Name, column.DataType));
                             propertydef.TypeName = propertydef.Type.Name;
                         }
                         else if (column.DataType == typeof(Guid))
                         {
                             // Guids are exposed as strings, and the maximum length is set to match
                             // further down.
-                            propertydef.Type = (SchemaType)BasicType.BasicStringType;
+                            propertydef.Type = BasicType.BasicStringType;
                             propertydef.TypeName = propertydef.Type.Name;
                         }
                         else if (column.DataType == typeof(byte))
                         {
-                            propertydef.Type = (SchemaType)BasicType.BasicInt32Type;
+                            propertydef.Type = BasicType.BasicInt32Type;
                             propertydef.TypeName = propertydef.Type.Name;
                         }
                         else if (column.DataType == typeof(byte[]))
                         {
-                            propertydef.Type = (SchemaType)BasicType.BasicBinaryType;
+                            propertydef.Type = BasicType.BasicBinaryType;
                             propertydef.TypeName = propertydef.Type.Name;
                         }
                         else
                         {
                             DevInternalLogger.LogVerbose(() => string.Format("SolriNix.GenericResourceFactory: property '{0}' and its type '{1}'.", column.Name, column.DataType));
                                                         
-                            propertydef.Type = (SchemaType)BasicType.FromType(column.DataType);
-                            propertydef.TypeName = ((SchemaType)BasicType.FromType(column.DataType)).Name;
+                            propertydef.Type = BasicType.FromType(column.DataType);
+                            propertydef.TypeName = BasicType.FromType(column.DataType).Name;
                         }
                         
                         propertydef.CanPost = this.ResolvePropertyOverrideValue<bool>(overrideProperty, true, "CanPost");
