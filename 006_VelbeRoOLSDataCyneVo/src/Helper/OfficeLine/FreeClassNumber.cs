@@ -25,7 +25,7 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.OfficeLine
         {
             string where = "";
             bool ok = false;
-            bool pVar = false;
+            bool formatSuccess = false;
             string tableKey = string.Empty;
             InputMask mask = mandant.GetInputMask(keyFormatNumber);
 
@@ -76,7 +76,7 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.OfficeLine
                     // only the part after returnkey 
                     if (returnKey.Length == newKey.Length)
                     {
-                        // The stored key equals the prefix, so no numeric suffix exists yet; pVar
+                        // The stored key equals the prefix, so no numeric suffix exists yet; formatSuccess
                         // stays false, so the method returns false.
                         tableKey = "0";
                     }
@@ -110,7 +110,7 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.OfficeLine
                                   (new string('0', tableKey.Length) + string.Format("{0}", (Convert.ToDouble(tableKey) + 1))).Right(tableKey.Length);
                             }
                             tableKey = returnKey + tableKey;
-                            tableKey = mask.Format(tableKey, false, out pVar);
+                            tableKey = mask.Format(tableKey, false, out formatSuccess);
                         }
                     }
                 }
@@ -124,13 +124,13 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.OfficeLine
                     // covers at least one counter digit.
                     if (mask.GetPresetLength(inputExpression) == inputExpression.Length)
                     {
-                        bool pVar1 = false;
-                        iLength = mask.Format(inputExpression + "0", false, out pVar1).Length;
+                        bool lengthFormatSuccess = false;
+                        iLength = mask.Format(inputExpression + "0", false, out lengthFormatSuccess).Length;
                     }
                     else
                     {
-                        bool pVar1 = false;
-                        iLength = mask.Format(inputExpression, false, out pVar1).Length;
+                        bool lengthFormatSuccess = false;
+                        iLength = mask.Format(inputExpression, false, out lengthFormatSuccess).Length;
                     }
                     // No stored key in the range, so the prefix padded with zeros to the mask
                     // length becomes the first key.
@@ -138,7 +138,7 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.OfficeLine
                     string newKey = "";
                     if (FormatKey(mask, tableKey, false, ref newKey))
                     {
-                        pVar = true;
+                        formatSuccess = true;
                     }
                     else
                     {
@@ -148,7 +148,7 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.OfficeLine
             }
 
             // proceed if returnKey is valid
-            if (!string.IsNullOrEmpty(tableKey) && pVar & tableKey.Left(returnKey.Length) == returnKey)
+            if (!string.IsNullOrEmpty(tableKey) && formatSuccess & tableKey.Left(returnKey.Length) == returnKey)
             {
                 // if a key is returned, make sure it is a new key
                 if (mandant.MainDevice.Lookup.GetString(keyName, tableName,
