@@ -44,10 +44,10 @@ namespace garvitra.dev.SData.OLSageCRMIntegration
 
                 var serviceResult = default(DataContainer);
 
-                var serializationSettings1 = new SerializationSettings(ContractDefinition, ServiceDefinition, Request.RequestContext.ParsedUri);
-                serializationSettings1.SetOption(SerializationOptions.ExcludedProperties, true);
-                serializationSettings1.SetOption(SerializationOptions.FlatDataContainer, true);
-                serializationSettings1.SetOption(SerializationOptions.PreferXmlAttributes, true);
+                var serializationSettings = new SerializationSettings(ContractDefinition, ServiceDefinition, Request.RequestContext.ParsedUri);
+                serializationSettings.SetOption(SerializationOptions.ExcludedProperties, true);
+                serializationSettings.SetOption(SerializationOptions.FlatDataContainer, true);
+                serializationSettings.SetOption(SerializationOptions.PreferXmlAttributes, true);
                 return CreateContainerResponse(serviceResult, true);
             }
             catch (Exception ex)
