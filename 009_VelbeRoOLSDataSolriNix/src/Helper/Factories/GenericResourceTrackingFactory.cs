@@ -136,18 +136,18 @@ namespace VelbeRo.OL.SData.SolriNix.Helper.Factories
                         {
                             //find a childresource-class object based on the current "kindName" ot its declared relationship attribute (e.g. '...XXX[KindName="CLIENT"...]').
                             //-> dive deeper
-                            var incorporatedRec2ResTemplateType = _types.FirstOrDefault(candidate => kindName.Equals(Activator.CreateInstance(candidate, false).GetPropValue<string>("Name")))
+                            var childTemplateType = _types.FirstOrDefault(candidate => kindName.Equals(Activator.CreateInstance(candidate, false).GetPropValue<string>("Name")))
                                                                   ?? _types.FirstOrDefault(candidate => candidate.Name.Contains(kindName));
-                            if (incorporatedRec2ResTemplateType != null)
+                            if (childTemplateType != null)
                             {
-                                var recursiveResourceTrackerObj = Activator.CreateInstance(incorporatedRec2ResTemplateType, false);
-                                DevInternalLogger.LogVerbose(() => $"GenericResourceTrackingFactory: Dive deeper to build childresource '{recursiveResourceTrackerObj.GetType().GetProperty("PluralName").GetValue(recursiveResourceTrackerObj, null)}'.");
+                                var childTemplate = Activator.CreateInstance(childTemplateType, false);
+                                DevInternalLogger.LogVerbose(() => $"GenericResourceTrackingFactory: Dive deeper to build childresource '{childTemplate.GetType().GetProperty("PluralName").GetValue(childTemplate, null)}'.");
                                 // The child receives the parent's ParentToChildFields list, and
                                 // any child column named in it becomes a zero-or-one child
                                 // relationship. The template's own parentToChildFields argument is
                                 // not passed on.
-                                this.BuildSingleResources(recursiveResourceTrackerObj, schema, mandant, resourceTemplate.GetPropValue<List<string>>("ParentToChildFields"));
-                                DevInternalLogger.LogVerbose(() => $"GenericResourceTrackingFactory: building childresource '{recursiveResourceTrackerObj.GetType().GetProperty("PluralName").GetValue(recursiveResourceTrackerObj, null)}' finished. Now build master resource '{ resourceTemplate.GetType().GetProperty("PluralName").GetValue(resourceTemplate, null)}' properties.");
+                                this.BuildSingleResources(childTemplate, schema, mandant, resourceTemplate.GetPropValue<List<string>>("ParentToChildFields"));
+                                DevInternalLogger.LogVerbose(() => $"GenericResourceTrackingFactory: building childresource '{childTemplate.GetType().GetProperty("PluralName").GetValue(childTemplate, null)}' finished. Now build master resource '{ resourceTemplate.GetType().GetProperty("PluralName").GetValue(resourceTemplate, null)}' properties.");
                             }
                             else
                             {
