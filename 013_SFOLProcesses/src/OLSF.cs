@@ -260,12 +260,11 @@ namespace SF_OL_Processes
 
                 foreach (string PathType in PathTypes)
                 {
-                    // IgnorePatternWhitespace makes the regex ignore spaces inside the pattern, so
-                    // a column or object name containing spaces matches without them. A name
-                    // containing regex metacharacters is not escaped and is read as regex syntax.
+                    // The name is escaped, so spaces and regex metacharacters in it match as they
+                    // are, and the value is inserted as it is, without substitution tokens.
                     NewWhereClause = Regex.Replace(NewWhereClause,
-                                                  @"\#" + PathType + @"\#",
-                                                    column.Value.ToVeltevikString().Replace("'", "''"),
+                                                  @"\#" + Regex.Escape(PathType) + @"\#",
+                                                    m => column.Value.ToVeltevikString().Replace("'", "''"),
                                                     RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace
                                                   );
                 }
@@ -306,8 +305,8 @@ namespace SF_OL_Processes
                         foreach (string PathType in PathTypes)
                         {
                             NewWhereClause = Regex.Replace(NewWhereClause,
-                                                          @"\#" + PathType + @"\#",
-                                                            column.Value.ToVeltevikString().Replace("'", "''"),
+                                                          @"\#" + Regex.Escape(PathType) + @"\#",
+                                                            m => column.Value.ToVeltevikString().Replace("'", "''"),
                                                             RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace
                                                           );
                         }
