@@ -1219,9 +1219,8 @@ namespace SF_OL_Processes
                             //ServerConstraint dem PostProcess mitgeben
                             if (post.ServerConstraint != null)
                             {
-                                // The follow-up runs on the server of this process's own
-                                // constraint.
-                                NextPostProcessAction.ServerGuid = ServerConstraint.ServerGuid;
+                                // The follow-up runs on the server of its own constraint.
+                                NextPostProcessAction.ServerGuid = post.ServerConstraint.ServerGuid;
                             }
                             Server.SAVE_Action(NextPostProcessAction);
                             OnMessage(VELTEVIK.Types.Const.MessageLevels.Debug, "Der Nachfolgeprozess wurde eingereiht.", null);
