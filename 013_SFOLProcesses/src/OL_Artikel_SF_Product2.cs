@@ -645,7 +645,7 @@ namespace SF_OL_Processes
                             myPostProcessAction.ExecuteDate = DateTime.Now.AddMinutes(1);
                             if (myPostProcess.ServerConstraint != null)
                             {
-                                myPostProcessAction.ServerGuid = ServerConstraint.ServerGuid;
+                                myPostProcessAction.ServerGuid = myPostProcess.ServerConstraint.ServerGuid;
                             }
                             Server.SAVE_Action(myPostProcessAction);
                             OnMessage(MessageLevels.Debug, "Der Nachfolgeprozess wurde eingereiht.");
