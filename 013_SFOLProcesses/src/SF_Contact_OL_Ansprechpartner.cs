@@ -2001,13 +2001,13 @@ while (FailedIds.Count > 0)
 
             if (paramList.Count > 0)
             {
-                List<Int32> SuccessfulIds = new List<Int32>();
+                List<string> SuccessfulIds = new List<string>();
 
                 paramList.ForEach(o =>
                 {
                     if (o.Name != null && o.Name.ToLower() == "contact")
                     {
-                        SuccessfulIds.Add(o.Value.ToVeltevikString().ToInt());
+                        SuccessfulIds.Add(o.Value.ToVeltevikString());
                     }
                 });
 
@@ -2053,13 +2053,13 @@ while (SuccessfulIds.Count > 0)
 // Account entries of the previous action are carried over as successful on this action, and their
 // ids are queried against the contact object too. loopcount continues, so the stored where-clause
 // names do not collide with the contact batches.
-SuccessfulIds = new List<Int32>();
+SuccessfulIds = new List<string>();
 
 paramList.ForEach(o =>
 {
     if (o.Name != null && o.Name.ToLower() == "account")
     {
-        SuccessfulIds.Add(o.Value.ToVeltevikString().ToInt());
+        SuccessfulIds.Add(o.Value.ToVeltevikString());
 
         Action.SuccessfullRecordIds.Add(o);
     }
