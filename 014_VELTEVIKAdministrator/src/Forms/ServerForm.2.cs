@@ -420,14 +420,22 @@ namespace VELTEVIK.Administrator.Forms
             frm.ValidateMethod = ValidateConnection;
             if (frm.ShowDialog() == DialogResult.OK)
             {
+                try
+                {
+                ConnectionBase refreshed = Server.ServiceProxy.GET_Connection(Conn.ID);
                 //remove from list
                 int i = ConnectionInstances.FindIndex(item => item.ID == Conn.ID);
                 // FindIndex gives -1 when the connection is not in the local list, and RemoveAt
-                // then throws. This handler has no try/catch of its own.
+                // then throws; the error is reported like a failed server call.
                 ConnectionInstances.RemoveAt(i);
 
-                Conn = Server.ServiceProxy.GET_Connection(Conn.ID);
+                Conn = refreshed;
                 ConnectionInstances.Add(Conn);
+                }
+                catch (Exception ex)
+                {
+                    OnLocalError(ex);
+                }
             }
             Refresh_TreeNode_Connections();
         }
