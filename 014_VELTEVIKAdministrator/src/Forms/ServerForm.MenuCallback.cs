@@ -456,7 +456,19 @@ namespace VELTEVIK.Administrator.Forms
         DialogResult ShowProcessProperties(ProcessBase proc)
         {
             SetEnabledTo(false);
-            List <GarriVioInfo> serverInfoList = Server.ServiceProxy.GET_ServerInfo_List();
+            List <GarriVioInfo> serverInfoList;
+            ProcessBase latest = null;
+            try
+            {
+                serverInfoList = Server.ServiceProxy.GET_ServerInfo_List();
+                if (proc.ID > 0)
+                    latest = Server.ServiceProxy.GET_Process(proc.ID);
+            }
+            catch
+            {
+                SetEnabledTo(true);
+                throw;
+            }
 
             // An ID above zero means a stored process. Its local copy is replaced by a fresh one
             // from the server, so edits start from the server state.
@@ -472,7 +484,7 @@ namespace VELTEVIK.Administrator.Forms
 
                 // From here on proc refers to the server copy. The caller's object is no longer
                 // the one being edited.
-                proc = Server.ServiceProxy.GET_Process(proc.ID);
+                proc = latest;
 
 
                 if (proc.PostProcess != null)
