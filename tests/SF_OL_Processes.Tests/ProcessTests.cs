@@ -199,6 +199,15 @@ namespace SF_OL_Processes.Tests
             Assert.Equal(account, turnover.Rows.Cast<DataRow>().Single()["Account__c"]);
             Assert.Equal("ALPHA", turnover.Rows[0]["Name"]);
             Assert.Equal("1", turnover.Rows[0]["veltevik_refid1__c"]);
+
+            // a follow-up process bound to a server is queued for that server, while this process has none
+            ProcessBase next = Configure(new OL_Adresse_SF_Account(), Erp, Crm);
+            next.ServerConstraint = new VELTEVIK.Types.PropertyGridEditors.ServerChoice("next-server", "Next");
+            ProcessBase process = S.GET_Process(p);
+            process.PostProcess = new VELTEVIK.Types.PropertyGridEditors.ProcessChoice(S.SAVE_Process(next), "Next");
+            S.SAVE_Process(process);
+            Assert.Equal(ActionStatus.Complete, Run(p, ActionStartTypes.Scheduled).Status);
+            Assert.Equal("next-server", S.GET_Action_List(processId: process.PostProcess.ID).Single().ServerGuid);
         }
 
         [Fact]
