@@ -147,6 +147,9 @@ namespace SF_OL_Processes.Tests
             VeltevikAction backRun = Run(back, ActionStartTypes.Scheduled);
             Assert.Equal(ActionStatus.Complete, backRun.Status);
             Assert.Equal("Beta Neu AG", Sql(ErpDb, "SELECT Name1 FROM KHKAdressen WHERE Adresse = @p0", 2).Rows[0][0]);
+            // a refresh of that run loads its accounts again by the CRM ids (unchanged since, so skipped)
+            VeltevikAction refresh = Run(back, ActionStartTypes.Successor, new VeltevikParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), backRun.ID));
+            Assert.Contains(refresh.SkippedRecordIds, r => r.Value.ToString() == beta);
         }
 
         /// <summary>ERP address 1 and its CRM account, linked by a first run of the address process.</summary>
@@ -184,6 +187,9 @@ namespace SF_OL_Processes.Tests
             VeltevikAction backRun = Run(back, ActionStartTypes.Scheduled);
             Assert.Equal(ActionStatus.Complete, backRun.Status);
             Assert.Equal("Anne", Sql(ErpDb, "SELECT Vorname FROM KHKAnsprechpartner WHERE Nummer = @p0", 7).Rows[0][0]);
+            // a refresh of that run loads its contact again by the CRM id (unchanged since, so skipped)
+            VeltevikAction refresh = Run(back, ActionStartTypes.Successor, new VeltevikParam(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), backRun.ID));
+            Assert.Equal(id, refresh.SkippedRecordIds.Single().Value.ToString());
         }
 
         [Fact]
