@@ -359,16 +359,16 @@ namespace SF_OL_Processes
                             // empty TemplateKey, is used instead.
                             if (!String.IsNullOrEmpty(this.KtoKontokorrentTemplate))
                             {
-                                List<VeltevikObject> rfk = Target.GetData(this.KontoSchemaGroup.SchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Kto eq '" + this.KtoKontokorrentTemplate.ToEscapedSql() + "'") });
-                                if (rfk.Count == 1)
-                                    this.KontokorrentTemplate = rfk[0];
+                                List<VeltevikObject> foundKontokorrent = Target.GetData(this.KontoSchemaGroup.SchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Kto eq '" + this.KtoKontokorrentTemplate.ToEscapedSql() + "'") });
+                                if (foundKontokorrent.Count == 1)
+                                    this.KontokorrentTemplate = foundKontokorrent[0];
                             }
 
                             if (this.KontokorrentTemplate == null)
                             {
-                                List<VeltevikObject> rfk = Target.GetData(this.KontoSchemaGroup.SchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GET_OL_TEMPLATE, "") });
-                                if (rfk.Count == 1)
-                                    this.KontokorrentTemplate = rfk[0];
+                                List<VeltevikObject> foundKontokorrent = Target.GetData(this.KontoSchemaGroup.SchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GET_OL_TEMPLATE, "") });
+                                if (foundKontokorrent.Count == 1)
+                                    this.KontokorrentTemplate = foundKontokorrent[0];
                             }
 
                             if (this.KontokorrentTemplate != null)
@@ -647,11 +647,11 @@ namespace SF_OL_Processes
                     if (kontokorrent_kto == null)
                     {
                         // Template noch nicht im Sage 100 vorhanden
-                        List<VeltevikObject> rfk = Target.GetData(this.KontoSchemaGroup.SchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Kto eq '" + CurrentSourceObject[this.KtoKontokorrentColumn].Value.ToVeltevikString().ToEscapedSql() + "'") });
-                        if (rfk.Count == 1)
+                        List<VeltevikObject> foundKontokorrent = Target.GetData(this.KontoSchemaGroup.SchemaObject, new List<VeltevikParam>() { new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Kto eq '" + CurrentSourceObject[this.KtoKontokorrentColumn].Value.ToVeltevikString().ToEscapedSql() + "'") });
+                        if (foundKontokorrent.Count == 1)
                         {
                             // Neues Template im Sage 100 gefunden, in Template-Liste übernehmen
-                            CurrentKontokorrentTemplate = rfk[0];
+                            CurrentKontokorrentTemplate = foundKontokorrent[0];
                             if (CurrentKontokorrentTemplate["Mandant"] != null)
                                 CurrentKontokorrentTemplate.Columns.Remove(CurrentKontokorrentTemplate["Mandant"]);
                             if (CurrentKontokorrentTemplate["KtoTyp"] != null)

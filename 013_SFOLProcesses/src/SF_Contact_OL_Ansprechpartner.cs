@@ -299,20 +299,20 @@ namespace SF_OL_Processes
 
                         if (base.ConversionSteps.Count > 0)
                         {
-                            VELTEVIK.DataConversion.VeltevikDataConverter sdct = new VELTEVIK.DataConversion.VeltevikDataConverter(base.ConversionSteps);
+                            VELTEVIK.DataConversion.VeltevikDataConverter converter = new VELTEVIK.DataConversion.VeltevikDataConverter(base.ConversionSteps);
 
-                            newColumns = sdct.GetNewColumns();
+                            newColumns = converter.GetNewColumns();
 
-                            sdct.Data = SourceData;
+                            converter.Data = SourceData;
 
-                            sdct.Source = Source;
-                            sdct.Target = Target;
+                            converter.Source = Source;
+                            converter.Target = Target;
 
-                            sdct.LogMethod = new Delegates.VoidDelegate<MessageLevels, string, VeltevikObject>(this.OnMessage);
+                            converter.LogMethod = new Delegates.VoidDelegate<MessageLevels, string, VeltevikObject>(this.OnMessage);
 
                             OnMessage(MessageLevels.Debug, "Transformation wird gestartet.");
 
-                            sdct.Run();
+                            converter.Run();
 
                             if (CancellationPending)
                             {
