@@ -308,15 +308,15 @@ namespace VELTEVIK.Administrator.Forms
 				}
 
 				var NodeProcessQueue = new TreeNode(proc.ToString(), 2, 2);
-				var sicControl = new ActionQueueControl(Server);
-				sicControl.RefreshActionList += ActionControl_RefreshActionList;
-				sicControl.RefreshProcessHasScheduledActions += ActionControl_RefreshProcessHasScheduledActions;
-				sicControl.ForProcessId = proc.ID;
-				sicControl.SetProcessName(proc.ToString());
-				sicControl.ProcessList = ProcessInstances;
-				NodeProcessQueue.Tag = sicControl;
+				var aqControl = new ActionQueueControl(Server);
+				aqControl.RefreshActionList += ActionControl_RefreshActionList;
+				aqControl.RefreshProcessHasScheduledActions += ActionControl_RefreshProcessHasScheduledActions;
+				aqControl.ForProcessId = proc.ID;
+				aqControl.SetProcessName(proc.ToString());
+				aqControl.ProcessList = ProcessInstances;
+				NodeProcessQueue.Tag = aqControl;
 				NodeProcessQueue.ContextMenu = new ContextMenu();
-				NodeProcessQueue.ContextMenu.MenuItems.Add(new MenuItem(GlobalLocalizedStrings.Localize("MENU_Delete"), ActionQueue_Delete_Click) { Tag = sicControl });
+				NodeProcessQueue.ContextMenu.MenuItems.Add(new MenuItem(GlobalLocalizedStrings.Localize("MENU_Delete"), ActionQueue_Delete_Click) { Tag = aqControl });
 
 				if (bIsMultiNode)
 				{
@@ -333,15 +333,15 @@ namespace VELTEVIK.Administrator.Forms
 				}
 
 				var NodeProcessLog = new TreeNode(proc.ToString(), 4, 4);
-				var slsControl = new LogViewerControl(Server);
-				slsControl.RefreshLogList += LogControl_RefreshLogList;
-				slsControl.ExportLogList += LogControl_ExportLogList;
-				slsControl.ForProcessId = proc.ID;
-				slsControl.SetContextName(proc.ToString());
-				slsControl.ProcessList = ProcessInstances;
-				NodeProcessLog.Tag = slsControl;
+				var lvControl = new LogViewerControl(Server);
+				lvControl.RefreshLogList += LogControl_RefreshLogList;
+				lvControl.ExportLogList += LogControl_ExportLogList;
+				lvControl.ForProcessId = proc.ID;
+				lvControl.SetContextName(proc.ToString());
+				lvControl.ProcessList = ProcessInstances;
+				NodeProcessLog.Tag = lvControl;
 				NodeProcessLog.ContextMenu = new ContextMenu();
-				NodeProcessLog.ContextMenu.MenuItems.Add(new MenuItem(GlobalLocalizedStrings.Localize("MENU_Delete"), ProcessLog_Delete_Click) { Tag = slsControl });
+				NodeProcessLog.ContextMenu.MenuItems.Add(new MenuItem(GlobalLocalizedStrings.Localize("MENU_Delete"), ProcessLog_Delete_Click) { Tag = lvControl });
 
 				if (bIsMultiNode)
 				{

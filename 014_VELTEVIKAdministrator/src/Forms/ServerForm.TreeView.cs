@@ -510,9 +510,9 @@ namespace VELTEVIK.Administrator.Forms
 		{
 			foreach (var ServiceId in args)
 			{
-				var uxdService = DataServiceInstances.Find(s => s.ID == ServiceId);
-				if (uxdService != null) 
-					uxdService.HasScheduledActions = Server.ServiceProxy.GET_DataServiceHasScheduledActions(uxdService.ID);
+				var changedService = DataServiceInstances.Find(s => s.ID == ServiceId);
+				if (changedService != null) 
+					changedService.HasScheduledActions = Server.ServiceProxy.GET_DataServiceHasScheduledActions(changedService.ID);
 			}
 
 			this.Invoke(new MethodInvoker(Refresh_TreeNode_DataServices));
@@ -533,9 +533,9 @@ namespace VELTEVIK.Administrator.Forms
 		{
 			foreach(var ProcessId in args)
 			{
-				var uxdProcess = ProcessInstances.Find(p => p.ID == ProcessId);
-				if (uxdProcess != null) 
-					uxdProcess.HasScheduledActions = Server.ServiceProxy.GET_ProcessHasScheduledActions(uxdProcess.ID);
+				var changedProcess = ProcessInstances.Find(p => p.ID == ProcessId);
+				if (changedProcess != null) 
+					changedProcess.HasScheduledActions = Server.ServiceProxy.GET_ProcessHasScheduledActions(changedProcess.ID);
 			}
 
 			this.Invoke(new MethodInvoker(Refresh_TreeNode_Processes));
