@@ -29,8 +29,8 @@ namespace VELTEVIK.Common
                 {
                     string[] credentials = Encoding.UTF8.GetString(Convert.FromBase64String(authHeader.Substring("Basic ".Length))).Split(new char[] { ':' }, 2);
                     UserName = credentials[0];
-                    var pendp = OperationContext.Current.IncomingMessageProperties[RemoteEndpointMessageProperty.Name] as RemoteEndpointMessageProperty;
-                    if (VeltevikDatabaseWrapper.Instance.LogonUser(UserName, credentials[1], pendp.Address) != null)
+                    var endpoint = OperationContext.Current.IncomingMessageProperties[RemoteEndpointMessageProperty.Name] as RemoteEndpointMessageProperty;
+                    if (VeltevikDatabaseWrapper.Instance.LogonUser(UserName, credentials[1], endpoint.Address) != null)
                         return true;
                 }
             }

@@ -395,8 +395,8 @@ namespace VELTEVIK.Common.Controls
                 }
                 // A top-level field path is the object name plus the column name, e.g.
                 // "Account.Name".
-                var nexdCol = new ColumnNode(col, TreeObject.Name + "." + col.Name);
-                TN.Tag = nexdCol;
+                var columnNode = new ColumnNode(col, TreeObject.Name + "." + col.Name);
+                TN.Tag = columnNode;
                 // Later colour rules win here, so a read-only key shows gray. Red marks only
                 // fields that are writable, not a key and not nillable.
                 if (col.IsUniqueKey)
@@ -412,7 +412,7 @@ namespace VELTEVIK.Common.Controls
                     TN.ForeColor = Color.Red;
                 }
                 TN.ToolTipText = GetToolTipText(col);
-                ColumnNodeList.Add(nexdCol);
+                ColumnNodeList.Add(columnNode);
                 TargetTree.Nodes.Add(TN);
             }
             if (ShowConversionColumns)
