@@ -1140,7 +1140,7 @@ namespace SF_OL_Processes
             if (NextAction != null && Action.RepeatRecordIds.Count > 0)
             {
                 // Die Aktion, die die fehlgeschlagenen Sätze mit sich bringt
-                NextAction.SetParam<int>(((DefaultParamNames)DefaultParamNames.PREVIOUS_ACTION_ID).ToString(), Action.ID);
+                NextAction.SetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
             }
 
             if (Action.Status == ActionStatus.Failed)
@@ -1205,8 +1205,8 @@ namespace SF_OL_Processes
                             //PostProcess einreihen
                             NextPostProcessAction.ProcessId = post.ID;
                             NextPostProcessAction.StartType = ActionStartTypes.Successor;
-                            NextPostProcessAction.SetParam<ActionStartTypes>(((DefaultParamNames)DefaultParamNames.PREVIOUS_STARTTYPE).ToString(), Action.StartType);
-                            NextPostProcessAction.SetParam<int>(((DefaultParamNames)DefaultParamNames.PREVIOUS_ACTION_ID).ToString(), Action.ID);
+                            NextPostProcessAction.SetParam<ActionStartTypes>(DefaultParamNames.PREVIOUS_STARTTYPE.ToString(), Action.StartType);
+                            NextPostProcessAction.SetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID.ToString(), Action.ID);
                             NextPostProcessAction.ExecuteDate = DateTime.Now.AddMinutes(1);
 
                             // An account post-process gets the account ids of the successful
