@@ -74,12 +74,12 @@ namespace VELTEVIK.Administrator.Forms
 					Client.DataServiceStatusChanged += DataService_Progress;
 
 					// Get the server IP
-					HostInfo hostIf = HostInfo.FromHostnameOrAddress(F.IPAddress);
-					if(hostIf == null)
+					HostInfo hostInfo = HostInfo.FromHostnameOrAddress(F.IPAddress);
+					if(hostInfo == null)
 						throw new Exception(GlobalLocalizedStrings.Localize("ERR_ResolvingServer"));
 
 					// Connect
-					Server = ScsServiceClientBuilder.CreateClient<IGarriVio>(new ScsTcpEndPoint(hostIf.PrimaryIpAddress, F.Port), Client);
+					Server = ScsServiceClientBuilder.CreateClient<IGarriVio>(new ScsTcpEndPoint(hostInfo.PrimaryIpAddress, F.Port), Client);
 					// Both in milliseconds: 10 s to connect, 30 s per call.
 					Server.ConnectTimeout = 10000;
 					Server.Timeout = 30000;
