@@ -206,7 +206,8 @@ namespace VELTEVIK.Server
 
         public void CANCEL_DataService(int serviceId)
         {
-            var dataServices = RunningDataServices.Values.ToList().FindAll(p => p.ID == serviceId);
+            List<DataServiceBase> dataServices;
+            lock (RunningServiceActions) dataServices = RunningDataServices.Values.ToList().FindAll(p => p.ID == serviceId);
             if (dataServices != null && dataServices.Count > 0)
             {
                 foreach (DataServiceBase ds in dataServices)
@@ -220,7 +221,8 @@ namespace VELTEVIK.Server
         {
             VeltevikDataServiceStatus result = new VeltevikDataServiceStatus();
 
-            DataServiceBase ds = RunningDataServices.Values.ToList()
+            DataServiceBase ds;
+            lock (RunningServiceActions) ds = RunningDataServices.Values.ToList()
                 .Find(s => s.ID == serviceId);
             if (ds != null)
             {
