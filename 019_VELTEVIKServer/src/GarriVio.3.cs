@@ -530,7 +530,7 @@ namespace VELTEVIK.Server
                 List<VeltevikAction> myFailedActions = GET_Action_List(null, null, ActionStatus.InProgress, null, null, null, true);
                 foreach (VeltevikAction myAction in myFailedActions)
                 {
-                    if (!RunningActions.Keys.Contains(myAction.ID))
+                    if (!IsActionRunning(myAction.ID))
                     {
                         VeltevikAction myActualAction = VeltevikDatabaseWrapper.Instance.GetActionsById(myAction.ID);
                         if (myActualAction != null && myActualAction.Status == ActionStatus.InProgress)
@@ -544,13 +544,14 @@ namespace VELTEVIK.Server
                 }
 
                 ProcessBase myProcess = null;
-                int m = (VeltevikGlobalConfig.Instance.MaxConcurrentProcesses - RunningActions.Count);
+                int m;
+                lock (RunningActions) m = (VeltevikGlobalConfig.Instance.MaxConcurrentProcesses - RunningActions.Count);
                 if (m > 0)
                 {
                     List<VeltevikAction> myNextActions = VeltevikDatabaseWrapper.Instance.GetActionsForServer(this.ServerGuid, m);
                     foreach (VeltevikAction myQueuedAction in myNextActions)
                     {
-                        if (!RunningActions.Keys.Contains(myQueuedAction.ID))
+                        if (!IsActionRunning(myQueuedAction.ID))
                         {
                             if (myQueuedAction.StartType != ActionStartTypes.Single && VeltevikDatabaseWrapper.Instance.ProcessOrRelatedIsRunning(myQueuedAction.ProcessId))
                             {
@@ -637,9 +638,12 @@ namespace VELTEVIK.Server
                 this.RunProcess(QueuedProcess);
             });
 
-            RunningActions.Add(QueuedAction.ID, QueuedAction);
-            RunningProcesses.Add(QueuedAction.ID, QueuedProcess);
-            RunningThreads.Add(QueuedAction.ID, myThread);
+            lock (RunningActions)
+            {
+                RunningActions.Add(QueuedAction.ID, QueuedAction);
+                RunningProcesses.Add(QueuedAction.ID, QueuedProcess);
+                RunningThreads.Add(QueuedAction.ID, myThread);
+            }
 
             myThread.RunWorkerAsync();
         }

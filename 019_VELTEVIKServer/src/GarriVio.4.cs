@@ -67,10 +67,12 @@ namespace VELTEVIK.Server {
         }
       } finally {
         process.UnregisterLocalServer();
-        BackgroundWorker thread = RunningThreads[process.Action.ID];
-        RunningActions.Remove(process.Action.ID);
-        RunningProcesses.Remove(process.Action.ID);
-        RunningThreads.Remove(process.Action.ID);
+        lock (RunningActions) {
+          BackgroundWorker thread = RunningThreads[process.Action.ID];
+          RunningActions.Remove(process.Action.ID);
+          RunningProcesses.Remove(process.Action.ID);
+          RunningThreads.Remove(process.Action.ID);
+        }
         SEND_ErrorMail(process);
         process.Dispose();
         process = null;

@@ -67,7 +67,8 @@ namespace VELTEVIK.Server
             bool deleteMappings = true,
             bool deleteDataService = true)
         {
-            var actions = RunningActions.Values.ToList()
+            List<VeltevikAction> actions;
+            lock (RunningActions) actions = RunningActions.Values.ToList()
                 .FindAll(act => act.ProcessId == processId);
 
             if(actions.Count > 0)
@@ -151,7 +152,8 @@ namespace VELTEVIK.Server
 
         public void CANCEL_Process(int processid)
         {
-            var processes = RunningProcesses.Values.ToList()
+            List<ProcessBase> processes;
+            lock (RunningActions) processes = RunningProcesses.Values.ToList()
                 .FindAll(p => p.ID == processid);
             if (processes != null && processes.Count > 0)
             {
@@ -166,7 +168,8 @@ namespace VELTEVIK.Server
         {
             var result = new VeltevikProcessStatus();
 
-            var item = RunningProcesses.Values.ToList()
+            ProcessBase item;
+            lock (RunningActions) item = RunningProcesses.Values.ToList()
                 .Find(p => p.ID == processId);
             if (item != null)
             {
@@ -180,7 +183,8 @@ namespace VELTEVIK.Server
         {
             var result = new VeltevikProcessExecutionInfo();
 
-            var item = RunningProcesses.Values.ToList()
+            ProcessBase item;
+            lock (RunningActions) item = RunningProcesses.Values.ToList()
                 .Find(p => p.ID == processId);
             if (item != null)
             {

@@ -170,6 +170,14 @@ namespace VELTEVIK.Server
             lock (RunningServiceActions) return RunningServiceActions.ContainsKey(id);
         }
 
+        /// <summary>
+        /// Prüft, ob die Action derzeit ausgeführt wird
+        /// </summary>
+        private bool IsActionRunning(int id)
+        {
+            lock (RunningActions) return RunningActions.ContainsKey(id);
+        }
+
 
         /// <summary>
         /// Stop timer for ControlDataServices
