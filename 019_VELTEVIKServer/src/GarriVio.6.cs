@@ -243,7 +243,7 @@ namespace VELTEVIK.Server
             }
 
             var res = VeltevikDatabaseWrapper.Instance.GetActions(
-                where, MaxCount, StartIndex, orderBy);
+                where, startType != null || connId != null ? null : MaxCount, startType != null || connId != null ? null : StartIndex, orderBy);
             if (startType != null)
             {
                 res = res.FindAll(a => a.StartType == startType);
@@ -266,6 +266,10 @@ namespace VELTEVIK.Server
                         res.RemoveAt(i);
                     }
                 }
+            }
+            if ((startType != null || connId != null) && MaxCount != null)
+            {
+                res = res.Skip(StartIndex ?? 0).Take(MaxCount.Value).ToList();
             }
 
             return res;
