@@ -464,6 +464,7 @@ namespace VELTEVIK.Server
                 // Sheetname kann maximal 31 Zeichen lang sein - Wir könnten es kürzen
                 string SheetName = QueryResult.ServiceInfo.Name;
                 if (SheetName.Length > 31) SheetName = SheetName.Substring(0, 31);
+                SheetName = SheetName.Replace(@"/", @"_").Replace(@"\", @"_").Replace(@"?", @"_").Replace(@"*", @"_").Replace(@":", @"_").Replace(@"[", @"_").Replace(@"]", @"_");
                 Excel.AddSheet(SheetName);
                 int Count = 0;
                 //Header
