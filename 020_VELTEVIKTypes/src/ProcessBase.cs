@@ -1706,10 +1706,9 @@ namespace VELTEVIK.Types
             var p = this._Params.Find(item => item.Name == Name);
             if (p != null && p.Value != null)
             {
-                // For a nullable T the value is cast directly without conversion. A stored value
-                // of a different underlying type then throws an InvalidCastException here, not the
-                // wrapped ERR_GetParam error.
-                if (p.Value.GetType() == typeof(T) || Nullable.GetUnderlyingType(typeof(T)) != null)
+                // A value of type T, or of the underlying type of a nullable T, is cast directly;
+                // other values are converted to the underlying type below.
+                if (p.Value.GetType() == typeof(T) || p.Value.GetType() == Nullable.GetUnderlyingType(typeof(T)))
                 {
                     return (T)p.Value;
                 }
@@ -1720,7 +1719,7 @@ namespace VELTEVIK.Types
                     // Conversion uses Convert.ChangeType with the current culture. Stored values
                     // that cannot be converted raise ERR_GetParam, with the original exception as
                     // the inner one.
-                    return (T)Convert.ChangeType(p.Value, typeof(T));
+                    return (T)Convert.ChangeType(p.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                 }
                 catch (Exception exp)
                 {
