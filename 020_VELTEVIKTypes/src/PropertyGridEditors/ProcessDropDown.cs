@@ -106,6 +106,7 @@ namespace VELTEVIK.Types.PropertyGridEditors
 			lb.ValueMember = "ID";
 			lb.DataSource = myDataSources;
 			lb.BindingContext = new BindingContext();
+			lb.SelectedIndex = -1;
 
 			_editorService.DropDownControl(lb);
 

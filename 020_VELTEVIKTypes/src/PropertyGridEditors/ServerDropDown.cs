@@ -48,6 +48,7 @@ namespace VELTEVIK.Types.PropertyGridEditors
 			// Without a BindingContext the DataSource is not bound while the list is shown in the
 			// dropdown.
 			lb.BindingContext = new BindingContext();
+			lb.SelectedIndex = -1;
 			this._editorService.DropDownControl(lb);
 
 			// Return the value in the listBox, if it isn't empty;

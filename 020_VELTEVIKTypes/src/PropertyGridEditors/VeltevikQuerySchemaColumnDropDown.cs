@@ -47,6 +47,7 @@ namespace VELTEVIK.Types.PropertyGridEditors
 			// Plain strings are bound, so the chosen column name itself is returned.
 			lb.DataSource = myColumns;
 			lb.BindingContext = new BindingContext();
+			lb.SelectedIndex = -1;
 			this._editorService.DropDownControl(lb);
 
 			// Return the value in the listBox, if it isn't empty;
