@@ -21,8 +21,9 @@ namespace ElreRix
             {
                 Result.AddRange(VeltevikService.ServiceProxy.GET_DataServiceBase_List(Session["VeltevikConnectionId"].ToVeltevikString().ToInt(), Session["VeltevikTargetObject"].ToVeltevikString(), Session["VeltevikTargetId"].ToVeltevikString(), Session["VeltevikUserPermissionGroups"].ToVeltevikString()));
                 VeltevikService.ServiceProxy.Logout();
-                VeltevikService.Disconnect();
             }
+
+            VeltevikService.Disconnect();
 
             Result.Sort(delegate(DataServiceBase S1, DataServiceBase S2)
             {
