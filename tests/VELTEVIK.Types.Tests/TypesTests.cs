@@ -82,6 +82,9 @@ namespace VELTEVIK.Types.Tests
             var late = new DateTime(2026, 1, 5, 9, 0, 0);
             Assert.Equal(new DateTime(2026, 1, 6, 8, 0, 0), schedule.GetNextActionDate(late, false));
             Assert.Equal(late, schedule.GetNextActionDate(late, true));
+            var dayBeforeStart = new DateTime(2025, 12, 31, 7, 0, 0);
+            Assert.Equal(schedule.GlobalStartDate, schedule.GetNextActionDate(dayBeforeStart, true));
+            Assert.Equal(schedule.GlobalStartDate, schedule.GetNextActionDate(dayBeforeStart, false));
         }
     }
 }
