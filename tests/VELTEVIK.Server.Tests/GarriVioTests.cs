@@ -193,6 +193,7 @@ namespace VELTEVIK.Server.Tests
         {
             int source = S.SAVE_Connection(new TestConnection() { Name = "Mail source" });
             S.SAVE_Process(new VeltevikMaintenance() { Name = "Maintenance F", SourceConnectionId = source });
+            S.SAVE_Process(new VeltevikMaintenance() { Name = "Maintenance F/daily", SourceConnectionId = source });
             S.SEND_StatusReportMail(DateTime.Today);
             ServerFixture.WaitFor(() => F.Mails.Contains("VELTEVIK - Status"));
             Assert.Contains("Maintenance F", F.Mails);
