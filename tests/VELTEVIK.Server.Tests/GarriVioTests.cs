@@ -78,6 +78,8 @@ namespace VELTEVIK.Server.Tests
             int actionId = S.ADD_Action(processId, ActionStartTypes.Scheduled, DateTime.Now.AddHours(1));
             Assert.Equal(actionId, S.GET_ActionListResult(processId).ActionList.Single().ID);
             Assert.Equal(1, S.DELETE_Actions(processId: processId));
+            S.START_Process(processId, ActionStartTypes.AdHoc);
+            Assert.Equal(1, S.DELETE_Actions(processId: processId));
 
             int serviceId = S.SAVE_DataService(new TestSqlService() { Name = "Queue service" });
             int serviceActionId = S.ADD_ServiceAction(serviceId, ServiceActionStartTypes.Scheduled, DateTime.Now);
