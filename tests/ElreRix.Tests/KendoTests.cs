@@ -96,6 +96,10 @@ namespace ElreRix.Tests
             p = Request("filter[filters][0][field]=Missing&filter[filters][0][operator]=eq&filter[filters][0][value]=1");
             Assert.Equal("", p.GetFilterStatement(Columns, false, out json));
             Assert.Equal("", json);
+            p = Request("filter[filters][0][field]=Name&filter[filters][0][operator]=eq&filter[filters][0][value]=A"
+                + "&filter[filters][1][field]=Missing&filter[filters][1][operator]=eq&filter[filters][1][value]=1");
+            Assert.Equal("(Name = 'A')", p.GetFilterStatement(Columns, false, out json));
+            Assert.Equal("[{field:'Name',operator:'eq',value:'A'}]", json);
         }
 
         [Fact]
