@@ -402,23 +402,23 @@ namespace VELTEVIK.Types
                             break;
                         }
                     }
-                    var test = startDate;
+                    var weekDate = startDate;
                     // Only weeks a whole number of intervals away from the start week are plan weeks.
-                    var weekShift = ((test.Date.AddDays(-(int)test.DayOfWeek) - GlobalStartDate.Date.AddDays(-(int)GlobalStartDate.DayOfWeek)).Days / 7) % BaseIntervall;
+                    var weekShift = ((weekDate.Date.AddDays(-(int)weekDate.DayOfWeek) - GlobalStartDate.Date.AddDays(-(int)GlobalStartDate.DayOfWeek)).Days / 7) % BaseIntervall;
                     if (weekShift < 0) weekShift += BaseIntervall;
                     if (weekShift != 0)
                     {
-                        test = test.Date.AddDays(7 * (BaseIntervall - weekShift) - (int)test.DayOfWeek).Add(GlobalStartDate.TimeOfDay);
+                        weekDate = weekDate.Date.AddDays(7 * (BaseIntervall - weekShift) - (int)weekDate.DayOfWeek).Add(GlobalStartDate.TimeOfDay);
                         firstWeekDate = null;
                     }
                     while (nextDate == null)
                     {
                         // Scans the rest of the current week; days after the first take the start
                         // time of day, while the first day keeps the time it was given.
-                        for (var weekDay = (int)test.DayOfWeek; weekDay < 7; weekDay++)
+                        for (var weekDay = (int)weekDate.DayOfWeek; weekDay < 7; weekDay++)
                         {
-                            var diff = weekDay - (int)test.DayOfWeek;
-                            var check = test.AddDays(diff);
+                            var diff = weekDay - (int)weekDate.DayOfWeek;
+                            var check = weekDate.AddDays(diff);
                             if (diff > 0)
                             {
                                 check = check.Date.Add(GlobalStartDate.TimeOfDay);
@@ -427,7 +427,7 @@ namespace VELTEVIK.Types
 
                             if (allowDelay == true)
                             {
-                                if (MaxDelay != null && firstWeekDate != null && test <= firstWeekDate.Value.AddIntervall(MaxDelay, MaxDelayUnit))
+                                if (MaxDelay != null && firstWeekDate != null && weekDate <= firstWeekDate.Value.AddIntervall(MaxDelay, MaxDelayUnit))
                                 {
                                     nextDate = check;
                                     break;
@@ -447,22 +447,22 @@ namespace VELTEVIK.Types
                         if (nextDate != null) break;
                         // Jumps by the base interval in weeks and then back to that week's Sunday.
                         // With no weekday checked this loop never ends, which Validate prevents.
-                        test = test.Date.AddIntervall(BaseIntervall, BaseIntervallUnit).Add(GlobalStartDate.TimeOfDay);
-                        test = test.AddDays(-(int)test.DayOfWeek);
+                        weekDate = weekDate.Date.AddIntervall(BaseIntervall, BaseIntervallUnit).Add(GlobalStartDate.TimeOfDay);
+                        weekDate = weekDate.AddDays(-(int)weekDate.DayOfWeek);
                     }
 
                     break;
                 case TaskSchedulerTriggerTypes.monthly:
-                    var testDate2 = startDate;
+                    var monthDate = startDate;
                     // The calendar repeats every 400 years, so no match within that span means none at all.
                     var monthsSearched = 0;
                     while (nextDate == null && monthsSearched++ < 400 * 12)
                     {
                         // Moving back by the day number gives the last day of the previous month;
                         // one day more is the first day of this month.
-                        var lastMonthday = testDate2.AddDays(-testDate2.Day);
+                        var lastMonthday = monthDate.AddDays(-monthDate.Day);
                         var firstMonthday = lastMonthday.AddDays(1);
-                        if (Months.FirstOrDefault(month => month.MonthNumber == testDate2.Month).IsChecked)
+                        if (Months.FirstOrDefault(month => month.MonthNumber == monthDate.Month).IsChecked)
                         {
                             var monthDays = new SortedList<DateTime, bool>();
                             for (var day = 1; day <= DateTime.DaysInMonth(firstMonthday.Year, firstMonthday.Month); day++)
@@ -508,23 +508,23 @@ namespace VELTEVIK.Types
                             }
                             // SortedList keys come in date order, so the first match is the
                             // earliest run this month.
-                            foreach (var monthik in monthDays.Keys)
+                            foreach (var monthDay in monthDays.Keys)
                             {
-                                if (monthDays[monthik] == true)
+                                if (monthDays[monthDay] == true)
                                 {
-                                    if (monthik.Date.Add(GlobalStartDate.TimeOfDay) >= startDate)
+                                    if (monthDay.Date.Add(GlobalStartDate.TimeOfDay) >= startDate)
                                     {
-                                        nextDate = monthik.Date.Add(GlobalStartDate.TimeOfDay);
+                                        nextDate = monthDay.Date.Add(GlobalStartDate.TimeOfDay);
                                         break;
                                     }
-                                    if (allowDelay == true && monthik.Date.Add(GlobalStartDate.TimeOfDay).AddIntervall(MaxDelay, MaxDelayUnit) >= startDate)
+                                    if (allowDelay == true && monthDay.Date.Add(GlobalStartDate.TimeOfDay).AddIntervall(MaxDelay, MaxDelayUnit) >= startDate)
                                     {
                                         nextDate = startDate;
                                         break;
                                     }
                                     if (nextDate == null)
                                     {
-                                        nextDate = CheckForRepeatDate(startDate, monthik);
+                                        nextDate = CheckForRepeatDate(startDate, monthDay);
                                         if (nextDate != null)
                                         {
                                             break;
@@ -537,7 +537,7 @@ namespace VELTEVIK.Types
 
                         // Resets to midnight; for later months every candidate lies after
                         // startDate.
-                        testDate2 = testDate2.Date.AddMonths(1);
+                        monthDate = monthDate.Date.AddMonths(1);
                     }
                     break;
             }
