@@ -374,19 +374,19 @@ namespace VELTEVIK.Server
                     if (QueryResult != null && (!string.IsNullOrEmpty(QueryResult.Message) || QueryResult.Rows.Count > 0))
                     {
                         QueryResult.ServiceInfo = dataservice.GetServiceInfo();
-                        MemoryStream SS = new MemoryStream();
+                        MemoryStream attachmentStream = new MemoryStream();
                         var excelData = ExportServiceData(QueryResult);
-                        SS.Write(excelData, 0, excelData.Length);
-                        SS.Position = 0;
+                        attachmentStream.Write(excelData, 0, excelData.Length);
+                        attachmentStream.Position = 0;
                         try
                         {
-                            VeltevikGlobalConfig.Instance.SendMail(dataservice.ErrorAddress, dataservice.Name, "", AttachmentStream: SS, AttachmentName: "Report.xlsx");
+                            VeltevikGlobalConfig.Instance.SendMail(dataservice.ErrorAddress, dataservice.Name, "", AttachmentStream: attachmentStream, AttachmentName: "Report.xlsx");
                         }
                         catch (Exception mex)
                         {
                             OnServerError(new Exception("Mail", mex));
                         }
-                        SS.Close();
+                        attachmentStream.Close();
                     }
                 }
                 else

@@ -220,10 +220,10 @@ namespace VELTEVIK.Server
             Thread.Sleep(1000);
 
             // Disconnecting runs on a task so the wait can be limited to 30 seconds.
-            var tskManager = Task.Factory.StartNew(() => AllClients.GetAllItems().ForEach(client => client.Client.Disconnect()));
+            var disconnectTask = Task.Factory.StartNew(() => AllClients.GetAllItems().ForEach(client => client.Client.Disconnect()));
             // If disconnecting takes longer than 30 seconds, an error is reported and the method
             // returns without the normal stopped message.
-            if (!tskManager.Wait(TimeSpan.FromSeconds(30)))
+            if (!disconnectTask.Wait(TimeSpan.FromSeconds(30)))
             {
                 OnServerError(new Exception(GlobalLocalizedStrings.Localize("ERR_ClientsDisconnect")));
                 OnServerMessage(new VeltevikMessageMessage(GlobalLocalizedStrings.Localize("MSG_ForceServerStopped")));

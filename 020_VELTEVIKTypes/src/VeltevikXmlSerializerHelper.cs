@@ -93,8 +93,8 @@ namespace VELTEVIK.Types
 			for (int i = 0; i < referencedTypes.Length; i++)
 			{
 				// Copies the loop index so the lambda captures a stable value for this pass.
-				int me = i;
-				if (ReferencedTypes.Count(t => t == referencedTypes[me]) <= 0)
+				int typeIndex = i;
+				if (ReferencedTypes.Count(t => t == referencedTypes[typeIndex]) <= 0)
 					return false;
 			}
 			return true;

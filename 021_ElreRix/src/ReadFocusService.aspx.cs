@@ -409,10 +409,10 @@ namespace ElreRix
             int daysOffset = (int)DayOfWeek.Thursday - (int)jan1.DayOfWeek;
 
             DateTime firstThursday = jan1.AddDays((double)daysOffset);
-            int Val = CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(firstThursday, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
+            int firstThursdayWeek = CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(firstThursday, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
 
             int Week = Parts[1].ToInt();
-            if (Val <= 1) 
+            if (firstThursdayWeek <= 1) 
             {
                 Week--;
             }
