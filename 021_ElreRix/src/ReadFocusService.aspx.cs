@@ -408,7 +408,7 @@ namespace ElreRix
             DateTime jan1 = new DateTime(Parts[0].ToInt(), 1, 1);
             int daysOffset = (int)DayOfWeek.Thursday - (int)jan1.DayOfWeek;
 
-            DateTime firstThursday = jan1.AddDays((double)daysOffset);
+            DateTime firstThursday = jan1.AddDays(daysOffset);
             int firstThursdayWeek = CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(firstThursday, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
 
             int Week = Parts[1].ToInt();
@@ -417,7 +417,7 @@ namespace ElreRix
                 Week--;
             }
 
-            DateTime weekNum = firstThursday.AddDays((double)(Week * 7));
+            DateTime weekNum = firstThursday.AddDays(Week * 7);
 
             return weekNum.AddDays(-3);
         }
