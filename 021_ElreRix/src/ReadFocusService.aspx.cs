@@ -417,9 +417,9 @@ namespace ElreRix
                 Week--;
             }
 
-            DateTime weekNum = firstThursday.AddDays(Week * 7);
+            DateTime weekThursday = firstThursday.AddDays(Week * 7);
 
-            return weekNum.AddDays(-3);
+            return weekThursday.AddDays(-3);
         }
 
     }
