@@ -289,9 +289,9 @@ namespace VELTEVIK.Connection.SfBulkApi
             newBulkRequest.Headers.Add("Authorization","Bearer "+ SessionID);
             newBulkRequest.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-            var bulkCloseJobResult = await bulkClient.SendAsync(newBulkRequest);
-            bulkCloseJobResult.EnsureSuccessStatusCode();
-            string result = await bulkCloseJobResult.Content.ReadAsStringAsync();
+            var bulkResult = await bulkClient.SendAsync(newBulkRequest);
+            bulkResult.EnsureSuccessStatusCode();
+            string result = await bulkResult.Content.ReadAsStringAsync();
 
             // deserialize and return this object that is equip with details built from the Sf bulk ops. 
             return JsonConvert.DeserializeObject<Job>(result);
@@ -309,10 +309,10 @@ namespace VELTEVIK.Connection.SfBulkApi
             newBulkRequest.Headers.Add("Authorization","Bearer "+ SessionID);
             newBulkRequest.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("text/csv"));
 
-            var bulkCloseJobResult = await bulkClient.SendAsync(newBulkRequest);
-            bulkCloseJobResult.EnsureSuccessStatusCode();
+            var bulkResult = await bulkClient.SendAsync(newBulkRequest);
+            bulkResult.EnsureSuccessStatusCode();
 
-            return await bulkCloseJobResult.Content.ReadAsStringAsync();
+            return await bulkResult.Content.ReadAsStringAsync();
         }
 
         public async Task<string> GetFailedRecordResults(string SessionID, string UrlPod, HttpClient bulkClient)
@@ -324,10 +324,10 @@ namespace VELTEVIK.Connection.SfBulkApi
             newBulkRequest.Headers.Add("Authorization","Bearer "+ SessionID);
             newBulkRequest.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("text/csv"));
 
-            var bulkCloseJobResult = await bulkClient.SendAsync(newBulkRequest);
-            bulkCloseJobResult.EnsureSuccessStatusCode();
+            var bulkResult = await bulkClient.SendAsync(newBulkRequest);
+            bulkResult.EnsureSuccessStatusCode();
 
-            return await bulkCloseJobResult.Content.ReadAsStringAsync();
+            return await bulkResult.Content.ReadAsStringAsync();
 
         }
 
@@ -340,10 +340,10 @@ namespace VELTEVIK.Connection.SfBulkApi
             newBulkRequest.Headers.Add("Authorization","Bearer "+ SessionID);
             newBulkRequest.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("text/csv"));
 
-            var bulkCloseJobResult = await bulkClient.SendAsync(newBulkRequest);
-            bulkCloseJobResult.EnsureSuccessStatusCode();
+            var bulkResult = await bulkClient.SendAsync(newBulkRequest);
+            bulkResult.EnsureSuccessStatusCode();
 
-            return await bulkCloseJobResult.Content.ReadAsStringAsync();
+            return await bulkResult.Content.ReadAsStringAsync();
         }
 
     }
