@@ -81,7 +81,7 @@ namespace VELTEVIK.Connection.SfBulkApi
         [JsonIgnore]
         public DateTime systemModstamp { get; set; }
         [JsonProperty("systemModstamp")]
-        private DateTime systemModstamdAlternateSetter
+        private DateTime systemModstampAlternateSetter
         {
             set {systemModstamp = value; }
         }
@@ -93,7 +93,7 @@ namespace VELTEVIK.Connection.SfBulkApi
         public Int64 apexProcessingTime {get; set;}
 
         [JsonProperty("apexProcessingTime")]
-        private Int64 apexProcessingTimeAlternatSetter 
+        private Int64 apexProcessingTimeAlternateSetter 
         {
             set {apexProcessingTime =value; }
         }
@@ -112,7 +112,7 @@ namespace VELTEVIK.Connection.SfBulkApi
         public int numberRecordsFailed {get;set;}
 
         [JsonProperty("numberRecordsFailed")]
-        private int numberReocrodsFailedAlternateSetter 
+        private int numberRecordsFailedAlternateSetter 
         {
             set {numberRecordsFailed = value ;}
         }
@@ -121,7 +121,7 @@ namespace VELTEVIK.Connection.SfBulkApi
         public int numberRecordsProcessed {get;set;}
 
         [JsonProperty("numberRecordsProcessed")]
-        private int numberReocrdsProcessedAlternateSetter 
+        private int numberRecordsProcessedAlternateSetter 
         {
             set {numberRecordsProcessed = value ;}
         }
