@@ -944,11 +944,11 @@ namespace VeltevikMaintenanceProcess
                 // not against the run start. They are never archived.
                 if (MaxAgeForLogFiles > 0)
                 {
-                    DirectoryInfo diectory = new DirectoryInfo(VeltevikGlobalConfig.Instance.LogPath);
+                    DirectoryInfo directory = new DirectoryInfo(VeltevikGlobalConfig.Instance.LogPath);
                     // A missing log directory skips this step silently.
-                    if (diectory.Exists)
+                    if (directory.Exists)
                     {
-                        foreach (var file in diectory.GetFiles())
+                        foreach (var file in directory.GetFiles())
                         {
                             // Each file is handled on its own, and errors are swallowed. A locked
                             // or protected file is skipped, and the rest are still processed.
