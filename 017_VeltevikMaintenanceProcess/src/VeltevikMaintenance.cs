@@ -1046,7 +1046,7 @@ namespace VeltevikMaintenanceProcess
                     // replaced.
                     nextOwnAction = new VeltevikAction(Action);
                     nextOwnAction.ExecuteDate = (DateTime)pruefdatum;
-                    OnMessage(MessageLevels.Debug, GlobalLocalizedStrings.Localize("MSG_NextSchedule") + (DateTime)pruefdatum, null);
+                    OnMessage(MessageLevels.Debug, GlobalLocalizedStrings.Localize("MSG_NextSchedule") + pruefdatum, null);
                 }
                 else
                 {
