@@ -412,7 +412,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.DefinitionsServiceDTO
         [PropertyDefinition(IsMandatory = false, IsNillable = true)]
         public bool? VKVerkaufschanceInSumme
         {
-            get { return GetValue<bool>("VKVerkaufschanceInSumme"); }
+            get { return GetValue<bool?>("VKVerkaufschanceInSumme"); }
             set { this["VKVerkaufschanceInSumme"] = value; }
         }
 
