@@ -366,7 +366,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceController
       string stKto = data.ContainsField("Kto") ? Convert.ToString(data["Kto"]) : string.Empty;
 
       //Default for Kto Art ist D (Debitor)
-      string stKtoArt = data.ContainsField("KtoArt") ? data["KtoArt"].ToString() : "D";
+      string stKtoArt = data.ContainsField("KtoArt") ? Convert.ToString(data["KtoArt"]) : "D";
 
       if(string.IsNullOrEmpty(stKtoArt))
       {
