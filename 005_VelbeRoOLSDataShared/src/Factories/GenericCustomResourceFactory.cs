@@ -85,9 +85,8 @@ namespace VelbeRo.OL.SData.Shared.Factories
             var masterSdataContractAssemblyName = masterSdataContractAssembly.GetName().Name;
 
             // add new entry in catalog for registrating decombined user table tan columns. (Master assembly name as key for all converted user table tan columns)
-            _assembliesUserTableTanColumnCatalog.Add(
-                masterSdataContractAssemblyName,
-                new ConcurrentDictionary<string, string>());
+            _assembliesUserTableTanColumnCatalog[masterSdataContractAssemblyName] =
+                new ConcurrentDictionary<string, string>();
 
             var genericResourceType = typeof(IGenericResourceMarker);
 
@@ -111,7 +110,7 @@ namespace VelbeRo.OL.SData.Shared.Factories
                 allResourcesTypes.AddRange(assemblyPluginResources);
             }
 
-            _assembliesTypes.Add(masterSdataContractAssemblyName, allResourcesTypes);
+            _assembliesTypes[masterSdataContractAssemblyName] = allResourcesTypes;
         }
 
         /// <summary>
@@ -164,8 +163,8 @@ namespace VelbeRo.OL.SData.Shared.Factories
             var masterSdataContractAssemblyName = masterSdataContractAssembly.GetName().Name;
             
             // The catalog is built lazily, once per master assembly. If an entry exists but holds
-            // no types, the catalog is rebuilt. In that case BuildResourceCatalog's Add of the tan
-            // column entry throws, because that key is already present.
+            // no types, the catalog is rebuilt and BuildResourceCatalog replaces the existing
+            // entries.
             if (!_assembliesTypes.ContainsKey(masterSdataContractAssemblyName) || _assembliesTypes[masterSdataContractAssemblyName] == null || !_assembliesTypes[masterSdataContractAssemblyName].Any())
             {
                 BuildResourceCatalog(masterSdataContractAssembly);
@@ -568,9 +567,8 @@ namespace VelbeRo.OL.SData.Shared.Factories
                 return false;
             }
 
-            // This is a substring test on the single stored column name, not an equality test. For
-            // example, with "Tan1" stored, "Tan" also returns true.
-            return _assembliesUserTableTanColumnCatalog[assemblyName][resourceName].Contains(columnName);
+            // The stored value is a single column name, so the column name must equal it exactly.
+            return _assembliesUserTableTanColumnCatalog[assemblyName][resourceName].Equals(columnName);
         }
         #endregion
 
