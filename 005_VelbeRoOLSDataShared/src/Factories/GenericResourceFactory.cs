@@ -54,7 +54,7 @@ namespace VelbeRo.OL.SData.Shared.Factories
             var masterAssemblyName = masterSdataContractAssembly.GetName().Name;
 
             // Create a usertable tan dependent property dictionary entry for the current master business assembly.
-            _assembliesUserTableTanColumnCatalog.Add(masterAssemblyName, new ConcurrentDictionary<string, string>());
+            _assembliesUserTableTanColumnCatalog[masterAssemblyName] = new ConcurrentDictionary<string, string>();
 
             var iApplicableResProxyTypes = typeof(IGenericResourceMarker);
             var resourceTypes = from p in masterSdataContractAssembly.GetTypes()
@@ -64,7 +64,7 @@ namespace VelbeRo.OL.SData.Shared.Factories
 
             // The LINQ query is stored unevaluated, so GetTypes and the filter run again each time
             // the stored sequence is enumerated.
-            _assembliesTypes.Add(masterAssemblyName, resourceTypes);
+            _assembliesTypes[masterAssemblyName] = resourceTypes;
         }
 
 
@@ -79,7 +79,7 @@ namespace VelbeRo.OL.SData.Shared.Factories
             var masterAssemblyName = masterSdataContractAssembly.GetName().Name;
 
             // The type list is built once per master assembly name; if the stored list is present
-            // but empty, BuildResourceCatalog runs again and its Add on the existing keys throws.
+            // but empty, BuildResourceCatalog runs again and replaces the existing entries.
             if (!_assembliesTypes.ContainsKey(masterAssemblyName) || _assembliesTypes[masterAssemblyName] == null || !_assembliesTypes[masterAssemblyName].Any())
             {             
                 BuildResourceCatalog(masterSdataContractAssembly);
