@@ -210,11 +210,11 @@ namespace VelbeRo.OL.SData.Shared.Factories
                         {
                             // Create new instance
                             var newresourceInstance = Activator.CreateInstance(foundType);
-                            DevInternalLogger.LogVerbose(() => string.Format("{0}: Dive deeper to build childresource '{1}'.", this.GetType().Name, resourceInstance.GetType().GetProperty("PluralName").GetValue(newresourceInstance, null)));                           
+                            DevInternalLogger.LogVerbose(() => string.Format("{0}: Dive deeper to build childresource '{1}'.", this.GetType().Name, newresourceInstance.GetType().GetProperty("PluralName").GetValue(newresourceInstance, null)));                           
                             // Recursiver Aufruf
                             BuildSingleResources(newresourceInstance, schema, mandant, resourceInstance.GetPropValue<List<string>>("ParentToChildFields"), types, masterAssemblyName);
 
-                            DevInternalLogger.LogVerbose(() => string.Format("{0}: building childresource '{1}' finished. Now build master resource '{2}' properties.", this.GetType().Name, resourceInstance.GetType().GetProperty("PluralName").GetValue(newresourceInstance,null), resourceInstance.GetType().GetProperty("PluralName").GetValue(resourceInstance,null)));
+                            DevInternalLogger.LogVerbose(() => string.Format("{0}: building childresource '{1}' finished. Now build master resource '{2}' properties.", this.GetType().Name, newresourceInstance.GetType().GetProperty("PluralName").GetValue(newresourceInstance,null), resourceInstance.GetType().GetProperty("PluralName").GetValue(resourceInstance,null)));
                        
                         }
                         else
