@@ -221,14 +221,14 @@ namespace VelbeRo.OL.SData.Shared.Factories
                         {
                             var newresourceInstance = Activator.CreateInstance(tt);
                             var newResourcePluralname =
-                                resourceInstance.GetType()
+                                newresourceInstance.GetType()
                                                 .GetProperty("PluralName")
                                                 .GetValue(newresourceInstance, null).ToString();
 
                             DevInternalLogger.LogVerbose(
                                 () =>
                                 string.Format("{0}: Dive deeper to build childresource '{1}'.", FactoryName,
-                                              resourceInstance.GetType().GetProperty("PluralName").GetValue(
+                                              newresourceInstance.GetType().GetProperty("PluralName").GetValue(
                                                   newresourceInstance, null)));
 
                             // The parent-to-child field list for the child is looked up by the
@@ -249,7 +249,7 @@ namespace VelbeRo.OL.SData.Shared.Factories
                                 string.Format(
                                     "{0}: building childresource '{1}' finished. Now build master resource '{2}' properties.",
                                     FactoryName,
-                                    resourceInstance.GetType().GetProperty("PluralName").GetValue(newresourceInstance,
+                                    newresourceInstance.GetType().GetProperty("PluralName").GetValue(newresourceInstance,
                                                                                                   null),
                                     resourceInstance.GetType().GetProperty("PluralName").GetValue(resourceInstance,
                                                                                                   null)));
