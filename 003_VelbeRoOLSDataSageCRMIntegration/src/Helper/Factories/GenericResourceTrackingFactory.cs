@@ -138,10 +138,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                         {
                             //Dive deeper until the childinstance has no children left. Than give it back to this method
                             var newResourceInstance = Activator.CreateInstance(childInstance);
-                            // PluralName is looked up on the parent's type but read from the child
-                            // instance. This works only while both classes declare the property in
-                            // a compatible way.
-                            var newResourcePluralname = resourceInstance.GetType().GetProperty("PluralName").GetValue(newResourceInstance, null).ToString();
+                            // PluralName is looked up on the child's own type and read from the
+                            // child instance.
+                            var newResourcePluralname = newResourceInstance.GetType().GetProperty("PluralName").GetValue(newResourceInstance, null).ToString();
 
                             DevInternalLogger.LogVerbose(() => $"{nameof(GenericResourceTrackingFactory)}: Dive deeper to build childresource '{newResourcePluralname}'.");
                             var parToChildFields = resourceInstance.GetPropValue<Dictionary<string, ParentToChildFields>>("ChildResourcesParentToChildFields").FirstOrDefault(kvp => kvp.Key == newResourcePluralname);
