@@ -103,10 +103,11 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                     // assigned to this property.
                     if (isAlreadyBuildedType == null)
                     {
-                        // Matches by substring of the class name, so the first catalog class whose
-                        // name contains kindName wins; for "Artikel", a class named "ArtikelPreis"
-                        // can match too.
-                        var lookupKindResource = _types.FirstOrDefault(res => res.Name.Contains(kindName));
+                        // A class named "<kindName>Resource" is preferred. Otherwise matching is by
+                        // substring of the class name, so the first catalog class whose name
+                        // contains kindName wins.
+                        var lookupKindResource = _types.FirstOrDefault(res => res.Name == kindName + "Resource")
+                                                 ?? _types.FirstOrDefault(res => res.Name.Contains(kindName));
                         if (lookupKindResource != null)
                         {
                             // Recursion has no cycle guard of its own; it relies on the "--list"
