@@ -116,9 +116,10 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.Helper.Factories
 
           if (existentTypes == null)
           {
-            // The first type whose name merely contains the kind name is taken. If several class
-            // names share that text, the order of the loaded assemblies decides which one wins.
-            var typeResource = _types.FirstOrDefault(res => res.Name.Contains(kindName));
+            // A class named "<kindName>Resource" is preferred. Otherwise the first type whose name
+            // merely contains the kind name is taken, and the order of the loaded assemblies decides.
+            var typeResource = _types.FirstOrDefault(res => res.Name.Equals(kindName + "Resource"))
+                ?? _types.FirstOrDefault(res => res.Name.Contains(kindName));
 
             if (typeResource != null)
             {
