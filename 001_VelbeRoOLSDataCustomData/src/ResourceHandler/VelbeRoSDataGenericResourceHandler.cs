@@ -164,12 +164,12 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 						short sortOrder = 0;
 						if (order.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
 						{
-							fieldname = order.Substring(0, order.IndexOf(" asc", StringComparison.Ordinal));
+							fieldname = order.Substring(0, order.LastIndexOf(" asc", StringComparison.InvariantCultureIgnoreCase));
 							sortOrder = 1;
 						}
 						else if (order.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
 						{
-							fieldname = order.Substring(0, order.IndexOf(" desc", StringComparison.Ordinal));
+							fieldname = order.Substring(0, order.LastIndexOf(" desc", StringComparison.InvariantCultureIgnoreCase));
 							sortOrder = 2;
 						}
 						else
@@ -351,12 +351,12 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 						short sortOrder = 0;
 						if (order.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
 						{
-							fieldname = order.Substring(0, order.IndexOf(" asc", StringComparison.Ordinal));
+							fieldname = order.Substring(0, order.LastIndexOf(" asc", StringComparison.InvariantCultureIgnoreCase));
 							sortOrder = 1;
 						}
 						else if (order.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
 						{
-							fieldname = order.Substring(0, order.IndexOf(" desc", StringComparison.Ordinal));
+							fieldname = order.Substring(0, order.LastIndexOf(" desc", StringComparison.InvariantCultureIgnoreCase));
 							sortOrder = 2;
 						}
 						else
@@ -590,12 +590,12 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 						short sortOrder = 0;
 						if (order.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
 						{
-							fieldname = order.Substring(0, order.IndexOf(" asc", StringComparison.Ordinal));
+							fieldname = order.Substring(0, order.LastIndexOf(" asc", StringComparison.InvariantCultureIgnoreCase));
 							sortOrder = 1;
 						}
 						else if (order.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
 						{
-							fieldname = order.Substring(0, order.IndexOf(" desc", StringComparison.Ordinal));
+							fieldname = order.Substring(0, order.LastIndexOf(" desc", StringComparison.InvariantCultureIgnoreCase));
 							sortOrder = 2;
 						}
 						else
@@ -802,12 +802,12 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 						short sortOrder = 0;
 						if (order.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
 						{
-							fieldname = order.Substring(0, order.IndexOf(" asc", StringComparison.Ordinal));
+							fieldname = order.Substring(0, order.LastIndexOf(" asc", StringComparison.InvariantCultureIgnoreCase));
 							sortOrder = 1;
 						}
 						else if (order.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
 						{
-							fieldname = order.Substring(0, order.IndexOf(" desc", StringComparison.Ordinal));
+							fieldname = order.Substring(0, order.LastIndexOf(" desc", StringComparison.InvariantCultureIgnoreCase));
 							sortOrder = 2;
 						}
 						else
@@ -2453,11 +2453,11 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 					string fieldname = order;
 					if (order.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
 					{
-						fieldname = order.Substring(0, order.IndexOf(" asc", StringComparison.Ordinal));
+						fieldname = order.Substring(0, order.LastIndexOf(" asc", StringComparison.InvariantCultureIgnoreCase));
 					}
 					else if (order.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
 					{
-						fieldname = order.Substring(0, order.IndexOf(" desc", StringComparison.Ordinal));
+						fieldname = order.Substring(0, order.LastIndexOf(" desc", StringComparison.InvariantCultureIgnoreCase));
 					}
 					fieldNames.Add(fieldname);
 				}
