@@ -147,12 +147,12 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                         short sortType = 0;
                         if (orderByField.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldName = orderByField.Substring(0, orderByField.IndexOf(" asc", StringComparison.Ordinal));
+                            fieldName = orderByField.Substring(0, orderByField.LastIndexOf(" asc", StringComparison.InvariantCultureIgnoreCase));
                             sortType = 1;
                         }
                         else if (orderByField.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldName = orderByField.Substring(0, orderByField.IndexOf(" desc", StringComparison.Ordinal));
+                            fieldName = orderByField.Substring(0, orderByField.LastIndexOf(" desc", StringComparison.InvariantCultureIgnoreCase));
                             sortType = 2;
                         }
                         else
@@ -329,12 +329,12 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                         short sortType = 0;
                         if (orderByField.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldName = orderByField.Substring(0, orderByField.IndexOf(" asc", StringComparison.Ordinal));
+                            fieldName = orderByField.Substring(0, orderByField.LastIndexOf(" asc", StringComparison.InvariantCultureIgnoreCase));
                             sortType = 1;
                         }
                         else if (orderByField.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldName = orderByField.Substring(0, orderByField.IndexOf(" desc", StringComparison.Ordinal));
+                            fieldName = orderByField.Substring(0, orderByField.LastIndexOf(" desc", StringComparison.InvariantCultureIgnoreCase));
                             sortType = 2;
                         }
                         else
@@ -558,12 +558,12 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                         short sortType = 0;
                         if (orderByField.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldName = orderByField.Substring(0, orderByField.IndexOf(" asc", StringComparison.Ordinal));
+                            fieldName = orderByField.Substring(0, orderByField.LastIndexOf(" asc", StringComparison.InvariantCultureIgnoreCase));
                             sortType = 1;
                         }
                         else if (orderByField.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldName = orderByField.Substring(0, orderByField.IndexOf(" desc", StringComparison.Ordinal));
+                            fieldName = orderByField.Substring(0, orderByField.LastIndexOf(" desc", StringComparison.InvariantCultureIgnoreCase));
                             sortType = 2;
                         }
                         else
@@ -768,12 +768,12 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                         short sortType = 0;
                         if (orderByField.EndsWith(" asc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldName = orderByField.Substring(0, orderByField.IndexOf(" asc", StringComparison.Ordinal));
+                            fieldName = orderByField.Substring(0, orderByField.LastIndexOf(" asc", StringComparison.InvariantCultureIgnoreCase));
                             sortType = 1;
                         }
                         else if (orderByField.EndsWith(" desc", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldName = orderByField.Substring(0, orderByField.IndexOf(" desc", StringComparison.Ordinal));
+                            fieldName = orderByField.Substring(0, orderByField.LastIndexOf(" desc", StringComparison.InvariantCultureIgnoreCase));
                             sortType = 2;
                         }
                         else
