@@ -197,15 +197,13 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                         // a suffix sorts ascending.
                         if (currFilter.EndsWith(ascCheck, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            // EndsWith ignores case but IndexOf is ordinal. So a term such as
-                            // "name ASC" finds no " asc" position, and Substring throws, which is
-                            // caught as an error response.
-                            fieldName = currFilter.Substring(0, currFilter.IndexOf(ascCheck, StringComparison.Ordinal));
+                            // The suffix is found ignoring case, as EndsWith does, so "name ASC" works too.
+                            fieldName = currFilter.Substring(0, currFilter.LastIndexOf(ascCheck, StringComparison.InvariantCultureIgnoreCase));
                             sortOrder = 1;
                         }
                         else if (currFilter.EndsWith(descCheck, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            fieldName = currFilter.Substring(0, currFilter.IndexOf(descCheck, StringComparison.Ordinal));
+                            fieldName = currFilter.Substring(0, currFilter.LastIndexOf(descCheck, StringComparison.InvariantCultureIgnoreCase));
                             sortOrder = 2;
                         }
                         else
