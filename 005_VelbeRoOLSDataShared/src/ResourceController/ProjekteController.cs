@@ -480,7 +480,7 @@ namespace VelbeRo.OL.SData.Shared.ResourceController
             {
                 return string.Empty;
             }
-            if (returnKey.Length > 0 && Math.Abs(Convert.ToDouble(returnKey.Substring(2))) < Double.Epsilon)
+            if (returnKey.Length > 0 && Math.Abs(Convert.ToDouble(returnKey.Substring(inputMask.Presets.Length))) < Double.Epsilon)
             {
                 returnKey = returnKey.Substring(0, returnKey.Length - 1) + "1";
             }
