@@ -288,7 +288,7 @@ namespace VelbeRo.OL.SData.Shared.ResourceController
             if (!FreeClassNumber.EvaluateNextFreeKey(_mandant, bid, "Nummer", Table, whereClause, keyClassId, ref newKey))
                 return string.Empty;
             
-            if (newKey.Length > 0 && Math.Abs(Convert.ToDouble(newKey.Substring(2))) < double.Epsilon)
+            if (newKey.Length > 0 && Math.Abs(Convert.ToDouble(newKey.Substring(mitarbeiterInputMask.Presets.Length))) < double.Epsilon)
                 newKey = newKey.Substring(0, newKey.Length - 1) + "1"; //  xx001.. not 'xx'0001..
             return newKey;
         }
