@@ -946,7 +946,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 						var keyvalue = filter.Split(new[] { ":=" }, StringSplitOptions.RemoveEmptyEntries);
 						if (resource.Properties.FirstOrDefault(r => r.Name == keyvalue[0]) != null)
 						{
-							uriKeys.Add(keyvalue[0], keyvalue[1]);
+							uriKeys.Add(keyvalue[0], keyvalue[0].ToLower() == "mandant" ? currentMandant.Id.ToString() : keyvalue[1]);
 						}
 					}
 				}
@@ -960,7 +960,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 							var keyvalue = filter.Split(new[] { ":=" }, StringSplitOptions.RemoveEmptyEntries);
 							if (resource.Properties.FirstOrDefault(r => r.Name == keyvalue[0]) != null)
 							{
-								uriKeys.Add(keyvalue[0], keyvalue[1]);
+								uriKeys.Add(keyvalue[0], keyvalue[0].ToLower() == "mandant" ? currentMandant.Id.ToString() : keyvalue[1]);
 							}
 						}
 					}
@@ -2078,7 +2078,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
                                             		var keyvalue = filter.Split(new[] { ":=" }, StringSplitOptions.RemoveEmptyEntries);
                                             		if (resource.Properties.FirstOrDefault(r => r.Name == keyvalue[0]) != null)
                                             		{
-                                            			keys.Add(keyvalue[0], keyvalue[1]);
+                                            			keys.Add(keyvalue[0], keyvalue[0].ToLower() == "mandant" ? mandant.Id.ToString() : keyvalue[1]);
                                             		}
                                             	}
                                             }
@@ -2092,7 +2092,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
                                             			var keyvalue = filter.Split(new[] { ":=" }, StringSplitOptions.RemoveEmptyEntries);
                                             			if (resource.Properties.FirstOrDefault(r => r.Name == keyvalue[0]) != null)
                                             			{
-                                            				keys.Add(keyvalue[0], keyvalue[1]);
+                                            				keys.Add(keyvalue[0], keyvalue[0].ToLower() == "mandant" ? mandant.Id.ToString() : keyvalue[1]);
                                             			}
                                             		}
                                             	}
