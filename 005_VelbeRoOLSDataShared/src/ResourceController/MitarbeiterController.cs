@@ -272,7 +272,7 @@ namespace VelbeRo.OL.SData.Shared.ResourceController
         {
             int keyClassId;
             var mitarbeiterInputMask = _mandant.GetInputMask(421);
-            var bid = data.ContainsField("Nummer") ? data["Nummer"].ToString() : string.Empty;
+            var bid = data.ContainsField("Nummer") ? data["Nummer"]?.ToString() : string.Empty;
             if (!data.ContainsField("Nummer"))
                 throw new ArgumentException("Pflichttfeld nicht vorhanden.", "Nummer");
 
