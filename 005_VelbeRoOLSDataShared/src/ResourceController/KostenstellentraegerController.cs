@@ -387,9 +387,8 @@ namespace VelbeRo.OL.SData.Shared.ResourceController
             {
                 throw new ArgumentException("Pflichttfeld nicht vorhanden.", "KstPreset");
             }
-            // Throws NullReferenceException when KstPreset is present but null, before the empty
-            // check below is reached.
-            var key = data["KstPreset"].ToString();
+            // A KstPreset that is present but null reaches the empty check below.
+            var key = data["KstPreset"]?.ToString();
 
             if (string.IsNullOrWhiteSpace(key))
             {
