@@ -1266,6 +1266,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 					}
 				}
 
+				bool transactionOpen = false;
 				try
 				{
 					StringBuilder wherePart = new StringBuilder();
@@ -1286,7 +1287,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 						else if (resource.Properties[key.Key].Type == BasicType.BasicBooleanType)
 						{
 							value = Convert.ToBoolean(key.Value) ? -1 : 0;
-							parameters.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + key.Key, Value = key.Value, ValueType = typeof(short) }); // parametrisiert
+							parameters.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + key.Key, Value = value, ValueType = typeof(short) }); // parametrisiert
 						}
 						else
 						{
@@ -1300,6 +1301,9 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 					string query = $"Select Top(0) * from ({dataSourceConfig.ResourceDataSourceQueryOrTable}) as Datasource Where {wherePart}";
                     
 					rowsetAdapter.Fill(rowset, query);
+
+					((GenericDevice)currentMandant.MainDevice).GenericConnection.BeginTransaction();
+					transactionOpen = true;
 
 					foreach (var tableGroup in rowset.Columns.Where(tablefilter => !String.IsNullOrWhiteSpace(tablefilter.BaseTableName)).GroupBy(col=>col.BaseTableName))
 					{
@@ -1373,6 +1377,11 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 							}
 						}
                         
+						if (setPart.Length == 0)
+						{
+							continue;
+						}
+
 						sqlScript.AppendFormat("WITH CHANGE_TRACKING_CONTEXT(0x{0})", BitConverter.ToString(Encoding.UTF8.GetBytes("VelbeRo_sdata")).Replace("-", ""));
 						sqlScript.AppendLine();
 						sqlScript.AppendFormat("UPDATE {0} set {1} ", tableGroup.Key, setPart);
@@ -1385,19 +1394,21 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 							cmdUpdate.UseEnhancedTimeout = true;
 							cmdUpdate.CommandText = sqlScript.ToString();
 							cmdUpdate.AppendInParameterWithParameterValues(parameters);
-							((GenericDevice)currentMandant.MainDevice).GenericConnection.BeginTransaction();
 							var result1 = cmdUpdate.ExecuteNonQuery();
-							((GenericDevice)currentMandant.MainDevice).GenericConnection.CommitTransaction();
 							DevInternalLogger.LogVerbose(()=>$"{nameof(UpdateChild)}: record delete result: {result1}. Executed Query: {cmdUpdate.DynamicSql}");
 						}
 						catch (Exception ex)
 						{
 							((GenericDevice)Sagede.ApplicationServer.OfficeLine.ServiceContext.Current.Mandant.MainDevice).GenericConnection.RollbackTransaction();
+							transactionOpen = false;
 							DevInternalLogger.LogError($"{nameof(UpdateChild)} failed: {ex}");
 							result = false;
 							throw;
 						}
 					}
+
+					((GenericDevice)currentMandant.MainDevice).GenericConnection.CommitTransaction();
+					transactionOpen = false;
 
 					string sqlStringDevCloud = $"Select * from ({dataSourceConfig.ResourceDataSourceQueryOrTable}) as Datasource Where {wherePart}";
 					GenericRowSet sqlResult = new GenericRowSet();
@@ -1410,6 +1421,10 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 				}
 				catch (Exception)
 				{
+					if (transactionOpen)
+					{
+						((GenericDevice)currentMandant.MainDevice).GenericConnection.RollbackTransaction();
+					}
 					throw;
 				}
 			}
