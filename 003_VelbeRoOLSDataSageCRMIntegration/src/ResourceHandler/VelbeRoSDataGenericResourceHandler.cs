@@ -1166,6 +1166,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
 
                 }
 
+                var transactionStarted = false;
                 try
                 {
                     var parameters = new List<ParameterFieldValueTypeItem>();
@@ -1202,6 +1203,8 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                     var groupTableFilter = resultTable.Columns.Where(tablefilter => !string.IsNullOrWhiteSpace(tablefilter.BaseTableName)).GroupBy(col => col.BaseTableName);
 
 
+                    ((GenericDevice)mandant.MainDevice).GenericConnection.BeginTransaction();
+                    transactionStarted = true;
                     foreach (var baseGroup in groupTableFilter)
                     {
                         var resultColumns = baseGroup.ToList();
@@ -1256,6 +1259,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                         }
 
 
+                        if (columnKeyFields.Length == 0)
+                            continue;
+
                         //Update Command (UPDATE)
                         query.AppendFormat("UPDATE {0} set {1} ", baseGroup.Key, columnKeyFields);
                         query.AppendFormat("Where {0} ", keyClauseKeys);
@@ -1269,16 +1275,18 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                             commandInsertAutoNumberValues.CommandText = query.ToString();
                             commandInsertAutoNumberValues.AppendInParameterWithParameterValues(parameters);
 
-                            ((GenericDevice)mandant.MainDevice).GenericConnection.BeginTransaction();
                             commandInsertAutoNumberValues.ExecuteNonQuery();
-                            ((GenericDevice)mandant.MainDevice).GenericConnection.CommitTransaction();
                         }
                         catch (Exception)
                         {
                             ((GenericDevice)ServiceContext.Current.Mandant.MainDevice).GenericConnection.RollbackTransaction();
+                            transactionStarted = false;
                             throw;
                         }
                     }
+
+                    ((GenericDevice)mandant.MainDevice).GenericConnection.CommitTransaction();
+                    transactionStarted = false;
 
                     var commandGetResult = ((GenericDevice)mandant.MainDevice).GenericConnection.CreateSqlStringCommand();
                     commandGetResult.CommandText = string.Format("Select * from ({0}) as Datasource Where {1}", resDefinition.ResourceDataSourceQueryOrTable, keyClauseKeys);
@@ -1293,6 +1301,8 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                 }
                 catch (Exception)
                 {
+                    if (transactionStarted)
+                        ((GenericDevice)mandant.MainDevice).GenericConnection.RollbackTransaction();
                     throw;
                 }
 
