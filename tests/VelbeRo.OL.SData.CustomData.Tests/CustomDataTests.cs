@@ -62,6 +62,7 @@ namespace VelbeRo.OL.SData.CustomData.Tests
             Assert.Equal("A-100", Assert.Single(page)["Artikelnummer"]);
             Assert.Equal(0.10m, page[0]["Preis"]);
             Assert.Equal(2, page.TotalResults);
+            Assert.Equal("A-200", Feed(_f.Custom + "Artikel?where=Artikelnummer like 'A%25'&orderBy=Artikelnummer DESC")[0]["Artikelnummer"]);
         }
 
         [Fact]
@@ -79,6 +80,7 @@ namespace VelbeRo.OL.SData.CustomData.Tests
             Assert.Equal((short)1, created[0]["Mandant"]);
             Assert.Equal((short)-1, created[0]["Aktiv"]);
             Send("PUT", _f.Custom + "Artikel('Artikelnummer:=T-1')", "{\"Bezeichnung1\":\"Geändert\"}");
+            Send("PUT", _f.Custom + "Artikel('Artikelnummer:=T-1')", "{\"Artikelnummer\":\"T-1\"}");
             Assert.Equal("Geändert", Feed(_f.Custom + "Artikel('Artikelnummer:=T-1')")[0]["Bezeichnung1"]);
             Send("DELETE", _f.Custom + "Artikel('Artikelnummer:=T-1')");
             Assert.Empty(Feed(_f.Custom + "Artikel('Artikelnummer:=T-1')"));
@@ -108,6 +110,7 @@ namespace VelbeRo.OL.SData.CustomData.Tests
             var changes = Feed(_f.Tracking + "Artikel_Tracking?where=LAST_SYNCHRONIZATION_VERSION ge " + version);
             Assert.Equal("A-200", Assert.Single(changes)["SYS_CHANGE_Artikelnummer"]);
             Assert.Equal("U", changes[0]["SYS_CHANGE_OPERATION"]);
+            Assert.Single(Feed(_f.Tracking + "Artikel_Tracking?where=LAST_SYNCHRONIZATION_VERSION ge " + version + "&orderBy=SYS_CHANGE_Artikelnummer DESC"));
             Send("GET", _f.Tracking + "Artikel_Tracking", status: HttpStatusCode.BadRequest);
         }
 
