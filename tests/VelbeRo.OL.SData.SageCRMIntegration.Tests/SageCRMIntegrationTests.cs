@@ -79,6 +79,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Tests
             var page = Feed(Generic, "Adressen?where=Adresse lt 20 and Land eq 'D'&orderBy=Name1 desc&startIndex=2&count=1");
             Assert.Equal(11, Assert.Single(page)["Adresse"]);
             Assert.Equal(2, page.TotalResults);
+            Assert.Equal(11, Feed(Generic, "Adressen?where=Adresse lt 20 and Land eq 'D'&orderBy=Name1 DESC")[1]["Adresse"]);
 
             var address = Assert.Single(Feed(Generic, "Adressen('Mandant:=1;Adresse:=10')?include=$children"));
             Assert.Equal(2, address.GetChild<DataContainerSet>("Ansprechpartner").Count);
@@ -146,6 +147,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Tests
             var change = Assert.Single(Feed(Tracking, "Ansprechpartner_Tracking?where=LAST_SYNCHRONIZATION_VERSION ge " + version));
             Assert.Equal(3, change["SYS_CHANGE_Nummer"]);
             Assert.Equal("U", change["SYS_CHANGE_OPERATION"]);
+            Assert.Single(Feed(Tracking, "Ansprechpartner_Tracking?where=LAST_SYNCHRONIZATION_VERSION ge " + version + "&orderBy=SYS_CHANGE_Nummer DESC"));
             Send("GET", Tracking, "Ansprechpartner_Tracking", status: HttpStatusCode.BadRequest);
         }
 
