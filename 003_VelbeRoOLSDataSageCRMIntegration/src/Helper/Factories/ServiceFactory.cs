@@ -167,9 +167,8 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
             foreach (Type type in types)
             {
                 // A property counts when it is of type PropertyDefinition, or when it has
-                // PropertyDefinitionAttribute and no InternalPropertyAttribute. Every matched
-                // property needs a PropertyDefinitionAttribute, because the branches below index
-                // [0] of that attribute.
+                // PropertyDefinitionAttribute and no InternalPropertyAttribute. A matched property
+                // without a PropertyDefinitionAttribute is skipped where it would be a plain property.
                 foreach (PropertyInfo prop in Activator.CreateInstance(type).GetType()
                                         .GetProperties().Where(prop => prop.PropertyType == typeof(PropertyDefinition) 
                                                                        || (prop.GetCustomAttributes(typeof(PropertyDefinitionAttribute), true).Length != 0
@@ -254,7 +253,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                     else
                     {
                         var definitionattribute =
-                            (PropertyDefinitionAttribute) (prop.GetCustomAttributes(typeof(PropertyDefinitionAttribute), true)[0]);
+                            (PropertyDefinitionAttribute)prop.GetCustomAttributes(typeof(PropertyDefinitionAttribute), true).FirstOrDefault();
+                        if (definitionattribute == null)
+                            continue;
 
                         var buildPropertyDefinition = new PropertyDefinition { Name = prop.Name, Label = prop.Name };
 
@@ -487,7 +488,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                     {
                         //************* Property
                         var definitionattribute =
-                            (PropertyDefinitionAttribute)(prop.GetCustomAttributes(typeof(PropertyDefinitionAttribute), true)[0]);
+                            (PropertyDefinitionAttribute)prop.GetCustomAttributes(typeof(PropertyDefinitionAttribute), true).FirstOrDefault();
+                        if (definitionattribute == null)
+                            continue;
 
 
                         var buildPropertyDefinition = new PropertyDefinition { Name = prop.Name, Label = prop.Name };
