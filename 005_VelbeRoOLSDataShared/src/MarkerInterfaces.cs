@@ -2,7 +2,7 @@ using Sagede.Shared.SData.Schema;
 
 // IResourceDataSource came from 003 (Helper), internal there; 003 still implements it.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("VelbeRo.OL.SData.SageCRMIntegration")]
-// 002 implements it too (issue 17).
+// 002 implements it too.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("VelbeRo.OL.SData.SageCRMBasisBelegService")]
 
 namespace VelbeRo.OL.SData.Shared
