@@ -294,28 +294,26 @@ namespace VelbeRo.OL.SData.Shared.ResourceController
             // The "Kto" value is passed as the number pattern to
             // FreeClassNumber.EvaluateNextFreeKey, and "KtoArt" chooses the input mask. A missing
             // or empty KtoArt is taken as "D".
-            var ktoArt = data.ContainsField("Kto") ? data["Kto"]?.ToString() : string.Empty;
-            var ktoKlasse = data.ContainsField("KtoArt") ? data["KtoArt"]?.ToString() : "D";
-
-            if (string.IsNullOrEmpty(ktoKlasse))
-            {
-                ktoKlasse = "D"; //Default Soll
-            }
-
-            var iMaskDebitor = _mandant.GetInputMask(101);
-            var iMaskKreditor = _mandant.GetInputMask(102);
-            // This filter limits the number search to this tenant and this account type.
-            var tableKeyName = $"KHKKontokorrent.Mandant={_mandant.Id} And KHKKontokorrent.KtoArt='{ktoKlasse.Replace("'", "''")}'";
-            var ret = string.Empty;
+            var kto = data.ContainsField("Kto") ? data["Kto"]?.ToString() : string.Empty;
+            var ktoArt = data.ContainsField("KtoArt") ? data["KtoArt"]?.ToString() : "D";
 
             if (string.IsNullOrEmpty(ktoArt))
             {
-                ktoArt = string.Empty;
+                ktoArt = "D"; //Default Soll
+            }
+
+            // This filter limits the number search to this tenant and this account type.
+            var tableKeyName = $"KHKKontokorrent.Mandant={_mandant.Id} And KHKKontokorrent.KtoArt='{ktoArt.Replace("'", "''")}'";
+            var ret = string.Empty;
+
+            if (string.IsNullOrEmpty(kto))
+            {
+                kto = string.Empty;
             }
 
             int iMaskNr;
             // "D" uses input mask 101; every other account type uses 102.
-            if (ktoKlasse == "D")
+            if (ktoArt == "D")
             {
                 iMaskNr = 101;
             }
@@ -324,7 +322,7 @@ namespace VelbeRo.OL.SData.Shared.ResourceController
                 iMaskNr = 102;
             }
 
-            if (!FreeClassNumber.EvaluateNextFreeKey(_mandant, ktoArt, "Kto", "KHKKontokorrent", tableKeyName, iMaskNr, ref ret))
+            if (!FreeClassNumber.EvaluateNextFreeKey(_mandant, kto, "Kto", "KHKKontokorrent", tableKeyName, iMaskNr, ref ret))
             {
                 return string.Empty;
             }
