@@ -361,7 +361,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceController
     /// </summary>
     private string buildKtoNr(DataContainer data)
     {
-      int maxlength;
+      int inputMaskNumber;
       // find free number
       string stKto = data.ContainsField("Kto") ? Convert.ToString(data["Kto"]) : string.Empty;
 
@@ -381,11 +381,11 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceController
         stKto = string.Empty;
       }
 
-      // D passes 101 as the length argument to the lookup; every other KtoArt passes 102.
+      // D uses input mask 101; every other KtoArt uses 102.
       if (stKtoArt == "D")
-        maxlength = 101;
+        inputMaskNumber = 101;
       else
-        maxlength = 102;
+        inputMaskNumber = 102;
 
         if (!SageCRMBasisBelegService.Helper.OfficeLine.FreeClassNumber.EvaluateNextFreeKey(
                            this._mandant
@@ -393,7 +393,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceController
                          , "Kto"
                          , "KHKKontokorrent"
                          , stCondition
-                         , maxlength
+                         , inputMaskNumber
                          , ref stHit))
           return string.Empty;
 
