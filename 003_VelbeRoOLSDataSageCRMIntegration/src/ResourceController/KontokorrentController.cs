@@ -329,9 +329,6 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceController
             if (string.IsNullOrEmpty(queryKtoType))
                 queryKtoType = "D";
 
-            var testmask1 = _mandant.GetInputMask(101);
-            var testmask2 = _mandant.GetInputMask(102);
-
             // The number search is limited to the current Mandant and the account type, with
             // single quotes doubled in the type.
             string query = string.Format("KHKKontokorrent.Mandant={0} And KHKKontokorrent.KtoArt='{1}'", _mandant.Id, queryKtoType.Replace("'", "''"));
