@@ -434,13 +434,13 @@ namespace VelbeRo.OL.SData.Shared.Factories
             var resourceInstance = Activator.CreateInstance(resource);
 
             // Child-Resources führen eine R/O Verknüpfung durch
-            var childRsources = resourceInstance.GetPropValue<Dictionary<string, ParentToChildFields>>("ChildResourcesParentToChildFields");
-            var bsisDataSourceQuery = resourceInstance.GetPropValue<String>("ResourceDataSourceQueryOrTable");
+            var childResources = resourceInstance.GetPropValue<Dictionary<string, ParentToChildFields>>("ChildResourcesParentToChildFields");
+            var dataSourceQuery = resourceInstance.GetPropValue<String>("ResourceDataSourceQueryOrTable");
 
             // Resolve third flag from Resource Factory Property to appropriate Datasource
             var isMandantInDependentTan = resourceInstance.GetPropValue<bool>("IsMandantInDependentTan");
                        
-            return new SimpleResourceDatasource(bsisDataSourceQuery, childRsources, isMandantInDependentTan);
+            return new SimpleResourceDatasource(dataSourceQuery, childResources, isMandantInDependentTan);
         }
 
         #endregion Datasource
