@@ -122,11 +122,11 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                 if (property.GetCustomAttributes(typeof(RelationshipAttribute), false).Any(a => ((RelationshipAttribute)a).HasKindRelationship))
                 {
                     var kindName = ((PropertyDefinition)property.GetValue(resourceInstance, null)).Name;
-                    var ops = schema.Types.FirstOrDefault(
+                    var childListType = schema.Types.FirstOrDefault(
                         t => t.Name == kindName + "--list");
 
                     //Proves if kind resource already exists
-                    if (ops == null)
+                    if (childListType == null)
                     {
                         // A class named "<kindName>Resource" is preferred. Otherwise matching is by
                         // substring of the class name, and enumeration order decides between
@@ -158,12 +158,12 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                     var realproperty = (PropertyDefinition)property.GetValue(resourceInstance, null);
                     // Looked up again because the recursive call above may have just added the
                     // child's list type.
-                    ops = schema.Types.FirstOrDefault(t => t.Name == kindName + "--list");
+                    childListType = schema.Types.FirstOrDefault(t => t.Name == kindName + "--list");
                     //Kind based on the path customization the propertydefinition containing a kind-schematype has to be attached
                     //to the modelproperty-Type (in case its based on the kind resource otherwise it will be based on query generated resource
-                    if (ops != null)
+                    if (childListType != null)
                     {
-                        realproperty.Type = ops;
+                        realproperty.Type = childListType;
                     }
 
                     if (realproperty != null)
