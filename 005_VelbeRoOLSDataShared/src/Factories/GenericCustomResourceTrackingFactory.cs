@@ -213,13 +213,13 @@ namespace VelbeRo.OL.SData.Shared.Factories
                         // The child template is found by class name convention, either
                         // "<kind>_Tracking_MinValid_VersionResource" or "<kind>_TrackingResource";
                         // if neither exists the build stops with an exception.
-                        var tt = types.FirstOrDefault(
+                        var childResourceType = types.FirstOrDefault(
                                 res => res.Name.Equals(string.Format("{0}_Tracking_MinValid_VersionResource", kindName)) ||
                                     res.Name.Equals(string.Format("{0}_TrackingResource", kindName)));
                         
-                        if (tt != null)
+                        if (childResourceType != null)
                         {
-                            var newresourceInstance = Activator.CreateInstance(tt);
+                            var newresourceInstance = Activator.CreateInstance(childResourceType);
                             var newResourcePluralname =
                                 newresourceInstance.GetType()
                                                 .GetProperty("PluralName")
