@@ -180,7 +180,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
 
                 if (!string.IsNullOrEmpty(request.RequestContext.ParsedUri.SDataQueryParameters.OrderBy))
                 {
-                    var mySet = new SortCriteria();
+                    var sortCriteria = new SortCriteria();
                     var splittedOrder = request.RequestContext.ParsedUri.SDataQueryParameters.OrderBy.Split(',');
 
                     // need custom sort order handling because the moss sql-server keywords
@@ -218,25 +218,25 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                             return new SDataErrorResponse(new Exception("The sort field '" + sortFieldName + "' is not a property of the resource!"));
                         }
 
-                        var fe1 = new FieldExpression(sortProperty.Name);
+                        var fieldExpression = new FieldExpression(sortProperty.Name);
                         if (sortOrder < 1 || sortOrder > 2)
                         {
-                            mySet.AddAscending(fe1);
+                            sortCriteria.AddAscending(fieldExpression);
                         }
                         else
                         {
                             if (sortOrder == 1)
                             {
-                                mySet.AddAscending(fe1);
+                                sortCriteria.AddAscending(fieldExpression);
                             }
                             else if (sortOrder == 2)
                             {
-                                mySet.AddDescending(fe1);
+                                sortCriteria.AddDescending(fieldExpression);
                             }
                         }
                     }
 
-                    statement.OrderBy(mySet);
+                    statement.OrderBy(sortCriteria);
                 }
 
                 // Paging is only applied when Count is given. A start index with no count returns
@@ -441,7 +441,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
 
                 if (!string.IsNullOrEmpty(request.RequestContext.ParsedUri.SDataQueryParameters.OrderBy))
                 {
-                    var mySet = new SortCriteria();
+                    var sortCriteria = new SortCriteria();
                     var splittedOrder = request.RequestContext.ParsedUri.SDataQueryParameters.OrderBy.Split(',');
 
                     // need custom sort order handling because the moss sql-server keywords
@@ -474,25 +474,25 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                             return new SDataErrorResponse(new Exception("The sort field '" + sortFieldName + "' is not a property of the resource!"));
                         }
 
-                        var fe1 = new FieldExpression(sortProperty.Name);
+                        var fieldExpression = new FieldExpression(sortProperty.Name);
                         if (sortOrder < 1 || sortOrder > 2)
                         {
-                            mySet.AddAscending(fe1);
+                            sortCriteria.AddAscending(fieldExpression);
                         }
                         else
                         {
                             if (sortOrder == 1)
                             {
-                                mySet.AddAscending(fe1);
+                                sortCriteria.AddAscending(fieldExpression);
                             }
                             else if (sortOrder == 2)
                             {
-                                mySet.AddDescending(fe1);
+                                sortCriteria.AddDescending(fieldExpression);
                             }
                         }
                     }
 
-                    statement.OrderBy(mySet);
+                    statement.OrderBy(sortCriteria);
                 }
 
                 if (request.RequestContext.ParsedUri.SDataQueryParameters.StartIndex >= 0)
