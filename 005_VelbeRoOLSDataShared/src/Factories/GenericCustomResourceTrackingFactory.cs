@@ -318,7 +318,7 @@ namespace VelbeRo.OL.SData.Shared.Factories
 
             var rowSet = new GenericRowSet();
 
-            var h = new GenericRowSetAdapter(mandant.MainDevice);
+            var rowSetAdapter = new GenericRowSetAdapter(mandant.MainDevice);
 
             try
             {
@@ -327,7 +327,7 @@ namespace VelbeRo.OL.SData.Shared.Factories
                                              sqlCommand.Replace(
                                                  "$[LAST_SYNCHRONIZATION_VERSION]", "0"));
 
-                h.Fill(rowSet, sqlQuery);
+                rowSetAdapter.Fill(rowSet, sqlQuery);
                 
                 for (var i = 0; i < rowSet.Columns.Count; i++)
                 {
