@@ -124,8 +124,8 @@ namespace VelbeRo.OL.SData.SageCRMProjekte.DefinitionsGeneric
         }  
         
         /// <summary>
-        /// True skips the Mandant filter for steps even though the query and the child keys still
-        /// use Mandant.
+        /// True takes a new step's number (TAN) from the main device's counter, shared by all Mandanten,
+        /// instead of the Mandant's own counter.
         /// </summary>
         public bool IsMandantInDependentTan { get { return true; } }  
         
