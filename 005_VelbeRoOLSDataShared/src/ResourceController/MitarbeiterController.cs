@@ -324,7 +324,7 @@ namespace VelbeRo.OL.SData.Shared.ResourceController
                     newData["ExterneNummer"] = 0;
 
                 var holdingId = isUpdateValidation ? newData["Nummer"].ToString() : string.Empty;
-                if (!ValidExterneNummer(holdingId, Convert.ToInt32(newData["ExterneNummer"]), out var existingHoldingId))
+                if (Convert.ToInt32(newData["ExterneNummer"]) != 0 && !ValidExterneNummer(holdingId, Convert.ToInt32(newData["ExterneNummer"]), out var existingHoldingId))
                     throw new ArgumentException(string.Format("ExterneNummer '{0}' ist bereits einem anderen Mitarbeiter '{1}' zugewiesen.",
                         Convert.ToInt32(newData["ExterneNummer"]), existingHoldingId), "ExterneNummer");
             }
