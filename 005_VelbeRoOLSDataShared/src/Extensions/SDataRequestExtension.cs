@@ -21,10 +21,10 @@ namespace VelbeRo.OL.SData.Shared.Extensions
         public static DataContainer GetContentAsDataContainerProperty(this SDataRequest request, SerializationSettings settings)
         {
             long tStart = HighResolutionTimer.Now();
-            // Throws a NullReferenceException when no serializer fits the URL type, and
-            // ContentType throws on a missing or malformed header. The reader is chosen from the
+            // Gives null when no serializer fits the URL type; ContentType throws on a missing or
+            // malformed header. The reader is chosen from the
             // request's own URL and method.
-            object item = ContainerSerializerFactory.GetSerializer(request.RequestContext.ParsedUri, request.RequestContext.HttpMethod, new[] { new ContentType(request.RequestContext.ContentType) }, true).ReadFromStream(request.ContentStream, settings);
+            object item = ContainerSerializerFactory.GetSerializer(request.RequestContext.ParsedUri, request.RequestContext.HttpMethod, new[] { new ContentType(request.RequestContext.ContentType) }, true)?.ReadFromStream(request.ContentStream, settings);
             DevInternalLogger.LogTime("DeserializeData", tStart, () => request.RequestContext.GetDescription(request.RequestContext.ContentType));
 
             // Returns null when the body is not a single container, for example when a set was
@@ -41,7 +41,7 @@ namespace VelbeRo.OL.SData.Shared.Extensions
         public static DataContainerSet GetContentAsDataContainerSetBatch(this SDataRequest request, SerializationSettings settings)
         {
             long tStart = HighResolutionTimer.Now();
-            object item = ContainerSerializerFactory.GetSerializer(request.RequestContext.ParsedUri, request.RequestContext.HttpMethod, new[] { new ContentType(request.RequestContext.ContentType) }, true).ReadFromStream(request.ContentStream, settings);
+            object item = ContainerSerializerFactory.GetSerializer(request.RequestContext.ParsedUri, request.RequestContext.HttpMethod, new[] { new ContentType(request.RequestContext.ContentType) }, true)?.ReadFromStream(request.ContentStream, settings);
             DevInternalLogger.LogTime("DeserializeData", tStart, () => request.RequestContext.GetDescription(request.RequestContext.ContentType));
 
             // Returns null when the serializer produced a single container instead of a set.

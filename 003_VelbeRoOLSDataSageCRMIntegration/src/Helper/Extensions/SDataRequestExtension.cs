@@ -24,7 +24,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Extensions
             var serializer = ContainerSerializerFactoryVelbeRo.GetSerializer(request.RequestContext.ParsedUri, request.RequestContext.HttpMethod, new ContentType[1] { localContentType }, true);
 
             // The settings are passed as the serializer's only extra argument.
-            object obj = serializer.ReadFromStream(request.ContentStream, new object[] { (object)settings });
+            object obj = serializer?.ReadFromStream(request.ContentStream, new object[] { (object)settings });
             // The time spent deserializing is logged from the timestamp taken on entry.
             DevInternalLogger.LogTime("DeserializeData", num, (Func<string>)(() => request.RequestContext.GetDescription(((WebRequestContext)request.RequestContext).ContentType)));
             // Returns null when the body does not deserialize into a single container.
@@ -37,7 +37,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Extensions
             ContentType localContentType = new ContentType(((WebRequestContext)request.RequestContext).ContentType);
             var serializer = ContainerSerializerFactoryVelbeRo.GetSerializer(request.RequestContext.ParsedUri, request.RequestContext.HttpMethod, new ContentType[1] { localContentType }, true);
 
-            object obj = serializer.ReadFromStream(request.ContentStream, new object[] { (object)settings });
+            object obj = serializer?.ReadFromStream(request.ContentStream, new object[] { (object)settings });
             DevInternalLogger.LogTime("DeserializeData", num, (Func<string>)(() => request.RequestContext.GetDescription(((WebRequestContext)request.RequestContext).ContentType)));
             // Returns null when the body is not a container set.
             return obj as DataContainerSet;
