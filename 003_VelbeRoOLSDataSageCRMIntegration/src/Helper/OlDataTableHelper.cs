@@ -4,6 +4,7 @@ using Sagede.OfficeLine.Data.Entities.Main;
 using Sagede.OfficeLine.Engine;
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -41,7 +42,7 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper
                     {
                         // Every parenthesis is stripped, so a default stored as ((0)) becomes 0
                         // and ('J') becomes 'J'.
-                        string value = reader.GetString("COLUMN_DEFAULT").Replace("(", "").Replace(")", ""); ;
+                        string value = Convert.ToString(reader.GetValue("COLUMN_DEFAULT")).Replace("(", "").Replace(")", ""); ;
 
                         //on bit the SQL wraps the value with '
                         if (value.Left(1) == "'" && value.Right(1) == "'")
@@ -59,11 +60,16 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper
                                 {
                                     rt = "";
                                 }
+                                else if (expectedType == typeof(bool))
+                                {
+                                    rt = Convert.ToInt32(value, CultureInfo.InvariantCulture) != 0;
+                                }
                                 else
                                 {
-                                     // ChangeType throws when the text cannot be parsed as
-                                     // expectedType, and that exception reaches the caller.
-                                     rt = Convert.ChangeType(value, expectedType);
+                                     // SQL writes defaults in the invariant culture; a function default
+                                     // such as getdate() converts to nothing.
+                                     try { rt = Convert.ChangeType(value, expectedType, CultureInfo.InvariantCulture); }
+                                     catch (FormatException) { }
                                 }
                                
                             }

@@ -73,9 +73,10 @@ namespace VelbeRo.OL.SData.Shared.OfficeLine
                                 }
                                 else
                                 {
-                                    // Uses the invariant culture and throws if the text does not
-                                    // convert.
-                                    sqlObj = Convert.ChangeType(val_COLUMN_DEFAULT, expectedType, CultureInfo.InvariantCulture);
+                                    // Uses the invariant culture; a function default such as
+                                    // getdate() converts to nothing.
+                                    try { sqlObj = Convert.ChangeType(val_COLUMN_DEFAULT, expectedType, CultureInfo.InvariantCulture); }
+                                    catch (FormatException) { }
                                 }
                             }
 
