@@ -31,17 +31,16 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService
         }
 
         /// <summary>
-        /// data is still passed through string.Format, so any literal braces in it, for example
-        /// inside exception text, must be valid format syntax or FormatException is thrown.
+        /// data is logged as is, so literal braces in it, for example inside exception text, need no escaping.
         /// </summary>
         internal static void LogError(string data)
         {
-            Logger.Error(string.Format(CultureInfo.InvariantCulture, data));
+            Logger.Error(data);
         }
 
         internal static void LogError(string context, string data)
         {
-            Logger.Error(string.Format(CultureInfo.InvariantCulture, data), context);
+            Logger.Error(data, context);
         }
 
         internal static void LogInformation(string message)
