@@ -1287,16 +1287,16 @@ namespace VELTEVIK.Common
             VeltevikParam searchParam = _Params.Find(item => item.Name == Name);
             if (searchParam != null && searchParam.Value != null)
             {
-                // When the stored type already matches T, or T is a Nullable type, the value is
-                // cast directly with no conversion. Otherwise Convert.ChangeType is used, so a
-                // string "25" read as int gives 25.
-                if (searchParam.Value.GetType() == typeof(T) || Nullable.GetUnderlyingType(typeof(T)) != null)
+                // When the stored type already matches T, or the underlying type of a nullable T,
+                // the value is cast directly. Otherwise Convert.ChangeType converts it to that type,
+                // so a string "25" read as int gives 25.
+                if (searchParam.Value.GetType() == typeof(T) || searchParam.Value.GetType() == Nullable.GetUnderlyingType(typeof(T)))
                 {
                     return (T)searchParam.Value;
                 }
                 try
                 {
-                    return (T)Convert.ChangeType(searchParam.Value, typeof(T));
+                    return (T)Convert.ChangeType(searchParam.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                 }
                 catch (Exception ex)
                 {
