@@ -6,8 +6,8 @@
 // (RunService, behind the data-service timer's licence check, as the server tests call the inner method), with
 // the CRM connection as the run's target store; the rows go into the server's database.
 // Run with Mono's C# shell from the repository root (README); ELRERIX_PORT is the server's port (3000):
-//   D=019_VELTEVIKServer/bin/Debug; csharp -r:System.Data -r:$D/Hik.Communication.Scs.dll -r:$D/VELTEVIK.Types.dll -r:$D/VELTEVIK.Common.dll -r:$D/VELTEVIK.Server.exe \
-//     -r:$D/processes/SF_OL_Processes.dll -r:$D/processes/VeltevikMaintenanceProcess.dll -r:$D/connections/VeltevikConnections.dll 021_ElreRix/setup/setup.csx
+//   D=VELTEVIK.Server/bin/Debug; csharp -r:System.Data -r:$D/Hik.Communication.Scs.dll -r:$D/VELTEVIK.Types.dll -r:$D/VELTEVIK.Common.dll -r:$D/VELTEVIK.Server.exe \
+//     -r:$D/processes/SF_OL_Processes.dll -r:$D/processes/VeltevikMaintenanceProcess.dll -r:$D/connections/VeltevikConnections.dll ElreRix/setup/setup.csx
 using System.Data.SqlClient;
 using System.IO;
 using Hik.Communication.Scs.Communication.EndPoints.Tcp;
@@ -85,8 +85,8 @@ int serviceId = S.GET_DataService_List().Find(d => d.Name == "Addresses").ID;
 string Dir = Path.Combine(Path.GetTempPath(), "elrerix-setup");
 VeltevikGlobalConfig.Instance.FilePath = Dir + "/config\\";
 VeltevikGlobalConfig.Instance.LogPath = Dir + "/logs\\";
-VeltevikGlobalConfig.Instance.ConnectionPath = Path.GetFullPath("019_VELTEVIKServer/bin/Debug/connections") + "/";
-VeltevikGlobalConfig.Instance.ProcessPath = Path.GetFullPath("019_VELTEVIKServer/bin/Debug/processes") + "/";
+VeltevikGlobalConfig.Instance.ConnectionPath = Path.GetFullPath("VELTEVIK.Server/bin/Debug/connections") + "/";
+VeltevikGlobalConfig.Instance.ProcessPath = Path.GetFullPath("VELTEVIK.Server/bin/Debug/processes") + "/";
 VeltevikGlobalConfig.Instance.Params = S.GET_GlobalConfig();
 S.START_DataService(serviceId, ServiceActionStartTypes.Single);
 DataServiceBase Run = VeltevikDatabaseWrapper.Instance.GetDataServiceById(serviceId, true);
