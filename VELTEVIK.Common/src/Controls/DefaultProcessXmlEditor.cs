@@ -78,6 +78,21 @@ namespace VELTEVIK.Common.Controls
         private void SetProcess(ProcessBase selectedObject)
         {
             _SelectedObject = selectedObject;
+            Type[] extraTypes = ExtraTypes();
+            XmlDocument = new DLTextEditor.Document.DefaultDocumentAggregator();
+            XmlDocument.DocumentChanged += my_DocumentChanged;
+            XmlDocument.TextContent = VeltevikUtils.SerializeIntoXml<ProcessBase>(_SelectedObject, extraTypes);
+            XmlEditor = new TextAreaControl(XmlDocument);
+            XmlEditor.Dock = DockStyle.Fill;
+            this.MainPanel.Controls.Clear();
+            this.MainPanel.Controls.Add(XmlEditor);
+
+        }
+        /// <summary>
+        /// The types the process XML may hold, for writing and reading it alike.
+        /// </summary>
+        private static Type[] ExtraTypes()
+        {
             var connections = VeltevikGlobalConfig.Instance.ConnectionTypes;
             var processes = VeltevikGlobalConfig.Instance.ProcessTypes;
             var operations = VeltevikGlobalConfig.Instance.OperationTypes;
@@ -95,36 +110,15 @@ namespace VELTEVIK.Common.Controls
 
             extraTypes[extraTypes.Length-2] = typeof(VELTEVIK.Types.PropertyGridEditors.ProcessChoice);
             extraTypes[extraTypes.Length-1] = typeof(VELTEVIK.Types.PropertyGridEditors.ServerChoice);
-            XmlDocument = new DLTextEditor.Document.DefaultDocumentAggregator();
-            XmlDocument.DocumentChanged += my_DocumentChanged;
-            XmlDocument.TextContent = VeltevikUtils.SerializeIntoXml<ProcessBase>(_SelectedObject, extraTypes);
-            XmlEditor = new TextAreaControl(XmlDocument);
-            XmlEditor.Dock = DockStyle.Fill;
-            this.MainPanel.Controls.Clear();
-            this.MainPanel.Controls.Add(XmlEditor);
-
+            return extraTypes;
         }
+
         void my_DocumentChanged(object sender, DLTextEditor.Document.DocumentAggregatorEventArgs e)
         {
         }
         void btnApply_Click(object sender, EventArgs e)
         {
-            var connections = VeltevikGlobalConfig.Instance.ConnectionTypes;
-            var processes = VeltevikGlobalConfig.Instance.ProcessTypes;
-            var operations = VeltevikGlobalConfig.Instance.OperationTypes;
-
-            // Same layout as in SetProcess: connections, then operations, then processes,
-            // with the two choice types in the last two slots.
-            Type[] extraTypes = new Type[connections.Count + processes.Count+operations.Count+2];
-            for(int i = 0; i < connections.Count;i++)
-                extraTypes[i] = connections[i].GetType();
-            for(int i = 0; i < operations.Count;i++)
-                extraTypes[i+connections.Count] = operations[i].GetType();
-            for(int i = 0; i < processes.Count;i++)
-                extraTypes[i+connections.Count+operations.Count] = processes[i].GetType();
-
-            extraTypes[extraTypes.Length-2] = typeof(VELTEVIK.Types.PropertyGridEditors.ProcessChoice);
-            extraTypes[extraTypes.Length-1] = typeof(VELTEVIK.Types.PropertyGridEditors.ServerChoice);
+            Type[] extraTypes = ExtraTypes();
             try
             {
                 // The edited text becomes a new object. SelectedObject keeps its identity and
