@@ -461,11 +461,8 @@ namespace VELTEVIK.Server
                 QueryResult.SchemaColumns.Sort((C1, C2) => C1.Order.CompareTo(C2.Order));
                 ExcelEngine Excel = new ExcelEngine();
 
-                // Sheetname kann maximal 31 Zeichen lang sein - Wir könnten es kürzen
-                string SheetName = QueryResult.ServiceInfo.Name;
-                if (SheetName.Length > 31) SheetName = SheetName.Substring(0, 31);
-                SheetName = SheetName.Replace(@"/", @"_").Replace(@"\", @"_").Replace(@"?", @"_").Replace(@"*", @"_").Replace(@":", @"_").Replace(@"[", @"_").Replace(@"]", @"_");
-                Excel.AddSheet(SheetName);
+                // Sheetname kann maximal 31 Zeichen lang sein; AddSheet kürzt ihn
+                Excel.AddSheet(QueryResult.ServiceInfo.Name);
                 int Count = 0;
                 //Header
                 foreach (var column in QueryResult.SchemaColumns)

@@ -53,13 +53,7 @@ namespace VELTEVIK.Server
 
                 foreach (ProcessBase myProcess in myProcesses)
                 {
-                    string sheetName = myProcess.ID + " - " + myProcess.Name;
-                    if (sheetName.Length > 31)
-                    {
-                        sheetName = sheetName.Substring(0, 31);
-                    }
-                    sheetName = sheetName.Replace(@"/", @"_").Replace(@"\", @"_").Replace(@"?", @"_").Replace(@"*", @"_").Replace(@":", @"_").Replace(@"[", @"_").Replace(@"]", @"_");
-                    excel.AddSheet(sheetName);
+                    excel.AddSheet(myProcess.ID + " - " + myProcess.Name);
                     excel.Row(1); excel.Column(1);
                     // Header
                     foreach (string ColumnHeader in ColumnHeaders)

@@ -18,9 +18,14 @@ namespace VELTEVIK.Common.Classes
 
         public IXLRange CurrentRange;
 
+        /// <summary>
+        /// A sheet name holds at most 31 characters and none of / \ ? * : [ ], so a longer
+        /// caption is cut and those characters become "_".
+        /// </summary>
         public void AddSheet(string Caption)
         {
-            tWorkSheet = tExcel.Worksheets.Add(Caption);
+            if (Caption.Length > 31) Caption = Caption.Substring(0, 31);
+            tWorkSheet = tExcel.Worksheets.Add(Caption.Replace(@"/", @"_").Replace(@"\", @"_").Replace(@"?", @"_").Replace(@"*", @"_").Replace(@":", @"_").Replace(@"[", @"_").Replace(@"]", @"_"));
         }
 
         public void Add(object value)
