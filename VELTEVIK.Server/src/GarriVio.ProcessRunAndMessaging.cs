@@ -404,11 +404,8 @@ namespace VELTEVIK.Server {
       List<VeltevikServiceAction> actions = VeltevikDatabaseWrapper.Instance.GetServiceActions(searchExp, startType.HasValue ? (Int32?)null : MaxCount, startType.HasValue ? (Int32?)null : StartIndex, orderBy);
       if (startType != null && startType.HasValue) {
         actions = actions.FindAll(a => a.StartType == startType.Value);
-        if (StartIndex.HasValue) {
-          actions = actions.Skip(StartIndex.Value).ToList();
-        }
         if (MaxCount.HasValue) {
-          actions = actions.Take(MaxCount.Value).ToList();
+          actions = actions.Skip(StartIndex ?? 0).Take(MaxCount.Value).ToList();
         }
       }
       return actions;

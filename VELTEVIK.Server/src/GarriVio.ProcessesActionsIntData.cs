@@ -242,8 +242,10 @@ namespace VELTEVIK.Server
                     "act_server = '" + ServerGuid + "'");
             }
 
+            // Start type and connection are filtered here, after the database, so the page is then taken here too.
+            bool pageAfterFilter = startType != null || connId != null;
             var res = VeltevikDatabaseWrapper.Instance.GetActions(
-                where, startType != null || connId != null ? null : MaxCount, startType != null || connId != null ? null : StartIndex, orderBy);
+                where, pageAfterFilter ? null : MaxCount, pageAfterFilter ? null : StartIndex, orderBy);
             if (startType != null)
             {
                 res = res.FindAll(a => a.StartType == startType);
@@ -267,7 +269,7 @@ namespace VELTEVIK.Server
                     }
                 }
             }
-            if ((startType != null || connId != null) && MaxCount != null)
+            if (pageAfterFilter && MaxCount != null)
             {
                 res = res.Skip(StartIndex ?? 0).Take(MaxCount.Value).ToList();
             }
