@@ -363,6 +363,27 @@ namespace VELTEVIK.DataConversion.Controls
             SaveCurrentStep();
         }
 
+        /// <summary>
+        /// With unsaved changes in the open step, asks whether to save them: Yes saves the step, No
+        /// goes on without it, and Cancel gives false, so the caller stops.
+        /// </summary>
+        private bool AskToSaveChanges()
+        {
+            if (ChangesExists)
+            {
+                DialogResult dr = MessageBox.Show(GlobalLocalizedStrings.Localize("CONF_SaveTransformationChanges"), GlobalLocalizedStrings.Localize("CONF_SaveChanges"), MessageBoxButtons.YesNoCancel);
+                if (dr == DialogResult.Cancel)
+                {
+                    return false;
+                }
+                if (dr == DialogResult.Yes)
+                {
+                    SaveCurrentStep();
+                }
+            }
+            return true;
+        }
+
         private void btn_stepup_Click(object sender, EventArgs e)
         {
             try
@@ -370,17 +391,9 @@ namespace VELTEVIK.DataConversion.Controls
                 // Up pairs with MoveDown on the step's Order. After the list is rebuilt, the index
                 // is decremented so the selection follows the step one row higher. The button is
                 // enabled only when Order > 1.
-                if (ChangesExists)
+                if (!AskToSaveChanges())
                 {
-                    DialogResult dr = MessageBox.Show(GlobalLocalizedStrings.Localize("CONF_SaveTransformationChanges"), GlobalLocalizedStrings.Localize("CONF_SaveChanges"), MessageBoxButtons.YesNoCancel);
-                    if (dr == DialogResult.Cancel)
-                    {
-                        return;
-                    }
-                    if (dr == DialogResult.Yes)
-                    {
-                        SaveCurrentStep();
-                    }
+                    return;
                 }
                 Converter.MoveDown(Converter.Steps[CurrentStep].Order);
                 OnSave();
@@ -402,17 +415,9 @@ namespace VELTEVIK.DataConversion.Controls
             {
                 // Down pairs with MoveUp, and the index then moves one row lower. The button is
                 // enabled only when Order < Count.
-                if (ChangesExists)
+                if (!AskToSaveChanges())
                 {
-                    DialogResult dr = MessageBox.Show(GlobalLocalizedStrings.Localize("CONF_SaveTransformationChanges"), GlobalLocalizedStrings.Localize("CONF_SaveChanges"), MessageBoxButtons.YesNoCancel);
-                    if (dr == DialogResult.Cancel)
-                    {
-                        return;
-                    }
-                    if (dr == DialogResult.Yes)
-                    {
-                        SaveCurrentStep();
-                    }
+                    return;
                 }
                 Converter.MoveUp(Converter.Steps[CurrentStep].Order);
                 OnSave();
