@@ -129,7 +129,7 @@ namespace VELTEVIK.DataConversion.Controls
                         // Its copy takes the list position as its Order, which LoadStep sorts on
                         // to restore the same sequence.
                         VeltevikSchemaColumn FoundColumn = InputColumns.Find(item => { return item.Name == lvi.Tag.ToString(); });
-                        if (InputColumns != null && FoundColumn != null)
+                        if (FoundColumn != null)
                         {
                             FoundColumn = FoundColumn.Copy();
                             FoundColumn.Order = lvi.Index;

@@ -158,7 +158,7 @@ namespace VELTEVIK.DataConversion.Controls
                         // below.
                         VeltevikSchemaColumn c = InputColumns.Find(item => item.Name == lvi.Tag.ToString());
 
-                        if (this.InputColumns != null && c != null)
+                        if (c != null)
                         {
                             #region TargetColumns
 
