@@ -422,15 +422,15 @@ namespace VELTEVIK.Administrator.Forms
             {
                 try
                 {
-                ConnectionBase refreshed = Server.ServiceProxy.GET_Connection(Conn.ID);
-                //remove from list
-                int i = ConnectionInstances.FindIndex(item => item.ID == Conn.ID);
-                // FindIndex gives -1 when the connection is not in the local list, and RemoveAt
-                // then throws; the error is reported like a failed server call.
-                ConnectionInstances.RemoveAt(i);
+                    ConnectionBase refreshed = Server.ServiceProxy.GET_Connection(Conn.ID);
+                    //remove from list
+                    int i = ConnectionInstances.FindIndex(item => item.ID == Conn.ID);
+                    // FindIndex gives -1 when the connection is not in the local list, and RemoveAt
+                    // then throws; the error is reported like a failed server call.
+                    ConnectionInstances.RemoveAt(i);
 
-                Conn = refreshed;
-                ConnectionInstances.Add(Conn);
+                    Conn = refreshed;
+                    ConnectionInstances.Add(Conn);
                 }
                 catch (Exception ex)
                 {
