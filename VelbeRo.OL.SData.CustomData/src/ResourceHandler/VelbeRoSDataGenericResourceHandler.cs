@@ -2304,7 +2304,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 					else if (resource.Properties[key.Key].Type == BasicType.BasicBooleanType)
 					{
 						value = Convert.ToBoolean(key.Value) ? -1 : 0;
-						parameters.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + key.Key, Value = key.Value, ValueType = typeof(short) }); // parametrisiert
+						parameters.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + key.Key, Value = value, ValueType = typeof(short) }); // parametrisiert
 					}
 					else
 					{
