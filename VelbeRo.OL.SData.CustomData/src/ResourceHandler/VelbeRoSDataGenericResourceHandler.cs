@@ -78,7 +78,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 				RestrictionCriteria restriction = new RestrictionCriteria(true);
 				try
 				{
-					if (resource.Properties.Any(prop => prop.Name == "Mandant"))
+					if (resource.Properties.Any(prop => string.Equals(prop.Name, "Mandant", StringComparison.OrdinalIgnoreCase)))
 					{
 						if (request.RequestContext.ParsedUri.SDataQueryParameters.WhereExpression != null)
 						{
@@ -286,7 +286,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 				RestrictionCriteria restriction = new RestrictionCriteria(true);
 				try
 				{
-					if (resource.Properties.Any(prop => prop.Name == "Mandant"))
+					if (resource.Properties.Any(prop => string.Equals(prop.Name, "Mandant", StringComparison.OrdinalIgnoreCase)))
 					{
 						if (request.RequestContext.ParsedUri.SDataQueryParameters.WhereExpression != null)
 						{
@@ -481,7 +481,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 				RestrictionCriteria resRestriction = new RestrictionCriteria(true);
 				try
 				{
-					if (resource.Properties.Any(prop => prop.Name == "Mandant"))
+					if (resource.Properties.Any(prop => string.Equals(prop.Name, "Mandant", StringComparison.OrdinalIgnoreCase)))
 					{
 						if (request.RequestContext.ParsedUri.SDataQueryParameters.WhereExpression != null)
 						{
@@ -720,7 +720,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 				RestrictionCriteria restriction = new RestrictionCriteria(true);
 				try
 				{
-					if (resource.Properties.Any(prop => prop.Name == "Mandant"))
+					if (resource.Properties.Any(prop => string.Equals(prop.Name, "Mandant", StringComparison.OrdinalIgnoreCase)))
 					{
 						if (request.RequestContext.ParsedUri.SDataQueryParameters.WhereExpression != null)
 						{
