@@ -140,7 +140,7 @@ namespace GarviTra.dev.SData.WebMde
             }
             catch (Exception e)
             {
-                DevInternalLogger.LogError(e.ToString().Replace("{", "{{").Replace("}", "}}"));
+                DevInternalLogger.LogError(e.ToString());
                 if (e.InnerException != null)
                 {
                     // Only the inner exception's text goes into the new message; the outer
