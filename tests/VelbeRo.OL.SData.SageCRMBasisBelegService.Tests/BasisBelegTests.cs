@@ -127,5 +127,15 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.Tests
             Assert.Equal(9m, Convert.ToDecimal(_f.Scalar("SELECT Gesamtpreis FROM KHKVKBelegePositionen WHERE BelID = @p0", response.Handle)));
             Assert.Equal(new DateTime(2027, 1, 11), Convert.ToDateTime(_f.Scalar("SELECT Liefertermin FROM KHKVKBelege WHERE BelID = @p0", response.Handle)));
         }
+
+        [Fact]
+        public void Position_without_a_delivery_date_takes_the_header_date()
+        {
+            var response = Execute("{\"Kennzeichen\":\"VVA\",\"Belegdatum\":\"2026-12-14\",\"Liefertermin\":\"2026-12-21\",\"A0Konto\":\"D900002\",\"CreateBelegPositionen\":["
+                + "{\"Positionstyp\":1,\"Artikelnummer\":\"A-100\",\"Menge\":1,\"Liefertermin\":\"0001-01-01T00:00:00\"}]}");
+
+            Assert.True(response.ResultNumber == 0, response.ErrorText);
+            Assert.Equal(new DateTime(2026, 12, 21), Convert.ToDateTime(_f.Scalar("SELECT Liefertermin FROM KHKVKBelegePositionen WHERE BelID = @p0", response.Handle)));
+        }
     }
 }
