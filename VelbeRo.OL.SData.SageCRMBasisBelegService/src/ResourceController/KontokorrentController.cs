@@ -399,7 +399,9 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceController
 
         // now check if we have a zero at the end and change to 1
 
-        if (stHit.Length > 0 && Math.Abs(Convert.ToDouble(stHit.Substring(2))) < double.Epsilon)
+        double numericPart;
+        int presetLength = this._mandant.GetInputMask(inputMaskNumber).Presets.Length;
+        if (stHit.Length > presetLength && double.TryParse(stHit.Substring(presetLength), out numericPart) && Math.Abs(numericPart) < double.Epsilon)
         {
           stHit = stHit.Substring(0, stHit.Length - 1) + "1";
         }
