@@ -278,6 +278,8 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.Helper.Factories
                         // This branch covers plain scalar properties. Linked resources are handled
                         // in the branch above.
                         var favAttribute = propInfo.GetCustomAttributes(typeof(Helper.Attrib.PropertyDefinitionAttribute), true).FirstOrDefault() as Helper.Attrib.PropertyDefinitionAttribute;
+                        if (favAttribute == null)
+                            continue;
 
                         PropertyDefinition buildPropertyDefinition = new PropertyDefinition()
                         {
