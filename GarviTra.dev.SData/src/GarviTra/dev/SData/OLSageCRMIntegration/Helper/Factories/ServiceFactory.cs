@@ -509,7 +509,9 @@ namespace garvitra.dev.SData.OLSageCRMIntegration.Helper.Factories
                     }
                     else
                     {
-                        var favAttribute = propInfo.GetCustomAttributes(typeof(Helper.Attrib.PropertyDefinitionAttribute), true)[0] as Helper.Attrib.PropertyDefinitionAttribute;
+                        var favAttribute = propInfo.GetCustomAttributes(typeof(Helper.Attrib.PropertyDefinitionAttribute), true).FirstOrDefault() as Helper.Attrib.PropertyDefinitionAttribute;
+                        if (favAttribute == null)
+                            continue;
 
                         PropertyDefinition buildPropertyDefinition = new PropertyDefinition()
                         {
