@@ -1225,6 +1225,7 @@ namespace VelbeRo.OL.SData.CyneVo
                     }
                 }
 
+                var inTransaction = false;
                 try
                 {
                     var wherePart = new StringBuilder();
@@ -1264,6 +1265,8 @@ namespace VelbeRo.OL.SData.CyneVo
 
                     fill.Fill(grs, sqlForTargetFields);
                     var groupedDataBases = grs.Columns.Where(tablefilter => !String.IsNullOrWhiteSpace(tablefilter.BaseTableName)).GroupBy(col => col.BaseTableName);
+                    ((GenericDevice)mandant.MainDevice).GenericConnection.BeginTransaction();
+                    inTransaction = true;
                     foreach (var baseTableNames in groupedDataBases)
                     {
                         var tableoldColumnsInformation = baseTableNames.ToList();
@@ -1321,6 +1324,8 @@ namespace VelbeRo.OL.SData.CyneVo
                             setPart.AppendFormat("{0} = @{1} ", tempDataBaseInfo.Name, tempDataBaseInfo.Name);
                         }
 
+                        if (setPart.Length == 0)
+                            continue;
                         query.AppendFormat("UPDATE {0} set {1} ", baseTableNames.Key, setPart.ToString());
                         query.AppendFormat("Where {0} ", wherePartID.ToString());
 
@@ -1332,16 +1337,17 @@ namespace VelbeRo.OL.SData.CyneVo
                             command.UseEnhancedTimeout = true;
                             command.CommandText = query.ToString();
                             command.AppendInParameterWithParameterValues(whereParameter);
-                            ((GenericDevice)mandant.MainDevice).GenericConnection.BeginTransaction();
                             var recordsAffected = command.ExecuteNonQuery();
-                            ((GenericDevice)mandant.MainDevice).GenericConnection.CommitTransaction();
                         }
                         catch (Exception)
                         {
+                            inTransaction = false;
                             ((GenericDevice)ServiceContext.Current.Mandant.MainDevice).GenericConnection.RollbackTransaction();
                             throw;
                         }
                     }
+                    ((GenericDevice)mandant.MainDevice).GenericConnection.CommitTransaction();
+                    inTransaction = false;
 
                     // handles fields with tablename.fieldname > because a group over tablename i necessary
                     string sql = String.Format("Select * from ({0}) as Datasource Where {1}",
@@ -1355,6 +1361,8 @@ namespace VelbeRo.OL.SData.CyneVo
                 }
                 catch (Exception)
                 {
+                    if (inTransaction)
+                        ((GenericDevice)mandant.MainDevice).GenericConnection.RollbackTransaction();
                     throw;
                 }
             }
