@@ -1886,7 +1886,9 @@ namespace VelbeRo.OL.SData.CyneVo
             if (string.IsNullOrEmpty(genericChildElementSource.ResourceDataSourceQueryOrTable))
                 throw new Exception("Datasource definition is empty!");
 
-            var sqlQueryString = "Select Top(1) * from (" + genericChildElementSource.ResourceDataSourceQueryOrTable + ") as Datasource";
+            var sqlQueryString = genericChildElementSource.ResourceDataSourceQueryOrTable.CharOccurence(' ', 3) >= 3
+                ? "Select Top(1) * from (" + genericChildElementSource.ResourceDataSourceQueryOrTable + ") as Datasource"
+                : "Select Top(1) * from " + genericChildElementSource.ResourceDataSourceQueryOrTable + " as Datasource";
             fill.Fill(grs, sqlQueryString);
             var dataContainer = new DataContainer();
             for (int i = 0; i < grs.Columns.Count; i++)
