@@ -998,7 +998,7 @@ namespace VelbeRo.OL.SData.CyneVo
                         else if (resourceDefinition.Properties[item.Key].Type == BasicType.BasicBooleanType)
                         {
                             value = Convert.ToBoolean(item.Value) ? -1 : 0;
-                            whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + item.Key, Value = item.Value, ValueType = typeof(short) });
+                            whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + item.Key, Value = value, ValueType = typeof(short) });
                         }
                         else
                         {
@@ -1247,7 +1247,7 @@ namespace VelbeRo.OL.SData.CyneVo
                         else if (childResourcdefinition.Properties[item.Key].Type == BasicType.BasicBooleanType)
                         {
                             value = Convert.ToBoolean(item.Value) ? -1 : 0;
-                            whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + item.Key, Value = item.Value, ValueType = typeof(short) });
+                            whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + item.Key, Value = value, ValueType = typeof(short) });
                         }
                         else
                         {
