@@ -42,8 +42,8 @@ namespace VelbeRo.OL.SData.CyneVo.Helper
                 if (reader.Read())
                 {
                     // SQL Server wraps defaults in parentheses, for example "((0))" or "('abc')";
-                    // these are stripped before parsing.
-                    string value = reader.GetString("COLUMN_DEFAULT").Replace("(", "").Replace(")", "");
+                    // these are stripped before parsing. A null COLUMN_DEFAULT gives an empty string.
+                    string value = Convert.ToString(reader.GetValue("COLUMN_DEFAULT")).Replace("(", "").Replace(")", "");
                     if (value.Left(1) == "'" && value.Right(1) == "'")
                     {
                         // For quoted literals every quote is removed, including quotes inside the
