@@ -981,10 +981,7 @@ namespace VELTEVIK.Common.Controls
                     }
                 }
                 btn_remove.Enabled = true;
-                if (tv_source.SelectedNode != null && tv_target.SelectedNode != null)
-                {
-                    btn_update.Enabled = true;
-                }
+                btn_update.Enabled = tv_source.SelectedNode != null && tv_target.SelectedNode != null;
             }
             else if (MappingList.SelectedItems.Count > 1)
             {
@@ -1011,6 +1008,7 @@ namespace VELTEVIK.Common.Controls
             {
                 btn_add.Enabled = false;
             }
+            btn_update.Enabled = btn_add.Enabled && MappingList.SelectedItems.Count == 1;
         }
 
         private void tv_target_AfterSelect(object sender, TreeViewEventArgs e)
@@ -1023,6 +1021,7 @@ namespace VELTEVIK.Common.Controls
             {
                 btn_add.Enabled = false;
             }
+            btn_update.Enabled = btn_add.Enabled && MappingList.SelectedItems.Count == 1;
         }
 
         /// <summary>

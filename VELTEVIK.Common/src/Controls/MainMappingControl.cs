@@ -894,10 +894,7 @@ namespace VELTEVIK.Common.Controls
 
                 this.btn_remove.Enabled = true;
 
-                if (this.tv_source.SelectedNode != null && this.tv_target.SelectedNode != null)
-                {
-                    this.btn_update.Enabled = true;
-                }
+                this.btn_update.Enabled = this.tv_source.SelectedNode != null && this.tv_target.SelectedNode != null;
             }
             else if (this.MappingList.SelectedItems.Count > 1)
             {
@@ -924,6 +921,7 @@ namespace VELTEVIK.Common.Controls
             {
                 this.btn_add.Enabled = false;
             }
+            this.btn_update.Enabled = this.btn_add.Enabled && this.MappingList.SelectedItems.Count == 1;
         }
 
         private void tv_target_AfterSelect(object sender, TreeViewEventArgs e)
@@ -937,6 +935,7 @@ namespace VELTEVIK.Common.Controls
             {
                 this.btn_add.Enabled = false;
             }
+            this.btn_update.Enabled = this.btn_add.Enabled && this.MappingList.SelectedItems.Count == 1;
         }
 
         private void btn_add_Click(object sender, EventArgs e)
