@@ -69,7 +69,10 @@ namespace VELTEVIK.Administrator.Controls
                     FileList.Sort((F1, F2) => F2.ModifiedDate.CompareTo(F1.ModifiedDate));
                     DynamicFileList.Refresh();
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(VeltevikUtils.FormatException(ex), GlobalLocalizedStrings.Localize("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
                 finally
                 {
                     if (RefresFileList != null) RefresFileList(this, true);

@@ -86,7 +86,10 @@ namespace VELTEVIK.Administrator.Controls
                     Items = LoadMethod();
                     View.Refresh();
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(VeltevikUtils.FormatException(ex), GlobalLocalizedStrings.Localize("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
                 finally
                 {
                     if (RefreshEvent() != null) RefreshEvent()(Page, true);

@@ -82,7 +82,10 @@ namespace VELTEVIK.Administrator.Controls
 
                         this.DynamicFileList.Refresh();
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(VeltevikUtils.FormatException(ex), GlobalLocalizedStrings.Localize("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
                     finally
                     {
                         if (RefresFileList != null)
