@@ -7,6 +7,7 @@ using VELTEVIK.Administrator.Classes;
 using VELTEVIK.Administrator.Controls;
 using VELTEVIK.Administrator.Forms;
 using VELTEVIK.Common;
+using VELTEVIK.Common.Controls;
 using VELTEVIK.DataConversion.Tests;
 using VELTEVIK.Types;
 using VELTEVIK.Types.Const;
@@ -173,6 +174,37 @@ namespace VELTEVIK.Administrator.Tests
             choice("rbDeactivated").Checked = true;
             page.BeforeSave();
             Assert.Null(service.ServiceSchedule);
+        }
+
+        static VeltevikSchemaObject SchemaObject(string name)
+        {
+            return new VeltevikSchemaObject(name) { Columns = new List<VeltevikSchemaColumn>() { new VeltevikSchemaColumn("x", ColumnTypes.String) } };
+        }
+
+        [Fact]
+        public void MappingPage_UpdateIsOffWhileAGroupNodeIsSelected()
+        {
+            ProcessBase process = new ProcessBase() { SourceObject = "A", TargetObject = "B" };
+            VeltevikSchemaObject source = SchemaObject("A");
+            source.ObjectGroups = new List<VeltevikSchemaObjectGroup>() { new VeltevikSchemaObjectGroup("G", SchemaObject("G")) };
+            process.Source = new ConnectionBase() { SchemaObjects = new List<VeltevikSchemaObject>() { source } };
+            process.Target = new ConnectionBase() { SchemaObjects = new List<VeltevikSchemaObject>() { SchemaObject("B") } };
+            process.Mappings = new List<VeltevikMapping>() { new VeltevikMapping() { SourcePath = "A.x", TargetPath = "B.x" } };
+            using (Form form = new Form())
+            {
+                DefaultProcessMappingControl page = new DefaultProcessMappingControl(process);
+                form.Controls.Add(page);
+                form.Show();
+                BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                ((ListView)page.MappingList.GetType().GetField("listView1", flags).GetValue(page.MappingList)).Items[0].Selected = true;
+                Button update = (Button)typeof(DefaultProcessMappingControl).GetField("btn_update", flags).GetValue(page);
+                Assert.True(update.Enabled);
+                // A group node carries no column, so there is nothing to point the mapping at.
+                TreeView sourceTree = (TreeView)typeof(DefaultProcessMappingControl).GetField("tv_source", flags).GetValue(page);
+                sourceTree.SelectedNode = sourceTree.Nodes.Cast<TreeNode>().Single(n => n.Tag == null);
+                update.PerformClick();
+                Assert.Equal("A.x", process.Mappings[0].SourcePath);
+            }
         }
 
         [Fact]
