@@ -86,5 +86,60 @@ namespace VELTEVIK.Types.Tests
             Assert.Equal(schedule.GlobalStartDate, schedule.GetNextActionDate(dayBeforeStart, true));
             Assert.Equal(schedule.GlobalStartDate, schedule.GetNextActionDate(dayBeforeStart, false));
         }
+
+        [Fact]
+        public void OnceAndMonthlySchedule_NoRunWhenNoneIsLeft()
+        {
+            // One run at 08:00, repeated every 2 hours up to 14:00.
+            var once = new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.once)
+            {
+                GlobalStartDate = new DateTime(2026, 1, 1, 8, 0, 0),
+                Repetition = 2,
+                RepetitionUnit = TaskSchedulerTimeUnits.hour,
+                RepetitionDuration = 6,
+                RepetitionDurationUnit = TaskSchedulerTimeUnits.hour
+            };
+            Assert.Equal(new DateTime(2026, 1, 1, 10, 0, 0), once.GetNextActionDate(new DateTime(2026, 1, 1, 9, 0, 0), false));
+            Assert.Null(once.GetNextActionDate(new DateTime(2026, 1, 1, 15, 0, 0), false));
+            Assert.Null(once.GetNextActionDate(new DateTime(2026, 1, 2, 9, 0, 0), false));
+
+            // Day 31 only, in months of 30 days only.
+            var monthly = new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.monthly)
+            {
+                GlobalStartDate = new DateTime(2026, 1, 1, 8, 0, 0),
+                MonthlyDayChoiceType = TaskSchedulerMonthlyDaysChoiceTypes.manual
+            };
+            monthly.Months.ForEach(month => month.IsChecked = DateTime.DaysInMonth(2026, month.MonthNumber) == 30);
+            monthly.Days.Find(day => day.DayNmuber == 31).IsChecked = true;
+            Assert.Null(monthly.GetNextActionDate(new DateTime(2026, 1, 1), false));
+        }
+
+        [Fact]
+        public void WeeklySchedule_PlanWeeksAndSaturdayDelay()
+        {
+            // Mondays every two weeks from Monday 2026-01-05: the week of the 12th is off.
+            var mondays = new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.weekly)
+            {
+                GlobalStartDate = new DateTime(2026, 1, 5, 8, 0, 0),
+                BaseIntervall = 2,
+                BaseIntervallUnit = TaskSchedulerTimeUnits.week
+            };
+            mondays.DayNames[0].SetDayCheck(DayOfWeek.Monday, true);
+            Assert.Equal(new DateTime(2026, 1, 19, 8, 0, 0), mondays.GetNextActionDate(new DateTime(2026, 1, 13, 9, 0, 0), false));
+
+            // Saturdays, a run may start up to 2 hours late.
+            var saturdays = new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.weekly)
+            {
+                GlobalStartDate = new DateTime(2026, 1, 3, 8, 0, 0),
+                BaseIntervall = 1,
+                BaseIntervallUnit = TaskSchedulerTimeUnits.week,
+                MaxDelay = 2,
+                MaxDelayUnit = TaskSchedulerTimeUnits.hour
+            };
+            saturdays.DayNames[0].SetDayCheck(DayOfWeek.Saturday, true);
+            var late = new DateTime(2026, 1, 10, 9, 0, 0);
+            Assert.Equal(late, saturdays.GetNextActionDate(late, true));
+            Assert.Equal(new DateTime(2026, 1, 17, 8, 0, 0), saturdays.GetNextActionDate(late, false));
+        }
     }
 }
