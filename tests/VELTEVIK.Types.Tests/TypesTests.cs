@@ -39,6 +39,7 @@ namespace VELTEVIK.Types.Tests
             Assert.Equal("Adressen", child.SourceObject);
             Assert.Single(child.ChildMappings);
             Assert.Equal("42", child.GetParam("Version"));
+            Assert.Equal(42, child.GetParam<int?>("Version"));
         }
 
         [Fact]
