@@ -412,7 +412,7 @@ namespace VELTEVIK.DataConversion.Controls
                                 comp.ForeColor = Color.Red;
                             }
                             // A target column with no entry in TrimList still gets a row, but with
-                            // no sub-items, so SaveStep would fail reading SubItems[1] for it.
+                            // no sub-items, so SaveStep stores no trim set for it.
                             TrimOperation.TrimSet ts = this.ThisOperation.TrimList.Find((item) => item.Name == TargetColumn.Name);
                             if (ts != null)
                             {
@@ -527,8 +527,12 @@ namespace VELTEVIK.DataConversion.Controls
                         {
                             this.ThisOperation.TargetColumns.Add(scol);
                             // SubItems[0] is the column name itself, so index 1 is the trim side
-                            // and index 2 the trim character or "spaces".
-                            this.ThisOperation.TrimList.Add(new TrimOperation.TrimSet(scol.Name, itm.SubItems[1].Text, itm.SubItems[2].Text));
+                            // and index 2 the trim character or "spaces". A row loaded without
+                            // them keeps having no trim set.
+                            if (itm.SubItems.Count > 2)
+                            {
+                                this.ThisOperation.TrimList.Add(new TrimOperation.TrimSet(scol.Name, itm.SubItems[1].Text, itm.SubItems[2].Text));
+                            }
                         }
                     }
                     // Only a save that passed both checks clears the change flag. A rejected save
