@@ -95,8 +95,7 @@ namespace VELTEVIK.DataConversion.Controls
                                 lvi.ForeColor = Color.Red;
                             }
                             // A target column with no saved pattern set gets no sub-items, so its
-                            // row shows only the name and would fail the positional reads in
-                            // SaveStep.
+                            // row shows only the name and SaveStep leaves it out.
                             RegExOperation.RegExSet rs = ThisOperation.RegExList.Find(item => item.Name == TargetColumn.Name);
                             if (rs != null)
                             {
@@ -155,17 +154,17 @@ namespace VELTEVIK.DataConversion.Controls
                     {
                         // Columns are matched by name through the row's Tag, so a saved column
                         // that is no longer among the inputs gives c as null and is skipped
-                        // below.
+                        // below, as is a row loaded without its pattern set.
                         VeltevikSchemaColumn c = InputColumns.Find(item => item.Name == lvi.Tag.ToString());
 
-                        if (c != null)
+                        if (c != null && lvi.SubItems.Count > 3)
                         {
                             #region TargetColumns
 
                             // The list view sub-items are read by position: 1 is the type, 2 the
                             // expression, 3 the match count, the order in which addColumn_Click
-                            // and addAllColumns_Click append them. Changing that order, or loading
-                            // a row without its three sub-items, breaks these reads.
+                            // and addAllColumns_Click append them. Changing that order breaks these
+                            // reads.
                             int iMatchCount = Convert.ToInt32(lvi.SubItems[3].Text);
                             string sType = lvi.SubItems[1].Text;
                             ThisOperation.TargetColumns.Add(c);
