@@ -172,10 +172,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                                         && pro.Name == realproperty.Name); //which name is identical
 
                             //use attribute of overridden propertydefinition or (if bjet has'nt been overridden use origin propertydefinition (hope thats the right one then (problem: that attribute has default values for some property if not overridden))
-                            realproperty.CanGet = ResolvePropertyOverrideValue<Boolean>(overEx, true, "CanGet");
+                            realproperty.CanGet = ResolvePropertyOverrideValue<Boolean>(overEx, realproperty.CanGet, "CanGet");
                             // Each Resolve call falls back to the current value when no override
-                            // attribute or no explicit setting exists; CanGet alone falls back to
-                            // true.
+                            // attribute or no explicit setting exists.
                             realproperty.CanPut = ResolvePropertyOverrideValue<bool>(overEx, realproperty.CanPut, "CanPut");
                             realproperty.IsReadOnly = ResolvePropertyOverrideValue<bool>(overEx, realproperty.IsReadOnly, "IsReadOnly");
                             realproperty.IsUniqueKey = ResolvePropertyOverrideValue<bool>(overEx, realproperty.IsUniqueKey, "IsUniqueKey");
