@@ -350,10 +350,11 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceController
             if (!FreeClassNumber.EvaluateNextFreeKey(_mandant, queryOldKto, "Kto", "KHKKontokorrent", query, inputMaskNumber, ref newKto))
                 return string.Empty;
 
-            // If everything after the first two characters is numerically zero, the last character
-            // is replaced with "1". For example, "D00000" becomes "D00001". This throws if that
-            // remainder is not numeric.
-            if ((newKto.Length > 0) && (Math.Abs(Convert.ToDouble(newKto.Substring(2))) < double.Epsilon))
+            // If everything after the mask's preset is numerically zero, the last character is
+            // replaced with "1". For example, "D00000" becomes "D00001". A remainder that is not
+            // numeric is left as it is.
+            var presetLength = _mandant.GetInputMask(inputMaskNumber).Presets.Length;
+            if ((newKto.Length > presetLength) && double.TryParse(newKto.Substring(presetLength), out var numericPart) && (Math.Abs(numericPart) < double.Epsilon))
             {
                 newKto = newKto.Substring(0, newKto.Length - 1) + "1";
             }

@@ -328,7 +328,9 @@ namespace VelbeRo.OL.SData.Shared.ResourceController
             }
 
             //Prüfziffer korrigieren
-            if (ret.Length > 0 && Math.Abs(Convert.ToDouble(ret.Substring(2))) < double.Epsilon)
+            // The digits after the mask's preset are checked, e.g. D00000 turns into D00001.
+            var presetLength = _mandant.GetInputMask(iMaskNr).Presets.Length;
+            if (ret.Length > presetLength && double.TryParse(ret.Substring(presetLength), out var numericPart) && Math.Abs(numericPart) < double.Epsilon)
             {
                 ret = ret.Substring(0, ret.Length - 1) + "1";
             }
