@@ -696,8 +696,8 @@ namespace VelbeRo.OL.SData.Shared.Validator
 
             if (type == typeof(bool))
             {
-                // Written as 1 or 0, not as "True" or "False".
-                _stringBuilder.Append(Convert.ToBoolean(expression.Value) ? "1" : "0");
+                // Written as -1 or 0, as KHKBoolean columns store it, not as "True" or "False".
+                _stringBuilder.Append(Convert.ToBoolean(expression.Value) ? "-1" : "0");
                 return true;
             }
 
