@@ -344,8 +344,8 @@ namespace VelbeRo.OL.SData.Shared.Validator
             }
             if (valueType == typeof(bool))
             {
-                // A bool renders as 1 or 0, not as the text True or False.
-                _stringBuilder.Append(Convert.ToBoolean(expression.Value) ? "1" : "0");
+                // A bool renders as -1 or 0, as KHKBoolean columns store it, not as the text True or False.
+                _stringBuilder.Append(Convert.ToBoolean(expression.Value) ? "-1" : "0");
                 return true;
             }
             if (valueType == typeof(DateTime))
