@@ -370,8 +370,8 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Validator
             }
             else if (valueType == typeof(bool))
             {
-                // Written as .NET's "True" or "False" text, not as 1 or 0.
-                _stringBuilder.Append(Convert.ToBoolean(expression.Value).ToString());
+                // Written as -1 or 0, as KHKBoolean columns store it, not as the text True or False.
+                _stringBuilder.Append(Convert.ToBoolean(expression.Value) ? "-1" : "0");
                 return true;
             }
             else if (valueType == typeof(DateTime))
