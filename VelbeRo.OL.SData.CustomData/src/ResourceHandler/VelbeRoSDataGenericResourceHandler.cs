@@ -2025,9 +2025,9 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 					}
 				}
 
-				var querResult = $"Select Top(1) * from ({dataSourceConfig.ResourceDataSourceQueryOrTable}) as Datasource Where {whereClauseUniqueKeysToRetrieveNewDataset.ToString().Replace("@NewAutoID", newId.ToString())}";
+				var selectQuery = $"Select Top(1) * from ({dataSourceConfig.ResourceDataSourceQueryOrTable}) as Datasource Where {whereClauseUniqueKeysToRetrieveNewDataset.ToString().Replace("@NewAutoID", newId.ToString())}";
                 var cmdSelect = ((GenericDevice)mandant.MainDevice).GenericConnection.CreateSqlStringCommand();
-                cmdSelect.CommandText = querResult;
+                cmdSelect.CommandText = selectQuery;
                 cmdSelect.AppendInParameterWithParameterValues(parameters);
                 var sqlResult = new GenericRowSet();
 				if (result)
