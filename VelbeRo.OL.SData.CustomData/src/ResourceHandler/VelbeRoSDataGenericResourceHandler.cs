@@ -248,8 +248,7 @@ namespace VelbeRo.OL.SData.CustomData.ResourceHandler
 				SqlSelectStatement q = new SqlSelectStatement();
 				long recordCount = 0;
 
-				string temp = HttpUtility.UrlDecode(request.RequestContext.ParsedUri.SDataQueryParameters.Where);
-				request.RequestContext.ParsedUri.SDataQueryParameters.Where = temp;
+				request.RequestContext.ParsedUri.SDataQueryParameters.Where = HttpUtility.UrlDecode(request.RequestContext.ParsedUri.SDataQueryParameters.Where);
 
 				if (request.RequestContext.ParsedUri.SDataQueryParameters.SelectedFields.Count > 0)
 				{
