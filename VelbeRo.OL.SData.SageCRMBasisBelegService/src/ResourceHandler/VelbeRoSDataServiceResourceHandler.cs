@@ -38,14 +38,14 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceHandler
                               // The cast to ElementDefinition throws when the URI names a
                               // collection that is not in the contract; the catch below turns that
                               // into an error response.
-                              string pluralName = ((ElementDefinition)resources.TryGetByPluralName(request.RequestContext.ParsedUri.ResourceCollection)).Name;
+                              string resourceName = ((ElementDefinition)resources.TryGetByPluralName(request.RequestContext.ParsedUri.ResourceCollection)).Name;
 
-                              DataContainerSet containerSet1 = new DataContainerSet();
+                              DataContainerSet containerSet = new DataContainerSet();
                               DataContainer item = null;
 
                               // Only the two sample names are recognised. Any other resource
                               // leaves item null, and that null is still added to the set below.
-                              switch (pluralName)
+                              switch (resourceName)
                               { 
                                    case "CreateBasisBelegServiceRequestSample":
                                         {
@@ -62,11 +62,11 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceHandler
                                         }
                               }
 
-                              containerSet1.Add(item);
+                              containerSet.Add(item);
 
                     // Unlike GetList, this response uses the base class's serialization through
                     // CreateContainerSetResponse instead of explicit options.
-                    return this.CreateContainerSetResponse(containerSet1, this.ResourceKindDefinition, true);
+                    return this.CreateContainerSetResponse(containerSet, this.ResourceKindDefinition, true);
                }
                catch (Exception ex)
                {
@@ -86,12 +86,12 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceHandler
                {
                     Mandant mandant = ServiceContext.Current.Mandant;
                     ResourceDefinitionCollection resources = this.Scope.Schema.GetContractDefinition(request.RequestContext.ParsedUri.Contract, request.RequestContext.ParsedUri.Dataset).ResourceDefinitions;
-                    string pluralName = ((ElementDefinition)resources.TryGetByPluralName(request.RequestContext.ParsedUri.ResourceCollection)).Name;
+                    string resourceName = ((ElementDefinition)resources.TryGetByPluralName(request.RequestContext.ParsedUri.ResourceCollection)).Name;
 
-                    DataContainerSet containerSet1 = new DataContainerSet();
+                    DataContainerSet containerSet = new DataContainerSet();
                               DataContainer item = null;
 
-                              switch (pluralName)
+                              switch (resourceName)
                               { 
                                    case "CreateBasisBelegServiceRequestSample":
                                         {
@@ -108,7 +108,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceHandler
                                         }
                               }
 
-                              containerSet1.Add(item);
+                              containerSet.Add(item);
                               SerializationSettings serializationSettings = new SerializationSettings(this.ContractDefinition, (ElementDefinition)this.ResourceKindDefinition, request.RequestContext.ParsedUri);
                               // The options are passed as raw numeric casts of
                               // SerializationOptions, so their meaning depends on the enum values
@@ -116,7 +116,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService.ResourceHandler
                               serializationSettings.SetOption((SerializationOptions)1, true);
                               serializationSettings.SetOption((SerializationOptions)4, true);
                               serializationSettings.SetOption((SerializationOptions)2, true);
-                              return (SDataResponse)new SDataResourceContainerSetResponse(containerSet1, serializationSettings);
+                              return (SDataResponse)new SDataResourceContainerSetResponse(containerSet, serializationSettings);
                }
                catch (Exception ex)
                {
