@@ -89,11 +89,11 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
 
             }
 
-            foreach (var realproperty in resourceInstance.GetType().GetProperties().Where(pro => pro.PropertyType == typeof(PropertyDefinition)))
+            foreach (var templateProperty in resourceInstance.GetType().GetProperties().Where(pro => pro.PropertyType == typeof(PropertyDefinition)))
             {
-                if (realproperty.GetCustomAttributes(typeof(RelationshipAttribute), false).Any(a => (a as RelationshipAttribute).HasKindRelationship))
+                if (templateProperty.GetCustomAttributes(typeof(RelationshipAttribute), false).Any(a => (a as RelationshipAttribute).HasKindRelationship))
                 {
-                    string kindName = ((PropertyDefinition)realproperty.GetValue(resourceInstance, null)).Name; //e.g. postaladdress' >RelationshipAttribute' and 'lead' prop name 
+                    string kindName = ((PropertyDefinition)templateProperty.GetValue(resourceInstance, null)).Name; //e.g. postaladdress' >RelationshipAttribute' and 'lead' prop name 
                     // A resource counts as already built once its "--list" type exists in the
                     // schema; this check stops the recursion from building the same child twice.
                     var kindNameType = schema.Types.FirstOrDefault(t => t.Name == kindName + "--list"); //'kundenTPostaladdress' 
@@ -122,37 +122,37 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                         }
                     }
 
-                    var realproperty1 = ((PropertyDefinition)realproperty.GetValue(resourceInstance, null));
+                    var propertyDefinition = ((PropertyDefinition)templateProperty.GetValue(resourceInstance, null));
                     // Looked up again after the recursive build so the child's list type, created
                     // just now, is attached to this property.
                     var realType = schema.Types.FirstOrDefault(t => t.Name == kindName + "--list");
                     if (realType != null)
                     {
-                        realproperty1.Type = realType;
+                        propertyDefinition.Type = realType;
                     }
-                    if (realproperty1 != null)
+                    if (propertyDefinition != null)
                     {
-                        realproperty1.CanSort = false;
-                        realproperty1.TypeName = (realproperty1.Type == null) ? null : realproperty1.Type.Name;
+                        propertyDefinition.CanSort = false;
+                        propertyDefinition.TypeName = (propertyDefinition.Type == null) ? null : propertyDefinition.Type.Name;
                     }
 
-                    resourcedef.Properties.Add(realproperty1);
+                    resourcedef.Properties.Add(propertyDefinition);
 
-                    DevInternalLogger.LogVerbose(() => string.Format("{0}: property '{1}' added successfully.", "SpecificResourceFactory", realproperty1?.Name));
+                    DevInternalLogger.LogVerbose(() => string.Format("{0}: property '{1}' added successfully.", "SpecificResourceFactory", propertyDefinition?.Name));
                 }
-                else if (realproperty.GetCustomAttributes(typeof(QueryComputedColumnAttribute), false).Any())
+                else if (templateProperty.GetCustomAttributes(typeof(QueryComputedColumnAttribute), false).Any())
                 {
-                    var realproperty1 = ((PropertyDefinition)realproperty.GetValue(resourceInstance, null));
-                    if (realproperty1 != null)
+                    var propertyDefinition = ((PropertyDefinition)templateProperty.GetValue(resourceInstance, null));
+                    if (propertyDefinition != null)
                     {
-                        realproperty1.CanSort = false;
-                        realproperty1.TypeName = (realproperty1.Type == null) ? null : realproperty1.Type.Name;
+                        propertyDefinition.CanSort = false;
+                        propertyDefinition.TypeName = (propertyDefinition.Type == null) ? null : propertyDefinition.Type.Name;
 
                     }
 
-                    resourcedef.Properties.Add(realproperty1);
+                    resourcedef.Properties.Add(propertyDefinition);
 
-                    DevInternalLogger.LogVerbose(() => string.Format("{0}: property (QueryComputed) '{1}' added successfully.", "SpecificResourceFactory", realproperty1?.Name));
+                    DevInternalLogger.LogVerbose(() => string.Format("{0}: property (QueryComputed) '{1}' added successfully.", "SpecificResourceFactory", propertyDefinition?.Name));
 
                 }
             }
