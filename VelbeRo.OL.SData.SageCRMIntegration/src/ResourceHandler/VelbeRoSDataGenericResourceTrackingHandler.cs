@@ -111,11 +111,11 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                             // If an item has no ":=" and no value part, index [1] throws
                             // IndexOutOfRange, and the catch below turns that into an error
                             // response.
-                            var keyvalue1 = keyvalue.Split(new[] { ":=" }, StringSplitOptions.RemoveEmptyEntries);
+                            var keyAndValue = keyvalue.Split(new[] { ":=" }, StringSplitOptions.RemoveEmptyEntries);
 
                             if (
                                 resourceDefinition.Properties.FirstOrDefault
-                                    (r => r.Name == keyvalue1[0]) != null)
+                                    (r => r.Name == keyAndValue[0]) != null)
                             {
                                 // LAST_SYNCHRONIZATION_VERSION only feeds the placeholder and is
                                 // never added as a column filter. For example, a selector of
@@ -123,16 +123,16 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.ResourceHandler
                                 // and a filter of Kunde = '7'. The version is matched
                                 // case-insensitively, but the property-name check above is
                                 // case-sensitive.
-                                if (keyvalue1[0].ToUpper() == "LAST_SYNCHRONIZATION_VERSION") // don't add to normal filter
+                                if (keyAndValue[0].ToUpper() == "LAST_SYNCHRONIZATION_VERSION") // don't add to normal filter
                                 {
                                     // Throws if the value is not a number, and the catch below
                                     // turns that into an error response.
-                                    lastVersion = Convert.ToInt64(keyvalue1[1]);
+                                    lastVersion = Convert.ToInt64(keyAndValue[1]);
                                 }
                                 else
                                 {
-                                    restrictionCriteria.Add(new FieldExpression(keyvalue1[0])
-                                        .Eq(new LiteralExpression(keyvalue1[1])));
+                                    restrictionCriteria.Add(new FieldExpression(keyAndValue[0])
+                                        .Eq(new LiteralExpression(keyAndValue[1])));
                                 }
                             }
                         }
