@@ -597,9 +597,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                 // The table name decides the user-field class; any table other than the four sales
                 // and purchase document tables throws ArgumentException, which is wrapped below.
                 // Locked=-1 selects the fields that are excluded.
-                string sqlcommand1 =
+                string lockedFieldsQuery =
                     $"Select Field from USysClassFields With(readUncommitted) Where Locked=-1 and Class='{ResolveUserfieldClass(userFieldsSourcesAttribute.SourceTablename)}'";
-                adapter.Fill(rowSet, sqlcommand1);
+                adapter.Fill(rowSet, lockedFieldsQuery);
 
                 List<string> lockeduserfields = rowSet.Rows.Select(row => row.GetString(0)).ToList();
 
@@ -611,9 +611,9 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.Factories
                 // Top(0) returns no rows, only the column metadata, which is all that is needed to
                 // discover the USER_ fields. The table name is placed into the SQL as it stands,
                 // taken from the attribute.
-                string sqlcommand =
+                string userColumnsQuery =
                     $"Select Top(0) * from {userFieldsSourcesAttribute.SourceTablename} With(readUncommitted)";
-                adapter.Fill(rowSet, sqlcommand);
+                adapter.Fill(rowSet, userColumnsQuery);
                 // Only columns prefixed "USER_" that are not locked are taken, sorted by name so
                 // the schema keeps the same order from one build to the next.
                 var userfields = rowSet.Columns.Where(col => col.Name.StartsWith("USER_", StringComparison.CurrentCulture) 

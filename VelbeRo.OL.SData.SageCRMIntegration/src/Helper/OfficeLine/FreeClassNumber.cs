@@ -144,8 +144,8 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.OfficeLine
                     {
                         // Only the digits after the prefix are gathered; letters in that part are
                         // skipped.
-                        int num3 = tmpKey.Length, i = returnKey.Length;
-                        while (i < num3)
+                        int foundKeyLength = tmpKey.Length, i = returnKey.Length;
+                        while (i < foundKeyLength)
                         {
                             if (char.IsDigit(tmpKey.Substring(i, 1), 0))
                             {
