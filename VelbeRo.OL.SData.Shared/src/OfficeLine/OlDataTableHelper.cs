@@ -137,16 +137,16 @@ namespace VelbeRo.OL.SData.Shared.OfficeLine
             sbSql.Append("FROM INFORMATION_SCHEMA.COLUMNS  ");
             sbSql.AppendFormat("Where TABLE_NAME='{0}' and COLUMN_NAME='{1}' ", tableName?.Replace("'", "''"), columnName?.Replace("'", "''"));
 
-            IGenericCommand objComm1 = mandant.MainDevice.GenericConnection.CreateSqlStringCommand();
-            objComm1.Behaviour = GenericCommandBehaviour.SequentialAccess;
-            objComm1.CommandText = sbSql.ToString();
+            IGenericCommand objComm = mandant.MainDevice.GenericConnection.CreateSqlStringCommand();
+            objComm.Behaviour = GenericCommandBehaviour.SequentialAccess;
+            objComm.CommandText = sbSql.ToString();
 
-            using (var sqlReader1 = objComm1.ExecuteReader((GenericReaderBehaviour.DisposeCommand)))
+            using (var sqlReader = objComm.ExecuteReader((GenericReaderBehaviour.DisposeCommand)))
             {
-                if (sqlReader1.Read())
+                if (sqlReader.Read())
                 {
-                    string val_DATATYPE = sqlReader1.GetString("DATA_TYPE").ToLower();
-                    string val_DOMAINNAME = sqlReader1.GetValue("DOMAIN_NAME").ToString().ToLower();
+                    string val_DATATYPE = sqlReader.GetString("DATA_TYPE").ToLower();
+                    string val_DOMAINNAME = sqlReader.GetValue("DOMAIN_NAME").ToString().ToLower();
                     // Only smallint columns in the KHKBoolean domain are treated as bool;
                     // everything else keeps sourceType.
                     if (val_DATATYPE == "smallint" && val_DOMAINNAME == "khkboolean")
