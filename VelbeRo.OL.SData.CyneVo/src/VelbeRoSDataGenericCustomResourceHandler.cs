@@ -1557,17 +1557,17 @@ namespace VelbeRo.OL.SData.CyneVo
 
                         foreach (var fieldname in dataContainer.FieldNames)
                         {
-                           var currenctDataTable = genericDataTableColumnInformation.FirstOrDefault(c => c.Name.Equals(fieldname));
-                            if (currenctDataTable == null)
+                           var currentColumn = genericDataTableColumnInformation.FirstOrDefault(c => c.Name.Equals(fieldname));
+                            if (currentColumn == null)
                                 continue;
-                            if (currenctDataTable.IsAutoIncrement && !wasAutoIncrementSet)
+                            if (currentColumn.IsAutoIncrement && !wasAutoIncrementSet)
                             {
                                 wasAutoIncrementSet = true;
                                 if (wherePart.Length > 0)
                                 {
                                     wherePart.Append("and ");
                                 }
-                                wherePart.AppendFormat("{0}=@{1} ", currenctDataTable.Name, "NewAutoID");
+                                wherePart.AppendFormat("{0}=@{1} ", currentColumn.Name, "NewAutoID");
                             }
 
                             // check also for property access right - Readonly / Unique (keyfield)
@@ -1581,14 +1581,14 @@ namespace VelbeRo.OL.SData.CyneVo
                             // fill the parameters for insert
                             if (resourceDefinition.Properties[fieldname].Type == BasicType.BasicStringType)
                             {
-                                if (currenctDataTable.DataType == typeof(Guid)) currenctDataTable.MaxLength = Guid.NewGuid().ToString().Length;
+                                if (currentColumn.DataType == typeof(Guid)) currentColumn.MaxLength = Guid.NewGuid().ToString().Length;
                                 string tempValue;
                                 if ((isSDataPropertyRequest) && (isExisting) && (pairs.TryGetValue(fieldname, out tempValue)))
                                 {
-                                    if (tempValue.Length > currenctDataTable.MaxLength)
+                                    if (tempValue.Length > currentColumn.MaxLength)
                                     {
                                         // the database can raise an exception, which cannot be catched, because this is called too deeply by database-stack
-                                        throw new Exception(String.Format("The content of '{0}' is too long. Maxlength={1}", fieldname, currenctDataTable.MaxLength));
+                                        throw new Exception(String.Format("The content of '{0}' is too long. Maxlength={1}", fieldname, currentColumn.MaxLength));
                                     }
                                     whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = fieldname, Value = tempValue, ValueType = typeof(string) });
                                 }
@@ -1596,10 +1596,10 @@ namespace VelbeRo.OL.SData.CyneVo
                                 {
                                     if (dataContainer[fieldname] != null)
                                     {
-                                        if (dataContainer[fieldname].ToString().Length > currenctDataTable.MaxLength)
+                                        if (dataContainer[fieldname].ToString().Length > currentColumn.MaxLength)
                                         {
                                             // the database can raise an exception, which cannot be catched, because this is called too deeply by database-stack
-                                            throw new Exception(String.Format("The content of '{0}' is too long. Maxlength={1}", fieldname, currenctDataTable.MaxLength));
+                                            throw new Exception(String.Format("The content of '{0}' is too long. Maxlength={1}", fieldname, currentColumn.MaxLength));
                                         }
                                     }
                                     whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = fieldname, Value = dataContainer[fieldname], ValueType = typeof(string) });
@@ -1622,12 +1622,12 @@ namespace VelbeRo.OL.SData.CyneVo
                                         : new ParameterFieldValueTypeItem { ParameterName = fieldname, Value = dataContainer[fieldname], ValueType = typeof(short) });
                                 }
                             }
-                            else if ((currenctDataTable.DataType == typeof(byte)) && (resourceDefinition.Properties[fieldname].Type == BasicType.BasicInt32Type))
+                            else if ((currentColumn.DataType == typeof(byte)) && (resourceDefinition.Properties[fieldname].Type == BasicType.BasicInt32Type))
                             {
                                 if ((isSDataPropertyRequest) && (isExisting) && (pairs.ContainsKey(fieldname)))
-                                    whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = fieldname, Value = pairs.First(temp => temp.Key.Equals(fieldname)).Value, ValueType = currenctDataTable.DataType });
+                                    whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = fieldname, Value = pairs.First(temp => temp.Key.Equals(fieldname)).Value, ValueType = currentColumn.DataType });
                                 else
-                                    whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = fieldname, Value = dataContainer[fieldname], ValueType = currenctDataTable.DataType });
+                                    whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = fieldname, Value = dataContainer[fieldname], ValueType = currentColumn.DataType });
                             }
                             else
                             {
@@ -1638,8 +1638,8 @@ namespace VelbeRo.OL.SData.CyneVo
                             }
                             queryStringColumns.Append(queryStringColumns.Length == 0 ? "(" : ", ");
                             queryStringValues.Append(queryStringValues.Length == 0 ? " Values(" : ", ");
-                            queryStringColumns.AppendFormat("{0}", currenctDataTable.Name);
-                            queryStringValues.AppendFormat("@{0}", currenctDataTable.Name);
+                            queryStringColumns.AppendFormat("{0}", currentColumn.Name);
+                            queryStringValues.AppendFormat("@{0}", currentColumn.Name);
 
                             if (isSDataPropertyRequest && isExisting)
                             {
