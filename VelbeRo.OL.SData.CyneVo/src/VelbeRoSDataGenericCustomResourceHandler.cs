@@ -1180,7 +1180,7 @@ namespace VelbeRo.OL.SData.CyneVo
             var grs = new GenericRowSet();
             var fill = new GenericRowSetAdapter(mandant.MainDevice);
             DataContainerSet dataresultSet = new DataContainerSet();
-            ResourceDefinition childResourcdefinition = resourceDefinitions.GetByPluralName(childResourceName);
+            ResourceDefinition childResourceDefinition = resourceDefinitions.GetByPluralName(childResourceName);
             var genericChildElementSource =
                 SingletonBase<GenericCustomResourceFactory>.Instance.ResourceDataSource(childResourceName);
             if (genericChildElementSource == null)
@@ -1189,7 +1189,7 @@ namespace VelbeRo.OL.SData.CyneVo
                 throw new Exception("Datasource definition is empty!");
 
             // build the update statement
-            var deterMandatoryFields = childResourcdefinition.Properties.Where(p => p.IsUniqueKey).Select(p => p.Name).ToList();
+            var deterMandatoryFields = childResourceDefinition.Properties.Where(p => p.IsUniqueKey).Select(p => p.Name).ToList();
             var missingMandatoryFields = deterMandatoryFields.Except(parentToChildKeyValues.Keys).ToList();
             for (int k = 0; k < dataChildSet.Count; k++)
             {
@@ -1239,12 +1239,12 @@ namespace VelbeRo.OL.SData.CyneVo
                         if (wherePartID.Length > 0)
                             wherePartID.Append("And ");
                         dynamic value = null;
-                        if (childResourcdefinition.Properties[item.Key].Type == BasicType.BasicStringType)
+                        if (childResourceDefinition.Properties[item.Key].Type == BasicType.BasicStringType)
                         {
                             value = String.Format("'{0}'", item.Value.Replace("'", "''"));
                             whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + item.Key, Value = item.Value, ValueType = typeof(string) });
                         }
-                        else if (childResourcdefinition.Properties[item.Key].Type == BasicType.BasicBooleanType)
+                        else if (childResourceDefinition.Properties[item.Key].Type == BasicType.BasicBooleanType)
                         {
                             value = Convert.ToBoolean(item.Value) ? -1 : 0;
                             whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + item.Key, Value = value, ValueType = typeof(short) });
@@ -1252,7 +1252,7 @@ namespace VelbeRo.OL.SData.CyneVo
                         else
                         {
                             value = String.Format("'{0}'", item.Value.Replace("'", "''"));
-                            whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + item.Key, Value = item.Value, ValueType = ((BasicType)childResourcdefinition.Properties[item.Key].Type).SystemType });
+                            whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = "Key" + item.Key, Value = item.Value, ValueType = ((BasicType)childResourceDefinition.Properties[item.Key].Type).SystemType });
                         }
                         wherePart.AppendFormat("{0} = {1} ", item.Key, value);
                         wherePartID.AppendFormat("{0} = @Key{1} ", item.Key, item.Key);
@@ -1278,11 +1278,11 @@ namespace VelbeRo.OL.SData.CyneVo
                         foreach (var fieldname in dataChild.FieldNames)
                         {
                             var tempDataBaseInfo = tableoldColumnsInformation.FirstOrDefault(c => c.Name.Equals(fieldname));
-                            if (tempDataBaseInfo == null || !childResourcdefinition.Properties[fieldname].CanPut || childResourcdefinition.Properties[fieldname].IsUniqueKey)
+                            if (tempDataBaseInfo == null || !childResourceDefinition.Properties[fieldname].CanPut || childResourceDefinition.Properties[fieldname].IsUniqueKey)
                                 continue;
                             // build the parameter for sql update - only changed columns will include in update command
                             // fill the parameters for update
-                            if (childResourcdefinition.Properties[fieldname].Type == BasicType.BasicStringType)
+                            if (childResourceDefinition.Properties[fieldname].Type == BasicType.BasicStringType)
                             {
                                 if (tempDataBaseInfo.DataType == typeof(Guid)) tempDataBaseInfo.MaxLength = Guid.NewGuid().ToString().Length;
                                 if (dataChild[fieldname] != null)
@@ -1295,9 +1295,9 @@ namespace VelbeRo.OL.SData.CyneVo
                                 }
                                 whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = fieldname, Value = dataChild[fieldname], ValueType = typeof(string) });
                             }
-                            else if (childResourcdefinition.Properties[fieldname].Type == BasicType.BasicDateTimeType)
+                            else if (childResourceDefinition.Properties[fieldname].Type == BasicType.BasicDateTimeType)
                                 whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = fieldname, Value = dataChild[fieldname], ValueType = typeof(DateTime) });
-                            else if (childResourcdefinition.Properties[fieldname].Type == BasicType.BasicBooleanType)
+                            else if (childResourceDefinition.Properties[fieldname].Type == BasicType.BasicBooleanType)
                             {if (dataChild[fieldname] != null)
                                 whereParameter.Add(new ParameterFieldValueTypeItem
                                 {
@@ -1313,7 +1313,7 @@ namespace VelbeRo.OL.SData.CyneVo
                                     ValueType = typeof(short)
                                 });
                             }
-                            else if ((tempDataBaseInfo.DataType == typeof(byte)) && (childResourcdefinition.Properties[fieldname].Type == BasicType.BasicInt32Type))
+                            else if ((tempDataBaseInfo.DataType == typeof(byte)) && (childResourceDefinition.Properties[fieldname].Type == BasicType.BasicInt32Type))
                                 whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = fieldname, Value = dataChild[fieldname], ValueType = tempDataBaseInfo.DataType });
                             else
                                 whereParameter.Add(new ParameterFieldValueTypeItem { ParameterName = fieldname, Value = dataChild[fieldname], ValueType = tempDataBaseInfo.DataType });
@@ -1357,7 +1357,7 @@ namespace VelbeRo.OL.SData.CyneVo
                     GenericRowSet generics = new GenericRowSet();
                     fill.Fill(generics, sql);
 
-                    dataresultSet.Add(generics.ToDataContainer(childResourcdefinition));
+                    dataresultSet.Add(generics.ToDataContainer(childResourceDefinition));
                 }
                 catch (Exception)
                 {
@@ -1878,7 +1878,7 @@ namespace VelbeRo.OL.SData.CyneVo
             var mandant = ServiceContext.Current.Mandant;
             var grs = new GenericRowSet();
             var fill = new GenericRowSetAdapter(mandant.MainDevice);
-            var childResourcdefinition = resourceDefinitions.GetByPluralName(childResourceName);
+            var childResourceDefinition = resourceDefinitions.GetByPluralName(childResourceName);
             var genericChildElementSource =
                 SingletonBase<GenericCustomResourceFactory>.Instance.ResourceDataSource(childResourceName);
             if (genericChildElementSource == null)
@@ -1893,9 +1893,9 @@ namespace VelbeRo.OL.SData.CyneVo
             var dataContainer = new DataContainer();
             for (int i = 0; i < grs.Columns.Count; i++)
             {
-                var matchingPropertyFilter = childResourcdefinition.Properties.FirstOrDefault(r => r.Name == grs.Columns[i].Name);
+                var matchingPropertyFilter = childResourceDefinition.Properties.FirstOrDefault(r => r.Name == grs.Columns[i].Name);
                 if ((matchingPropertyFilter == null) || (matchingPropertyFilter.IsReadOnly)) continue;
-                if (childResourcdefinition.Properties.FirstOrDefault(r => r.Name == grs.Columns[i].Name && r.IsUniqueKey) != null)
+                if (childResourceDefinition.Properties.FirstOrDefault(r => r.Name == grs.Columns[i].Name && r.IsUniqueKey) != null)
                 {
                     Object defaultDBvalue;
                     defaultDBvalue = (grs.Columns[i].Name.ToLower() == "mandant") ?
@@ -1923,7 +1923,7 @@ namespace VelbeRo.OL.SData.CyneVo
             var sqlBuilder = new SqlStatementSqlStringBuilder(new MsSql2005Dialect());
             var stmt = new SqlSelectStatement();
             stmt.SelectAll();
-            var childResourcdefinition = resourceDefinitions.GetByPluralName(childResourceName);
+            var childResourceDefinition = resourceDefinitions.GetByPluralName(childResourceName);
             var genericChildElementSource =
                 SingletonBase<GenericCustomResourceFactory>.Instance.ResourceDataSource(childResourceName);
             if (genericChildElementSource == null)
@@ -1950,7 +1950,7 @@ namespace VelbeRo.OL.SData.CyneVo
             stmt.WhereFragment = crits;
             string sql = sqlBuilder.GetSqlString(stmt);
             fill.Fill(grs, sql);
-            DataContainerSet dataset = grs.ToDataContainerSet(childResourcdefinition);
+            DataContainerSet dataset = grs.ToDataContainerSet(childResourceDefinition);
             return dataset;
         }
     }
