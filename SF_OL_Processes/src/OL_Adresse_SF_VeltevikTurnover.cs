@@ -471,7 +471,7 @@ namespace SF_OL_Processes
                     return new VeltevikParam(VeltevikUtils.SetRepeatCount("Adressen"), r.SourceObject.IdColumns[0].Value);
             }).ToList());
             // Planned IDs that got no result are exactly the records that were never processed,
-            // for example after a cancel or a global error. Line 412 marks them as failed.
+            // for example after a cancel or a global error. The next lines mark them as failed.
             VeltevikUtils.RemoveFromList(this.Action.PlannedRecordIds, results.Select(r => r.SourceObject.IdColumns[0].Value.ToVeltevikString()).ToList());
             this.Action.FailedRecordIds.AddRangeUnique(this.Action.PlannedRecordIds);
             this.Action.PlannedRecordIds.Clear();
