@@ -1588,7 +1588,7 @@ namespace SF_OL_Processes
                         maxRecordsPerIteration = RepeatIds.Count;
                     for (int i = 0; i < maxRecordsPerIteration; i++)
                     {
-                        s += "'" + RepeatIds[i].ToString() + "',";
+                        s += "'" + RepeatIds[i] + "',";
                     }
                     VeltevikParam param = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id IN (" + s.Trim(',') + ")");
                     results.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { param }));
@@ -1629,7 +1629,7 @@ namespace SF_OL_Processes
                         maxRecordsPerIteration = PlannedIds.Count;
                     for (int i = 0; i < maxRecordsPerIteration; i++)
                     {
-                        s += "'" + PlannedIds[i].ToString() + "',";
+                        s += "'" + PlannedIds[i] + "',";
                     }
                     VeltevikParam param = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id IN (" + s.Trim(',') + ")");
                     results.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { param }));
@@ -1670,7 +1670,7 @@ namespace SF_OL_Processes
                         maxRecordsPerIteration = FailedIds.Count;
                     for (int i = 0; i < maxRecordsPerIteration; i++)
                     {
-                        s += "'" + FailedIds[i].ToString() + "',";
+                        s += "'" + FailedIds[i] + "',";
                     }
                     VeltevikParam param = new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id IN (" + s.Trim(',') + ")");
                     results.AddRange(Source.GetData(SourceSchemaObject, new List<VeltevikParam>() { param }));
@@ -1722,7 +1722,7 @@ namespace SF_OL_Processes
                         maxRecordsPerIteration = SuccessfulIds.Count;
                     for (int i = 0; i < maxRecordsPerIteration; i++)
                     {
-                        s += "'" + SuccessfulIds[i].ToString() + "',";
+                        s += "'" + SuccessfulIds[i] + "',";
                     }
 
                     // Unlike the repeat, planned and failed loads, this load also applies the

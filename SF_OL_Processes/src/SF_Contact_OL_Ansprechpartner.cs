@@ -1849,7 +1849,7 @@ while (RepeatIds.Count > 0)
 
     for (int i = 0; i < maxpos; i++)
     {
-        filter = filter + "'" + RepeatIds[i].ToString() + "',";
+        filter = filter + "'" + RepeatIds[i] + "',";
     }
 
     List<VeltevikParam> Params = new List<VeltevikParam>();
@@ -1908,7 +1908,7 @@ while (PlannedIds.Count > 0)
 
     for (int i = 0; i < maxpos; i++)
     {
-        filter = filter + "'" + PlannedIds[i].ToString() + "',";
+        filter = filter + "'" + PlannedIds[i] + "',";
     }
 
     List<VeltevikParam> Params = new List<VeltevikParam>();
@@ -1965,7 +1965,7 @@ while (FailedIds.Count > 0)
 
     for (int i = 0; i < maxpos; i++)
     {
-        filter = filter + "'" + FailedIds[i].ToString() + "',";
+        filter = filter + "'" + FailedIds[i] + "',";
     }
 
     List<VeltevikParam> Params = new List<VeltevikParam>();
@@ -2031,7 +2031,7 @@ while (SuccessfulIds.Count > 0)
 
     for (int i = 0; i < maxpos; i++)
     {
-        filter = filter + "'" + SuccessfulIds[i].ToString() + "',";
+        filter = filter + "'" + SuccessfulIds[i] + "',";
     }
 
     List<VeltevikParam> Params = new List<VeltevikParam>();
@@ -2084,7 +2084,7 @@ while (SuccessfulIds.Count > 0)
 
     for (int i = 0; i < maxpos; i++)
     {
-        filter = filter + "'" + SuccessfulIds[i].ToString() + "',";
+        filter = filter + "'" + SuccessfulIds[i] + "',";
     }
 
     List<VeltevikParam> Params = new List<VeltevikParam>();
