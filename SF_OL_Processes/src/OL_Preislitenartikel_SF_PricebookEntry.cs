@@ -461,18 +461,18 @@ namespace SF_OL_Processes
 			{
 			// Exception erstellen, die im Ziel geworfen wurde
 			Exception InternalException = null;
-			VeltevikObject X1Object = StartObject.SourceObject;
+			VeltevikObject CurrentSourceObject = StartObject.SourceObject;
 			VeltevikObject XObject = null;
 			VeltevikJobResult myResult = new VeltevikJobResult() { Result = VeltevikJobResultTypes.None };
 			myResult.TaskNumber = StartObject.TaskNumber;
-			myResult.SourceObject = X1Object;
+			myResult.SourceObject = CurrentSourceObject;
 
 			// Ausführlich
-			string myApplication = String.Format("Artikel {0}", VeltevikUtils.ColumnListToString(X1Object.IdColumns));
-			string myPosition = String.Format("ProcessObject => Artikel {0}", VeltevikUtils.ColumnListToString(X1Object.IdColumns));
+			string myApplication = String.Format("Artikel {0}", VeltevikUtils.ColumnListToString(CurrentSourceObject.IdColumns));
+			string myPosition = String.Format("ProcessObject => Artikel {0}", VeltevikUtils.ColumnListToString(CurrentSourceObject.IdColumns));
 
-			X1Object.GetParam<int?>(DefaultParamNames.SYS_CHANGE_VERSION, null);
-			_CurrentRecords.Add(X1Object);
+			CurrentSourceObject.GetParam<int?>(DefaultParamNames.SYS_CHANGE_VERSION, null);
+			_CurrentRecords.Add(CurrentSourceObject);
 			OnProgress();
 
 			try
@@ -482,11 +482,11 @@ namespace SF_OL_Processes
 					throw new VeltevikOperationCanceledException();
 					}
 
-				string currentSourceObjectKey = VeltevikUtils.ColumnListToString(X1Object.IdColumns);
-				string currentSourceArticleNumber = X1Object["Artikelnummer"].Value.ToVeltevikString();
-				string currentSourceListeId = X1Object["ListeID"].Value.ToVeltevikString();
-				List<string> LoadPreislsitenIdFirst = new List<string>();
-				LoadPreislsitenIdFirst.Add(currentSourceListeId);
+				string currentSourceObjectKey = VeltevikUtils.ColumnListToString(CurrentSourceObject.IdColumns);
+				string currentSourceArticleNumber = CurrentSourceObject["Artikelnummer"].Value.ToVeltevikString();
+				string currentSourceListeId = CurrentSourceObject["ListeID"].Value.ToVeltevikString();
+				List<string> preislistenIdQueue = new List<string>();
+				preislistenIdQueue.Add(currentSourceListeId);
 
 				var myPreisliste = PreislistenList.Find(p => p.IdColumns[0].Value.ToVeltevikString() == currentSourceListeId);
 				if (myPreisliste != null && myPreisliste["IstBruttopreis"].Value.ToVeltevikString().ToLower() == "true")
@@ -494,17 +494,17 @@ namespace SF_OL_Processes
 					// A gross price is turned into a net price by dividing by 1.19, so 119.00
 					// becomes 100.00. This happens once, before the list walk, so every derived
 					// list that inherits this article gets the already converted price.
-					X1Object["Einzelpreis"].Value = X1Object["Einzelpreis"].Value.ToVeltevikString().ToDouble() / (1.19);
+					CurrentSourceObject["Einzelpreis"].Value = CurrentSourceObject["Einzelpreis"].Value.ToVeltevikString().ToDouble() / (1.19);
 					}
 
 				// Breadth-first walk over the price-list tree, starting at the article's own list.
 				// A derived list is queued only when it has no own entry for this article number,
 				// so it inherits the base price. A derived list with its own price is left to that
 				// record's own run.
-				while (LoadPreislsitenIdFirst.Count > 0)
+				while (preislistenIdQueue.Count > 0)
 					{
-					string myPreislistenId = LoadPreislsitenIdFirst[0];
-					LoadPreislsitenIdFirst.RemoveAt(0);
+					string myPreislistenId = preislistenIdQueue[0];
+					preislistenIdQueue.RemoveAt(0);
 
 					// Derived lists are found by their "Basisliste" column pointing at the list
 					// just taken from the queue.
@@ -517,7 +517,7 @@ namespace SF_OL_Processes
 							new VeltevikParam(DefaultParamNames.GETDATA_WHERE, WhereClause.AddAndWhereClause("ListeID eq '" + temp.IdColumns[0].Value.ToVeltevikString().ToEscapedSql() + "'").AddAndWhereClause("Artikelnummer eq '" + currentSourceArticleNumber.ToEscapedSql() + "'"))
 						}).Count == 0)
 							{
-							LoadPreislsitenIdFirst.Add(temp.IdColumns[0].Value.ToVeltevikString());
+							preislistenIdQueue.Add(temp.IdColumns[0].Value.ToVeltevikString());
 							}
 						}
 
@@ -550,11 +550,11 @@ namespace SF_OL_Processes
 						XObject.Columns.Add(new VeltevikColumn("Pricebook2.veltevik_refid" + ClientNumber + "__c", ColumnTypes.String, myPreislistenId, true));
 						}
 
-					if (X1Object.Columns.Find(col => col.Name.ToLower() == "artikelnummer") != null)
+					if (CurrentSourceObject.Columns.Find(col => col.Name.ToLower() == "artikelnummer") != null)
 						{
-						if (X1Object.Columns.Find(col => col.Name.ToLower() == "artikelnummer").HasValue)
+						if (CurrentSourceObject.Columns.Find(col => col.Name.ToLower() == "artikelnummer").HasValue)
 							{
-							XObject.Columns.Add(new VeltevikColumn("Product2.veltevik_refid" + ClientNumber + "__c", ColumnTypes.String, X1Object.Columns.Find(col => col.Name.ToLower() == "artikelnummer").Value.ToVeltevikString(), true));
+							XObject.Columns.Add(new VeltevikColumn("Product2.veltevik_refid" + ClientNumber + "__c", ColumnTypes.String, CurrentSourceObject.Columns.Find(col => col.Name.ToLower() == "artikelnummer").Value.ToVeltevikString(), true));
 							}
 						}
 
@@ -572,7 +572,7 @@ namespace SF_OL_Processes
 							}
 
 						// Daten vom Quelldatensatz in den Zieldatensatz mappen
-						XObject = VeltevikUtils.FillObjectByMapping(TargetSchemaObject, XObject, X1Object, Mappings);
+						XObject = VeltevikUtils.FillObjectByMapping(TargetSchemaObject, XObject, CurrentSourceObject, Mappings);
 
 						// Einmalige Konvertierungen
 						if (CancellationPending)
@@ -608,36 +608,36 @@ namespace SF_OL_Processes
 
 					// Each pass of the loop adds the source record again, once per price list it
 					// is written to.
-					_SuccessfulRecords.Add(X1Object);
+					_SuccessfulRecords.Add(CurrentSourceObject);
 					myResult.Messages.Add(new VeltevikMessageFeedback(myApplication + " wurde erfolgreich synchronisiert."));
 					}
 				}
 			catch (VeltevikOperationSkippedException)
 				{
 				myResult.Result = VeltevikJobResultTypes.Skipped;
-				_SuccessfulRecords.Add(X1Object);
+				_SuccessfulRecords.Add(CurrentSourceObject);
 				}
 			catch (VeltevikOperationCanceledException)
 				{
 				myResult.Result = VeltevikJobResultTypes.Cancelled;
-				_FailedRecords.Add(X1Object);
+				_FailedRecords.Add(CurrentSourceObject);
 				myResult.Messages.Add(new VeltevikMessageDebugInfo(myApplication + " wurde wegen Abbruch durch Benutzer nicht synchronisiert."));
 				}
 			catch (VeltevikOperationAmbiguousLinkTypeException SOALTex)
 				{
 				myResult.Result = VeltevikJobResultTypes.Failed;
-				_FailedRecords.Add(X1Object);
+				_FailedRecords.Add(CurrentSourceObject);
 				myResult.Messages.Add(new VeltevikMessageError("Doppelter LinkType bei " + (SOALTex.Message ?? "")));
 				}
 			catch (VeltevikOperationRepeatException)
 				{
 				myResult.Result = VeltevikJobResultTypes.Repeat;
-				_RepeatRecords.Add(X1Object);
+				_RepeatRecords.Add(CurrentSourceObject);
 				}
 			catch (Exception ex)
 				{
 				myResult.Result = VeltevikJobResultTypes.Failed;
-				_FailedRecords.Add(X1Object);
+				_FailedRecords.Add(CurrentSourceObject);
 
 				myResult.Error = new Exception(myPosition + ":", ex);
 				}
@@ -647,7 +647,7 @@ namespace SF_OL_Processes
 				OnProgress();
 
 				// Datensatz aus aktueller Queue löschen
-				_CurrentRecords.Remove(X1Object);
+				_CurrentRecords.Remove(CurrentSourceObject);
 
 				// Logging is done under the shared lock so that messages and errors of one record
 				// stay together.
