@@ -74,7 +74,7 @@ namespace SF_OL_Processes
                 //Prozesssteuerung//////////////////////////////////////////////////////////
                 #endregion
                 //SchemaAccountObject für Ansprechpartner =============================================
-                int i_TaskNumber = -1;
+                int PreviousActionId = -1;
                 VeltevikAction PreviousAction = null;
 
                 _SourceSchemaObject= Source.SchemaObjects.Find(delegate(VeltevikSchemaObject item) { return item.Name.ToLower() == this.SourceObject.ToLower(); });                
@@ -144,10 +144,10 @@ namespace SF_OL_Processes
                         if (!this.ForceNextRunInitial && !this.ForceQueryAll && LAST_SYNCH_VERSION_PROCESS != null)
                         {
                             // Laden, wenn eine vorherige Aktion angegeben wurde
-                            i_TaskNumber = Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
-                            if (i_TaskNumber > 0)
+                            PreviousActionId = Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
+                            if (PreviousActionId > 0)
                             {
-                                PreviousAction = VeltevikDatabaseWrapper.Instance.GetActionsById(i_TaskNumber);
+                                PreviousAction = VeltevikDatabaseWrapper.Instance.GetActionsById(PreviousActionId);
                                 if (PreviousAction != null)
                                 {
                                     // AddRangeUnique keeps a record that comes from more than one
@@ -171,19 +171,19 @@ namespace SF_OL_Processes
                     case ActionStartTypes.Successor:
                     case ActionStartTypes.FailRepeat:
                         // Laden von Aktion (Wiederholung)
-                        i_TaskNumber = Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
+                        PreviousActionId = Action.GetParam<int>(DefaultParamNames.PREVIOUS_ACTION_ID, 0);
                         
                         // Follow-up and failed runs work only from a predecessor action, so a
                         // missing or unknown id stops the run before anything is loaded.
-                        if (i_TaskNumber <= 0)
+                        if (PreviousActionId <= 0)
                         {
                             throw new Exception("Es wurde keine Vorgänger-Aktion angegeben, deren FailedRecords nachgeholt werden sollen.");
                         }
                         
-                        PreviousAction = VeltevikDatabaseWrapper.Instance.GetActionsById(i_TaskNumber);
+                        PreviousAction = VeltevikDatabaseWrapper.Instance.GetActionsById(PreviousActionId);
                         if (PreviousAction == null)
                         {
-                            throw new Exception("Die zu wiederholende Aktion mit der ID '" + i_TaskNumber + "' wurde nicht gefunden.");
+                            throw new Exception("Die zu wiederholende Aktion mit der ID '" + PreviousActionId + "' wurde nicht gefunden.");
                         }
 
                         // A Failed start reruns the failed ids of the predecessor. A PostProcess

@@ -54,8 +54,8 @@ namespace SF_OL_Processes
                 Target.LogMethod = new Delegates.VoidDelegate<MessageLevels, string, VeltevikObject>(this.OnMessage);
                 Target.GetCancellationPending = new Delegates.ReturnValueDelegate<bool>(this.GetCancellationPending);
 
-                int intTempId = -1;
-                VeltevikAction objTempAction = null;
+                int previousActionId = -1;
+                VeltevikAction previousAction = null;
 
                 _SourceSchemaObject = Source.SchemaObjects.Find(item => item.Name.ToLower() == SourceObject.ToLower());
                 _TargetSchemaObject = Target.SchemaObjects.Find(item => item.Name.ToLower() == TargetObject.ToLower());
@@ -145,15 +145,15 @@ namespace SF_OL_Processes
                             }
                             else
                             {
-                                intTempId = Action.GetParam<int>(VeltevikUtils.GetParamName(DefaultParamNames.PREVIOUS_ACTION_ID), 0);
+                                previousActionId = Action.GetParam<int>(VeltevikUtils.GetParamName(DefaultParamNames.PREVIOUS_ACTION_ID), 0);
 
-                                if (intTempId > 0)
+                                if (previousActionId > 0)
                                 {
-                                    objTempAction = VeltevikDatabaseWrapper.Instance.GetActionsById(intTempId);
+                                    previousAction = VeltevikDatabaseWrapper.Instance.GetActionsById(previousActionId);
 
-                                    if (objTempAction != null)
+                                    if (previousAction != null)
                                     {
-                                        _AllRecords.AddRangeUnique(LoadRepeatData(objTempAction));
+                                        _AllRecords.AddRangeUnique(LoadRepeatData(previousAction));
                                     }
                                 }
 
@@ -166,29 +166,29 @@ namespace SF_OL_Processes
                         case ActionStartTypes.Successor:
                         case ActionStartTypes.FailRepeat:
 
-                            intTempId = Action.GetParam<int>(VeltevikUtils.GetParamName(DefaultParamNames.PREVIOUS_ACTION_ID), 0);
+                            previousActionId = Action.GetParam<int>(VeltevikUtils.GetParamName(DefaultParamNames.PREVIOUS_ACTION_ID), 0);
 
-                            if (intTempId <= 0)
+                            if (previousActionId <= 0)
                             {
                                 throw new Exception("Es wurde keine Vorgänger-Aktion angegeben, deren FailedRecords nachgeholt werden sollen.");
                             }
 
-                            objTempAction = VeltevikDatabaseWrapper.Instance.GetActionsById(intTempId);
+                            previousAction = VeltevikDatabaseWrapper.Instance.GetActionsById(previousActionId);
 
-                            if (objTempAction == null)
+                            if (previousAction == null)
                             {
-                                throw new Exception("Die zu wiederholende Aktion mit der ID '" + intTempId + "' wurde nicht gefunden.");
+                                throw new Exception("Die zu wiederholende Aktion mit der ID '" + previousActionId + "' wurde nicht gefunden.");
                             }
 
                             // Repair reloads the failed and unhandled records of the given action.
                             // Next reloads its successful and warned ones.
                             if (Action.StartType == ActionStartTypes.FailRepeat)
                             {
-                                this._AllRecords.AddRangeUnique(LoadFailedData(objTempAction));
+                                this._AllRecords.AddRangeUnique(LoadFailedData(previousAction));
                             }
                             else
                             {
-                                this._AllRecords.AddRangeUnique(LoadSuccessfulData(objTempAction));
+                                this._AllRecords.AddRangeUnique(LoadSuccessfulData(previousAction));
                             }
 
                             break;
