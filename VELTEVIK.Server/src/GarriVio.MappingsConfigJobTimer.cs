@@ -35,7 +35,7 @@ namespace VELTEVIK.Server
             {
                 EmailTemplateEngine myTemplateSummary = new EmailTemplateEngine(File.ReadAllText(templatePath + summaryTemplateFile));
                 List<ProcessBase> myProcesses = GET_ProcessBase_List(0, null, false, false);
-                List<StatusReportSummary> myStatusResulList = new List<StatusReportSummary>();
+                List<StatusReportSummary> myStatusResultList = new List<StatusReportSummary>();
 
                 ExcelEngine excel = new ExcelEngine();
                 List<string> ColumnHeaders = new List<string>() {
@@ -93,11 +93,11 @@ namespace VELTEVIK.Server
                     excel.AdjustWidth();
 
                     StatusReportSummary myStatusReportSummary = new StatusReportSummary(myProcess.ToString(), myProcess.ID, myActionList);
-                    myStatusResulList.Add(myStatusReportSummary);
+                    myStatusResultList.Add(myStatusReportSummary);
                 }
 
-                myTemplateSummary.ParseObjectList("ProcessExecution", new List<object>(myStatusResulList));
-                myTemplateSummary.ParseObjectList("ProcessResult", new List<object>(myStatusResulList));
+                myTemplateSummary.ParseObjectList("ProcessExecution", new List<object>(myStatusResultList));
+                myTemplateSummary.ParseObjectList("ProcessResult", new List<object>(myStatusResultList));
 
                 MemoryStream stream = new MemoryStream();
                 excel.SaveAsStream(stream);
