@@ -1268,12 +1268,12 @@ namespace SF_OL_Processes
                 }
                 if (currentMapping == null)
                 {
-                    List<VeltevikDataMapping> parralelMappings = VeltevikDatabaseWrapper.Instance.GetDataMappingParallelBySourceId(this.ID, CurrentSourceId);
-                    if (parralelMappings.Count > 0)
+                    List<VeltevikDataMapping> parallelMappings = VeltevikDatabaseWrapper.Instance.GetDataMappingParallelBySourceId(this.ID, CurrentSourceId);
+                    if (parallelMappings.Count > 0)
                     {
                         // A parallel mapping shares this source record, so its target id is used
                         // as is.
-                        currentMapping = new VeltevikDataMapping() { ProcessId = this.ID, SourceRecordId = CurrentSourceId, TargetRecordId = parralelMappings[0].TargetRecordId };
+                        currentMapping = new VeltevikDataMapping() { ProcessId = this.ID, SourceRecordId = CurrentSourceId, TargetRecordId = parallelMappings[0].TargetRecordId };
                     }
                 }
                 //Doppelter Schlüssel => es gibt doch was => weg mit der Doublette
