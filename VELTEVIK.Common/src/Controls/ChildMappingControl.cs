@@ -19,8 +19,8 @@ namespace VELTEVIK.Common.Controls
     {
         #region --> Events <--
         /// <summary>
-        /// Raised with the name of the changed collection ("ChildMappings" or "Mappings") and the
-        /// collection itself.
+        /// Raised with the name of the changed collection ("ChildMappings") and the collection
+        /// itself.
         /// </summary>
         public event Delegates.VoidDelegate<string, object> ValueChanged;
         public event Delegates.VoidDelegate<bool, string> StatusChanged;
