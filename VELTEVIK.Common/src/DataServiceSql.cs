@@ -650,15 +650,15 @@ namespace VELTEVIK.Common
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Average(r => (((object)r[SchemaColumn.Name].Value).ToString().ToDouble()));
+                                        Column.Value = result.Rows.Average(r => (r[SchemaColumn.Name].Value.ToString().ToDouble()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Average(r => (((object)r[SchemaColumn.Name].Value).ToString().ToDouble()));
+                                        Column.Value = result.Rows.Average(r => (r[SchemaColumn.Name].Value.ToString().ToDouble()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Average(r => (((object)r[SchemaColumn.Name].Value).ToString().ToInt()));
+                                        Column.Value = result.Rows.Average(r => (r[SchemaColumn.Name].Value.ToString().ToInt()));
                                     }
                                     break;
                                 #endregion
@@ -670,15 +670,15 @@ namespace VELTEVIK.Common
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Max(r => (((object)r[SchemaColumn.Name].Value).ToString().ToDouble()));
+                                        Column.Value = result.Rows.Max(r => (r[SchemaColumn.Name].Value.ToString().ToDouble()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Max(r => (((object)r[SchemaColumn.Name].Value).ToString().ToDouble()));
+                                        Column.Value = result.Rows.Max(r => (r[SchemaColumn.Name].Value.ToString().ToDouble()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Max(r => (((object)r[SchemaColumn.Name].Value).ToString().ToInt()));
+                                        Column.Value = result.Rows.Max(r => (r[SchemaColumn.Name].Value.ToString().ToInt()));
                                     }
                                     break;
                                 #endregion
@@ -690,15 +690,15 @@ namespace VELTEVIK.Common
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (((object)r[SchemaColumn.Name].Value).ToString().ToInt()));
+                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (r[SchemaColumn.Name].Value.ToString().ToInt()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (((object)r[SchemaColumn.Name].Value).ToString().ToDouble()));
+                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (r[SchemaColumn.Name].Value.ToString().ToDouble()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (((object)r[SchemaColumn.Name].Value).ToString().ToDouble()));
+                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (r[SchemaColumn.Name].Value.ToString().ToDouble()));
                                     }
                                     break;
                                 #endregion
