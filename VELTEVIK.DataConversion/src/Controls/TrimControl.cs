@@ -63,7 +63,7 @@ namespace VELTEVIK.DataConversion.Controls
                     // them.
                     for (int i = 0; i < this.cb_inputs.Items.Count; i++)
                     {
-                        bool flag = false;
+                        bool alreadyListed = false;
                         // Columns already listed are skipped, so pressing this button twice adds
                         // no duplicates. The trim settings of rows already present are left as
                         // they are.
@@ -71,11 +71,11 @@ namespace VELTEVIK.DataConversion.Controls
                         {
                             if (itm.Tag.ToString() == base.InputColumns[i].Name)
                             {
-                                flag = true;
+                                alreadyListed = true;
                                 break;
                             }
                         }
-                        if (!flag)
+                        if (!alreadyListed)
                         {
                             ListViewItem item = new ListViewItem(base.InputColumns[i].Name);
                             item.Tag = base.InputColumns[i].Name;
@@ -131,18 +131,18 @@ namespace VELTEVIK.DataConversion.Controls
                 {
                     if (this.cb_spaces.Checked || (this.tb_char.Text.Trim() != ""))
                     {
-                        bool flag = false;
+                        bool alreadyListed = false;
                         foreach (ListViewItem itm in this.selectedColumnList.Items)
                         {
                             // The match is on name, the value member set in LoadStep, since Tag
                             // holds the column name.
                             if (itm.Tag.ToString() == this.cb_inputs.SelectedValue.ToString())
                             {
-                                flag = true;
+                                alreadyListed = true;
                                 break;
                             }
                         }
-                        if (!flag)
+                        if (!alreadyListed)
                         {
                             ListViewItem item = new ListViewItem(base.InputColumns[this.cb_inputs.SelectedIndex].Name);
                             item.Tag = base.InputColumns[this.cb_inputs.SelectedIndex].Name;
@@ -403,23 +403,23 @@ namespace VELTEVIK.DataConversion.Controls
                         this.selectedColumnList.Items.Clear();
                         foreach (VeltevikSchemaColumn TargetColumn in base.Operation.TargetColumns)
                         {
-                            ListViewItem comp = new ListViewItem(TargetColumn.Name);
-                            comp.Tag = TargetColumn.Name;
+                            ListViewItem lvi = new ListViewItem(TargetColumn.Name);
+                            lvi.Tag = TargetColumn.Name;
                             // Columns saved earlier but no longer among the inputs stay in the
                             // list and are shown in red so the user can spot them.
                             if (base.InputColumns == null || base.InputColumns.FindIndex((item) => item.Equals(TargetColumn)) == -1)
                             {
-                                comp.ForeColor = Color.Red;
+                                lvi.ForeColor = Color.Red;
                             }
                             // A target column with no entry in TrimList still gets a row, but with
                             // no sub-items, so SaveStep stores no trim set for it.
                             TrimOperation.TrimSet ts = this.ThisOperation.TrimList.Find((item) => item.Name == TargetColumn.Name);
                             if (ts != null)
                             {
-                                comp.SubItems.Add(ts.TrimType);
-                                comp.SubItems.Add(ts.TrimChar);
+                                lvi.SubItems.Add(ts.TrimType);
+                                lvi.SubItems.Add(ts.TrimChar);
                             }
-                            this.selectedColumnList.Items.Add(comp);
+                            this.selectedColumnList.Items.Add(lvi);
                         }
                     }
                 }
