@@ -92,9 +92,7 @@ namespace VELTEVIK.Types
 				return false;
 			for (int i = 0; i < referencedTypes.Length; i++)
 			{
-				// Copies the loop index so the lambda captures a stable value for this pass.
-				int typeIndex = i;
-				if (ReferencedTypes.Count(t => t == referencedTypes[typeIndex]) <= 0)
+				if (ReferencedTypes.Count(t => t == referencedTypes[i]) <= 0)
 					return false;
 			}
 			return true;
