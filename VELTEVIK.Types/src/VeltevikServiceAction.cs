@@ -184,9 +184,7 @@ namespace VELTEVIK.Types {
             // existing entry and keeps the original spelling of its name.
             var param = _Params.Find(item => item.Name.ToLower() == paramName);
             if (param == null) {
-                // The value is boxed as object so the stored type stays string and
-                // GetParam<string> takes the direct cast path.
-                _Params.Add(new VeltevikParam(Name, (object)Value));
+                _Params.Add(new VeltevikParam(Name, Value));
             } else {
                 param.Value = Value;
             }
