@@ -32,16 +32,15 @@ namespace VELTEVIK.Common
         {
             if (CultureInfo.CurrentCulture.Name.StartsWith("de"))
             {
-                string text = Key;
-                if (text != null)
+                if (Key != null)
                 {
-                    if (!(text == "CAT_ChangedData"))
+                    if (Key != "CAT_ChangedData")
                     {
-                        if (!(text == "CreatedDate"))
+                        if (Key != "CreatedDate")
                         {
-                            if (!(text == "Process"))
+                            if (Key != "Process")
                             {
-                                if (text == "ChangedData")
+                                if (Key == "ChangedData")
                                 {
                                     return "Änderungsdaten";
                                 }
@@ -67,16 +66,15 @@ namespace VELTEVIK.Common
             }
             else
             {
-                string text2 = Key;
-                if (text2 != null)
+                if (Key != null)
                 {
-                    if (!(text2 == "CAT_ChangedData"))
+                    if (Key != "CAT_ChangedData")
                     {
-                        if (!(text2 == "CreatedDate"))
+                        if (Key != "CreatedDate")
                         {
-                            if (!(text2 == "Process"))
+                            if (Key != "Process")
                             {
-                                if (text2 == "ChangedData")
+                                if (Key == "ChangedData")
                                 {
                                     return "Change data";
                                 }

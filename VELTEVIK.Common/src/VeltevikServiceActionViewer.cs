@@ -30,30 +30,29 @@ namespace VELTEVIK.Common
         {
             if (CultureInfo.CurrentCulture.Name.StartsWith("de"))
             {
-                string text = Key;
-                if (text != null)
+                if (Key != null)
                 {
-                    if (!(text == "CAT_Action"))
+                    if (Key != "CAT_Action")
                     {
-                        if (!(text == "DataService"))
+                        if (Key != "DataService")
                         {
-                            if (!(text == "Type"))
+                            if (Key != "Type")
                             {
-                                if (!(text == "CreatedDate"))
+                                if (Key != "CreatedDate")
                                 {
-                                    if (!(text == "ExecuteDate"))
+                                    if (Key != "ExecuteDate")
                                     {
-                                        if (!(text == "FinishDate"))
+                                        if (Key != "FinishDate")
                                         {
-                                            if (!(text == "Planned"))
+                                            if (Key != "Planned")
                                             {
-                                                if (!(text == "RecordType"))
+                                                if (Key != "RecordType")
                                                 {
-                                                    if (!(text == "Value"))
+                                                    if (Key != "Value")
                                                     {
                                                         // "Failed" is matched only in the German branch; in
                                                         // English it falls through to the global localizer.
-                                                        if (text == "Failed")
+                                                        if (Key == "Failed")
                                                         {
                                                             return "Fehlgeschlagen: ";
                                                         }
@@ -111,28 +110,27 @@ namespace VELTEVIK.Common
             }
             else
             {
-                string text2 = Key;
-                if (text2 != null)
+                if (Key != null)
                 {
-                    if (!(text2 == "CAT_Action"))
+                    if (Key != "CAT_Action")
                     {
-                        if (!(text2 == "DataService"))
+                        if (Key != "DataService")
                         {
-                            if (!(text2 == "Type"))
+                            if (Key != "Type")
                             {
-                                if (!(text2 == "CreatedDate"))
+                                if (Key != "CreatedDate")
                                 {
-                                    if (!(text2 == "ExecuteDate"))
+                                    if (Key != "ExecuteDate")
                                     {
-                                        if (!(text2 == "FinishDate"))
+                                        if (Key != "FinishDate")
                                         {
-                                            if (!(text2 == "Planned"))
+                                            if (Key != "Planned")
                                             {
-                                                if (!(text2 == "RecordType"))
+                                                if (Key != "RecordType")
                                                 {
                                                     // This branch has no case for "Failed", so the
                                                     // English label comes from the global strings.
-                                                    if (text2 == "Value")
+                                                    if (Key == "Value")
                                                     {
                                                         return "Value";
                                                     }
