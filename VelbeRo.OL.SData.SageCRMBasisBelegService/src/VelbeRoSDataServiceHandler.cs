@@ -40,8 +40,7 @@ namespace VelbeRo.OL.SData.SageCRMBasisBelegService
             {
                 // Schema invalidation is checked first and returns an empty confirmation response
                 // without touching any controller.
-                bool flag = Sagede.Core.Tools.StringHelper.AreEqual(ServiceDefinition.Name, "InvalidateSchema");
-                if (flag)
+                if (Sagede.Core.Tools.StringHelper.AreEqual(ServiceDefinition.Name, "InvalidateSchema"))
                 {
                     sDataResponse = Helper.SDataHelpers.CreateSchemaInvalidateResponse();
                 }
