@@ -266,19 +266,19 @@ namespace VelbeRo.OL.SData.CyneVo.Helper.Validator
         public override bool VisitIn(InExpression expression)
         {
             // Tracks whether a separator is needed; with no arguments the output is "(x IN ())".
-            bool flag = false;
+            bool separatorNeeded = false;
             _stringBuilder.Append("(");
             Visit(expression.Test);
             _stringBuilder.Append(" IN (");
             foreach (var expressionArgument in expression.Arguments)
             {
-                if (flag)
+                if (separatorNeeded)
                 {
                     _stringBuilder.Append(", ");
                 }
                 else
                 {
-                    flag = true;
+                    separatorNeeded = true;
                 }
                 this.Visit(expressionArgument);
             }
