@@ -188,22 +188,22 @@ namespace VelbeRo.OL.SData.SageCRMIntegration.Helper.OfficeLine
                 }
                 else
                 {
-                    int num;
+                    int keyLength;
                     // When the input is only the preset, a "0" is appended so the mask gives the
                     // length of a complete key.
                     if (mask.GetPresetLength(inputExpression) == inputExpression.Length)
                     {
                         var notApplicable = false;
-                        num = mask.Format(inputExpression + "0", false, out notApplicable).Length;
+                        keyLength = mask.Format(inputExpression + "0", false, out notApplicable).Length;
                     }
                     else
                     {
                         var notApplicable = false;
-                        num = mask.Format(inputExpression, false, out notApplicable).Length;
+                        keyLength = mask.Format(inputExpression, false, out notApplicable).Length;
                     }
                     // With no existing key, the first candidate is the prefix filled with zeros to
                     // the full formatted length.
-                    occupiedKey = StringExtensions.Left(returnKey + new string('0', num), num);
+                    occupiedKey = StringExtensions.Left(returnKey + new string('0', keyLength), keyLength);
                     var strTmp = "";
                     if (FormatKey(mask, occupiedKey, false, ref strTmp))
                     {
