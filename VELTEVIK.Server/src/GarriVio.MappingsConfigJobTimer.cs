@@ -367,19 +367,29 @@ namespace VELTEVIK.Server
             OnStartUp(false);
         }
 
+        /// <summary>The file's full path when it lies inside a folder that the server lists to clients (logs, resources, processes, connections); refused otherwise.</summary>
+        private static string ListedFile(string filename)
+        {
+            string path = Path.GetFullPath(filename);
+            foreach (string folder in new[] { VeltevikGlobalConfig.Instance.LogPath, Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Resources\", VeltevikGlobalConfig.Instance.ProcessPath, VeltevikGlobalConfig.Instance.ConnectionPath })
+                if (path.StartsWith(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                    return path;
+            throw new UnauthorizedAccessException(filename);
+        }
+
         public byte[] GET_FILE(string filename)
         {
-            return File.ReadAllBytes(filename);
+            return File.ReadAllBytes(ListedFile(filename));
         }
 
         public void SAVE_FILE(string filename, byte[] content)
         {
-            File.WriteAllBytes(filename, content);
+            File.WriteAllBytes(ListedFile(filename), content);
         }
 
         public void DELETE_FILE(string filename)
         {
-            File.Delete(filename);
+            File.Delete(ListedFile(filename));
         }
 
         public string GET_DataServicetimer_Status()

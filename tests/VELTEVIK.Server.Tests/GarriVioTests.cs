@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using Hik.Communication.ScsServices.Communication.Messages;
 using VELTEVIK.ClientServer.Interfaces;
 using VELTEVIK.Common;
 using VELTEVIK.Common.Licence;
@@ -166,13 +167,22 @@ namespace VELTEVIK.Server.Tests
         }
 
         [Fact]
-        public void Files_save_get_delete()
+        public void Files_save_get_delete_in_the_listed_folders_only()
         {
-            string file = Path.Combine(F.Dir, "file.txt");
+            string file = Path.Combine(VeltevikGlobalConfig.Instance.LogPath, "file.txt");
             S.SAVE_FILE(file, new byte[] { 1, 2, 3 });
-            Assert.Equal(new byte[] { 1, 2, 3 }, S.GET_FILE(file));
+            Assert.Equal(new byte[] { 1, 2, 3 }, S.GET_FILE(S.GET_LogFiles_List().Single(f => f.FileName == "file.txt").FullName));
             S.DELETE_FILE(file);
             Assert.False(File.Exists(file));
+            Assert.NotEmpty(S.GET_FILE(S.GET_Connection_Assembly_List().First()));
+            Assert.NotEmpty(S.GET_FILE(S.GET_Process_Assembly_List().First()));
+
+            string outside = Path.Combine(F.Dir, "outside.txt");
+            File.WriteAllBytes(outside, new byte[] { 4 });
+            Assert.Throws<ScsRemoteException>(() => S.GET_FILE(outside));
+            Assert.Throws<ScsRemoteException>(() => S.SAVE_FILE(outside, new byte[] { 5 }));
+            Assert.Throws<ScsRemoteException>(() => S.DELETE_FILE(outside));
+            Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(outside));
         }
 
         [Fact]
