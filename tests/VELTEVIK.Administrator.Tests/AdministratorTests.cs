@@ -8,9 +8,11 @@ using VELTEVIK.Administrator.Controls;
 using VELTEVIK.Administrator.Forms;
 using VELTEVIK.Common;
 using VELTEVIK.Common.Controls;
+using VELTEVIK.DataConversion.Operations;
 using VELTEVIK.DataConversion.Tests;
 using VELTEVIK.Types;
 using VELTEVIK.Types.Const;
+using VELTEVIK.Types.DataConversion;
 using VELTEVIK.Types.Interfaces;
 using Xunit;
 
@@ -205,6 +207,20 @@ namespace VELTEVIK.Administrator.Tests
                 update.PerformClick();
                 Assert.Equal("A.x", process.Mappings[0].SourcePath);
             }
+        }
+
+        [Fact]
+        public void MappingPages_TypeFixForAYesNoTarget_ParsesTheSourceAsBool()
+        {
+            MultiChildBase process = new MultiChildBase() { SourceObject = "A", TargetObject = "B", ChildConversionSteps = new List<OperationBase>() };
+            process.Source = new ConnectionBase() { SchemaObjects = new List<VeltevikSchemaObject>() { SchemaObject("A") } };
+            process.Target = new ConnectionBase() { SchemaObjects = new List<VeltevikSchemaObject>() { SchemaObject("B") } };
+            Func<VeltevikMapping> mapping = () => new VeltevikMapping() { SourcePath = "A.x", TargetPath = "B.b",
+                SourceColumn = new VeltevikSchemaColumn("x", ColumnTypes.String), TargetColumn = new VeltevikSchemaColumn("b", ColumnTypes.Boolean) };
+            Call(new MainMappingControl(process), "SolveTypeError", mapping());
+            Call(new ChildMappingControl(process), "SolveTypeError", mapping());
+            Assert.Equal("bool", ((ParsingOperation)process.ConversionSteps.Single()).ParsingList.Single().ParsingType);
+            Assert.Equal("bool", ((ParsingOperation)process.ChildConversionSteps.Single()).ParsingList.Single().ParsingType);
         }
 
         [Fact]

@@ -703,7 +703,7 @@ namespace VELTEVIK.Common.Controls
                     NewConversion.ParsingList.Add(new VELTEVIK.DataConversion.Operations.ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "datetime", ""));
                     break;
                 case ColumnTypes.Boolean:
-                    NewConversion.ParsingList.Add(new VELTEVIK.DataConversion.Operations.ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "datetime", ""));
+                    NewConversion.ParsingList.Add(new VELTEVIK.DataConversion.Operations.ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "bool", ""));
                     break;
                 case ColumnTypes.String:
                 case ColumnTypes.Filepath:

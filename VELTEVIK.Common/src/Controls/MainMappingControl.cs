@@ -747,7 +747,7 @@ namespace VELTEVIK.Common.Controls
                     NewOper.ParsingList.Add(new ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "datetime", ""));
                     break;
                 case ColumnTypes.Boolean:
-                    NewOper.ParsingList.Add(new ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "datetime", ""));
+                    NewOper.ParsingList.Add(new ParsingOperation.ParsingSet(SelectedMapping.SourcePath.Substring(SelectedMapping.SourcePath.IndexOf(".") + 1), Target.Name, "bool", ""));
                     break;
                 case ColumnTypes.String:
                 case ColumnTypes.MultiString:
