@@ -224,6 +224,17 @@ namespace VELTEVIK.Administrator.Tests
         }
 
         [Fact]
+        public void MappingPage_TypeFixForAPointNumberTarget_GivesAPointNumberColumn()
+        {
+            ProcessBase process = new ProcessBase() { SourceObject = "A", TargetObject = "B" };
+            process.Source = new ConnectionBase() { SchemaObjects = new List<VeltevikSchemaObject>() { SchemaObject("A") } };
+            process.Target = new ConnectionBase() { SchemaObjects = new List<VeltevikSchemaObject>() { SchemaObject("B") } };
+            Call(new MainMappingControl(process), "SolveTypeError", new VeltevikMapping() { SourcePath = "A.x", TargetPath = "B.n",
+                SourceColumn = new VeltevikSchemaColumn("x", ColumnTypes.String), TargetColumn = new VeltevikSchemaColumn("n", ColumnTypes.Numeric) });
+            Assert.Equal(ColumnTypes.Numeric, ((ParsingOperation)process.ConversionSteps.Single()).NewOutputColumns.Single().ColumnType);
+        }
+
+        [Fact]
         public void RecordPages_FilterOnTheirProcess()
         {
             IntDataViewerControl intData = new IntDataViewerControl(null);

@@ -704,7 +704,7 @@ namespace VELTEVIK.Common.Controls
                     break;
                 case ColumnTypes.Numeric:
                     Target.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_NUM";
-                    Target.ColumnType = ColumnTypes.Integer;
+                    Target.ColumnType = ColumnTypes.Numeric;
                     break;
                 case ColumnTypes.Datetime:
                     Target.Name = SelectedMapping.SourceColumn.Name.ToUpper() + "_DATE";
