@@ -178,6 +178,28 @@ namespace VELTEVIK.Administrator.Tests
             Assert.Null(service.ServiceSchedule);
         }
 
+        [Fact]
+        public void SchedulePage_ShowsEachScheduleAsItIs_AndLoadingLeavesItUnchanged()
+        {
+            DateTime end = new DateTime(2030, 1, 2, 3, 4, 0);
+            VeltevikTaskScheduler full = new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.once) { Active = true, MaxDelay = 5, MaxDelayUnit = TaskSchedulerTimeUnits.minute,
+                Repetition = 1, RepetitionUnit = TaskSchedulerTimeUnits.hour, RepetitionDuration = 2, RepetitionDurationUnit = TaskSchedulerTimeUnits.hour, FinishTasksAtRepetitionEnd = true,
+                Runtime = 3, RuntimeUnit = TaskSchedulerTimeUnits.hour, GlobalEndDate = end };
+            ScheduleMainControl control = new ScheduleMainControl(full);
+
+            // Paused schedules, shown next in the same control, stay paused.
+            foreach (VeltevikTaskScheduler paused in new[] { new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.once),
+                new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.daily) { BaseIntervall = 1, BaseIntervallUnit = TaskSchedulerTimeUnits.day } })
+            {
+                control.Schedule = paused;
+                Assert.False(paused.Active);
+            }
+
+            // Choosing a trigger activates the schedule.
+            ((RadioButton)control.Controls.Find("rbRunOnce", true).Single()).Checked = true;
+            Assert.True(control.Schedule.Active);
+        }
+
         static VeltevikSchemaObject SchemaObject(string name)
         {
             return new VeltevikSchemaObject(name) { Columns = new List<VeltevikSchemaColumn>() { new VeltevikSchemaColumn("x", ColumnTypes.String) } };

@@ -270,25 +270,25 @@ namespace VELTEVIK.Common.Controls
             }
             else if (sender == rbRunOnce && rbRunOnce.Checked) {
                 Schedule.TriggerType = TaskSchedulerTriggerTypes.once;
-                Schedule.Active = true;
+                if (!IsInitializing) Schedule.Active = true;
             }
             else if (sender == bRunDaily && bRunDaily.Checked) {
                 myDailyChoice.Activate();
                 myDailyChoice.Visible = true;
-                Schedule.Active = true;
+                if (!IsInitializing) Schedule.Active = true;
             }
 
 
             if (sender == rbRunWeekly && rbRunWeekly.Checked) {
                 myWeeklyChoice.Activate();
                 myWeeklyChoice.Visible = true;
-                Schedule.Active = true;
+                if (!IsInitializing) Schedule.Active = true;
             }
 
             if (sender == rbRunMonthly && rbRunMonthly.Checked) {
                 myMonthlyChoice.Activate();
                 myMonthlyChoice.Visible = true;
-                Schedule.Active = true;
+                if (!IsInitializing) Schedule.Active = true;
             }
 
             OnChanged();
