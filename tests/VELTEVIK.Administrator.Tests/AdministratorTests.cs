@@ -186,6 +186,7 @@ namespace VELTEVIK.Administrator.Tests
                 Repetition = 1, RepetitionUnit = TaskSchedulerTimeUnits.hour, RepetitionDuration = 2, RepetitionDurationUnit = TaskSchedulerTimeUnits.hour, FinishTasksAtRepetitionEnd = true,
                 Runtime = 3, RuntimeUnit = TaskSchedulerTimeUnits.hour, GlobalEndDate = end };
             ScheduleMainControl control = new ScheduleMainControl(full);
+            Func<string, CheckBox> box = name => (CheckBox)control.Controls.Find(name, true).Single();
 
             // Paused schedules, shown next in the same control, stay paused.
             foreach (VeltevikTaskScheduler paused in new[] { new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.once),
@@ -193,11 +194,13 @@ namespace VELTEVIK.Administrator.Tests
             {
                 control.Schedule = paused;
                 Assert.False(paused.Active);
+                Assert.False(box("cbActive").Checked);
             }
 
-            // Choosing a trigger activates the schedule.
+            // Choosing a trigger activates the schedule, and the box says so.
             ((RadioButton)control.Controls.Find("rbRunOnce", true).Single()).Checked = true;
             Assert.True(control.Schedule.Active);
+            Assert.True(box("cbActive").Checked);
         }
 
         static VeltevikSchemaObject SchemaObject(string name)

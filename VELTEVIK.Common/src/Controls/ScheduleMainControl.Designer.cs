@@ -157,6 +157,7 @@ namespace VELTEVIK.Common.Controls
             bRunDaily.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.daily;
             rbRunWeekly.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.weekly;
             rbRunMonthly.Checked = _Schedule.TriggerType == TaskSchedulerTriggerTypes.monthly;
+            cbActive.Checked = _Schedule.Active;
 
             if (_Schedule.MaxDelay.HasValue) {
                 numMaxDelay.Value = _Schedule.MaxDelay.Value;
@@ -291,6 +292,7 @@ namespace VELTEVIK.Common.Controls
                 if (!IsInitializing) Schedule.Active = true;
             }
 
+            cbActive.Checked = Schedule.Active;
             OnChanged();
             //checking components enabled state in function of switches
             CheckScreen();
