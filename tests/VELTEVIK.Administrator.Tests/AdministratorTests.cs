@@ -187,14 +187,17 @@ namespace VELTEVIK.Administrator.Tests
                 Runtime = 3, RuntimeUnit = TaskSchedulerTimeUnits.hour, GlobalEndDate = end };
             ScheduleMainControl control = new ScheduleMainControl(full);
             Func<string, CheckBox> box = name => (CheckBox)control.Controls.Find(name, true).Single();
+            string[] options = { "cbDelayTask", "cbRepeatTask", "cbEndTaskOnRepetitionFinish", "cbForceFinish", "cbGlobalEnd" };
+            Assert.All(options, name => Assert.True(box(name).Checked));
 
-            // Paused schedules, shown next in the same control, stay paused.
+            // Paused schedules without options, shown next in the same control, keep their state and show no option of the first.
             foreach (VeltevikTaskScheduler paused in new[] { new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.once),
                 new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.daily) { BaseIntervall = 1, BaseIntervallUnit = TaskSchedulerTimeUnits.day } })
             {
                 control.Schedule = paused;
                 Assert.False(paused.Active);
                 Assert.False(box("cbActive").Checked);
+                Assert.All(options, name => Assert.False(box(name).Checked));
             }
 
             // Choosing a trigger activates the schedule, and the box says so.

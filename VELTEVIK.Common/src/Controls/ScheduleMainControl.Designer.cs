@@ -164,6 +164,7 @@ namespace VELTEVIK.Common.Controls
                 comboMaxDelayUnit.SelectedValue = _Schedule.MaxDelayUnit;
                 cbDelayTask.Checked = true;
             }
+            else cbDelayTask.Checked = false;
 
             if (_Schedule.Repetition.HasValue) {
                 numRepetition.Value = _Schedule.Repetition.Value;
@@ -173,21 +174,23 @@ namespace VELTEVIK.Common.Controls
                 comboRepetitionDurationUnit.SelectedValue = _Schedule.RepetitionDurationUnit;
 
                 cbRepeatTask.Checked = true;
-
-                cbEndTaskOnRepetitionFinish.Checked = _Schedule.FinishTasksAtRepetitionEnd;
             }
+            else cbRepeatTask.Checked = false;
+            cbEndTaskOnRepetitionFinish.Checked = _Schedule.FinishTasksAtRepetitionEnd;
 
             if (_Schedule.Runtime.HasValue) {
                 numForceFinish.Value = _Schedule.Runtime.Value;
                 comboForceFinishUnit.SelectedValue = _Schedule.RuntimeUnit;
                 cbForceFinish.Checked = true;
             }
+            else cbForceFinish.Checked = false;
 
             if (_Schedule.GlobalEndDate.HasValue) {
                 dtpGlobalEndTime.Value = _Schedule.GlobalEndDate.Value;
                 dtpGlobalEndDate.Value = _Schedule.GlobalEndDate.Value.Date;
                 cbGlobalEnd.Checked = true;
             }
+            else cbGlobalEnd.Checked = false;
 
             switch (_Schedule.TriggerType) {
                 case TaskSchedulerTriggerTypes.daily:
