@@ -189,6 +189,7 @@ namespace VELTEVIK.Administrator.Tests
             Func<string, CheckBox> box = name => (CheckBox)control.Controls.Find(name, true).Single();
             string[] options = { "cbDelayTask", "cbRepeatTask", "cbEndTaskOnRepetitionFinish", "cbForceFinish", "cbGlobalEnd" };
             Assert.All(options, name => Assert.True(box(name).Checked));
+            Assert.Equal(end, full.GlobalEndDate);
 
             // Paused schedules without options, shown next in the same control, keep their state and show no option of the first.
             foreach (VeltevikTaskScheduler paused in new[] { new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.once),

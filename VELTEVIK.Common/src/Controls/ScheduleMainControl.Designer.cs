@@ -186,8 +186,9 @@ namespace VELTEVIK.Common.Controls
             else cbForceFinish.Checked = false;
 
             if (_Schedule.GlobalEndDate.HasValue) {
-                dtpGlobalEndTime.Value = _Schedule.GlobalEndDate.Value;
-                dtpGlobalEndDate.Value = _Schedule.GlobalEndDate.Value.Date;
+                DateTime endDate = _Schedule.GlobalEndDate.Value;
+                dtpGlobalEndTime.Value = endDate;
+                dtpGlobalEndDate.Value = endDate.Date;
                 cbGlobalEnd.Checked = true;
             }
             else cbGlobalEnd.Checked = false;
