@@ -154,6 +154,19 @@ public class S : ICSScript { public Dictionary<string, object> InputValues { get
         }
 
         [Fact]
+        public void GetData_UnknownConnectionOrObject_SkipsTheLookup()
+        {
+            // A connection other than Source/Target, or an object the connection lacks: the output column stays empty.
+            var con = new FakeConnection();
+            var noConnection = new GetDataOperation { Connection = "source", SchemaObject = "company", WhereClause = "comp_id = '#id#'", NewOutputColumns = { Col("GD_comp_name") } };
+            var noObject = new GetDataOperation { Connection = "Source", SchemaObject = "person", WhereClause = "pers_id = '#id#'", NewOutputColumns = { Col("GD_pers_name") } };
+            var t = Run(Table(new[] { "id" }, new object[] { "1" }), con, noConnection, noObject);
+            Assert.Equal(DBNull.Value, t.Rows[0]["GD_comp_name"]);
+            Assert.Equal(DBNull.Value, t.Rows[0]["GD_pers_name"]);
+            Assert.Empty(con.Queries);
+        }
+
+        [Fact]
         public void FailingRow_ReportsStepNameAndRowData()
         {
             // The match column is missing from NewOutputColumns, so writing it fails for the row.

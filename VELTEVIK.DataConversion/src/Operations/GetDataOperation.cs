@@ -53,8 +53,7 @@ namespace VELTEVIK.DataConversion.Operations
             List<ResultPair> PairList = new List<ResultPair>();
 
             // Connection is matched against "Source" or "Target" exactly; with any other value the
-            // lookup is skipped, but the code below still dereferences SchemaObject and
-            // Connection.
+            // lookup is skipped, as it is when the schema object is not found.
             if (this.Connection == "Source" && Source != null)
             {
                 Connection = Source;
@@ -79,13 +78,13 @@ namespace VELTEVIK.DataConversion.Operations
                 // list; names shorter than the prefix plus one character throw here.
                 ColumnList += NewColumn.Name.Substring(Prefix.Length + 1) + ",";
 
-                VeltevikSchemaColumn kcol = SchemaObject.IdColumns.Find(delegate(VeltevikSchemaColumn col) { return col.Name.ToLower() == NewColumn.Name.Substring(Prefix.Length + 1).ToLower(); });
+                VeltevikSchemaColumn kcol = SchemaObject == null ? null : SchemaObject.IdColumns.Find(delegate(VeltevikSchemaColumn col) { return col.Name.ToLower() == NewColumn.Name.Substring(Prefix.Length + 1).ToLower(); });
                 if (kcol != null)
                     HaveIdColumns = true;
             }
 
             // For MsSql, id columns are requested as well when none of the output columns is one.
-            if (!HaveIdColumns && Connection.ConnectionType == ConnectionTypes.SQL)
+            if (!HaveIdColumns && SchemaObject != null && Connection.ConnectionType == ConnectionTypes.SQL)
             {
                 foreach (VeltevikSchemaColumn kcol in SchemaObject.IdColumns)
                 {
