@@ -611,12 +611,12 @@ namespace VELTEVIK.Common
                     }
                 }
 
-                Query.Statement = Regex.Replace(Query.Statement, "#UserService#", userService.ToVeltevikString(), RegexOptions.IgnoreCase);
+                var serviceQuery = new VeltevikQuery(Query.QueryType, Regex.Replace(Query.Statement, "#UserService#", userService.ToVeltevikString(), RegexOptions.IgnoreCase), Query.Columns);
 
-                query.Statement = VeltevikUtils.GetServiceQueryStatement(Query, MaxCount, StartIndex, orderBy, filterBy, OdbcType, customWhereClause);
+                query.Statement = VeltevikUtils.GetServiceQueryStatement(serviceQuery, MaxCount, StartIndex, orderBy, filterBy, OdbcType, customWhereClause);
                 if (!Query.HasSummaryRow)
                 {
-                    query.CountStatement = VeltevikUtils.GetServiceQueryCountStatement(Query, MaxCount, StartIndex, orderBy, filterBy, OdbcType, customWhereClause);
+                    query.CountStatement = VeltevikUtils.GetServiceQueryCountStatement(serviceQuery, MaxCount, StartIndex, orderBy, filterBy, OdbcType, customWhereClause);
                 }
 
                 result = Source.GetQueryData(query, DataMapping);

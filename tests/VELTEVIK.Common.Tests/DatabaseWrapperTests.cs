@@ -119,6 +119,45 @@ namespace VELTEVIK.Common.Tests
             Assert.Null(W.GetDataServiceById(service.ID));
         }
 
+        class SqlService : DataServiceSql { }
+
+        /// <summary>A source connection that records each statement and returns names, one of them empty.</summary>
+        class RowsConnection : ConnectionBase
+        {
+            public List<string> Statements = new List<string>();
+
+            public override VeltevikQueryResult GetQueryData(VeltevikQuery Query, VeltevikDataMapping DataMapping)
+            {
+                Statements.Add(Query.Statement);
+                var result = new VeltevikQueryResult();
+                foreach (string name in new[] { "Anna", "", "Ben" })
+                {
+                    var row = new VeltevikRow();
+                    row.Columns.Add(new VeltevikColumn("Name", ColumnTypes.String, name));
+                    result.Rows.Add(row);
+                }
+                return result;
+            }
+        }
+
+        private static SqlService NewSqlService(RowsConnection source, QuerySummaryTypes summary)
+        {
+            return new SqlService() { Source = source, Target = new ConnectionBase(), Query = new VeltevikQuery(QueryTypes.SQL, "SELECT Name FROM Users WHERE Owner = '#UserService#'",
+                new List<VeltevikQuerySchemaColumn>() { new VeltevikQuerySchemaColumn() { Name = "Name", ColumnType = ColumnTypes.String, SummaryType = summary } }) };
+        }
+
+        [Fact]
+        public void SqlServiceDirectRunPutsEachCallersUserIntoTheQuery()
+        {
+            var source = new RowsConnection();
+            var service = NewSqlService(source, QuerySummaryTypes.NONE);
+            service.RunServiceDirect(new VeltevikDataMapping(), userService: "anna");
+            service.RunServiceDirect(new VeltevikDataMapping(), userService: "ben");
+            Assert.Contains("Owner = 'anna'", source.Statements[0]);
+            Assert.Contains("Owner = 'ben'", source.Statements[1]);
+            Assert.Contains("#UserService#", service.Query.Statement);
+        }
+
         [Fact]
         public void MappingsIntDataAndChangedData()
         {
