@@ -637,7 +637,7 @@ namespace VELTEVIK.Common
                             switch (SchemaColumn.SummaryType)
                             {
                                 case QuerySummaryTypes.COUNT:
-                                    Column.Value = result.Rows.Count(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].ToVeltevikString())); break;
+                                    Column.Value = result.Rows.Count(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())); break;
                                 case QuerySummaryTypes.AVG:
                                     #region Berechnung
                                     if (SchemaColumn.ColumnType == ColumnTypes.Date || SchemaColumn.ColumnType == ColumnTypes.Datetime)

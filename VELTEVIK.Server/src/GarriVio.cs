@@ -346,7 +346,7 @@ namespace VELTEVIK.Server
                         switch (SchemaColumn.SummaryType)
                         {
                             case QuerySummaryTypes.COUNT:
-                                column.Value = result.Rows.Count(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].ToVeltevikString()));
+                                column.Value = result.Rows.Count(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString()));
                                 break;
                             case QuerySummaryTypes.AVG:
                                 if (SchemaColumn.ColumnType == ColumnTypes.Datetime || SchemaColumn.ColumnType == ColumnTypes.Date)

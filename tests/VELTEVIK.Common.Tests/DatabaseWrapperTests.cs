@@ -147,6 +147,14 @@ namespace VELTEVIK.Common.Tests
         }
 
         [Fact]
+        public void SqlServiceDirectRunCountsOnlyRowsWithAValue()
+        {
+            var result = NewSqlService(new RowsConnection(), QuerySummaryTypes.COUNT).RunServiceDirect(new VeltevikDataMapping());
+            Assert.Null(result.Message);
+            Assert.Equal(2, result.SummaryRow["Name"].Value);
+        }
+
+        [Fact]
         public void SqlServiceDirectRunPutsEachCallersUserIntoTheQuery()
         {
             var source = new RowsConnection();

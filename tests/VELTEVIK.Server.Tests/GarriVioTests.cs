@@ -89,6 +89,26 @@ namespace VELTEVIK.Server.Tests
         }
 
         [Fact]
+        public void Summary_count_leaves_out_empty_values()
+        {
+            int processId = SaveMaintenance("Maintenance K");
+            int connectionId = S.SAVE_Connection(new TestConnection() { Name = "Counted" });
+            TestSqlService service = new TestSqlService() { Name = "Count service", Process = new ProcessChoice(processId, "Maintenance K"), SourceConnectionId = connectionId, TargetConnectionId = connectionId };
+            service.Query = new VeltevikQuery(QueryTypes.SQL, "SELECT Name FROM Items", new List<VeltevikQuerySchemaColumn>() { new VeltevikQuerySchemaColumn("Name") { SummaryType = QuerySummaryTypes.COUNT } });
+            int id = S.SAVE_DataService(service);
+            VeltevikDataMapping mapping = VeltevikDatabaseWrapper.Instance.SaveDataMapping(new VeltevikDataMapping() { ProcessId = processId, SourceRecordId = "S9", TargetRecordId = "T9" });
+            VeltevikQueryResult data = new VeltevikQueryResult();
+            foreach (string name in new[] { "Anna", "" })
+            {
+                VeltevikRow row = new VeltevikRow();
+                row.Columns.Add(new VeltevikColumn("Name", ColumnTypes.String, name));
+                data.Rows.Add(row);
+            }
+            VeltevikDatabaseWrapper.Instance.SaveServiceData(id, mapping.ID, data);
+            Assert.Equal(1, S.GET_ServiceData(id, "T9").SummaryRow["Name"].Value);
+        }
+
+        [Fact]
         public void DataServices_run_and_export_of_service_data()
         {
             VeltevikGlobalConfig c = VeltevikGlobalConfig.Instance;
