@@ -650,15 +650,15 @@ namespace VELTEVIK.Common
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Average(r => (r[SchemaColumn.Name].Value.ToString().ToDouble()));
+                                        Column.Value = result.Rows.Average(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Average(r => (r[SchemaColumn.Name].Value.ToString().ToDouble()));
+                                        Column.Value = result.Rows.Average(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Integer)
                                     {
-                                        Column.Value = result.Rows.Average(r => (r[SchemaColumn.Name].Value.ToString().ToInt()));
+                                        Column.Value = result.Rows.Average(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToInt()));
                                     }
                                     break;
                                 #endregion
@@ -670,15 +670,15 @@ namespace VELTEVIK.Common
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Max(r => (r[SchemaColumn.Name].Value.ToString().ToDouble()));
+                                        Column.Value = result.Rows.Max(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Max(r => (r[SchemaColumn.Name].Value.ToString().ToDouble()));
+                                        Column.Value = result.Rows.Max(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Integer)
                                     {
-                                        Column.Value = result.Rows.Max(r => (r[SchemaColumn.Name].Value.ToString().ToInt()));
+                                        Column.Value = result.Rows.Max(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToInt()));
                                     }
                                     break;
                                 #endregion
@@ -688,7 +688,7 @@ namespace VELTEVIK.Common
                                     {
                                         Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (DateTime)r[SchemaColumn.Name].Value);
                                     }
-                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Integer)
                                     {
                                         Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (r[SchemaColumn.Name].Value.ToString().ToInt()));
                                     }
@@ -704,7 +704,7 @@ namespace VELTEVIK.Common
                                 #endregion
                                 case QuerySummaryTypes.SUM:
                                     #region Berechnung
-                                    if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
+                                    if (SchemaColumn.ColumnType == ColumnTypes.Integer)
                                     {
                                         Column.Value = result.Rows.Sum(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToInt()));
                                     }

@@ -125,12 +125,13 @@ namespace VELTEVIK.Common.Tests
         class RowsConnection : ConnectionBase
         {
             public List<string> Statements = new List<string>();
+            public object[] Values = { "Anna", "", "Ben" };
 
             public override VeltevikQueryResult GetQueryData(VeltevikQuery Query, VeltevikDataMapping DataMapping)
             {
                 Statements.Add(Query.Statement);
                 var result = new VeltevikQueryResult();
-                foreach (string name in new[] { "Anna", "", "Ben" })
+                foreach (object name in Values)
                 {
                     var row = new VeltevikRow();
                     row.Columns.Add(new VeltevikColumn("Name", ColumnTypes.String, name));
@@ -152,6 +153,23 @@ namespace VELTEVIK.Common.Tests
             var result = NewSqlService(new RowsConnection(), QuerySummaryTypes.COUNT).RunServiceDirect(new VeltevikDataMapping());
             Assert.Null(result.Message);
             Assert.Equal(2, result.SummaryRow["Name"].Value);
+        }
+
+        [Fact]
+        public void SqlServiceDirectRunSummarisesNumbersAndWholeNumbers()
+        {
+            var source = new RowsConnection() { Values = new object[] { 2.5, 3.5 } };
+            var service = NewSqlService(source, QuerySummaryTypes.AVG);
+            service.Query.Columns[0].ColumnType = ColumnTypes.Numeric;
+            Assert.Equal(3.0, service.RunServiceDirect(new VeltevikDataMapping()).SummaryRow["Name"].Value);
+            // An empty value does not fail the run.
+            source.Values = new object[] { 2.5, null, 3.5 };
+            service.Query.Columns[0].SummaryType = QuerySummaryTypes.MAX;
+            Assert.Equal(3.5, service.RunServiceDirect(new VeltevikDataMapping()).SummaryRow["Name"].Value);
+            source.Values = new object[] { 2, 3 };
+            service.Query.Columns[0].ColumnType = ColumnTypes.Integer;
+            service.Query.Columns[0].SummaryType = QuerySummaryTypes.SUM;
+            Assert.Equal(5, service.RunServiceDirect(new VeltevikDataMapping()).SummaryRow["Name"].Value);
         }
 
         [Fact]
