@@ -427,9 +427,8 @@ namespace SF_OL_Processes
                 if (CancellationPending) { throw new VeltevikOperationCanceledException(); }
                 result.Messages.Add(new VeltevikMessageDebugInfo(methodDescription + ": Zieldatensatz mit der ID '" + IntData.DataMapping.TargetRecordId + "' wird nachgeladen."));
                 List<VeltevikParam> param = new List<VeltevikParam>();
-                // The id is inserted without quotes here, unlike the quoted lookup in
-                // FindOrCreateDataMapping.
-                param.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id = " + IntData.DataMapping.TargetRecordId));
+                // The id is quoted here, as in the lookup in FindOrCreateDataMapping.
+                param.Add(new VeltevikParam(DefaultParamNames.GETDATA_WHERE, "Id = '" + IntData.DataMapping.TargetRecordId + "'"));
                 List<VeltevikObject> list = Target.GetData(TargetSchemaObject, param);
                 if (list.Count == 1)
                 {

@@ -193,6 +193,26 @@ namespace SF_OL_Processes.Tests
         }
 
         [Fact]
+        public void Contact_rollback_writes_the_stored_crm_state_back()
+        {
+            LinkedAccount();
+            Sql(ErpDb, "INSERT INTO KHKAnsprechpartner (Mandant, Nummer, Adresse, Ansprechpartner, Vorname, Nachname) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", 1, 7, 1, "Anna Muster", "Anna", "Muster");
+            int p = S.SAVE_Process(Configure(new OL_Ansprechpartner_SF_Contact(), Erp, Crm, Map("ansprechpartner.Nachname", "contact.LastName")));
+            Assert.Equal(ActionStatus.Complete, Run(p, ActionStartTypes.Scheduled).Status);
+            Sql(ErpDb, "UPDATE KHKAnsprechpartner SET Nachname = @p0 WHERE Nummer = @p1", "Beispiel", 7);
+            Thread.Sleep(1100);
+            Assert.Equal(ActionStatus.Complete, Run(p, ActionStartTypes.Scheduled).Status);
+            VeltevikDataMapping mapping = S.GET_DataMapping_BySourceId(p, "7");
+            Assert.Equal("Beispiel", Sql(CrmDb, "SELECT LastName FROM crm_contact WHERE Id = @p0", mapping.TargetRecordId).Rows[0][0]);
+
+            // the CRM state stored before the second run goes back to the CRM
+            VeltevikIntData stored = S.GET_IntData_List_ByMappingId(mapping.ID, null).OrderBy(d => d.ID).Last();
+            VeltevikAction rollback = Run(p, ActionStartTypes.Rollback, new VeltevikParam(DefaultParamNames.ROLLBACK_INTDATA_ID.ToString(), stored.ID));
+            Assert.Equal(ActionStatus.Complete, rollback.Status);
+            Assert.Equal("Muster", Sql(CrmDb, "SELECT LastName FROM crm_contact WHERE Id = @p0", mapping.TargetRecordId).Rows[0][0]);
+        }
+
+        [Fact]
         public void Turnover_of_linked_addresses()
         {
             string account = LinkedAccount();
@@ -354,5 +374,6 @@ namespace SF_OL_Processes.Tests
                 Assert.Equal(new[] { "Alpha GmbH", "Beta AG", "Gamma KG" }, content.Items.Cast<ListViewItem>().Select(item => item.Text));
             }
         }
+
     }
 }
