@@ -375,5 +375,27 @@ namespace SF_OL_Processes.Tests
             }
         }
 
+        [Fact]
+        public void Administrator_deactivates_a_service_and_drops_its_queued_runs()
+        {
+            Display.Ensure();
+            int id = AddressService(new VeltevikQuerySchemaColumn("Name1"));
+            S.START_DataService(id, ServiceActionStartTypes.Single);
+            using (ServerForm form = new ServerForm())
+            {
+                // as the Administrator's tree holds the server's services
+                ServerForm.DataServiceInstances = S.GET_DataService_List();
+                Func<string, FieldInfo> field = name => typeof(ServerForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+                field("Server").SetValue(form, F.Connection);
+                field("ServerInfo").SetValue(form, new VELTEVIK.ClientServer.Classes.HostInfo());
+                IntPtr handle = form.Handle;
+                typeof(ServerForm).GetMethod("InitTreeView", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                DataServiceBase service = ServerForm.DataServiceInstances.Single(d => d.ID == id);
+                typeof(ServerForm).GetMethod("Deactivate_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new List<DataServiceBase>() { service } });
+                Assert.False(service.IsScheduled);
+            }
+            Assert.Empty(S.GET_ServiceAction_List(id, ServiceActionStatus.Pending));
+            Assert.Single(S.GET_ServiceAction_List(id, ServiceActionStatus.Complete));
+        }
     }
 }

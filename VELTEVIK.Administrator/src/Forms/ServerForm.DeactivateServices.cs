@@ -22,12 +22,12 @@ namespace VELTEVIK.Administrator.Forms
             {
                 try
                 {
-                    // Any action still in Scheduled status refuses the service; the throw skips
-                    // the delete and save, so that service stays scheduled on the server.
+                    // A running action refuses the service; the throw skips the delete and save,
+                    // so that service stays scheduled on the server.
                     if (Server.ServiceProxy.GET_ServiceAction_List(l_DataService.ID, ServiceActionStatus.InProgress, null, null, null, null, null, null, null).Count > 0)
                         throw new Exception(GlobalLocalizedStrings.Localize("ERR_DeactivateServiceSchedules"));
 
-                    Server.ServiceProxy.DELETE_ServiceActions(l_DataService.ID, null, ServiceActionStatus.InProgress, null, null, null, "");
+                    Server.ServiceProxy.DELETE_ServiceActions(l_DataService.ID, null, ServiceActionStatus.Pending, null, null, null, "");
                     Server.ServiceProxy.SAVE_DataServiceScheduled(l_DataService.ID, false);
 
                     // Local flags change only after both server calls succeed, so the tree matches
