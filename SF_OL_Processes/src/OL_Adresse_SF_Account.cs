@@ -907,7 +907,7 @@ namespace SF_OL_Processes
             Server.SAVE_Action(Action);
 
             // Die Versionierung des letzten Laufes wird bei bestimmten Aktionen nur erhöht
-            if (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL)
+            if (Action.Status != ActionStatus.Canceled && (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL))
             {
                 if (!finishWithError)
                 {

@@ -520,7 +520,7 @@ namespace SF_OL_Processes
             this.Server.SAVE_Action(this.Action);
             // The version is only moved forward after success, or when an error method with
             // post-processing is set. Scheduled and polling runs then start from here next time.
-            if (this.Action.Status == ActionStatus.Complete || this.ErrorAction != ErrorActions.REPEAT_ALL)
+            if (this.Action.Status != ActionStatus.Canceled && (this.Action.Status == ActionStatus.Complete || this.ErrorAction != ErrorActions.REPEAT_ALL))
             {
                 if (!NoRepeatWithFaultTolerance)
                 {

@@ -1113,7 +1113,7 @@ namespace SF_OL_Processes
             // The process version is stored only after a finished run or one with an error action,
             // never after a global error, and only for planned and repeat runs. This way the next
             // delta load does not pass over unsent changes.
-            if (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL)
+            if (Action.Status != ActionStatus.Canceled && (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL))
             {
                 if (!bLastGlobalError)
                 {

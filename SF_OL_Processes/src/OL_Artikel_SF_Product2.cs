@@ -549,7 +549,7 @@ namespace SF_OL_Processes
             Server.SAVE_Action(Action);
 
             //OL_Version wenn alle AllRecordIds abgearbeitet wurden und nicht im Fehlermodus
-            if (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL)
+            if (Action.Status != ActionStatus.Canceled && (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL))
             {
                 if (!ForceEndActionOnError)
                 {

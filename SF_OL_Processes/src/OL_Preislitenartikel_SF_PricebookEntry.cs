@@ -748,7 +748,7 @@ namespace SF_OL_Processes
 			// The version moves forward only for scheduled runs and only when the run is complete
 			// or an error action is configured. A failed run thus reloads the same changes next
 			// time.
-			if (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL)
+			if (Action.Status != ActionStatus.Canceled && (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL))
 				{
 				if (!ErrorProcessFailure)
 					{

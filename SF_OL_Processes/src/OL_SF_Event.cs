@@ -752,7 +752,7 @@ namespace SF_OL_Processes
             Server.SAVE_Action(Action);
 
             //Configparams speichern
-            if (Action.Status == ActionStatus.Complete || EventErrorAction != EventErrorActions.REPEAT_ALL)
+            if (Action.Status != ActionStatus.Canceled && (Action.Status == ActionStatus.Complete || EventErrorAction != EventErrorActions.REPEAT_ALL))
             {
                 if (Action.StartType == ActionStartTypes.Scheduled || Action.StartType == ActionStartTypes.Scheduled)
                 {

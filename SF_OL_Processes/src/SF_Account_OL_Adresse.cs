@@ -1102,7 +1102,7 @@ namespace SF_OL_Processes
             // The sync date is saved only for InitialRun and Scheduled runs, and only when the run
             // ended as Info or the error action allows failures. It is never moved back behind the
             // last saved date.
-            if (CURRENT_SYNCH_DATE.HasValue && (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL) && !LastSyncSaved && (Action.StartType == ActionStartTypes.Single || Action.StartType == ActionStartTypes.Scheduled))
+            if (CURRENT_SYNCH_DATE.HasValue && Action.Status != ActionStatus.Canceled && (Action.Status == ActionStatus.Complete || ErrorAction != ErrorActions.REPEAT_ALL) && !LastSyncSaved && (Action.StartType == ActionStartTypes.Single || Action.StartType == ActionStartTypes.Scheduled))
             {
                 if (!LAST_SYNCH_DATE_PROCESS.HasValue)
                     LAST_SYNCH_DATE_PROCESS = CURRENT_SYNCH_DATE;

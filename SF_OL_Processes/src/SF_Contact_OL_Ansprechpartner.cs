@@ -1248,7 +1248,7 @@ if (!isUpdate || ConflictAction != ConflictActions.IGNORE)
 // backwards.
 if (CURRENT_SYNCH_DATE != null)
 {
-    if (Action.Status == ActionStatus.Complete || this.ErrorAction != ErrorActions.REPEAT_ALL)
+    if (Action.Status != ActionStatus.Canceled && (Action.Status == ActionStatus.Complete || this.ErrorAction != ErrorActions.REPEAT_ALL))
     {
         if (!skipReset) // that was no global error
         {

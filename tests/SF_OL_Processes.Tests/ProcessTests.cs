@@ -212,6 +212,41 @@ namespace SF_OL_Processes.Tests
             Assert.Equal("Muster", Sql(CrmDb, "SELECT LastName FROM crm_contact WHERE Id = @p0", mapping.TargetRecordId).Rows[0][0]);
         }
 
+        /// <summary>Ends a scheduled run of the process as its FinishProcess does after the user's cancel.</summary>
+        void FinishCancelled(ProcessBase process)
+        {
+            process.ID = S.SAVE_Process(process);
+            process.Action = S.GET_Action(S.ADD_Action(process.ID, ActionStartTypes.Scheduled, DateTime.Now, new List<VeltevikParam>()));
+            process.Action.Status = ActionStatus.Canceled;
+            process.RegisterLocalServer(F.ServerClass);
+            process.GetType().GetMethod("FinishProcess", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(process, new object[] { new List<VeltevikJobResult>() });
+        }
+
+        [Fact]
+        public void A_cancelled_run_keeps_the_start_point_of_the_next_run()
+        {
+            // the error method that adds failed records to the next run; the run read version 5 and was cancelled part-way
+            foreach (OL_SF process in new OL_SF[] { new OL_Artikel_SF_Product2(), new OL_Adresse_SF_Account(), new OL_Ansprechpartner_SF_Contact(), new OL_Preislitenartikel_SF_PricebookEntry(), new OL_Adresse_SF_VeltevikTurnover() })
+            {
+                Configure(process, Erp, Crm).ErrorAction = ErrorActions.QUERY_NEXT;
+                process.CURRENT_OL_VERSION = 5;
+                FinishCancelled(process);
+                Assert.Null(((OL_SF)S.GET_Process(process.ID)).LAST_SYNCH_VERSION_PROCESS);
+            }
+            foreach (SF_OL process in new SF_OL[] { new SF_Account_OL_Adresse(), new SF_Contact_OL_Ansprechpartner() })
+            {
+                Configure(process, Crm, Erp).ErrorAction = ErrorActions.QUERY_NEXT;
+                process.CURRENT_SYNCH_DATE = DateTime.Now;
+                FinishCancelled(process);
+                Assert.Null(((SF_OL)S.GET_Process(process.ID)).LAST_SYNCH_DATE_PROCESS);
+            }
+            OL_SF_Event events = Configure(new OL_SF_Event(), Erp, Crm);
+            events.EventErrorAction = EventErrorActions.IGNORE;
+            typeof(OL_SF_Event).GetProperty("CURRENT_OL_VERSION", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(events, 5);
+            FinishCancelled(events);
+            Assert.Null(((OL_SF_Event)S.GET_Process(events.ID)).LAST_SYNCH_VERSION_PROCESS);
+        }
+
         [Fact]
         public void Turnover_of_linked_addresses()
         {
