@@ -74,7 +74,7 @@ namespace VELTEVIK.Types
                 try
                 {
                     if (sourceProperties.First(p => p.Name.ToLower() == prop.Name.ToLower()) != null && prop.CanWrite)
-                        prop.SetValue(targetObject, prop.GetValue(sourceObject, null), null);
+                        prop.SetValue(targetObject, sourceProperties.First(p => p.Name.ToLower() == prop.Name.ToLower()).GetValue(sourceObject, null), null);
                 }
                 catch
                 {
@@ -92,7 +92,7 @@ namespace VELTEVIK.Types
                 try
                 {
                     if (sourceFields.First(p => p.Name.ToLower() == field.Name.ToLower()) != null)
-                        field.SetValue(targetObject, field.GetValue(sourceObject));
+                        field.SetValue(targetObject, sourceFields.First(p => p.Name.ToLower() == field.Name.ToLower()).GetValue(sourceObject));
                 }
                 catch
                 {

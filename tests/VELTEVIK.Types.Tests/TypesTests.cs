@@ -42,6 +42,18 @@ namespace VELTEVIK.Types.Tests
             Assert.Equal(42, child.GetParam<int?>("Version"));
         }
 
+        class NamedA { public string Name { get; set; } public int Count; }
+        class NamedB { public string Name { get; set; } public int Count; }
+
+        [Fact]
+        public void SynchObjects_CopiesSameNamedMembersBetweenTypes()
+        {
+            var target = new NamedB();
+            VeltevikUtils.SynchObjects(new NamedA { Name = "Alpha", Count = 3 }, target);
+            Assert.Equal("Alpha", target.Name);
+            Assert.Equal(3, target.Count);
+        }
+
         [Fact]
         public void ObjectGroup_Copy_IsDeep()
         {
