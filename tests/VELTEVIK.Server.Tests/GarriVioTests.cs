@@ -128,7 +128,8 @@ namespace VELTEVIK.Server.Tests
             VeltevikServiceAction action = S.GET_ServiceAction_List(id).Single();
             typeof(GarriVio).GetMethod("ExcecuteDataService", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(F.ServerClass, new object[] { action, VeltevikDatabaseWrapper.Instance.GetDataServiceById(id, loadAssociates: true) });
-            ServerFixture.WaitFor(() => S.GET_ServiceAction_List(id).Single().Status == ServiceActionStatus.Complete);
+            // The service leaves the running list just after its action is saved as complete.
+            ServerFixture.WaitFor(() => S.GET_ServiceAction_List(id).Single().Status == ServiceActionStatus.Complete && S.GET_DataServiceStatus(id).ServiceId == 0);
             Assert.Equal(0, S.GET_DataServiceStatus(id).ServiceId);
 
             Assert.Equal("Row one", S.GET_ServiceData(id, "T1").Rows.Single()["Name"].Value);
