@@ -642,7 +642,7 @@ namespace VELTEVIK.Common
                                     #region Berechnung
                                     if (SchemaColumn.ColumnType == ColumnTypes.Date || SchemaColumn.ColumnType == ColumnTypes.Datetime)
                                     {
-                                        var d = (long)result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Average(r => (((DateTime)r[SchemaColumn.Name].Value).Ticks));
+                                        var d = (long)(result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Average(r => (long?)(((DateTime)r[SchemaColumn.Name].Value).Ticks)) ?? 0);
                                         if (d > 0)
                                         {
                                             Column.Value = new DateTime(d);
@@ -650,15 +650,15 @@ namespace VELTEVIK.Common
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Average(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
+                                        Column.Value = result.Rows.Average(r => (double?)(r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Average(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
+                                        Column.Value = result.Rows.Average(r => (double?)(r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Integer)
                                     {
-                                        Column.Value = result.Rows.Average(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToInt()));
+                                        Column.Value = result.Rows.Average(r => (int?)(r[SchemaColumn.Name].Value.ToVeltevikString().ToInt()));
                                     }
                                     break;
                                 #endregion
@@ -666,19 +666,19 @@ namespace VELTEVIK.Common
                                     #region Berechnung
                                     if (SchemaColumn.ColumnType == ColumnTypes.Date || SchemaColumn.ColumnType == ColumnTypes.Datetime)
                                     {
-                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Max(r => (DateTime)r[SchemaColumn.Name].Value);
+                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Max(r => (DateTime?)r[SchemaColumn.Name].Value);
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Max(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
+                                        Column.Value = result.Rows.Max(r => (double?)(r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.Max(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
+                                        Column.Value = result.Rows.Max(r => (double?)(r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Integer)
                                     {
-                                        Column.Value = result.Rows.Max(r => (r[SchemaColumn.Name].Value.ToVeltevikString().ToInt()));
+                                        Column.Value = result.Rows.Max(r => (int?)(r[SchemaColumn.Name].Value.ToVeltevikString().ToInt()));
                                     }
                                     break;
                                 #endregion
@@ -686,19 +686,19 @@ namespace VELTEVIK.Common
                                     #region Berechnung
                                     if (SchemaColumn.ColumnType == ColumnTypes.Date || SchemaColumn.ColumnType == ColumnTypes.Datetime)
                                     {
-                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (DateTime)r[SchemaColumn.Name].Value);
+                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (DateTime?)r[SchemaColumn.Name].Value);
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Integer)
                                     {
-                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (r[SchemaColumn.Name].Value.ToString().ToInt()));
+                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (int?)(r[SchemaColumn.Name].Value.ToString().ToInt()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (r[SchemaColumn.Name].Value.ToString().ToDouble()));
+                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (double?)(r[SchemaColumn.Name].Value.ToString().ToDouble()));
                                     }
                                     if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
                                     {
-                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (r[SchemaColumn.Name].Value.ToString().ToDouble()));
+                                        Column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (double?)(r[SchemaColumn.Name].Value.ToString().ToDouble()));
                                     }
                                     break;
                                 #endregion

@@ -351,32 +351,32 @@ namespace VELTEVIK.Server
                             case QuerySummaryTypes.AVG:
                                 if (SchemaColumn.ColumnType == ColumnTypes.Datetime || SchemaColumn.ColumnType == ColumnTypes.Date)
                                 {
-                                    long avgTicks = (long)result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Average(r => ((DateTime)r[SchemaColumn.Name].Value).Ticks);
+                                    long avgTicks = (long)(result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Average(r => (long?)((DateTime)r[SchemaColumn.Name].Value).Ticks) ?? 0);
                                     if (avgTicks > 0)
                                     {
                                         column.Value = new DateTime(avgTicks);
                                     }
                                 }
                                 if (SchemaColumn.ColumnType == ColumnTypes.Integer)
-                                    column.Value = result.Rows.Average(r => r[SchemaColumn.Name].Value.ToVeltevikString().ToInt());
+                                    column.Value = result.Rows.Average(r => (int?)r[SchemaColumn.Name].Value.ToVeltevikString().ToInt());
                                 if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
-                                    column.Value = result.Rows.Average(r => r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble());
+                                    column.Value = result.Rows.Average(r => (double?)r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble());
                                 break;
                             case QuerySummaryTypes.MAX:
                                 if (SchemaColumn.ColumnType == ColumnTypes.Datetime || SchemaColumn.ColumnType == ColumnTypes.Date)
-                                    column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Max(r => (DateTime)r[SchemaColumn.Name].Value);
+                                    column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Max(r => (DateTime?)r[SchemaColumn.Name].Value);
                                 if (SchemaColumn.ColumnType == ColumnTypes.Integer)
-                                    column.Value = result.Rows.Max(r => r[SchemaColumn.Name].Value.ToVeltevikString().ToInt());
+                                    column.Value = result.Rows.Max(r => (int?)r[SchemaColumn.Name].Value.ToVeltevikString().ToInt());
                                 if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
-                                    column.Value = result.Rows.Max(r => r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble());
+                                    column.Value = result.Rows.Max(r => (double?)r[SchemaColumn.Name].Value.ToVeltevikString().ToDouble());
                                 break;
                             case QuerySummaryTypes.MIN:
                                 if (SchemaColumn.ColumnType == ColumnTypes.Datetime || SchemaColumn.ColumnType == ColumnTypes.Date)
-                                    column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (DateTime)r[SchemaColumn.Name].Value);
+                                    column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (DateTime?)r[SchemaColumn.Name].Value);
                                 if (SchemaColumn.ColumnType == ColumnTypes.Integer)
-                                    column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => r[SchemaColumn.Name].Value.ToString().ToInt());
+                                    column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (int?)r[SchemaColumn.Name].Value.ToString().ToInt());
                                 if (SchemaColumn.ColumnType == ColumnTypes.Numeric)
-                                    column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => r[SchemaColumn.Name].Value.ToString().ToDouble());
+                                    column.Value = result.Rows.FindAll(r => !string.IsNullOrEmpty(r[SchemaColumn.Name].Value.ToVeltevikString())).Min(r => (double?)r[SchemaColumn.Name].Value.ToString().ToDouble());
                                 break;
                             case QuerySummaryTypes.SUM:
                                 if (SchemaColumn.ColumnType == ColumnTypes.Integer)

@@ -143,6 +143,27 @@ namespace VELTEVIK.Server.Tests
         }
 
         [Fact]
+        public void Summary_row_over_no_rows_stays_empty()
+        {
+            int processId = SaveMaintenance("Maintenance H");
+            int connectionId = S.SAVE_Connection(new TestConnection() { Name = "No rows" });
+            foreach (bool adHoc in new[] { false, true })
+            {
+                TestSqlService service = new TestSqlService() { Name = "Summary service", Process = new ProcessChoice(processId, "Maintenance H"), AlwaysAdHoc = adHoc, SourceConnectionId = connectionId, TargetConnectionId = connectionId };
+                service.Query = new VeltevikQuery(QueryTypes.SQL, "SELECT 1 AS Amount, 2 AS Count WHERE 1 = 0", new List<VeltevikQuerySchemaColumn>() {
+                    new VeltevikQuerySchemaColumn("Amount", ColumnTypes.Numeric) { SummaryType = QuerySummaryTypes.AVG },
+                    new VeltevikQuerySchemaColumn("Count", ColumnTypes.Numeric) { SummaryType = QuerySummaryTypes.MAX },
+                    new VeltevikQuerySchemaColumn("Day", ColumnTypes.Date) { SummaryType = QuerySummaryTypes.AVG },
+                    new VeltevikQuerySchemaColumn("Last", ColumnTypes.Date) { SummaryType = QuerySummaryTypes.MIN } });
+                VeltevikQueryResult result = S.GET_ServiceData(S.SAVE_DataService(service), "no data");
+                Assert.Null(result.Message);
+                Assert.Empty(result.Rows);
+                Assert.Equal(4, result.SummaryRow.Columns.Count);
+                Assert.All(result.SummaryRow.Columns, c => Assert.Null(c.Value));
+            }
+        }
+
+        [Fact]
         public void Mappings_intdata_changelog_and_changed_data()
         {
             int processId = SaveMaintenance("Maintenance D");
