@@ -413,14 +413,17 @@ namespace VELTEVIK.Server
             StartMessageTimer();
             // Only one status is kept per process ID. A new status replaces the old one at the
             // same index, or is appended if the ID is new.
-            var index = this.ProcessStates.FindIndex(s => s.ProcessId == Process.ID);
-            if (index < 0)
+            lock (this.ProcessStates)
             {
-                this.ProcessStates.Add(Process.ProcessStatus);
-            }
-            else
-            {
-                this.ProcessStates[index] = Process.ProcessStatus;
+                var index = this.ProcessStates.FindIndex(s => s.ProcessId == Process.ID);
+                if (index < 0)
+                {
+                    this.ProcessStates.Add(Process.ProcessStatus);
+                }
+                else
+                {
+                    this.ProcessStates[index] = Process.ProcessStatus;
+                }
             }
 
         }
@@ -483,14 +486,17 @@ namespace VELTEVIK.Server
         {
             StartMessageTimer();
             // Only one status is kept per data service ID, replaced in place or appended.
-            var index = this.ServiceStates.FindIndex(s => s.ServiceId == Dataservice.ID);
-            if (index < 0)
+            lock (this.ServiceStates)
             {
-                this.ServiceStates.Add(Dataservice.ServiceStatus);
-            }
-            else
-            {
-                this.ServiceStates[index] = Dataservice.ServiceStatus;
+                var index = this.ServiceStates.FindIndex(s => s.ServiceId == Dataservice.ID);
+                if (index < 0)
+                {
+                    this.ServiceStates.Add(Dataservice.ServiceStatus);
+                }
+                else
+                {
+                    this.ServiceStates[index] = Dataservice.ServiceStatus;
+                }
             }
 
         }
@@ -513,7 +519,10 @@ namespace VELTEVIK.Server
                 if (this.ProcessStates != null && this.ProcessStates.Count > 0)
                 {
                     // Each connected client with RemoteCalls gets its own task. Tasks are not
-                    // awaited, so a slow client does not hold up the tick.
+                    // awaited, so a slow client does not hold up the tick. All of them send the same copy
+                    // of the list, taken under its lock.
+                    List<VeltevikProcessStatus> States;
+                    lock (this.ProcessStates) States = new List<VeltevikProcessStatus>(this.ProcessStates);
                     BroadcastClients.GetAllItems().ForEach(client =>
                     {
                         if (client.Client.CommunicationState == Hik.Communication.Scs.Communication.CommunicationStates.Connected && client.RemoteCalls != null)
@@ -523,11 +532,11 @@ namespace VELTEVIK.Server
                             {
                                 try
                                 {
-                                    client.RemoteCalls.OnProcessStates(this.ProcessStates);
-                                    // Finished states are removed only after a client has received
-                                    // them. States that are not finished stay in the list and are
-                                    // sent again on every tick.
-                                    this.ProcessStates.RemoveAll(s => s.Status == ProcessStatusTypes.DONE);
+                                    client.RemoteCalls.OnProcessStates(States);
+                                    // Finished states of the copy are removed only after a client has
+                                    // received them. States that are not finished stay in the list and
+                                    // are sent again on every tick.
+                                    lock (this.ProcessStates) this.ProcessStates.RemoveAll(s => s.Status == ProcessStatusTypes.DONE && States.Contains(s));
                                 }
                                 catch { };
 
@@ -583,6 +592,8 @@ namespace VELTEVIK.Server
                 #region Dienstmeldungen versenden
                 if (this.ServiceStates != null && this.ServiceStates.Count > 0)
                 {
+                    List<VeltevikDataServiceStatus> States;
+                    lock (this.ServiceStates) States = new List<VeltevikDataServiceStatus>(this.ServiceStates);
                     BroadcastClients.GetAllItems().ForEach(client =>
                     {
                         if (client.Client.CommunicationState == Hik.Communication.Scs.Communication.CommunicationStates.Connected && client.RemoteCalls != null)
@@ -591,8 +602,8 @@ namespace VELTEVIK.Server
                             {
                                 try
                                 {
-                                    client.RemoteCalls.OnServiceStates(this.ServiceStates);
-                                    this.ServiceStates.RemoveAll(s => s.Status == DataServiceStatusTypes.DONE);
+                                    client.RemoteCalls.OnServiceStates(States);
+                                    lock (this.ServiceStates) this.ServiceStates.RemoveAll(s => s.Status == DataServiceStatusTypes.DONE && States.Contains(s));
                                 }
                                 catch { };
                             });

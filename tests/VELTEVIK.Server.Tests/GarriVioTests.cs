@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using Hik.Communication.ScsServices.Communication.Messages;
 using VELTEVIK.ClientServer.Interfaces;
 using VELTEVIK.Common;
@@ -161,6 +163,30 @@ namespace VELTEVIK.Server.Tests
                 Assert.Equal(4, result.SummaryRow.Columns.Count);
                 Assert.All(result.SummaryRow.Columns, c => Assert.Null(c.Value));
             }
+        }
+
+        [Fact]
+        public void Process_and_service_states_from_many_threads_are_all_kept()
+        {
+            var processStates = (List<VeltevikProcessStatus>)typeof(GarriVio).GetField("ProcessStates", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.ServerClass);
+            var serviceStates = (List<VeltevikDataServiceStatus>)typeof(GarriVio).GetField("ServiceStates", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.ServerClass);
+            var processes = Enumerable.Range(100000, 4000).Select(i => new VeltevikMaintenance() { ID = i }).ToList();
+            var services = Enumerable.Range(100000, 4000).Select(i => new TestSqlService() { ID = i }).ToList();
+            // eight threads let go at once, each with its own 500 processes and services
+            var start = new ManualResetEventSlim();
+            var threads = Enumerable.Range(0, 8).Select(t => Task.Factory.StartNew(() =>
+            {
+                start.Wait();
+                for (int i = t * 500; i < t * 500 + 500; i++)
+                {
+                    F.ServerClass.OnProcessStatus(processes[i]);
+                    F.ServerClass.OnDataServiceStatus(services[i]);
+                }
+            }, TaskCreationOptions.LongRunning)).ToArray();
+            start.Set();
+            Task.WaitAll(threads);
+            lock (processStates) Assert.Equal(4000, processStates.RemoveAll(s => s.ProcessId >= 100000));
+            lock (serviceStates) Assert.Equal(4000, serviceStates.RemoveAll(s => s.ServiceId >= 100000));
         }
 
         [Fact]
