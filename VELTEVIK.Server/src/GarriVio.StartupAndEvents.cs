@@ -382,7 +382,7 @@ namespace VELTEVIK.Server
             if (Process.Action != null) message.ActionId = Process.Action.ID;
             message.Sender = Process.Name;
             if (refObject != null) message.Reference = refObject;
-            ProcessMessages.Add(message);
+            lock (ProcessMessages) ProcessMessages.Add(message);
 
             RAISE_LOCAL_ERROR_EVENT(Process.Name, Exp);
         }
@@ -401,7 +401,7 @@ namespace VELTEVIK.Server
 
                 RAISE_LOCAL_MESSAGE_EVENT(Message);
 
-                ProcessMessages.Add(Message);
+                lock (ProcessMessages) ProcessMessages.Add(Message);
             }
         }
 
@@ -458,7 +458,7 @@ namespace VELTEVIK.Server
                 }
             }
             if (messageList.Count > 0)
-                ServiceMessages.AddRange(messageList);
+                lock (ServiceMessages) ServiceMessages.AddRange(messageList);
 
             // The local error event gets the outermost exception, not the last inner one.
             RAISE_LOCAL_ERROR_EVENT(Dataservice.Name, originalExp);
@@ -475,7 +475,7 @@ namespace VELTEVIK.Server
             {
                 StartMessageTimer();
                 RAISE_LOCAL_MESSAGE_EVENT(Message);
-                ServiceMessages.Add(Message);
+                lock (ServiceMessages) ServiceMessages.Add(Message);
             }
         }
 
@@ -551,15 +551,19 @@ namespace VELTEVIK.Server
                     // entries keeps messages that were added after the copy. For example, if 5
                     // were copied and 2 arrived meanwhile, the list holds 7, RemoveRange(0, 5)
                     // runs, and 2 stay for the next tick.
-                    var MessageList = new List<VeltevikMessage>(ProcessMessages);
+                    List<VeltevikMessage> MessageList;
+                    lock (ProcessMessages) MessageList = new List<VeltevikMessage>(ProcessMessages);
 
-                    if (ProcessMessages.Count >= MessageList.Count)
+                    lock (ProcessMessages)
                     {
-                        ProcessMessages.RemoveRange(0, MessageList.Count);
-                    }
-                    else
-                    {
-                        ProcessMessages.Clear();
+                        if (ProcessMessages.Count >= MessageList.Count)
+                        {
+                            ProcessMessages.RemoveRange(0, MessageList.Count);
+                        }
+                        else
+                        {
+                            ProcessMessages.Clear();
+                        }
                     }
 
                     //Verteilen der Meldungen
@@ -614,15 +618,19 @@ namespace VELTEVIK.Server
                 if (this.ServiceMessages != null && this.ServiceMessages.Count > 0)
                 {
                     // This uses the same snapshot-and-remove rule as the process messages above.
-                    var MessageList = new List<VeltevikMessage>(ServiceMessages);
+                    List<VeltevikMessage> MessageList;
+                    lock (ServiceMessages) MessageList = new List<VeltevikMessage>(ServiceMessages);
 
-                    if (ServiceMessages.Count >= MessageList.Count)
+                    lock (ServiceMessages)
                     {
-                        ServiceMessages.RemoveRange(0, MessageList.Count);
-                    }
-                    else
-                    {
-                        ServiceMessages.Clear();
+                        if (ServiceMessages.Count >= MessageList.Count)
+                        {
+                            ServiceMessages.RemoveRange(0, MessageList.Count);
+                        }
+                        else
+                        {
+                            ServiceMessages.Clear();
+                        }
                     }
 
                     //Verteilen der Meldungen

@@ -190,6 +190,26 @@ namespace VELTEVIK.Server.Tests
         }
 
         [Fact]
+        public void Process_and_service_messages_from_many_threads_all_reach_the_client()
+        {
+            var start = new ManualResetEventSlim();
+            var threads = Enumerable.Range(0, 8).Select(t => Task.Factory.StartNew(() =>
+            {
+                start.Wait();
+                for (int i = 0; i < 500; i++)
+                {
+                    F.ServerClass.OnProcessMessage(new VeltevikMaintenance(), new VeltevikMessageError("Message " + i) { Sender = "Many threads" });
+                    F.ServerClass.OnDataServiceMessage(new TestSqlService(), new VeltevikMessageError("Message " + i) { Sender = "Many threads" });
+                }
+            }, TaskCreationOptions.LongRunning)).ToArray();
+            start.Set();
+            Task.WaitAll(threads);
+            Func<int> received = () => { lock (F.Client.Messages) return F.Client.Messages.Count(m => m.Sender == "Many threads"); };
+            ServerFixture.WaitFor(() => received() >= 8000);
+            Assert.Equal(8000, received());
+        }
+
+        [Fact]
         public void Mappings_intdata_changelog_and_changed_data()
         {
             int processId = SaveMaintenance("Maintenance D");

@@ -114,8 +114,9 @@ namespace VELTEVIK.Server.Tests
         public readonly List<string> Errors = new List<string>();
         public void OnError(ScsRemoteException Error) { lock (Errors) Errors.Add(Error.ToString()); }
         public void OnMessage(VeltevikMessage Message) { }
-        public void OnProcessMessages(List<VeltevikMessage> Messages) { }
-        public void OnServiceMessages(List<VeltevikMessage> Messages) { }
+        public readonly List<VeltevikMessage> Messages = new List<VeltevikMessage>();
+        public void OnProcessMessages(List<VeltevikMessage> Messages) { lock (this.Messages) this.Messages.AddRange(Messages); }
+        public void OnServiceMessages(List<VeltevikMessage> Messages) { lock (this.Messages) this.Messages.AddRange(Messages); }
         public void OnProcessStates(List<VeltevikProcessStatus> States) { }
         public void OnServiceStates(List<VeltevikDataServiceStatus> States) { }
     }
