@@ -140,9 +140,9 @@ public class S : ICSScript { public Dictionary<string, object> InputValues { get
         public void GetDataAndCaptionCode_QueryTheConnection()
         {
             var con = new FakeConnection();
-            var getData = new GetDataOperation { Connection = "Source", SchemaObject = "company", WhereClause = "comp_id = '#id#'", NewOutputColumns = { Col("GD_comp_name") } };
+            var getData = new GetDataOperation { Connection = "Source", SchemaObject = "company", WhereClause = "comp_id = '#record id#'", NewOutputColumns = { Col("GD_comp_name") } };
             var caption = new CaptionCodeOperation { Language = "US;drop", TargetColumns = { Col("t.status"), Col("list") } };
-            var t = Run(Table(new[] { "id", "t.status", "list" }, new object[] { "O'1", "Active", ",Active,Gone," }, new object[] { "O'1", "", "" }, new object[] { "O'1", "", ",x|;|y,Active," }), con, getData, caption);
+            var t = Run(Table(new[] { "record id", "t.status", "list" }, new object[] { "O'1", "Active", ",Active,Gone," }, new object[] { "O'1", "", "" }, new object[] { "O'1", "", ",x|;|y,Active," }), con, getData, caption);
             Assert.Equal("Acme O'1", t.Rows[0]["GD_comp_name"]);
             Assert.Equal("A", t.Rows[0]["t.status"]);
             Assert.Equal(",A,Gone,", t.Rows[0]["list"]);

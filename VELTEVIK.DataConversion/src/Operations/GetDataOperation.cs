@@ -182,9 +182,7 @@ namespace VELTEVIK.DataConversion.Operations
 
                 foreach (string columnEntry in columnEntries)
                 {
-                    // Column names go into the pattern unescaped, so regex characters in a name
-                    // change what matches.
-                    RetValue = System.Text.RegularExpressions.Regex.Replace(RetValue, "\\#" + columnEntry + "\\#",
+                    RetValue = System.Text.RegularExpressions.Regex.Replace(RetValue, "\\#" + System.Text.RegularExpressions.Regex.Escape(columnEntry) + "\\#",
                         Row[dc.ColumnName].ToVeltevikString().ToEscapedSql(),
                         System.Text.RegularExpressions.RegexOptions.IgnoreCase
                         | System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace);
