@@ -406,13 +406,13 @@ namespace VELTEVIK.Common
                             {
                                 heading.Columns.Add(currentData[dataExists].IdColumns[0]);
                                 heading.IdColumns.Add(currentData[dataExists].IdColumns[0]);
-                                Target.SetData(heading, SchemaVeltevikServiceDataObject, out ex);
+                                Target.SetData(heading, SchemaVeltevikServiceDataObject, out Exception writeError); ex = ex ?? writeError;
                             }
                             currentData.RemoveAt(dataExists);
                         }
                         else
                         {
-                            Target.SetData(heading, SchemaVeltevikServiceDataObject, out ex);
+                            Target.SetData(heading, SchemaVeltevikServiceDataObject, out Exception writeError); ex = ex ?? writeError;
                         }
                     }
 
@@ -441,7 +441,7 @@ namespace VELTEVIK.Common
                         }
                         else
                         {
-                            Target.SetData(ServiceDataObject, SchemaVeltevikServiceDataObject, out ex);
+                            Target.SetData(ServiceDataObject, SchemaVeltevikServiceDataObject, out Exception writeError); ex = ex ?? writeError;
                         }
                     }
 
@@ -454,7 +454,7 @@ namespace VELTEVIK.Common
                             currentData[j].Columns.Add(new VeltevikColumn("seda_deleted", ColumnTypes.Numeric));
                         }
                         currentData[j]["seda_deleted"].Value = 1;
-                        Target.SetData(currentData[j], SchemaVeltevikServiceDataObject, out ex);
+                        Target.SetData(currentData[j], SchemaVeltevikServiceDataObject, out Exception writeError); ex = ex ?? writeError;
                     }
                 }
                 else

@@ -172,6 +172,33 @@ namespace VELTEVIK.Common.Tests
             Assert.Equal(5, service.RunServiceDirect(new VeltevikDataMapping()).SummaryRow["Name"].Value);
         }
 
+        /// <summary>A target whose first write fails and whose later writes succeed.</summary>
+        class FirstWriteFailsConnection : ConnectionBase
+        {
+            public int Writes;
+
+            public override List<VeltevikObject> GetData(VeltevikSchemaObject SchemaObject, List<VeltevikParam> GetParams) { return new List<VeltevikObject>(); }
+
+            public override VeltevikObject SetData(VeltevikObject SetObject, VeltevikSchemaObject SchemaObject, out Exception InnerException)
+            {
+                InnerException = Writes++ == 0 ? new Exception("write failed") : null;
+                return SetObject;
+            }
+        }
+
+        [Fact]
+        public void SqlServiceRunFailsTheMappingWhenAnEarlierWriteFailed()
+        {
+            var service = NewSqlService(new RowsConnection(), QuerySummaryTypes.NONE);
+            var target = new FirstWriteFailsConnection();
+            service.Target = target;
+            service.SaveToCRM = true;
+            service.SchemaVeltevikServiceDataObject = new VeltevikSchemaObject("sisservicedata");
+            var result = service.QueryAndCalcData(new VeltevikDataMapping() { TargetRecordId = "T1" });
+            Assert.Equal(3, target.Writes);
+            Assert.Equal(VeltevikDataServiceResultTypes.Failed, result.Result);
+        }
+
         [Fact]
         public void SqlServiceDirectRunPutsEachCallersUserIntoTheQuery()
         {
