@@ -185,6 +185,8 @@ namespace VELTEVIK.Administrator.Tests
             VeltevikTaskScheduler full = new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.once) { Active = true, MaxDelay = 5, MaxDelayUnit = TaskSchedulerTimeUnits.minute,
                 Repetition = 1, RepetitionUnit = TaskSchedulerTimeUnits.hour, RepetitionDuration = 2, RepetitionDurationUnit = TaskSchedulerTimeUnits.hour, FinishTasksAtRepetitionEnd = true,
                 Runtime = 3, RuntimeUnit = TaskSchedulerTimeUnits.hour, GlobalEndDate = end };
+            // A new control shows "Deactivated" and holds a schedule without a trigger.
+            Assert.Equal(TaskSchedulerTriggerTypes.none, new ScheduleMainControl().Schedule.TriggerType);
             ScheduleMainControl control = new ScheduleMainControl(full);
             Func<string, CheckBox> box = name => (CheckBox)control.Controls.Find(name, true).Single();
             string[] options = { "cbDelayTask", "cbRepeatTask", "cbEndTaskOnRepetitionFinish", "cbForceFinish", "cbGlobalEnd" };

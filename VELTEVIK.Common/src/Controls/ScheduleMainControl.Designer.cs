@@ -14,7 +14,7 @@ namespace VELTEVIK.Common.Controls
         ScheduleControlWeeklyChoice myWeeklyChoice;
         ScheduleControlMonthlyChoice myMonthlyChoice;
 
-        VeltevikTaskScheduler _Schedule = new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.once);
+        VeltevikTaskScheduler _Schedule = new VeltevikTaskScheduler(TaskSchedulerTriggerTypes.none);
 
         bool IsInitializing = false;
         #endregion
