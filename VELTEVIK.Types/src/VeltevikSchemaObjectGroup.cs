@@ -48,14 +48,13 @@ namespace VELTEVIK.Types
 		}
 
 		/// <summary>
-		/// This copies through the XML of VeltevikObjectGroup, not of this class, and wraps any
-		/// error with the group name.
+		/// Deep copy through the XML of this class; any error is wrapped with the group name.
 		/// </summary>
-		public VeltevikObjectGroup Copy()
+		public VeltevikSchemaObjectGroup Copy()
 		{
 			try
 			{
-				return VeltevikUtils.DeserializeFromXml<VeltevikObjectGroup>(VeltevikUtils.SerializeIntoXml<VeltevikObjectGroup>(this));
+				return VeltevikUtils.DeserializeFromXml<VeltevikSchemaObjectGroup>(VeltevikUtils.SerializeIntoXml<VeltevikSchemaObjectGroup>(this));
 			}
 			catch (Exception Ex)
 			{

@@ -62,6 +62,11 @@ namespace VELTEVIK.Types.Tests
             var copy = group.Copy();
             copy.Objects[0].LinkType = "Billing";
             Assert.Equal("Owner", group.Objects[0].LinkType);
+
+            var schemaGroup = new VeltevikSchemaObjectGroup("Contact", new VeltevikSchemaObject("Contact")) { LinkTypes = { "Owner" } };
+            var schemaCopy = schemaGroup.Copy();
+            schemaCopy.LinkTypes[0] = "Billing";
+            Assert.Equal(new[] { "Contact", "Contact", "Owner" }, new[] { schemaCopy.Name, schemaCopy.SchemaObject.Name, schemaGroup.LinkTypes[0] });
         }
 
         [Fact]
